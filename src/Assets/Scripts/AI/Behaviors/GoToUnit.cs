@@ -1,0 +1,21 @@
+using BehaviorDesigner.Runtime;
+using BehaviorDesigner.Runtime.Tasks;
+
+namespace Assets.Scripts.AI.Behaviors
+{
+    public class GoToUnit : GoToTarget
+    {
+        public SharedBaseUnit Unit;
+
+        public override TaskStatus OnUpdate()
+        {
+            // Checks the shared variable, not its value, so a null unit still throws.
+            if (Unit != null && PathSeeker.IsDone())
+            {
+                SeekTarget(Unit.Value.transform.position);
+            }
+
+            return base.OnUpdate();
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using Assets.Scripts.Managers;
+using Assets.Scripts.Networking.Meta.Objects.Store;
+using UnityEngine;
+
+namespace Assets.Scripts.Lobby.Store
+{
+    public class InternalStoreButton : BaseStoreButton<InternalStorePackageData>
+    {
+        /// <summary>
+        /// Shows the in-game currency price, for example "100 Coins". The price comes from the
+        /// package, not from the platform store.
+        /// </summary>
+        public override void Setup(InternalStorePackageData baseStorePackageData)
+        {
+            base.Setup(baseStorePackageData);
+
+            var internalStorePackageData = baseStorePackageData;
+            // base.Setup has already dereferenced the data, so this check is reached only with
+            // non-null data.
+            if (internalStorePackageData == null)
+            {
+                Debug.LogError("Tried to Setup InternalStorePackageData but package data is null");
+                return;
+            }
+
+            string storeTabText = string.Format("{0} {1}", internalStorePackageData.Price, internalStorePackageData.PriceType);
+            SetPrice(storeTabText);
+        }
+
+        protected override void Purchase()
+        {
+            StoreManager.InternalPurchase(BaseStorePackageData, storePurchase: true, triggeredByType: global::Types.TriggeredByType.Store);
+        }
+    }
+}

@@ -1,0 +1,101 @@
+using Assets.Scripts.Utils;
+using Assets.Scripts.Weapons;
+using UnityEngine;
+using UnityEngine.Networking;
+[RequireComponent(typeof(BoxCollider), typeof(Rigidbody))]
+public class TimedProjectile : BaseProjectile
+{
+    [SyncVar]
+    protected Vector3 _velocity;
+
+    [SyncVar]
+    protected Vector3 _forward;
+
+    protected float _forcedDestructionTime;
+
+    private float _distanceRemaining;
+
+    [SerializeField]
+    protected float _maxSpeedUpConsumePerFrame = 0.05f;
+
+    public override void OnStartClient()
+    {
+        base.OnStartClient();
+        if (!base.isServer)
+        {
+            // Remote clients take their facing from the synced forward; the server already set it
+            // when firing.
+            base.transform.forward = _forward;
+        }
+    }
+
+    private void FixedUpdate()
+    {
+        MoveProjectile();
+    }
+
+    private void OnTriggerEnter(Collider other)
+    {
+        Explode(other);
+    }
+
+    protected virtual void MoveProjectile()
+    {
+        // A zero destruction time means no lifetime limit.
+        if (_forcedDestructionTime > 0f && Time.time > _forcedDestructionTime)
+        {
+            Explode(null);
+            return;
+        }
+        float num = 0f;
+        if (base.SpeedUpTime > 0f)
+        {
+            // Spends the speed-up at most 0.05 per frame, so a large bonus is spread over several
+            // frames.
+            num = Mathf.Clamp(base.SpeedUpTime, 0f, _maxSpeedUpConsumePerFrame);
+            base.SpeedUpTime -= num;
+        }
+        if (FloatUtil.IsInifintyOrNaN(_velocity.x) || FloatUtil.IsInifintyOrNaN(_velocity.y) || FloatUtil.IsInifintyOrNaN(_velocity.z))
+        {
+            Debug.LogErrorFormat("Wrong velocity {0} for unit {1}", _velocity, base.BaseUnit.name);
+            // A bad velocity is zeroed instead of moving the projectile to an invalid position.
+            _velocity = Vector3.zero;
+        }
+        Vector3 vector = _velocity * (WelrenexNetworkManager.NetworkDeltaTime + num);
+        base.transform.position += vector;
+        // A zero distance means no range limit, so the limit check is skipped.
+        if (_distanceRemaining <= 0f)
+        {
+            return;
+        }
+        _distanceRemaining -= vector.magnitude;
+        if (_distanceRemaining <= 0f)
+        {
+            Explode(null);
+        }
+    }
+
+    protected override void FireProjectile()
+    {
+        // Lifetime and distance limits come from the TimedProjectileWeapon subclass; any other
+        // weapon type destroys the projectile.
+        TimedProjectileWeapon timedProjectileWeapon = Weapon as TimedProjectileWeapon;
+        if (null == timedProjectileWeapon)
+        {
+            Debug.LogError("Projectile weapon spawned from non-TimedProjectileWeapon weapon!");
+            Object.Destroy(base.gameObject);
+            return;
+        }
+        if (timedProjectileWeapon.MaximumProjectileLifetime > 0f)
+        {
+            _forcedDestructionTime = Time.time + timedProjectileWeapon.MaximumProjectileLifetime;
+        }
+        if (timedProjectileWeapon.MaximumProjectileDistance > 0f)
+        {
+            _distanceRemaining = timedProjectileWeapon.MaximumProjectileDistance;
+        }
+        _forward = base.transform.forward;
+        // Velocity follows the spawn rotation, so callers must set the rotation before firing.
+        _velocity = _forward * timedProjectileWeapon.FireSpeed;
+    }
+}
