@@ -3,7 +3,7 @@ using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Player.Controller;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 
 [Skip]

@@ -1,6 +1,6 @@
 using Assets.Scripts.Abilities;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine.Networking;
 
 /// <summary>

@@ -1,7 +1,7 @@
 using Assets.Scripts.Abilities;
 using Assets.Scripts.Weapons;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 using Vector3 = UnityEngine.Vector3;
 

@@ -1,6 +1,6 @@
 using Assets.Scripts.Player.Controller;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;
 

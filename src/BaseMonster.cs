@@ -7,7 +7,7 @@ using Assets.Scripts.Managers;
 using Assets.Scripts.Abilities;
 using Assets.Scripts.Utils;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 using Assets.Scripts.Types;
 using Assets.Scripts.Units.Monster;
@@ -17,18 +17,18 @@ using UnityEngine.Networking;
 /// Base for all monster units; behaviour differs between server and client, so most hooks check
 /// isServer or isClient before acting.
 /// </summary>
-[CobraNewtonsoft.Json.JsonObject(CobraNewtonsoft.Json.MemberSerialization.OptIn)]
+[Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.OptIn)]
 [Skip]
 public abstract class BaseMonster : BaseUnit
 {
 	private Assets.Scripts.Abilities.BaseAbility _ultimateAbility;
 
 	[UnityEngine.SerializeField]
-	[CobraNewtonsoft.Json.JsonProperty]
+	[Newtonsoft.Json.JsonProperty]
 	private float _stepGroundUnitShoveForce = 50f;
 
 	[UnityEngine.SerializeField]
-	[CobraNewtonsoft.Json.JsonProperty]
+	[Newtonsoft.Json.JsonProperty]
 	private Assets.Scripts.Data.DynamicDamageAmount _groundUnitStepDamage = new Assets.Scripts.Data.DynamicDamageAmount(Assets.Scripts.Types.UnitMetaType.Monster, 0.2f);
 
 	[UnityEngine.SerializeField]

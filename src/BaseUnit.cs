@@ -34,7 +34,7 @@ using Assets.Scripts.Weapons;
 using Assets.Scripts.Weapons.Utils;
 using Beebyte.Obfuscator;
 using BehaviorDesigner.Runtime;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using MideRel.Extensions;
 using SRF;
 using UnityEngine;

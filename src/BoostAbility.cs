@@ -1,4 +1,4 @@
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using Assets.Scripts.Abilities;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Types;

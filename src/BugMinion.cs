@@ -1,8 +1,8 @@
 using Assets.Scripts.Networking.V2.Player;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 
-[CobraNewtonsoft.Json.JsonObject(CobraNewtonsoft.Json.MemberSerialization.OptIn)]
+[Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.OptIn)]
 [Skip]
 public class BugMinion : Assets.Scripts.Units.Monster.BaseMinion
 {

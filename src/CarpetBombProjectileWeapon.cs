@@ -2,7 +2,7 @@ using System.Collections;
 using Beebyte.Obfuscator;
 using UnityEngine;
 
-[CobraNewtonsoft.Json.JsonObject(CobraNewtonsoft.Json.MemberSerialization.OptIn)]
+[Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.OptIn)]
 [Skip]
 public class CarpetBombProjectileWeapon : RocketBarrageProjectileWeapon
 {

@@ -1,6 +1,6 @@
 using System.Collections;
 using Assets.Scripts.Weapons;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using MideRel.Utils;
 using UnityEngine;
 using UnityEngine.Networking;

@@ -1,8 +1,8 @@
 using Assets.Scripts.Units.Monster;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 
-[CobraNewtonsoft.Json.JsonObject(CobraNewtonsoft.Json.MemberSerialization.OptIn)]
+[Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.OptIn)]
 [Skip]
 public class Crawler : BaseMonster
 {

@@ -4,7 +4,7 @@ using Assets.Scripts.Abilities.Base;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Weapons;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;
 

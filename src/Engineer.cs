@@ -1,6 +1,6 @@
 using Assets.Scripts.Networking.V2.Player;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;
 

@@ -1,6 +1,6 @@
 using Assets.Scripts.Utils;
 using UnityEngine;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 [JsonObject(MemberSerialization.OptIn)]
 public class FreezeBlast:MonoBehaviour
 {

@@ -2,7 +2,7 @@ using Assets.Scripts.Abilities;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Units.Network;
 using Assets.Scripts.Weapons;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 using Obfuscation = Beebyte.Obfuscator.SkipAttribute;
 

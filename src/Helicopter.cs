@@ -4,7 +4,7 @@ using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Types;
 using Assets.Scripts.Units;
 using Assets.Scripts.Utils;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 using Obfuscation = Beebyte.Obfuscator.SkipAttribute;
 

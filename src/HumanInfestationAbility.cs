@@ -13,7 +13,7 @@ using Assets.Scripts.Utils;
 using Assets.Scripts.Weapons;
 using BehaviorDesigner.Runtime;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;
 

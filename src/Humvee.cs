@@ -19,7 +19,7 @@ using Assets.Scripts.Abilities;
 
 using UnityEngine.Networking;
 
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 
 /// <summary>
 /// Driver vehicle. Steering snaps to walkable directions of a grid graph, and the chassis tilts and

@@ -7,7 +7,7 @@ using Assets.Scripts.Abilities;
 
 using UnityEngine.Networking;
 
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Units.Network;
 using UnityEngine.Networking.NetworkSystem;

@@ -4,16 +4,16 @@ using System.Linq;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Utils;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 
 /// <summary>
 /// Server-only: rescales the monster's health whenever the player or monster count changes.
 /// </summary>
-[CobraNewtonsoft.Json.JsonObject(CobraNewtonsoft.Json.MemberSerialization.OptIn)]
+[Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.OptIn)]
 public class MonsterDynamicLife : UnityEngine.Networking.NetworkBehaviour
 {
-    [CobraNewtonsoft.Json.JsonProperty]
+    [Newtonsoft.Json.JsonProperty]
     [UnityEngine.Range(0f, 2f)]
     [UnityEngine.SerializeField]
     private float _lifePercentAdditionPerArmyUnit = 0.1f;

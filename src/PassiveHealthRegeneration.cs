@@ -1,5 +1,5 @@
 using Assets.Scripts.Types;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.Networking;

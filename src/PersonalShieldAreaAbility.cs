@@ -5,7 +5,7 @@ using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Units;
 using Assets.Scripts.Utils;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 
 [Skip]

@@ -7,7 +7,7 @@ using Assets.Scripts.Types;
 using Assets.Scripts.UI.InGame.Characters;
 using Assets.Scripts.Weapons;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;
 [Skip]

@@ -1,5 +1,5 @@
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 
 /// <summary>
 /// Adds nothing of its own; it carries the timed lifetime and distance limits under its own type.

@@ -5,7 +5,7 @@ using Assets.Scripts.AnimatorScripts;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Weapons;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;
 

@@ -1,7 +1,7 @@
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Units;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 
 /// <summary>

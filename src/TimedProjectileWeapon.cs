@@ -1,7 +1,7 @@
 using Assets.Scripts.Abilities.Serializable;
 using Assets.Scripts.Weapons;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 [Skip, JsonObject(MemberSerialization.OptIn)]
 public abstract class TimedProjectileWeapon : BaseProjectileWeapon

@@ -6,7 +6,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using Cobra.Common;
 using Assets.Scripts.Types;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 
 [JsonObject(MemberSerialization.OptIn)]
 public class WorldUIController : MonoBehaviour

@@ -1,6 +1,6 @@
 using Assets.Scripts.Utils;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace Assets.Scripts.Abilities

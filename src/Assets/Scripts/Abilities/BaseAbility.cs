@@ -10,7 +10,7 @@ using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Types;
 using Assets.Scripts.Utils;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using JellyTools.Extensions;
 using UnityEngine;
 using UnityEngine.Networking;

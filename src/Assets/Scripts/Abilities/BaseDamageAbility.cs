@@ -13,7 +13,7 @@ using Assets.Scripts.Utils;
 using Assets.Scripts.Utils.PlatformSpecific;
 using Assets.Scripts.Weapons;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using Coroutine;
 using Mirror;
 using UnityEngine;

@@ -1,5 +1,5 @@
 using System.Collections;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using Assets.Scripts.Abilities.Base;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Monitoring;

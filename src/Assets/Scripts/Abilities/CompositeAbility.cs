@@ -1,5 +1,5 @@
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using Assets.Scripts.Networking.V2.Player;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using Assets.Scripts.Types;
 using Assets.Scripts.Utils;
 using Beebyte.Obfuscator;

@@ -1,4 +1,4 @@
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using Assets.Scripts.AbilityModels;
 using Assets.Scripts.ScriptableObjects;
 using Assets.Scripts.Types;

@@ -2,7 +2,7 @@ using Assets.Scripts.Data;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.V2.Player;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace Assets.Scripts.Abilities

@@ -6,7 +6,7 @@ using Assets.Scripts.Serialization;
 using Assets.Scripts.Units;
 using Assets.Scripts.Weapons;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace Assets.Scripts.Abilities 

@@ -10,7 +10,7 @@ using Assets.Scripts.Units.Monster;
 using BehaviorDesigner.Runtime;
 using Beebyte.Obfuscator;
 using CoherentUI_Native;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace Assets.Scripts.Abilities

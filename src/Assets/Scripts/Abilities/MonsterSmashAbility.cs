@@ -6,7 +6,7 @@ using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Units.Monster;
 using Assets.Scripts.Utils;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace Assets.Scripts.Abilities

@@ -2,7 +2,7 @@ using Assets.Scripts.AbilityCasting;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Units;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 using Beebyte.Obfuscator;
 

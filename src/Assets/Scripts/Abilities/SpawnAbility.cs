@@ -5,7 +5,7 @@ using Assets.Scripts.Serialization;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Weapons;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using System.Collections.Generic;
 using Assets.Scripts.Units;
 using UnityEngine;

@@ -5,7 +5,7 @@ using Assets.Scripts.Units;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Weapons;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Assets.Scripts.Spectating;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace Assets.Scripts.Networking

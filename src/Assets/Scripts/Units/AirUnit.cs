@@ -1,5 +1,5 @@
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine.Networking;
 
 namespace Assets.Scripts.Units

@@ -1,7 +1,7 @@
 using Assets.Scripts.Networking.V2.Interfaces;
 using Assets.Scripts.Types;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine.Networking;
 
 namespace Assets.Scripts.Units

@@ -3,7 +3,7 @@ using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Weapons.Models;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace Assets.Scripts.Weapons

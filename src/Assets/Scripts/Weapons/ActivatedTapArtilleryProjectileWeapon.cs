@@ -4,7 +4,7 @@ using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Types;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Weapons.Utils;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace Assets.Scripts.Weapons

@@ -1,5 +1,5 @@
 using Assets.Scripts.Abilities;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace Assets.Scripts.Weapons

@@ -1,6 +1,6 @@
 using System.Collections;
 using Assets.Scripts.Abilities;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;
 

@@ -5,7 +5,7 @@ using UnityEngine;
 
 using Beebyte.Obfuscator;
 
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 
 using WeaponType = Assets.Scripts.Types.WeaponType;
 

@@ -7,7 +7,7 @@ using UnityEngine.Networking;
 
 using Beebyte.Obfuscator;
 
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 
 using WeaponType = Assets.Scripts.Types.WeaponType;
 

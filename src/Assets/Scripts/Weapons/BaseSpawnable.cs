@@ -10,7 +10,7 @@ using UnityEngine.Networking;
 
 using Beebyte.Obfuscator;
 
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Assets.Scripts.Weapons
 {

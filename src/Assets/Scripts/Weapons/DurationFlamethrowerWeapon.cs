@@ -1,6 +1,6 @@
 using System.Collections;
 using Assets.Scripts.Networking.V2.Player;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace Assets.Scripts.Weapons

@@ -3,7 +3,7 @@ using Assets.Scripts.Abilities;
 using Assets.Scripts.Data;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Units;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;
 

@@ -2,7 +2,7 @@ using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Units;
 using Assets.Scripts.Utils;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Assets.Scripts.Weapons
 {

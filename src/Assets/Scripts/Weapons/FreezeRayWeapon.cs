@@ -7,7 +7,7 @@ namespace Assets.Scripts.Weapons
 
     using UnityEngine;
 
-    using CobraNewtonsoft.Json;
+    using Newtonsoft.Json;
     [Skip]
     [JsonObject(MemberSerialization.OptIn)]
     public class FreezeRayWeapon : FlamethrowerWeapon

@@ -8,7 +8,7 @@ using UnityEngine;
 
 using Assets.Scripts.Support;
 using Assets.Scripts.Types;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 
 
 namespace Assets.Scripts.Weapons

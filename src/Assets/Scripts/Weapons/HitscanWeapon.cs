@@ -10,7 +10,7 @@ namespace Assets.Scripts.Weapons
     using Assets.Scripts.Managers;
     using UGameTools.CobraLagCompensationModule;
     using Assets.Scripts.FX;
-    using CobraNewtonsoft.Json;
+    using Newtonsoft.Json;
 
     [Skip]
     [JsonObject(MemberSerialization.OptIn)]

@@ -1,7 +1,7 @@
 namespace Assets.Scripts.Weapons
 {
     using Beebyte.Obfuscator;
-    using CobraNewtonsoft.Json;
+    using Newtonsoft.Json;
     using Types;
     using UnityEngine;
 

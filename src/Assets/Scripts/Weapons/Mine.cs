@@ -2,7 +2,7 @@ using Assets.Scripts.Audio;
 using Assets.Scripts.Data;
 using Assets.Scripts.Managers;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using JetBrains.Annotations;
 using System.Collections;
 using UnityEngine;

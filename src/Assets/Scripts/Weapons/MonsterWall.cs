@@ -1,7 +1,7 @@
 using Assets.Scripts.Effects.Runtime;
 using Assets.Scripts.Networking.V2.Player;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.Networking;

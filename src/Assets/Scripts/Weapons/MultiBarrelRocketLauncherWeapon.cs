@@ -1,4 +1,4 @@
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.Networking;

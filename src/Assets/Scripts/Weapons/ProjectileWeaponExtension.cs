@@ -1,6 +1,6 @@
 using Assets.Scripts.Abilities;
 using Assets.Scripts.Networking.V2.Player;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using JetBrains.Annotations;
 using UnityEngine;
 

@@ -1,6 +1,6 @@
 using Assets.Scripts.Networking;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;
 namespace Assets.Scripts.Weapons

@@ -3,7 +3,7 @@ using Assets.Scripts.DataContainers;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Types;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace Assets.Scripts.Abilities.Base

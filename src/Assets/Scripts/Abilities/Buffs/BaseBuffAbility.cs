@@ -7,7 +7,7 @@ using Assets.Scripts.Utils;
 using Assets.Scripts.Utils.Helpers;
 using Assets.Scripts.Weapons;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using LiteNetLib;
 using Mirror;
 using UnityEngine;

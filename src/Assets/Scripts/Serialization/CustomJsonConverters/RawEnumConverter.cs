@@ -1,4 +1,4 @@
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using System;
 
 namespace Assets.Scripts.Serialization.CustomJsonConverters

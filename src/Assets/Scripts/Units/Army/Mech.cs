@@ -1,7 +1,7 @@
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Utils;
 using Beebyte.Obfuscator;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace Assets.Scripts.Units.Army

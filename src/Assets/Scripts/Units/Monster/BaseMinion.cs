@@ -1,6 +1,6 @@
 using Assets.Scripts.Abilities;
 using BehaviorDesigner.Runtime;
-using CobraNewtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;
 using Beebyte.Obfuscator;
