@@ -1,0 +1,205 @@
+// Stand-in for the engine's GameObject, written from this project's callers: components, activation,
+// tags, layers, scene membership and the static finders.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    public sealed partial class GameObject : Object
+    {
+        internal readonly List<Component> Components = new List<Component>();
+        private bool _activeSelf = true;
+        internal int SceneHandle;
+
+        public GameObject() : this("New Game Object") { }
+
+        public GameObject(string name) : this(name, new Type[0]) { }
+
+        public GameObject(string name, params Type[] components)
+        {
+            this.name = name;
+            SceneHandle = SceneManager.TargetHandle;
+            Type transformType = components.FirstOrDefault(t => typeof(Transform).IsAssignableFrom(t)) ?? typeof(Transform);
+            AttachNew(transformType);
+            foreach (Type t in components.Where(t => !typeof(Transform).IsAssignableFrom(t))) AddComponent(t);
+        }
+
+        public Transform transform { get; private set; }
+        public GameObject gameObject => this;
+        public int layer { get; set; }
+        public string tag { get; set; } = "Untagged";
+        public bool isStatic { get; set; }
+        public bool activeSelf => _activeSelf;
+        public bool activeInHierarchy => _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+        public Scene scene => new Scene(transform.root.gameObject.SceneHandle);
+
+        public bool CompareTag(string tag) => this.tag == tag;
+
+        public void SetActive(bool value)
+        {
+            if (_activeSelf == value) return;
+            bool before = activeInHierarchy;
+            _activeSelf = value;
+            if (before != activeInHierarchy && !Cloner.Building) PropagateActive(activeInHierarchy);
+        }
+
+        /// <summary>Runs the enable or disable messages down this tree after its active-in-hierarchy state changed.</summary>
+        internal void PropagateActive(bool active)
+        {
+            foreach (Component c in Components.ToArray())
+            {
+                if (active) c.OnActivated();
+                else c.OnDeactivated();
+            }
+            foreach (Transform child in transform.Children.ToArray())
+                if (child.gameObject._activeSelf) child.gameObject.PropagateActive(active);
+        }
+
+        internal Component AttachNew(Type type)
+        {
+            var c = (Component)Activator.CreateInstance(type, true);
+            c.gameObject = this;
+            if (c is Transform t)
+            {
+                if (transform != null)
+                {
+                    t.CopyFrom(transform);
+                    Components.Remove(transform);
+                    transform.IsDestroyed = true;
+                    Live.Remove(transform);
+                }
+                transform = t;
+                Components.Insert(0, t);
+            }
+            else Components.Add(c);
+            return c;
+        }
+
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+
+        public Component AddComponent(Type componentType)
+        {
+            foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+                foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                    if (t != null && GetComponent(t) == null) AddComponent(t);
+            Component c = AttachNew(componentType);
+            if (activeInHierarchy && !Cloner.Building) c.OnActivated();
+            return c;
+        }
+
+        public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
+
+        public Component GetComponent(Type type) => Components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.IsDestroyed);
+
+        public Component GetComponent(string type) => Components.FirstOrDefault(c => c.GetType().Name == type && !c.IsDestroyed);
+
+        public bool TryGetComponent<T>(out T component)
+        {
+            component = GetComponent<T>();
+            return component != null;
+        }
+
+        public T[] GetComponents<T>() => GetComponents(typeof(T)).Cast<T>().ToArray();
+
+        public Component[] GetComponents(Type type) => Components.Where(c => type.IsInstanceOfType(c) && !c.IsDestroyed).ToArray();
+
+        public void GetComponents<T>(List<T> results)
+        {
+            results.Clear();
+            results.AddRange(GetComponents<T>());
+        }
+
+        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
+        public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+        public Component GetComponentInChildren(Type type) => GetComponentsInChildren(type, false).FirstOrDefault();
+
+        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray();
+
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
+        {
+            results.Clear();
+            results.AddRange(GetComponentsInChildren<T>(includeInactive));
+        }
+
+        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
+
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
+        {
+            var found = new List<Component>();
+            CollectInChildren(type, includeInactive, found);
+            return found.ToArray();
+        }
+
+        private void CollectInChildren(Type type, bool includeInactive, List<Component> found)
+        {
+            if (!includeInactive && !activeInHierarchy) return;
+            found.AddRange(GetComponents(type));
+            foreach (Transform child in transform.Children) child.gameObject.CollectInChildren(type, includeInactive, found);
+        }
+
+        public T GetComponentInParent<T>() => GetComponentsInParent<T>(false).FirstOrDefault();
+
+        public T[] GetComponentsInParent<T>(bool includeInactive = false)
+        {
+            var found = new List<T>();
+            for (Transform t = transform; t != null; t = t.parent)
+                if (includeInactive || t.gameObject.activeInHierarchy) found.AddRange(t.gameObject.GetComponents<T>());
+            return found.ToArray();
+        }
+
+        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
+        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
+        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
+
+        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        {
+            bool received = false;
+            foreach (MonoBehaviour b in Components.OfType<MonoBehaviour>().ToArray())
+                received |= Messages.Send(b, methodName, value);
+            if (!received && options == SendMessageOptions.RequireReceiver)
+                Debug.LogError($"SendMessage {methodName} has no receiver!");
+        }
+
+        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            foreach (MonoBehaviour b in GetComponentsInChildren<MonoBehaviour>()) Messages.Send(b, methodName, parameter);
+        }
+
+        internal override void DestroyNow()
+        {
+            if (IsDestroyed) return;
+            if (activeInHierarchy) PropagateActive(false);
+            foreach (Transform child in transform.Children.ToArray()) child.gameObject.DestroyNow();
+            foreach (Component c in Components.ToArray()) c.DestroyNow();
+            transform.DetachFromParent();
+            base.DestroyNow();
+        }
+
+        public static GameObject Find(string name)
+        {
+            if (name.Contains("/"))
+            {
+                string[] parts = name.TrimStart('/').Split(new[] { '/' }, 2);
+                return Roots().Where(g => g.name == parts[0] && g.activeInHierarchy)
+                    .Select(g => g.transform.Find(parts[1])).FirstOrDefault(t => t != null && t.gameObject.activeInHierarchy)?.gameObject;
+            }
+            return All().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+        }
+
+        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
+        public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
+        public static GameObject[] FindGameObjectsWithTag(string tag) => All().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
+
+        internal static IEnumerable<GameObject> All() => Live.OfType<GameObject>().Where(g => !g.IsDestroyed).ToArray();
+        internal static IEnumerable<GameObject> Roots() => All().Where(g => g.transform.parent == null);
+    }
+
+    public enum SendMessageOptions
+    {
+        RequireReceiver,
+        DontRequireReceiver
+    }
+}

@@ -1,0 +1,56 @@
+// Stand-in for the engine's Application, written from this project's callers: plain values of a player
+// running on this machine, and the log callback fed by Debug.
+using System.IO;
+
+namespace UnityEngine
+{
+    public static class Application
+    {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+        public static event LogCallback logMessageReceived;
+
+        internal static void RaiseLog(string condition, string stackTrace, LogType type) => logMessageReceived?.Invoke(condition, stackTrace, type);
+
+        public static bool isPlaying => true;
+        public static bool isEditor => false;
+        public static bool isMobilePlatform => false;
+        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+        public static SystemLanguage systemLanguage => SystemLanguage.English;
+        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
+        public static int targetFrameRate { get; set; } = -1;
+
+        /// <summary>A folder beside the running program, made on first use.</summary>
+        public static string persistentDataPath => Directory.CreateDirectory(Path.Combine(System.AppContext.BaseDirectory, "PersistentData")).FullName;
+
+        /// <summary>No browser here: the address is only written to the log.</summary>
+        public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
+
+        /// <summary>The host owns the process: quitting is only written to the log.</summary>
+        public static void Quit() => Debug.Log("Application.Quit");
+    }
+
+    public enum RuntimePlatform
+    {
+        OSXEditor = 0,
+        OSXPlayer = 1,
+        WindowsPlayer = 2,
+        WindowsEditor = 7,
+        IPhonePlayer = 8,
+        Android = 11,
+        LinuxPlayer = 13,
+        LinuxEditor = 16
+    }
+
+    public enum SystemLanguage
+    {
+        English = 10
+    }
+
+    public enum NetworkReachability
+    {
+        NotReachable,
+        ReachableViaCarrierDataNetwork,
+        ReachableViaLocalAreaNetwork
+    }
+}
