@@ -24,7 +24,6 @@ using Assets.Scripts.Units;
 using Assets.Scripts.Units.Projectiles.Error;
 using Assets.Scripts.Utils.Pools;
 using JetBrains.Annotations;
-using MoreMountains.NiceVibrations;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Networking;

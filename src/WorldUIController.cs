@@ -4,7 +4,6 @@ using Assets.Scripts.UI.World;
 using Assets.Scripts.Utils;
 using UnityEngine;
 using System.Collections.Generic;
-using Cobra.Common;
 using Assets.Scripts.Types;
 using Newtonsoft.Json;
 

@@ -14,8 +14,6 @@ using Assets.Scripts.Utils.PlatformSpecific;
 using Assets.Scripts.Weapons;
 using Beebyte.Obfuscator;
 using Newtonsoft.Json;
-using Coroutine;
-using Mirror;
 using UnityEngine;
 
 namespace Assets.Scripts.Abilities

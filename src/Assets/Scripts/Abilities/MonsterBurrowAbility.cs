@@ -9,7 +9,6 @@ using Assets.Scripts.Types;
 using Assets.Scripts.Units.Monster;
 using BehaviorDesigner.Runtime;
 using Beebyte.Obfuscator;
-using CoherentUI_Native;
 using Newtonsoft.Json;
 using UnityEngine;
 

@@ -2,9 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Assets.Scripts.Types;
-using GameliftSDK.Internal;
-using InfraClient.DTO;
-using InfraClient.SDK.Internal;
 using JellyTools.Utils.JBMonoHelper;
 using UnityEngine;
 

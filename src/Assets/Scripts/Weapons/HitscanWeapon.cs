@@ -8,7 +8,6 @@ namespace Assets.Scripts.Weapons
    
     using Beebyte.Obfuscator;
     using Assets.Scripts.Managers;
-    using UGameTools.CobraLagCompensationModule;
     using Assets.Scripts.FX;
     using Newtonsoft.Json;
 

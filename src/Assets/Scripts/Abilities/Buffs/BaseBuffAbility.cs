@@ -8,8 +8,6 @@ using Assets.Scripts.Utils.Helpers;
 using Assets.Scripts.Weapons;
 using Beebyte.Obfuscator;
 using Newtonsoft.Json;
-using LiteNetLib;
-using Mirror;
 using UnityEngine;
 
 namespace Assets.Scripts.Abilities.Buffs

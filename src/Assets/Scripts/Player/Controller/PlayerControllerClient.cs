@@ -12,7 +12,6 @@ using Assets.Scripts.UI;
 using Assets.Scripts.Types;
 using Assets.Scripts.Utils;
 using MideRel.Utils;
-using Todo.UI;
 using UnityEngine;
 using UnityEngine.Networking;
 
