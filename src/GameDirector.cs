@@ -11,6 +11,7 @@ using Assets.Scripts.Player.Controller;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
 using Assets.Scripts.Utils;
+using GodsAndMonsters;
 using JellyTools.Extensions;
 using UnityEngine;
 using UnityEngine.Networking;

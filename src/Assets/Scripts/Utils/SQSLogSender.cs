@@ -2,6 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Assets.Scripts.Types;
+using GameliftSDK.Internal;
+using InfraClient.DTO;
+using InfraClient.SDK.Internal;
 using JellyTools.Utils.JBMonoHelper;
 using UnityEngine;
 
