@@ -1,4 +1,5 @@
 using Assets.Scripts.Abilities;
+using Assets.Scripts.Networking;
 using Beebyte.Obfuscator;
 using Newtonsoft.Json;
 using UnityEngine.Networking;

@@ -1,5 +1,6 @@
 using Assets.Scripts.Abilities;
 using Assets.Scripts.Managers;
+using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.UI.Minimap;
 using Assets.Scripts.Utils;

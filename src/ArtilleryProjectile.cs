@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Assets.Scripts.Managers;
+using Assets.Scripts.Networking;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Utils;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System;
 using Assets.Scripts.Networking.Meta.Data;
-using Assets.Scripts.Networking.Meta.Interface;
 using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.UI;
 using Assets.Scripts.UI.Menus;

@@ -5,6 +5,7 @@ using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.UI;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Abilities;
+using Assets.Scripts.Networking;
 using Assets.Scripts.Utils;
 using Beebyte.Obfuscator;
 using Newtonsoft.Json;

@@ -3,6 +3,7 @@ using Assets.Scripts.FX;
 using Assets.Scripts.Interfaces;
 using Assets.Scripts.LevelDesign;
 using Assets.Scripts.Managers;
+using Assets.Scripts.Networking;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.UI;
 using UnityEngine;

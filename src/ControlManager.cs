@@ -1,6 +1,7 @@
 using Assets.Scripts.Abilities;
 using Assets.Scripts.Data;
 using Assets.Scripts.Managers;
+using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Utils;

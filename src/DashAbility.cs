@@ -1,3 +1,4 @@
+using Assets.Scripts.Abilities;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Types;

@@ -2,6 +2,7 @@ using System.Linq;
 using Assets.Scripts.Lobby;
 using Assets.Scripts.Lobby.Popups;
 using Assets.Scripts.Lobby.Popups.Requests;
+using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.Meta;
 using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Networking.Meta.Responses;

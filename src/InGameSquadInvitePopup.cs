@@ -3,6 +3,7 @@ using Assets.Scripts;
 using Assets.Scripts.Lobby.Popups;
 using Assets.Scripts.Lobby.Popups.Requests;
 using Assets.Scripts.Managers;
+using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.Meta;
 using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Networking.Meta.Requests;

@@ -8,6 +8,7 @@ using Assets.Scripts.Player;
 using Assets.Scripts.AI.Influence_Maps;
 using Assets.Scripts.AI.Behaviors;
 using Assets.Scripts.AI.Pathfinding;
+using Assets.Scripts.Networking;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Weapons;
 using Assets.Scripts.Player.Controller;

@@ -1,4 +1,5 @@
 using Assets.Scripts.Managers;
+using Assets.Scripts.Networking;
 using UnityEngine;
 
 public class MonsterAnimationListener : UnityEngine.MonoBehaviour

@@ -1,3 +1,4 @@
+using Assets.Scripts.Networking;
 using Assets.Scripts.Player.Controller;
 using MideRel.Utils.JBMonoHelper;
 using System;

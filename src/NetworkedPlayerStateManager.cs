@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Managers;
+using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.V2;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Spectating;

@@ -1,3 +1,4 @@
+using Assets.Scripts.Abilities.Buffs;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Units;
 using Beebyte.Obfuscator;

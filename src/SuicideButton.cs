@@ -1,3 +1,4 @@
+using Assets.Scripts.Networking;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Units;
 using Assets.Scripts.Utils;

@@ -1,3 +1,4 @@
+using Assets.Scripts.Networking;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Weapons;
 using UnityEngine;

@@ -1,5 +1,6 @@
 using Assets.Scripts.LevelDesign;
 using Assets.Scripts.Managers;
+using Assets.Scripts.Networking;
 using Assets.Scripts.Types;
 using Assets.Scripts.Utils;
 using RSG;

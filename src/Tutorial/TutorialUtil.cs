@@ -1,6 +1,5 @@
 using System;
 using Assets.Scripts.Engagement.TieredDiscounts;
-using Assets.Scripts.Networking.Meta.Commands.Meta;
 using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Tutorial;
 using Assets.Scripts.Tutorial.Popups;

@@ -28,6 +28,7 @@ namespace Assets.Scripts.Analytics
     using Assets.Scripts.Lobby.Armory;
     using Assets.Scripts.Lobby.Popups;
     using Assets.Scripts.Managers;
+    using Assets.Scripts.Networking;
     using Assets.Scripts.Networking.Meta;
     using Assets.Scripts.Networking.Meta.Data;
     using Assets.Scripts.Networking.Meta.Objects;

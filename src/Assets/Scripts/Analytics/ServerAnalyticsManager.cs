@@ -6,7 +6,6 @@ using Assets.Scripts.Managers;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Networking.Meta.Objects;
-using Assets.Scripts.Networking.Meta.PlayerArenas;
 using Assets.Scripts.Networking.Meta.Responses;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Server;

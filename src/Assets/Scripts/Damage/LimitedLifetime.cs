@@ -1,3 +1,4 @@
+using Assets.Scripts.Networking;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;

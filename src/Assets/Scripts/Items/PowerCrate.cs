@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using Assets.Scripts.Abilities;
+using Assets.Scripts.Networking;
 using Assets.Scripts.Units;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Weapons;

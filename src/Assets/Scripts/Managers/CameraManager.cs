@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.AnimatorScripts;
 using Assets.Scripts.Managers;
+using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Types;

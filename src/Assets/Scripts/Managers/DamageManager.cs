@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Assets.Scripts.Abilities;
 using Assets.Scripts.Bonus;
+using Assets.Scripts.Networking;
 using Assets.Scripts.Types;
 using Assets.Scripts.Units;
 using UnityEngine;

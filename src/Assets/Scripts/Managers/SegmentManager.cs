@@ -4,6 +4,7 @@ using System.Linq;
 using Assets.Scripts.Game;
 using Assets.Scripts.LevelDesign;
 using Assets.Scripts.LevelDesign.Interfaces;
+using Assets.Scripts.Networking;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
 using Assets.Scripts.Weapons;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Scripts.Networking;
 using Assets.Scripts.StateMachine.Base;
 using Assets.Scripts.Tutorial;
 using Assets.Scripts.Types;

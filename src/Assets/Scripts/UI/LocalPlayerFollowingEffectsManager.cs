@@ -1,4 +1,5 @@
 using Assets.Scripts.FX;
+using Assets.Scripts.Networking;
 using Assets.Scripts.Player.Controller;
 using UnityEngine;
 

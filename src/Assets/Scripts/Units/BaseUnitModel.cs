@@ -5,6 +5,7 @@ using Assets.Scripts.Abilities;
 using Assets.Scripts.FX;
 using Assets.Scripts.Interfaces;
 using Assets.Scripts.LevelDesign.Terrain;
+using Assets.Scripts.Networking;
 using Assets.Scripts.Types;
 using Assets.Scripts.Utils;
 using Beebyte.Obfuscator;

@@ -1,3 +1,4 @@
+using Assets.Scripts.Networking;
 using UnityEngine;
 
 namespace Assets.Scripts.Units

@@ -1,5 +1,6 @@
 namespace Assets.Scripts.Units
 {
+    using Assets.Scripts.Networking;
     using System;
     using System.Collections;
     using System.Collections.Generic;

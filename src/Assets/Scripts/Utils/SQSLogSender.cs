@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using Assets.Scripts.Networking;
 using Assets.Scripts.Types;
 using GameliftSDK.Internal;
 using InfraClient.DTO;

@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using Assets.Scripts.Abilities.Buffs;
+using Assets.Scripts.Networking;
 using Assets.Scripts.Player.Controller;
 using UnityEngine;
 

@@ -7,7 +7,6 @@ using Beebyte.Obfuscator;
 
 using Newtonsoft.Json;
 
-using WeaponType = Assets.Scripts.Types.WeaponType;
 
 namespace Assets.Scripts.Weapons
 {

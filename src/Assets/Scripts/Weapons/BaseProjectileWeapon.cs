@@ -9,7 +9,6 @@ using Beebyte.Obfuscator;
 
 using Newtonsoft.Json;
 
-using WeaponType = Assets.Scripts.Types.WeaponType;
 
 namespace Assets.Scripts.Weapons
 {

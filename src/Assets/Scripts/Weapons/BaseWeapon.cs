@@ -1,5 +1,6 @@
 using System;
 
+using Assets.Scripts.Abilities;
 using Assets.Scripts.Effects;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.V2.Player;
@@ -12,7 +13,6 @@ using Beebyte.Obfuscator;
 
 using Newtonsoft.Json;
 
-using WeaponType = Assets.Scripts.Types.WeaponType;
 
 namespace Assets.Scripts.Weapons
 {

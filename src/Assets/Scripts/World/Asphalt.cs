@@ -1,6 +1,7 @@
 namespace Assets.Scripts.World
 {
     using Assets.Scripts.Managers;
+    using Assets.Scripts.Networking;
     using UnityEngine;
 
     [RequireComponent(typeof(MeshRenderer))]

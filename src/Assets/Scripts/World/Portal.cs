@@ -1,5 +1,6 @@
 using System;
 
+using Assets.Scripts.Networking;
 using Assets.Scripts.UnitSpawn;
 
 using UnityEngine;

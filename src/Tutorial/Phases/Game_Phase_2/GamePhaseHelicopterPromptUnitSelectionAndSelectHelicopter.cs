@@ -4,6 +4,7 @@ using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Tutorial;
 using Assets.Scripts.Tutorial.Popups;
+using Assets.Scripts.Types;
 using Assets.Scripts.Units;
 using RSG;
 using System;

@@ -1,4 +1,5 @@
 using System.Collections;
+using Assets.Scripts.Networking;
 using Assets.Scripts.Utils;
 using UnityEngine;
 

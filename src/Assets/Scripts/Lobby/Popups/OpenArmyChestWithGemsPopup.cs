@@ -1,5 +1,6 @@
 using Assets.Scripts.Lobby.Popups.Requests;
 using Assets.Scripts.Managers;
+using Assets.Scripts.Networking.Meta.Types;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,6 +3,7 @@ using Assets.Scripts.Controls;
 using Assets.Scripts.Database;
 using Assets.Scripts.Messages;
 using Assets.Scripts.Messages.Misc;
+using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Related.Audio;

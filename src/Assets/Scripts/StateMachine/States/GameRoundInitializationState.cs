@@ -7,6 +7,7 @@ using Assets.Scripts.Hud;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.Meta;
+using Assets.Scripts.Networking.Meta.Responses;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Player.GameObservers;
 using MideRel.ServerComms.GameServerComms;

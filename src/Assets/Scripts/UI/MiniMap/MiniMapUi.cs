@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Bonus;
 using Assets.Scripts.Managers;
+using Assets.Scripts.Networking;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Types;
 using Assets.Scripts.Units;

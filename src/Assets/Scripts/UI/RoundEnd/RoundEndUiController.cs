@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Assets.Scripts.Data;
 using Assets.Scripts.Lobby.Popups;
+using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.StateMachine;

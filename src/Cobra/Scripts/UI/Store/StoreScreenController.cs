@@ -1,3 +1,4 @@
+using Types;
 using System;
 using System.Collections.Generic;
 using Analytics.Events.Objects;
@@ -11,7 +12,6 @@ using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Networking.Meta.Objects.Chests;
 using Assets.Scripts.Networking.Meta.Objects.Store;
 using Assets.Scripts.Networking.Meta.Responses;
-using Assets.Scripts.Networking.Types;
 using Assets.Scripts.Tutorial;
 using Assets.Scripts.UI.MetaTopBar;
 using Assets.Scripts.UI.PromotionalPopup;

@@ -1,4 +1,5 @@
 using System;
+using Assets.Scripts.Networking;
 using Assets.Scripts.Utils;
 using BehaviorDesigner.Runtime.Tasks;
 using Pathfinding;

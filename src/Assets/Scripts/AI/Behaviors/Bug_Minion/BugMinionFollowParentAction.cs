@@ -1,3 +1,4 @@
+using Assets.Scripts.Networking;
 using System;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;

@@ -1,0 +1,11 @@
+namespace Assets.Scripts.Types
+{
+    /// <summary>
+    /// Side that won the round.
+    /// </summary>
+    public enum RoundWinnerType
+    {
+        Army,
+        Monster
+    }
+}

@@ -1,0 +1,10 @@
+namespace Assets.Scripts.Types
+{
+    /// <summary>
+    /// Prefab keys of spawnable objects under the resources folder.
+    /// </summary>
+    public enum SpawnableType
+    {
+        MonsterWall
+    }
+}

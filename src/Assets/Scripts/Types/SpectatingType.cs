@@ -1,0 +1,12 @@
+namespace Assets.Scripts.Types
+{
+    /// <summary>
+    /// What a dead player spectates.
+    /// </summary>
+    public enum SpectatingType
+    {
+        Army,
+        Monster,
+        DefensePoint
+    }
+}
