@@ -1,0 +1,10 @@
+namespace Assets.Scripts.Networking.Meta.Types
+{
+    /// <summary>
+    /// Kind of external id a player logs in with.
+    /// </summary>
+    public enum IdType
+    {
+        UDID
+    }
+}
