@@ -1,6 +1,6 @@
-using Assets.Scripts.Networking;
 using JellyTools.Extensions;
 using UnityEngine;
+using Assets.Scripts.Networking;
 
 /// <summary>
 /// Barrel rotation animation for hitscans. rotation is determined by weapon rampup ratio
