@@ -1,5 +1,4 @@
 using System;
-using Assets.Scripts.App;
 using Assets.Scripts.Networking.Meta;
 using Assets.Scripts.Networking.Meta.Requests;
 using Assets.Scripts.Networking.Meta.Responses;
