@@ -1,6 +1,5 @@
 using Assets.Scripts.Abilities.Base;
 using Assets.Scripts.Utils;
-using MideRel.Extensions;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using Assets.Scripts.Lobby.Popups;
 using Assets.Scripts.Types;
-using MideRel.Logging;
 using System;
 
 public class ConnectionLostPopup : BasePopup<ConnectionLostPopupRequest>

@@ -12,7 +12,7 @@ using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
 using Assets.Scripts.Utils;
 using GodsAndMonsters;
-using JellyTools.Extensions;
+using MideRel.Extensions;
 using UnityEngine;
 using UnityEngine.Networking;
 

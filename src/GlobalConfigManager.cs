@@ -4,7 +4,6 @@ using Assets.Scripts.Lobby.Armory;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.Meta;
 using Assets.Scripts.Networking.Meta.Objects;
-using MideRel.Configuration.Data;
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,4 @@
-using JellyTools.Extensions;
+using MideRel.Extensions;
 using UnityEngine;
 
 /// <summary>

@@ -11,7 +11,7 @@ using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Social.Data.Types;
 using Assets.Scripts.UI;
 using Assets.Scripts.Utils;
-using JellyTools.Extensions;
+using MideRel.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -183,7 +183,7 @@ public class InGameSquadInvitePopup : MonoBehaviour
         MetaServerWrapper.HandleSquadRequest(_playerId, RealtimeSquadDataType.Accept, !StaticConfigurationManager.SharedConfiguration.GameLiftEnabled, SquadResponseCallback);
     }
 
-    private void SquadResponseCallback(JellyTools.ServerComms.GameServerComms.Response<JoinFriendResponse> response)
+    private void SquadResponseCallback(MideRel.ServerComms.GameServerComms.Response<JoinFriendResponse> response)
     {
         // Both the transport result and the server's own result must be OK.
         if (!response.IsOk || !response.ResponseData.IsOk)

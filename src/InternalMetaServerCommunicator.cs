@@ -1,8 +1,8 @@
-using JellyTools.ServerComms.GameServerComms;
+using MideRel.ServerComms.GameServerComms;
 using Assets.Scripts.Networking.Meta.Requests;
 using Assets.Scripts.Networking.Meta.Responses;
-using JellyTools.Configuration.Concrete;
-using JellyTools.Configuration.Data;
+using MideRel.Configuration.Concrete;
+using MideRel.Configuration.Data;
 using Assets.Scripts.Networking.Meta;
 using System;
 using System.Collections.Generic;
@@ -165,7 +165,7 @@ public static class InternalMetaServerCommunicator
             serverResponse, message));
     }
 
-    private static void FakeRoundStarted(Action<JellyTools.ServerComms.GameServerComms.Response<RoundStartedResponse>> callback)
+    private static void FakeRoundStarted(Action<MideRel.ServerComms.GameServerComms.Response<RoundStartedResponse>> callback)
     {
         // Each current player gets a random mutation point value in 0 to 99; Random.Range with
         // ints excludes the upper bound. A duplicate PlayerId would make Add throw.
@@ -187,7 +187,7 @@ public static class InternalMetaServerCommunicator
             serverResponse, message));
     }
 
-    private static void FakeRoundOver(Action<JellyTools.ServerComms.GameServerComms.Response<RoundOverResponse>> callback)
+    private static void FakeRoundOver(Action<MideRel.ServerComms.GameServerComms.Response<RoundOverResponse>> callback)
     {
         Dictionary<string, int> playerNewMutationPointState = new Dictionary<string, int>();
         List<RoundOverPlayerResult> playerResults = new List<RoundOverPlayerResult>();

@@ -1,5 +1,5 @@
 using Assets.Scripts.Player.Controller;
-using MideRel.Utils.JBMonoHelper;
+using static MideRel.Utils.JBMonoHelper;
 using System;
 using System.Collections;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using JellyTools.Extensions;
 
 public static class StringUtil
 {

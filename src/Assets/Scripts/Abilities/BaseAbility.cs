@@ -11,7 +11,7 @@ using Assets.Scripts.Types;
 using Assets.Scripts.Utils;
 using Beebyte.Obfuscator;
 using Newtonsoft.Json;
-using JellyTools.Extensions;
+using MideRel.Extensions;
 using UnityEngine;
 using UnityEngine.Networking;
 

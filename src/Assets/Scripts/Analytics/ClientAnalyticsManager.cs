@@ -10,15 +10,14 @@ namespace Assets.Scripts.Analytics
     using global::Analytics.Events.Objects;
     using global::Analytics.Events.Tutorial;
     using global::Billing;
-    using JellyTools.Analytics;
-    using JellyTools.Billing;
-    using JellyTools.Billing.BillingEventArgs;
-    using JellyTools.Billing.Misc;
-    using JellyTools.Extensions;
-    using JellyTools.Facebook;
-    using JellyTools.Facebook.DataTypes;
-    using JellyTools.Facebook.DataTypes.SdkCallResults;
-    using JellyTools.Utils;
+    using MideRel.Analytics;
+    using MideRel.Billing.BillingEventArgs;
+    using MideRel.Billing.Misc;
+    using MideRel.Extensions;
+    using MideRel.Facebook;
+    using MideRel.Facebook.DataTypes;
+    using MideRel.Facebook.DataTypes.SdkCallResults;
+    using MideRel.Utils;
 
     using Assets.Scripts.Analytics.Events;
     using Assets.Scripts.Analytics.Events.Base;

@@ -1,6 +1,6 @@
 using Assets.Scripts.Networking.Meta;
 using Assets.Scripts.Networking.Meta.Responses;
-using MideRel.ServerComms;
+using GameServerComms = MideRel.ServerComms.GameServerComms;
 using UnityEngine;
 using UnityEngine.UI;
 

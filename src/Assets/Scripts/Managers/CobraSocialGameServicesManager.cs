@@ -1,6 +1,5 @@
 using System;
 using Assets.Scripts.Utils;
-using MideRel.Configuration;
 using MideRel.SocialGameServices;
 
 namespace Assets.Scripts.Managers

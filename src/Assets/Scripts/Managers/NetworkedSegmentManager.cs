@@ -9,7 +9,7 @@ using Assets.Scripts.Player.Controller;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
 using Assets.Scripts.Utils;
-using JellyTools.Extensions;
+using MideRel.Extensions;
 using RSG;
 using UnityEngine;
 using UnityEngine.Networking;

@@ -9,16 +9,15 @@ using Assets.Scripts.Networking.Meta.Objects.Store;
 using Assets.Scripts.Networking.Meta.Responses;
 using Assets.Scripts.Networking.Meta.Types;
 using Assets.Scripts.UI.PromotionalPopup;
-using JellyTools.Billing;
-using JellyTools.Billing.BillingEventArgs;
-using JellyTools.Billing.Engines.Interfaces;
-using JellyTools.Billing.Misc;
-using JellyTools.Billing.ProductObject;
-using JellyTools.Billing.Verification.Interfaces;
-using JellyTools.ServerComms.GameServerComms;
+using MideRel.Billing;
+using MideRel.Billing.BillingEventArgs;
+using MideRel.Billing.Engines.Interfaces;
+using MideRel.Billing.Misc;
+using MideRel.Billing.ProductObject;
+using MideRel.Billing.Verification.Interfaces;
+using MideRel.ServerComms.GameServerComms;
 using Types;
 using UnityEngine;
-using Response = JellyTools.ServerComms.GameServerComms.Response;
 
 namespace Assets.Scripts.Managers
 {
@@ -56,7 +55,7 @@ namespace Assets.Scripts.Managers
 
         public static event Action<ProcessTransactionResponse> IapPackageRedeemed;
 
-        public static event Action<BillingEventArgs.PurchaseProgressEventArgs, InprogressIAPTransactionData> InprogressIapTransactionUpdatedEvent;
+        public static event Action<PurchaseProgressEventArgs, InprogressIAPTransactionData> InprogressIapTransactionUpdatedEvent;
 
         public static event Action InnerPackageRedeemError;
 

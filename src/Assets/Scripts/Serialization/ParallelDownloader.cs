@@ -1,4 +1,3 @@
-using MideRel.Utils;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -11,7 +11,7 @@ using Assets.Scripts.Tutorial.Popups;
 using Assets.Scripts.Tutorial.Types;
 using Assets.Scripts.UI;
 using Assets.Scripts.Utils;
-using MideRel.ServerComms;
+using GameServerComms = MideRel.ServerComms.GameServerComms;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

@@ -1,7 +1,5 @@
 using System;
 using Assets.Scripts.Networking.Meta;
-using MideRel.Configuration.Concrete;
-using MideRel.Configuration.Data;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

@@ -8,7 +8,6 @@ using Assets.Scripts.LevelDesign.Terrain;
 using Assets.Scripts.Types;
 using Assets.Scripts.Utils;
 using Beebyte.Obfuscator;
-using JellyTools.Extensions;
 using UnityEngine;
 
 namespace Assets.Scripts.Units

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using JellyTools.Extensions;
+using MideRel.Extensions;
 using UnityEngine;
 
 namespace Assets.Scripts.Units

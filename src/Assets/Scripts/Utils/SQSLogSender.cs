@@ -3,9 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Assets.Scripts.Types;
 using GameliftSDK.Internal;
-using InfraClient.DTO;
-using InfraClient.SDK.Internal;
-using JellyTools.Utils.JBMonoHelper;
+using MideRel.Utils;
 using UnityEngine;
 
 namespace Assets.Scripts.Utils

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
-using JellyTools.Utils;
-using JellyTools.Utils.JBMonoHelper;
+using MideRel.Utils;
 using UnityEngine;
 
 namespace Assets.Scripts.Utils

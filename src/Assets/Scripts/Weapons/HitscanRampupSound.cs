@@ -2,7 +2,6 @@ namespace Assets.Scripts.Weapons
 {
     using Data;
     
-    using JellyTools.Extensions;
 
     using UnityEngine;
 

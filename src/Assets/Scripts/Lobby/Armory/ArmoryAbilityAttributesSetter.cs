@@ -11,7 +11,6 @@ using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Types;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Weapons;
-using MideRel.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 using Condition = Assets.Scripts.Game.Objectives.Condition;

@@ -17,7 +17,6 @@ using Assets.Scripts.UI.MetaTopBar;
 using Assets.Scripts.UI.PromotionalPopup;
 using Cobra.Scripts.UI.Leaderboards;
 using Cobra.Scripts.UI.Store.DataTypes;
-using MideRel.Billing;
 using MideRel.Billing.BillingEventArgs;
 using MideRel.Billing.Misc;
 using MideRel.Billing.ProductObject;

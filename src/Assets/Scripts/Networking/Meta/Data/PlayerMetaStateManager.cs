@@ -5,7 +5,7 @@ using Assets.Scripts.Networking.Meta.Responses;
 using Assets.Scripts.Networking.Meta.Types;
 using Assets.Scripts.Types;
 using Assets.Scripts.Units;
-using JellyTools.Extensions;
+using MideRel.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
