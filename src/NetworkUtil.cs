@@ -1,6 +1,6 @@
 using Assets.Scripts.Networking;
 using Assets.Scripts.Player.Controller;
-using MideRel.Utils.JBMonoHelper;
+using static MideRel.Utils.JBMonoHelper;
 using System;
 using System.Collections;
 using UnityEngine;

@@ -9,7 +9,6 @@ using Assets.Scripts.Networking;
 using Assets.Scripts.Types;
 using Assets.Scripts.Utils;
 using Beebyte.Obfuscator;
-using JellyTools.Extensions;
 using UnityEngine;
 
 namespace Assets.Scripts.Units
