@@ -1,4 +1,5 @@
 using System;
+using Assets.Scripts.Abilities;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Player.Controller;
