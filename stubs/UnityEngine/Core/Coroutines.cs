@@ -17,6 +17,7 @@ namespace UnityEngine
         private int _waitFixedStep;
         private float _resumeAt;
         internal readonly IEnumerator Root;
+        internal string MethodName;
         internal bool Done;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)

@@ -3,6 +3,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -56,6 +57,21 @@ namespace UnityEngine
             Routines.Add(coroutine);
             coroutine.Step();
             return coroutine;
+        }
+
+        /// <summary>Starts the named coroutine method of this script, passing it <paramref name="value"/>.</summary>
+        public Coroutine StartCoroutine(string methodName, object value = null)
+        {
+            MethodInfo method = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            var routine = (IEnumerator)method.Invoke(this, method.GetParameters().Length == 0 ? null : new[] { value });
+            Coroutine coroutine = StartCoroutine(routine);
+            if (coroutine != null) coroutine.MethodName = methodName;
+            return coroutine;
+        }
+
+        public void StopCoroutine(string methodName)
+        {
+            foreach (Coroutine c in Routines.Where(c => c.MethodName == methodName).ToArray()) StopCoroutine(c);
         }
 
         public void StopCoroutine(Coroutine routine)

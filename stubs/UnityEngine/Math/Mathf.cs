@@ -1,5 +1,6 @@
 // Stand-in for the engine's Mathf, written from this project's callers: float math as the engine does it.
 using System;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -22,8 +23,10 @@ namespace UnityEngine
         public static int Abs(int f) => Math.Abs(f);
         public static float Min(float a, float b) => a < b ? a : b;
         public static int Min(int a, int b) => a < b ? a : b;
+        public static float Min(params float[] values) => values.Length == 0 ? 0f : values.Min();
         public static float Max(float a, float b) => a > b ? a : b;
         public static int Max(int a, int b) => a > b ? a : b;
+        public static float Max(params float[] values) => values.Length == 0 ? 0f : values.Max();
         public static float Pow(float f, float p) => (float)Math.Pow(f, p);
         public static float Floor(float f) => (float)Math.Floor(f);
         public static float Ceil(float f) => (float)Math.Ceiling(f);
