@@ -7,7 +7,6 @@ using Assets.Scripts.Player.Controller;
 using Assets.Scripts.UI;
 using UnityEngine;
 using UnityEngine.Networking;
-using UnityEngine.Serialization;
 using UnityEngine.SceneManagement;
 
 [RequireComponent(typeof(Damageable), typeof(Collider))]

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Beebyte.Obfuscator;
-using UnityEngine.Serialization;
 using Assets.Scripts.Abilities;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Player.Controller;

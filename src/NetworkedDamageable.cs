@@ -1,7 +1,6 @@
 using Assets.Scripts.StateMachine;
 using UnityEngine;
 using UnityEngine.Networking;
-using UnityEngine.Serialization;
 
 /// <summary>
 /// Server copies Damageable values into SyncVars and clients push them back into their own

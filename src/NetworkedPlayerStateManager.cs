@@ -9,7 +9,6 @@ using Assets.Scripts.Types;
 using Assets.Scripts.Units.Network.Remote;
 using UnityEngine;
 using UnityEngine.Networking;
-using UnityEngine.Serialization;
 
 /// <summary>
 /// Handles syncing the position, animations, health, and attacking of players locally and remotely.

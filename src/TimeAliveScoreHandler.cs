@@ -1,7 +1,6 @@
 using Assets.Scripts.Networking.Meta.Objects;
 using System.Collections;
 using UnityEngine;
-using UnityEngine.Serialization;
 
 public class TimeAliveScoreHandler : BaseScoreHandler
 {

@@ -1,6 +1,5 @@
 using System;
 using Assets.Scripts.Units;
-using UnityEngine.Assertions;
 
 namespace Assets.Scripts.Utils
 {

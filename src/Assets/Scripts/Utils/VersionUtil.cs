@@ -2,7 +2,6 @@ using Assets.Scripts.Networking.Meta;
 using MideRel.Configuration.BuiltIn;
 using MideRel.Configuration.Concrete;
 using MideRel.Configuration.Data;
-using UnityEngine.Assertions;
 
 namespace Assets.Scripts.Utils
 {
