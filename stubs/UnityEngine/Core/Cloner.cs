@@ -81,7 +81,8 @@ namespace UnityEngine
         private static readonly Type[] Stops = { null, typeof(object), typeof(Object), typeof(Component), typeof(Transform), typeof(MonoBehaviour) };
         private static readonly Dictionary<Type, FieldInfo[]> Fields = new Dictionary<Type, FieldInfo[]>();
 
-        /// <summary>The fields a clone carries: every field of the engine's own types, the serialized ones of scripts.</summary>
+        /// <summary>The fields a clone carries: every field of the engine's own types (but delegates); of scripts, the
+        /// ones the engine serializes: public or [SerializeField], of a type it can serialize.</summary>
         private static FieldInfo[] FieldsOf(Type type)
         {
             if (Fields.TryGetValue(type, out FieldInfo[] found)) return found;
@@ -90,9 +91,18 @@ namespace UnityEngine
             {
                 bool engine = t.Assembly == typeof(Object).Assembly;
                 list.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                    .Where(f => !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && (engine || f.IsPublic || f.IsDefined(typeof(SerializeField), false))));
+                    .Where(f => !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && !typeof(Delegate).IsAssignableFrom(f.FieldType)
+                        && (engine || (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && Serializable(f.FieldType))));
             }
             return Fields[type] = list.ToArray();
+        }
+
+        private static bool Serializable(Type type)
+        {
+            if (type.IsArray) return Serializable(type.GetElementType());
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(type.GetGenericArguments()[0]);
+            return type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(Object).IsAssignableFrom(type)
+                || type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(type) && type.Assembly != typeof(object).Assembly;
         }
 
         private static void CopyFields(object from, object to, Dictionary<Object, Object> map)
@@ -124,7 +134,7 @@ namespace UnityEngine
                     return newList;
             }
             Type type = value.GetType();
-            if (type.IsValueType || !type.IsDefined(typeof(SerializableAttribute), false) || depth > 7 || type.Assembly == typeof(object).Assembly) return value;
+            if (type.IsValueType || !Serializable(type) || depth > 7) return value;
             object copy = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
                 ? Activator.CreateInstance(type, true)
                 : RuntimeHelpers.GetUninitializedObject(type);

@@ -32,7 +32,19 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public bool isStatic { get; set; }
         public bool activeSelf => _activeSelf;
-        public bool activeInHierarchy => _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+        public bool activeInHierarchy => _activeSelf && (transform.parent == null ? !IsAsset : transform.parent.gameObject.activeInHierarchy);
+
+        /// <summary>A prefab: a tree kept outside every scene that only serves as the original of Instantiate.</summary>
+        internal bool IsAsset { get; private set; }
+
+        /// <summary>Turns this root into a prefab: it leaves its scene and, while a prefab, gets no messages and is found by no search.</summary>
+        internal void MakeAsset()
+        {
+            bool wasActive = activeInHierarchy;
+            IsAsset = true;
+            SceneHandle = 0;
+            if (wasActive) PropagateActive(false);
+        }
         public Scene scene => new Scene(transform.root.gameObject.SceneHandle);
 
         public bool CompareTag(string tag) => this.tag == tag;

@@ -1,6 +1,7 @@
 // Stand-in for the engine's Resources, written from this project's callers: there is no asset folder, so
 // Load and LoadAll answer from a registry the host fills (Resources.Register). A game object registered
-// under a path answers a Load of one of its component types with that component, as the engine does.
+// becomes a prefab (out of every scene, no messages, found by no search; Instantiate makes live copies),
+// and it answers a Load of one of its component types with that component, as the engine does.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,7 +13,11 @@ namespace UnityEngine
         private static readonly Dictionary<string, Object> Assets = new Dictionary<string, Object>();
 
         /// <summary>For the host: makes <paramref name="asset"/> loadable under <paramref name="path"/> (no extension, '/' between folders).</summary>
-        public static void Register(string path, Object asset) => Assets[path] = asset;
+        public static void Register(string path, Object asset)
+        {
+            (asset as GameObject ?? (asset as Component)?.gameObject)?.transform.root.gameObject.MakeAsset();
+            Assets[path] = asset;
+        }
 
         public static Object Load(string path) => Load(path, typeof(Object));
 

@@ -60,7 +60,7 @@ namespace UnityEngine
             return OverlapSphere(position, radius, layerMask).Length > 0;
         }
 
-        /// <summary>One fixed step, run by PlayerLoop.RunFrame: moves free rigidbodies, then sends trigger messages.</summary>
+        /// <summary>One fixed step, run by PlayerLoop.RunFrame: moves free rigidbodies, then sends trigger and collision messages for the boxes around the shapes that meet.</summary>
         internal static void Step(float deltaTime)
         {
             foreach (Rigidbody body in Object.Live.OfType<Rigidbody>().ToArray())
@@ -73,30 +73,35 @@ namespace UnityEngine
             }
 
             Collider[] all = Colliders(AllLayers).ToArray();
+            Bounds[] bounds = all.Select(c => c.bounds).ToArray();
+            Rigidbody[] bodies = all.Select(c => c.attachedRigidbody).ToArray();
             var now = new HashSet<(Collider, Collider)>();
             for (int i = 0; i < all.Length; i++)
                 for (int j = i + 1; j < all.Length; j++)
                 {
                     Collider a = all[i], b = all[j];
-                    if (a.isTrigger == b.isTrigger && !a.isTrigger || a.attachedRigidbody == null && b.attachedRigidbody == null
-                        && !(a is CharacterController) && !(b is CharacterController)) continue;
-                    if (a.transform.root == b.transform.root && a.attachedRigidbody == b.attachedRigidbody) continue;
-                    if (a.bounds.Intersects(b.bounds)) now.Add((a, b));
+                    bool trigger = a.isTrigger || b.isTrigger;
+                    bool moving = trigger
+                        ? bodies[i] != null || bodies[j] != null || a is CharacterController || b is CharacterController
+                        : bodies[i] != null && !bodies[i].isKinematic || bodies[j] != null && !bodies[j].isKinematic;
+                    bool sameBody = bodies[i] != null && bodies[i] == bodies[j];
+                    if (moving && !sameBody && bounds[i].Intersects(bounds[j])) now.Add((a, b));
                 }
-            foreach ((Collider a, Collider b) in now) SendTrigger(a, b, Touching.Contains((a, b)) ? "OnTriggerStay" : "OnTriggerEnter");
+            foreach ((Collider a, Collider b) in now) Send(a, b, Touching.Contains((a, b)) ? "Stay" : "Enter");
             foreach ((Collider a, Collider b) in Touching.Where(p => !now.Contains(p)).ToArray())
-                if (a && b) SendTrigger(a, b, "OnTriggerExit");
+                if (a && b) Send(a, b, "Exit");
             Touching.Clear();
             Touching.UnionWith(now);
         }
 
-        private static void SendTrigger(Collider a, Collider b, string message)
+        /// <summary>OnTriggerEnter/Stay/Exit(Collider) when either is a trigger, else OnCollisionEnter/Stay/Exit.</summary>
+        private static void Send(Collider a, Collider b, string phase)
         {
-            a.SendTo(message, b);
-            b.SendTo(message, a);
+            string message = (a.isTrigger || b.isTrigger ? "OnTrigger" : "OnCollision") + phase;
+            a.SendTo(message, b.isTrigger || a.isTrigger ? b : null);
+            b.SendTo(message, b.isTrigger || a.isTrigger ? a : null);
         }
     }
-
     public struct RaycastHit
     {
         internal RaycastHit(Collider collider, Vector3 point, Vector3 normal, float distance)
@@ -115,6 +120,7 @@ namespace UnityEngine
         public Rigidbody rigidbody => collider?.attachedRigidbody;
     }
 
+    [System.Serializable]
     public struct LayerMask
     {
         private int _mask;
