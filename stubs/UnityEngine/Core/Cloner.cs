@@ -62,7 +62,6 @@ namespace UnityEngine
             var go = new GameObject(source.name, source.transform.GetType());
             go.SetActive(source.activeSelf);
             go.layer = source.layer;
-            go.tag = source.tag;
             map[source] = go;
             map[source.transform] = go.transform;
             go.transform.localPosition = source.transform.localPosition;

@@ -100,8 +100,5 @@ namespace UnityEngine
 
         public void CancelInvoke(string methodName) => PlayerLoop.Invokes.RemoveAll(i => i.Target == this && i.Method == methodName);
 
-        public bool IsInvoking(string methodName) => PlayerLoop.Invokes.Any(i => i.Target == this && i.Method == methodName);
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

@@ -33,7 +33,6 @@ namespace UnityEngine.SceneManagement
         public int buildIndex => Data?.BuildIndex ?? _buildIndex;
         public string name => Data?.Name ?? SceneManager.NameOf(_buildIndex);
         public bool isLoaded => Data != null && Data.Loaded;
-        public int rootCount => GetRootGameObjects().Length;
 
         public bool IsValid() => Data != null;
 
