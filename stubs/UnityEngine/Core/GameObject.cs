@@ -1,5 +1,5 @@
 // Stand-in for the engine's GameObject, written from this project's callers: components, activation,
-// tags, layers, scene membership and the static finders.
+// layers, scene membership, prefabs (see Resources.Register) and the static finder.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,6 +31,7 @@ namespace UnityEngine
         public int layer { get; set; }
         public bool activeSelf => _activeSelf;
         public bool activeInHierarchy => _activeSelf && (transform.parent == null ? !IsAsset : transform.parent.gameObject.activeInHierarchy);
+        public Scene scene => new Scene(transform.root.gameObject.SceneHandle);
 
         /// <summary>A prefab: a tree kept outside every scene that only serves as the original of Instantiate.</summary>
         internal bool IsAsset { get; private set; }
@@ -43,7 +44,6 @@ namespace UnityEngine
             SceneHandle = 0;
             if (wasActive) PropagateActive(false);
         }
-        public Scene scene => new Scene(transform.root.gameObject.SceneHandle);
 
         public void SetActive(bool value)
         {

@@ -99,6 +99,5 @@ namespace UnityEngine
         public void CancelInvoke() => PlayerLoop.Invokes.RemoveAll(i => i.Target == this);
 
         public void CancelInvoke(string methodName) => PlayerLoop.Invokes.RemoveAll(i => i.Target == this && i.Method == methodName);
-
     }
 }

@@ -20,9 +20,9 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         internal readonly int Handle;
-        private readonly int _buildIndex;
+        private readonly int? _buildIndex;
 
-        internal Scene(int handle, int buildIndex = -1)
+        internal Scene(int handle, int? buildIndex = null)
         {
             Handle = handle;
             _buildIndex = buildIndex;
@@ -30,8 +30,8 @@ namespace UnityEngine.SceneManagement
 
         private SceneManager.SceneData Data => SceneManager.Data(Handle);
 
-        public int buildIndex => Data?.BuildIndex ?? _buildIndex;
-        public string name => Data?.Name ?? SceneManager.NameOf(_buildIndex);
+        public int buildIndex => Data?.BuildIndex ?? _buildIndex ?? -1;
+        public string name => Data?.Name ?? SceneManager.NameOf(buildIndex);
         public bool isLoaded => Data != null && Data.Loaded;
 
         public bool IsValid() => Data != null;
