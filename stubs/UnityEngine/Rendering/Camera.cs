@@ -9,8 +9,8 @@ namespace UnityEngine
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
 
-        /// <summary>The first enabled camera tagged MainCamera.</summary>
-        public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera"));
+        /// <summary>The first enabled camera made (there are no tags here to mark the main one).</summary>
+        public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault();
 
         private float TanHalfFov => (float)System.Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
         private float Aspect => (float)Screen.width / Screen.height;

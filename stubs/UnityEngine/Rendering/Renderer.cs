@@ -48,6 +48,10 @@ namespace UnityEngine
     {
     }
 
+    public class ParticleSystemRenderer : Renderer
+    {
+    }
+
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
