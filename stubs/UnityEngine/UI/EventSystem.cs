@@ -24,4 +24,13 @@ namespace UnityEngine.EventSystems
         private void OnEnable() => Enabled.Add(this);
         private void OnDisable() => Enabled.Remove(this);
     }
+
+    public enum MoveDirection
+    {
+        Left,
+        Up,
+        Right,
+        Down,
+        None
+    }
 }
