@@ -8,6 +8,8 @@ namespace UnityEngine
     {
         private readonly Dictionary<int, object> _properties = new Dictionary<int, object>();
 
+        internal Material() { }
+
         public Material(Material source)
         {
             name = source.name;

@@ -1,11 +1,12 @@
 // Stand-in for the engine's renderers, written from this project's callers: nothing is drawn; the values set
-// are kept. Reading .material (or MeshFilter.mesh) gives the renderer its own copy first, as the engine does.
+// are kept. Reading .material (or MeshFilter.mesh) gives the renderer (or a clone of it) its own copy first, as
+// the engine does.
 namespace UnityEngine
 {
     public class Renderer : Component
     {
         private Material[] _sharedMaterials = new Material[1];
-        private bool _ownsMaterial;
+        [System.NonSerialized] private bool _ownsMaterial;
 
         public bool enabled { get; set; } = true;
 
@@ -29,7 +30,7 @@ namespace UnityEngine
         {
             get
             {
-                if (!_ownsMaterial && sharedMaterial != null) sharedMaterial = new Material(sharedMaterial);
+                if (!_ownsMaterial) sharedMaterial = sharedMaterial != null ? new Material(sharedMaterial) : new Material();
                 _ownsMaterial = true;
                 return sharedMaterial;
             }
@@ -75,7 +76,7 @@ namespace UnityEngine
 
     public class MeshFilter : Component
     {
-        private bool _ownsMesh;
+        [System.NonSerialized] private bool _ownsMesh;
 
         public Mesh sharedMesh { get; set; }
 
