@@ -11,7 +11,6 @@ using Assets.Scripts.Player.Controller;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
 using Assets.Scripts.Utils;
-using GodsAndMonsters;
 using MideRel.Extensions;
 using UnityEngine;
 using UnityEngine.Networking;

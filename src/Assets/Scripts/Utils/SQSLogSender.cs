@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Types;
-using GameliftSDK.Internal;
 using MideRel.Utils;
 using UnityEngine;
 
