@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;
 using Beebyte.Obfuscator;
+using Pathfinding;
 
 namespace Assets.Scripts.Units.Monster
 {
