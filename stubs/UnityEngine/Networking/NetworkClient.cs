@@ -1,0 +1,171 @@
+// Stand-in for the engine's NetworkClient and ClientScene, written from this project's callers. A
+// client connects to the server of this process (whatever address it names) once that server listens;
+// it makes the spawned objects from the registered prefabs, applies their SyncVars and sync lists,
+// runs Rpcs, and learns which object is its local player. A host's client shares the server's objects.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.Networking.NetworkSystem;
+
+namespace UnityEngine.Networking
+{
+    public class NetworkClient
+    {
+        private static readonly List<NetworkClient> Clients = new List<NetworkClient>();
+        internal readonly Dictionary<short, NetworkMessageDelegate> Handlers = new Dictionary<short, NetworkMessageDelegate>();
+        internal readonly Dictionary<NetworkInstanceId, NetworkIdentity> Objects = new Dictionary<NetworkInstanceId, NetworkIdentity>();
+        private readonly bool _local;
+        private bool _connecting;
+
+        public static bool active { get; private set; }
+        public NetworkConnection connection { get; private set; }
+        public bool isConnected => connection != null && connection.isConnected;
+
+        public NetworkClient() : this(false) { }
+
+        internal NetworkClient(bool local)
+        {
+            _local = local;
+            active = true;
+            Clients.Add(this);
+        }
+
+        public void Connect(string serverIp, int serverPort)
+        {
+            connection = new NetworkConnection(1, Handlers) { hostId = _local ? -1 : 0 };
+            _connecting = true;
+            NetworkPump.Ensure();
+        }
+
+        /// <summary>Closes the connection; the server hears of it, this client raises no Disconnect of its own.</summary>
+        public void Disconnect()
+        {
+            _connecting = false;
+            connection?.Disconnect();
+        }
+
+        internal void Shutdown()
+        {
+            Disconnect();
+            Clients.Remove(this);
+            active = Clients.Count > 0;
+        }
+
+        internal static void UpdateClients()
+        {
+            foreach (NetworkClient client in Clients.ToArray()) client.Update();
+        }
+
+        private void Update()
+        {
+            if (_connecting && NetworkServer.Accepts(_local))
+            {
+                _connecting = false;
+                NetworkServer.Accept(connection, _local);
+                connection.Invoke(MsgType.Connect, null);
+            }
+            if (isConnected && !connection.Receive(Dispatch)) connection.Invoke(MsgType.Disconnect, null);
+        }
+
+        private void Dispatch(NetworkConnection conn, short msgType, NetworkReader reader)
+        {
+            switch (msgType)
+            {
+                case MsgType.ObjectSpawn:
+                    Spawn(reader);
+                    break;
+                case MsgType.Owner:
+                    Find(reader.ReadNetworkId())?.SetLocalPlayer(conn, reader.ReadInt16());
+                    break;
+                case MsgType.UpdateVars:
+                    Find(reader.ReadNetworkId())?.ReadVars(reader);
+                    break;
+                case MsgType.Rpc:
+                    NetworkIdentity.Invoke(reader, Objects, null);
+                    break;
+                case MsgType.ObjectDestroy:
+                    Find(reader.ReadNetworkId())?.DestroyOnClient(this);
+                    break;
+                case MsgType.SyncList:
+                    NetworkIdentity identity = Find(reader.ReadNetworkId());
+                    if (identity == null || identity.isServer) return;
+                    NetworkBehaviour behaviour = identity.Behaviours[reader.ReadByte()];
+                    behaviour.SyncLists[reader.ReadByte()].ReadChange(reader);
+                    break;
+                default:
+                    if (!conn.Invoke(msgType, reader) && msgType != MsgType.NotReady)
+                        Debug.LogError("Unknown message ID " + msgType + " connId:" + conn.connectionId);
+                    break;
+            }
+        }
+
+        internal NetworkIdentity Find(NetworkInstanceId netId) => Objects.TryGetValue(netId, out NetworkIdentity identity) && identity != null ? identity : null;
+
+        /// <summary>A host's client, and any client for a scene object, takes the server's own object; others make it from the prefab.</summary>
+        private void Spawn(NetworkReader reader)
+        {
+            NetworkInstanceId netId = reader.ReadNetworkId();
+            string assetId = reader.ReadString();
+            Vector3 position = reader.ReadVector3();
+            Quaternion rotation = reader.ReadQuaternion();
+            GameObject go = _local || assetId == "" ? NetworkServer.FindLocalObject(netId) : null;
+            if (go == null)
+            {
+                if (!ClientScene.Prefabs.TryGetValue(assetId, out GameObject prefab))
+                {
+                    Debug.LogError("Failed to spawn server object, did you forget to add it to the NetworkManager? assetId=" + assetId + " netId=" + netId);
+                    return;
+                }
+                go = Object.Instantiate(prefab, position, rotation);
+            }
+            NetworkIdentity identity = go.GetComponent<NetworkIdentity>();
+            Objects[netId] = identity;
+            identity.StartClient(netId, reader);
+        }
+
+        internal static void Forget(NetworkIdentity identity)
+        {
+            foreach (NetworkClient client in Clients) client.Objects.Remove(identity.netId);
+        }
+
+        /// <summary>The client whose objects ClientScene reports: the one that became ready, else the first.</summary>
+        internal static NetworkClient Main => Clients.FirstOrDefault(c => c.connection != null && c.connection == ClientScene.readyConnection) ?? Clients.FirstOrDefault();
+
+        internal static IEnumerable<NetworkClient> All => Clients;
+    }
+
+    public static class ClientScene
+    {
+        internal static readonly Dictionary<string, GameObject> Prefabs = new Dictionary<string, GameObject>();
+
+        public static NetworkConnection readyConnection { get; private set; }
+
+        public static bool Ready(NetworkConnection conn)
+        {
+            readyConnection = conn;
+            return conn.Send(MsgType.Ready, new EmptyMessage());
+        }
+
+        public static GameObject FindLocalObject(NetworkInstanceId netId) => NetworkClient.Main?.Find(netId)?.gameObject;
+
+        /// <summary>Gives the prefab an asset id (its clones carry it) so a client can make what the server spawns.</summary>
+        internal static void RegisterPrefab(GameObject prefab)
+        {
+            NetworkIdentity identity = prefab.GetComponent<NetworkIdentity>();
+            if (identity == null) return;
+            identity.AssetId ??= prefab.name + "#" + prefab.GetInstanceID();
+            Prefabs[identity.AssetId] = prefab;
+        }
+
+        public static void ClearSpawners() => Prefabs.Clear();
+
+        public static void DestroyAllClientObjects()
+        {
+            foreach (NetworkClient client in NetworkClient.All)
+            {
+                foreach (NetworkIdentity identity in client.Objects.Values)
+                    if (identity != null && !identity.isServer) Object.Destroy(identity.gameObject);
+                client.Objects.Clear();
+            }
+        }
+    }
+}

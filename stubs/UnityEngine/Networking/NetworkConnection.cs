@@ -1,0 +1,127 @@
+// Stand-in for the engine's NetworkConnection, written from this project's callers. The transport is
+// in-process: a connection is one end of a pair, sending puts the written bytes in the other end's
+// inbox, and the inboxes are read when the player loop steps (NetworkPump). Nothing opens a socket.
+using System.Collections.Generic;
+
+namespace UnityEngine.Networking
+{
+    public class NetworkConnection
+    {
+        internal NetworkConnection Peer;
+        /// <summary>Frames waiting to be read; a null frame means the other end disconnected.</summary>
+        internal readonly Queue<byte[]> Inbox = new Queue<byte[]>();
+        /// <summary>Shared with the server or client this connection belongs to, as in the engine.</summary>
+        internal Dictionary<short, NetworkMessageDelegate> Handlers;
+
+        public int hostId;
+        public int connectionId;
+        public bool isReady;
+        public bool isConnected { get; internal set; }
+        public List<PlayerController> playerControllers { get; } = new List<PlayerController>();
+        public HashSet<NetworkInstanceId> clientOwnedObjects { get; private set; }
+
+        internal NetworkConnection(int connectionId, Dictionary<short, NetworkMessageDelegate> handlers)
+        {
+            this.connectionId = connectionId;
+            Handlers = handlers;
+        }
+
+        internal void AddOwnedObject(NetworkInstanceId id) => (clientOwnedObjects ??= new HashSet<NetworkInstanceId>()).Add(id);
+
+        public void RegisterHandler(short msgType, NetworkMessageDelegate handler) => Handlers[msgType] = handler;
+
+        public void UnregisterHandler(short msgType) => Handlers.Remove(msgType);
+
+        public bool Send(short msgType, MessageBase msg) => SendByChannel(msgType, msg, Channels.DefaultReliable);
+
+        public bool SendByChannel(short msgType, MessageBase msg, int channelId)
+        {
+            var writer = new NetworkWriter();
+            writer.StartMessage(msgType);
+            msg.Serialize(writer);
+            writer.FinishMessage();
+            return SendWriter(writer, channelId);
+        }
+
+        public bool SendWriter(NetworkWriter writer, int channelId)
+        {
+            if (!isConnected) return false;
+            Peer.Inbox.Enqueue(writer.ToArray());
+            return true;
+        }
+
+        /// <summary>Closes both ends; the other end learns of it when it reads its inbox.</summary>
+        public void Disconnect()
+        {
+            if (!isConnected) return;
+            isConnected = false;
+            isReady = false;
+            Peer.Inbox.Enqueue(null);
+            NetworkServer.Closed(this);
+        }
+
+        /// <summary>Reads the inbox, handing each message to <paramref name="dispatch"/>; returns false when the other end disconnected.</summary>
+        internal bool Receive(System.Action<NetworkConnection, short, NetworkReader> dispatch)
+        {
+            while (Inbox.Count > 0)
+            {
+                byte[] frame = Inbox.Dequeue();
+                if (frame == null)
+                {
+                    isConnected = false;
+                    isReady = false;
+                    return false;
+                }
+                var reader = new NetworkReader(frame);
+                reader.ReadUInt16();
+                short msgType = reader.ReadInt16();
+                dispatch(this, msgType, reader);
+            }
+            return true;
+        }
+
+        /// <summary>Calls the handler registered for the message id, as the engine's InvokeHandler does.</summary>
+        internal bool Invoke(short msgType, NetworkReader reader)
+        {
+            if (!Handlers.TryGetValue(msgType, out NetworkMessageDelegate handler)) return false;
+            handler(new NetworkMessage { msgType = msgType, conn = this, reader = reader });
+            return true;
+        }
+
+        public override string ToString() => $"connectionId: {connectionId} isReady: {isReady}";
+    }
+
+    public class PlayerController
+    {
+        public short playerControllerId;
+        public GameObject gameObject;
+        public NetworkIdentity unetView;
+
+        internal PlayerController(GameObject go, short playerControllerId)
+        {
+            gameObject = go;
+            unetView = go.GetComponent<NetworkIdentity>();
+            this.playerControllerId = playerControllerId;
+        }
+    }
+
+    /// <summary>Reads every connection's inbox and sends changed SyncVars once per frame, in Update.</summary>
+    internal class NetworkPump : MonoBehaviour
+    {
+        private static NetworkPump _instance;
+
+        internal static void Ensure()
+        {
+            if (_instance != null) return;
+            var go = new GameObject("NetworkPump");
+            DontDestroyOnLoad(go);
+            _instance = go.AddComponent<NetworkPump>();
+        }
+
+        private void Update()
+        {
+            NetworkServer.Update();
+            NetworkClient.UpdateClients();
+        }
+    }
+}

@@ -1,0 +1,195 @@
+// Stand-in for the engine's NetworkIdentity, written from this project's callers: the net id and the
+// server/client/local-player/authority state of a networked object, its observers, and its side of
+// spawning, SyncVar updates, sync lists, Rpcs, commands and destroying. On a host the server's object
+// is also the local client's, as in the engine.
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+
+namespace UnityEngine.Networking
+{
+    public sealed class NetworkIdentity : MonoBehaviour
+    {
+        /// <summary>Set when the prefab is registered; clones carry it, so a client can make the same object.</summary>
+        [SerializeField] internal string AssetId;
+        [NonSerialized] private readonly List<NetworkConnection> _observers = new List<NetworkConnection>();
+        [NonSerialized] private bool _isServer;
+
+        [field: NonSerialized]
+        public NetworkInstanceId netId { get; private set; }
+        public bool isServer => _isServer && NetworkServer.active;
+        [field: NonSerialized]
+        public bool isClient { get; private set; }
+        [field: NonSerialized]
+        public bool isLocalPlayer { get; private set; }
+        [field: NonSerialized]
+        public bool hasAuthority { get; private set; }
+        [field: NonSerialized]
+        public short playerControllerId { get; private set; } = -1;
+        [field: NonSerialized]
+        public NetworkConnection connectionToClient { get; private set; }
+        [field: NonSerialized]
+        public NetworkConnection connectionToServer { get; private set; }
+        public ReadOnlyCollection<NetworkConnection> observers => _observers.AsReadOnly();
+
+        internal NetworkBehaviour[] Behaviours => GetComponents<NetworkBehaviour>();
+
+        internal void SetOwner(NetworkConnection conn, short controllerId)
+        {
+            connectionToClient = conn;
+            playerControllerId = controllerId;
+        }
+
+        internal void StartServer(NetworkInstanceId id)
+        {
+            netId = id;
+            _isServer = true;
+            hasAuthority = connectionToClient == null;
+            foreach (NetworkBehaviour b in Behaviours)
+            {
+                _ = b.SyncLists; // binds them, so that later changes are sent
+                b.OnStartServer();
+            }
+            var set = new HashSet<NetworkConnection>();
+            bool custom = false;
+            foreach (NetworkBehaviour b in Behaviours) custom |= b.OnRebuildObservers(set, true);
+            if (!custom) set.UnionWith(NetworkServer.connections.Where(c => c.isReady && CheckObserver(c)));
+            foreach (NetworkConnection conn in set) AddObserver(conn);
+        }
+
+        internal bool CheckObserver(NetworkConnection conn) => Behaviours.All(b => b.OnCheckObserver(conn));
+
+        /// <summary>Sends this object to a ready connection: the spawn message with its state, then ownership if it is that client's player.</summary>
+        internal void AddObserver(NetworkConnection conn)
+        {
+            if (_observers.Contains(conn)) return;
+            _observers.Add(conn);
+            var writer = new NetworkWriter();
+            writer.StartMessage(MsgType.ObjectSpawn);
+            writer.Write(netId);
+            writer.Write(AssetId ?? "");
+            writer.Write(transform.position);
+            writer.Write(transform.rotation);
+            foreach (NetworkBehaviour b in Behaviours)
+            {
+                b.OnSerialize(writer, true);
+                foreach (ISyncList list in b.SyncLists) list.WriteAll(writer);
+            }
+            writer.FinishMessage();
+            conn.SendWriter(writer, Channels.DefaultReliable);
+            if (conn != connectionToClient) return;
+            writer.StartMessage(MsgType.Owner);
+            writer.Write(netId);
+            writer.Write(playerControllerId);
+            writer.FinishMessage();
+            conn.SendWriter(writer, Channels.DefaultReliable);
+        }
+
+        internal void RemoveObserver(NetworkConnection conn) => _observers.Remove(conn);
+
+        internal void SendToObservers(NetworkWriter writer, int channelId)
+        {
+            writer.FinishMessage();
+            foreach (NetworkConnection conn in _observers.ToArray())
+                if (conn.isReady) conn.SendWriter(writer, channelId);
+        }
+
+        /// <summary>Sends the state of behaviours whose SyncVars changed, once their send interval has passed.</summary>
+        internal void SendDirtyVars()
+        {
+            NetworkBehaviour[] behaviours = Behaviours;
+            if (!behaviours.Any(b => b.DirtyBits != 0 && Time.time - b.LastSendTime >= b.GetNetworkSendInterval())) return;
+            var writer = new NetworkWriter();
+            writer.StartMessage(MsgType.UpdateVars);
+            writer.Write(netId);
+            foreach (NetworkBehaviour b in behaviours)
+            {
+                b.OnSerialize(writer, false);
+                b.ClearAllDirtyBits();
+                b.LastSendTime = Time.time;
+            }
+            SendToObservers(writer, Channels.DefaultReliable);
+        }
+
+        internal void DestroyOnServer()
+        {
+            var writer = new NetworkWriter();
+            writer.StartMessage(MsgType.ObjectDestroy);
+            writer.Write(netId);
+            SendToObservers(writer, Channels.DefaultReliable);
+            NetworkClient.Forget(this);
+            foreach (NetworkBehaviour b in Behaviours) b.OnNetworkDestroy();
+            _isServer = false;
+        }
+
+        /// <summary>Client side of a spawn: a shared (host or scene) object keeps the server's state, any other reads it.</summary>
+        internal void StartClient(NetworkInstanceId id, NetworkReader reader)
+        {
+            netId = id;
+            isClient = true;
+            if (!_isServer)
+                foreach (NetworkBehaviour b in Behaviours)
+                {
+                    b.OnDeserialize(reader, true);
+                    foreach (ISyncList list in b.SyncLists) list.ReadAll(reader);
+                }
+            foreach (NetworkBehaviour b in Behaviours) b.OnStartClient();
+        }
+
+        internal void ReadVars(NetworkReader reader)
+        {
+            if (_isServer) return;
+            foreach (NetworkBehaviour b in Behaviours) b.OnDeserialize(reader, false);
+        }
+
+        internal void SetLocalPlayer(NetworkConnection conn, short controllerId)
+        {
+            isLocalPlayer = true;
+            hasAuthority = true;
+            playerControllerId = controllerId;
+            connectionToServer = conn;
+            conn.playerControllers.Add(new PlayerController(gameObject, controllerId));
+            foreach (NetworkBehaviour b in Behaviours) b.OnStartLocalPlayer();
+        }
+
+        internal void DestroyOnClient(NetworkClient client)
+        {
+            client.Objects.Remove(netId);
+            if (_isServer) return;
+            foreach (NetworkBehaviour b in Behaviours) b.OnNetworkDestroy();
+            Destroy(gameObject);
+        }
+
+        private static readonly Dictionary<int, KeyValuePair<Type, NetworkBehaviour.CmdDelegate>> Invokers = new Dictionary<int, KeyValuePair<Type, NetworkBehaviour.CmdDelegate>>();
+
+        internal static void RegisterInvoker(Type invokeClass, int hash, NetworkBehaviour.CmdDelegate func)
+        {
+            Invokers[hash] = new KeyValuePair<Type, NetworkBehaviour.CmdDelegate>(invokeClass, func);
+        }
+
+        /// <summary>Reads an Rpc or command (hash, net id, arguments) and runs it on the object's behaviour of the registering class.</summary>
+        internal static void Invoke(NetworkReader reader, Dictionary<NetworkInstanceId, NetworkIdentity> objects, NetworkConnection sender)
+        {
+            int hash = (int)reader.ReadPackedUInt32();
+            NetworkInstanceId id = reader.ReadNetworkId();
+            if (!objects.TryGetValue(id, out NetworkIdentity identity) || identity == null)
+            {
+                Debug.LogWarning("Did not find target for sync message for " + id);
+                return;
+            }
+            if (sender != null && identity.connectionToClient != sender)
+            {
+                Debug.LogWarning("Command for object without authority [netId=" + id + "]");
+                return;
+            }
+            if (!Invokers.TryGetValue(hash, out KeyValuePair<Type, NetworkBehaviour.CmdDelegate> invoker))
+            {
+                Debug.LogError("Found no receiver for incoming [" + hash + "] on " + identity.gameObject + ",  the server and client should have the same NetworkBehaviour instances [netId=" + id + "].");
+                return;
+            }
+            NetworkBehaviour target = identity.Behaviours.FirstOrDefault(b => invoker.Key.IsInstanceOfType(b));
+            if (target != null) invoker.Value(target, reader);
+        }
+    }
+}
