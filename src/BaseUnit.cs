@@ -2632,4 +2632,10 @@ public abstract class BaseUnit : CobraNetworkBehaviour, IResource<UnitType>, IBo
 		
 	}
 	#endregion
+
+	public bool NetworkUnitSpawnedSyncVar
+	{
+		get { return UnitSpawnedSyncVar; }
+		set { SetSyncVar(value, ref UnitSpawnedSyncVar, 8u); }
+	}
 }

@@ -98,4 +98,16 @@ public class TimedProjectile : BaseProjectile
         // Velocity follows the spawn rotation, so callers must set the rotation before firing.
         _velocity = _forward * timedProjectileWeapon.FireSpeed;
     }
+
+    public Vector3 Network_velocity
+    {
+        get { return _velocity; }
+        set { SetSyncVar(value, ref _velocity, 2u); }
+    }
+
+    public Vector3 Network_forward
+    {
+        get { return _forward; }
+        set { SetSyncVar(value, ref _forward, 4u); }
+    }
 }

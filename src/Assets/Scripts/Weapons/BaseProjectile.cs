@@ -294,5 +294,11 @@ namespace Assets.Scripts.Weapons
             if (ExplosionServerGameobject.GetComponent<NetworkIdentity>() != null)
                 NetworkServer.Spawn(ExplosionServerGameobject);
         }
+
+        public Vector3 Network_targetSyncVar
+        {
+            get { return _targetSyncVar; }
+            set { SetSyncVar(value, ref _targetSyncVar, 1u); }
+        }
     }
 }

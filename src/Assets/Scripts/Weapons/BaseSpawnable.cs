@@ -137,5 +137,11 @@ namespace Assets.Scripts.Weapons
             // repeated lookups.
             Damageable = GetComponent<Damageable>();
         }
+
+        public int NetworkLevelSyncVar
+        {
+            get { return LevelSyncVar; }
+            set { SetSyncVar(value, ref LevelSyncVar, 1u); }
+        }
     }
 }
