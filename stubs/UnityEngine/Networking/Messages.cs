@@ -18,12 +18,11 @@ namespace UnityEngine.Networking
         public short msgType;
         public NetworkConnection conn;
         public NetworkReader reader;
-        public int channelId;
 
         public TMsg ReadMessage<TMsg>() where TMsg : MessageBase, new() => reader.ReadMessage<TMsg>();
     }
 
-    /// <summary>The engine's own message ids; the game's start above <see cref="Highest"/>.</summary>
+    /// <summary>The engine's own message ids; the game's own ids start above them.</summary>
     public class MsgType
     {
         public const short ObjectDestroy = 1;
@@ -37,7 +36,6 @@ namespace UnityEngine.Networking
         public const short Disconnect = 33;
         public const short Ready = 35;
         public const short NotReady = 36;
-        public const short Highest = 47;
     }
 
     public class Channels

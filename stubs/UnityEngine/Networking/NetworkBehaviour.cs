@@ -47,13 +47,11 @@ namespace UnityEngine.Networking
         protected void SetSyncVar<T>(T value, ref T fieldValue, uint dirtyBit)
         {
             if (EqualityComparer<T>.Default.Equals(value, fieldValue)) return;
-            SetDirtyBit(dirtyBit);
+            DirtyBits |= dirtyBit;
             fieldValue = value;
         }
 
-        public void SetDirtyBit(uint dirtyBit) => DirtyBits |= dirtyBit;
-
-        public void ClearAllDirtyBits() => DirtyBits = 0;
+        internal void ClearAllDirtyBits() => DirtyBits = 0;
 
         public virtual bool OnSerialize(NetworkWriter writer, bool initialState)
         {
@@ -78,7 +76,7 @@ namespace UnityEngine.Networking
 
         public virtual int GetNetworkChannel() => Settings?.channel ?? Channels.DefaultReliable;
 
-        public virtual float GetNetworkSendInterval() => Settings?.sendInterval ?? 0.1f;
+        internal float SendInterval => Settings?.sendInterval ?? 0.1f;
 
         protected static void RegisterRpcDelegate(Type invokeClass, int cmdHash, CmdDelegate func) => NetworkIdentity.RegisterInvoker(invokeClass, cmdHash, func);
 

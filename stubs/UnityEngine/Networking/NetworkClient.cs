@@ -122,9 +122,11 @@ namespace UnityEngine.Networking
             identity.StartClient(netId, reader);
         }
 
+        /// <summary>Drops a server object that clients share (host, scene objects) from their lists.</summary>
         internal static void Forget(NetworkIdentity identity)
         {
-            foreach (NetworkClient client in Clients) client.Objects.Remove(identity.netId);
+            foreach (NetworkClient client in Clients)
+                if (client.Find(identity.netId) == identity) client.Objects.Remove(identity.netId);
         }
 
         /// <summary>The client whose objects ClientScene reports: the one that became ready, else the first.</summary>

@@ -93,15 +93,11 @@ namespace UnityEngine.Networking
 
     public class PlayerController
     {
-        public short playerControllerId;
         public GameObject gameObject;
-        public NetworkIdentity unetView;
 
-        internal PlayerController(GameObject go, short playerControllerId)
+        internal PlayerController(GameObject go)
         {
             gameObject = go;
-            unetView = go.GetComponent<NetworkIdentity>();
-            this.playerControllerId = playerControllerId;
         }
     }
 

@@ -99,7 +99,7 @@ namespace UnityEngine.Networking
         internal void SendDirtyVars()
         {
             NetworkBehaviour[] behaviours = Behaviours;
-            if (!behaviours.Any(b => b.DirtyBits != 0 && Time.time - b.LastSendTime >= b.GetNetworkSendInterval())) return;
+            if (!behaviours.Any(b => b.DirtyBits != 0 && Time.time - b.LastSendTime >= b.SendInterval)) return;
             var writer = new NetworkWriter();
             writer.StartMessage(MsgType.UpdateVars);
             writer.Write(netId);
@@ -149,7 +149,7 @@ namespace UnityEngine.Networking
             hasAuthority = true;
             playerControllerId = controllerId;
             connectionToServer = conn;
-            conn.playerControllers.Add(new PlayerController(gameObject, controllerId));
+            conn.playerControllers.Add(new PlayerController(gameObject));
             foreach (NetworkBehaviour b in Behaviours) b.OnStartLocalPlayer();
         }
 

@@ -98,7 +98,7 @@ namespace UnityEngine.Networking
                 return false;
             }
             identity.SetOwner(conn, playerControllerId);
-            conn.playerControllers.Add(new PlayerController(player, playerControllerId));
+            conn.playerControllers.Add(new PlayerController(player));
             if (identity.netId.IsEmpty()) Spawn(player);
             conn.AddOwnedObject(identity.netId);
             return true;
