@@ -3,9 +3,11 @@ using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
 
+// The player loop is one static loop: tests that step it must not run at the same time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Game.Tests
 {
-    [Collection("PlayerLoop")]
     public class NetworkingTests
     {
         private const short HandshakeMessageId = 56;

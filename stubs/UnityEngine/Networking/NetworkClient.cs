@@ -154,7 +154,7 @@ namespace UnityEngine.Networking
         {
             NetworkIdentity identity = prefab.GetComponent<NetworkIdentity>();
             if (identity == null) return;
-            identity.AssetId ??= prefab.name + "#" + prefab.GetInstanceID();
+            identity.AssetId ??= prefab.name + "#" + prefab.GetHashCode();
             Prefabs[identity.AssetId] = prefab;
         }
 
