@@ -23,7 +23,7 @@ namespace UnityEngine.Networking
     }
 
     /// <summary>The engine's own message ids; the game's own ids start above them.</summary>
-    public class MsgType
+    internal static class MsgType
     {
         public const short ObjectDestroy = 1;
         public const short Rpc = 2;
