@@ -19,12 +19,12 @@ namespace UnityEngine.Networking
         private NetworkIdentity Identity => _identity != null ? _identity : _identity = GetComponent<NetworkIdentity>();
 
         public bool isServer => Identity != null && Identity.isServer;
-        public bool isClient => Identity != null && Identity.isClient;
-        public bool isLocalPlayer => Identity != null && Identity.isLocalPlayer;
-        public bool hasAuthority => Identity != null && Identity.hasAuthority;
+        public bool isClient => Identity != null && Identity.IsClient;
+        public bool isLocalPlayer => Identity != null && Identity.IsLocalPlayer;
+        public bool hasAuthority => Identity != null && Identity.HasAuthority;
         public NetworkInstanceId netId => Identity == null ? default : Identity.netId;
-        public NetworkConnection connectionToClient => Identity?.connectionToClient;
-        public NetworkConnection connectionToServer => Identity?.connectionToServer;
+        public NetworkConnection connectionToClient => Identity?.ConnectionToClient;
+        public NetworkConnection connectionToServer => Identity?.ConnectionToServer;
 
         [field: NonSerialized]
         internal uint DirtyBits { get; private set; }

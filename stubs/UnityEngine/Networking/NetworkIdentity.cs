@@ -16,36 +16,31 @@ namespace UnityEngine.Networking
         [NonSerialized] private readonly List<NetworkConnection> _observers = new List<NetworkConnection>();
         [NonSerialized] private bool _isServer;
 
+        [NonSerialized] internal bool IsClient;
+        [NonSerialized] internal bool IsLocalPlayer;
+        [NonSerialized] internal bool HasAuthority;
+        [NonSerialized] internal short PlayerControllerId = -1;
+        [NonSerialized] internal NetworkConnection ConnectionToClient;
+        [NonSerialized] internal NetworkConnection ConnectionToServer;
+
         [field: NonSerialized]
         public NetworkInstanceId netId { get; private set; }
         public bool isServer => _isServer && NetworkServer.active;
-        [field: NonSerialized]
-        public bool isClient { get; private set; }
-        [field: NonSerialized]
-        public bool isLocalPlayer { get; private set; }
-        [field: NonSerialized]
-        public bool hasAuthority { get; private set; }
-        [field: NonSerialized]
-        public short playerControllerId { get; private set; } = -1;
-        [field: NonSerialized]
-        public NetworkConnection connectionToClient { get; private set; }
-        [field: NonSerialized]
-        public NetworkConnection connectionToServer { get; private set; }
         public ReadOnlyCollection<NetworkConnection> observers => _observers.AsReadOnly();
 
         internal NetworkBehaviour[] Behaviours => GetComponents<NetworkBehaviour>();
 
         internal void SetOwner(NetworkConnection conn, short controllerId)
         {
-            connectionToClient = conn;
-            playerControllerId = controllerId;
+            ConnectionToClient = conn;
+            PlayerControllerId = controllerId;
         }
 
         internal void StartServer(NetworkInstanceId id)
         {
             netId = id;
             _isServer = true;
-            hasAuthority = connectionToClient == null;
+            HasAuthority = ConnectionToClient == null;
             foreach (NetworkBehaviour b in Behaviours)
             {
                 _ = b.SyncLists; // binds them, so that later changes are sent
@@ -54,8 +49,8 @@ namespace UnityEngine.Networking
             var set = new HashSet<NetworkConnection>();
             bool custom = false;
             foreach (NetworkBehaviour b in Behaviours) custom |= b.OnRebuildObservers(set, true);
-            if (!custom) set.UnionWith(NetworkServer.connections.Where(c => c.isReady && CheckObserver(c)));
-            foreach (NetworkConnection conn in set) AddObserver(conn);
+            if (!custom) set.UnionWith(NetworkServer.connections.Where(CheckObserver));
+            foreach (NetworkConnection conn in set.Where(c => c.isReady)) AddObserver(conn);
         }
 
         internal bool CheckObserver(NetworkConnection conn) => Behaviours.All(b => b.OnCheckObserver(conn));
@@ -78,10 +73,10 @@ namespace UnityEngine.Networking
             }
             writer.FinishMessage();
             conn.SendWriter(writer, Channels.DefaultReliable);
-            if (conn != connectionToClient) return;
+            if (conn != ConnectionToClient) return;
             writer.StartMessage(MsgType.Owner);
             writer.Write(netId);
-            writer.Write(playerControllerId);
+            writer.Write(PlayerControllerId);
             writer.FinishMessage();
             conn.SendWriter(writer, Channels.DefaultReliable);
         }
@@ -127,7 +122,7 @@ namespace UnityEngine.Networking
         internal void StartClient(NetworkInstanceId id, NetworkReader reader)
         {
             netId = id;
-            isClient = true;
+            IsClient = true;
             if (!_isServer)
                 foreach (NetworkBehaviour b in Behaviours)
                 {
@@ -145,10 +140,10 @@ namespace UnityEngine.Networking
 
         internal void SetLocalPlayer(NetworkConnection conn, short controllerId)
         {
-            isLocalPlayer = true;
-            hasAuthority = true;
-            playerControllerId = controllerId;
-            connectionToServer = conn;
+            IsLocalPlayer = true;
+            HasAuthority = true;
+            PlayerControllerId = controllerId;
+            ConnectionToServer = conn;
             conn.playerControllers.Add(new PlayerController(gameObject));
             foreach (NetworkBehaviour b in Behaviours) b.OnStartLocalPlayer();
         }
@@ -178,7 +173,7 @@ namespace UnityEngine.Networking
                 Debug.LogWarning("Did not find target for sync message for " + id);
                 return;
             }
-            if (sender != null && identity.connectionToClient != sender)
+            if (sender != null && identity.ConnectionToClient != sender)
             {
                 Debug.LogWarning("Command for object without authority [netId=" + id + "]");
                 return;

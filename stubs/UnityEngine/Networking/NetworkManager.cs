@@ -71,9 +71,9 @@ namespace UnityEngine.Networking
 
         public void StopClient()
         {
+            ClientScene.DestroyAllClientObjects();
             client?.Shutdown();
             client = null;
-            ClientScene.DestroyAllClientObjects();
         }
 
         public void StopHost()

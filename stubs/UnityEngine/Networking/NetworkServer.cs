@@ -155,6 +155,7 @@ namespace UnityEngine.Networking
             Connections.Clear();
             Handlers.Clear();
             Objects.Clear();
+            _nextConnectionId = 1;
             active = false;
             localClientActive = false;
             _listening = false;
