@@ -87,8 +87,6 @@ namespace UnityEngine.Networking
             handler(new NetworkMessage { msgType = msgType, conn = this, reader = reader });
             return true;
         }
-
-        public override string ToString() => $"connectionId: {connectionId} isReady: {isReady}";
     }
 
     public class PlayerController
