@@ -70,7 +70,7 @@ namespace Tutorial.Phases.Game_Phase_3
                 // Monsters without this ability skip rage entirely, and OnStepUpdate then never
                 // re-activates it.
                 if(_infernoRageAbility != null) ActivateInfernoRage();
-                _tutorialAi = TutorialUtil.SetUnitAttackTarget(_dummyMonster, PlayerControllerClient.Me.Unit);
+                _tutorialAi = TutorialUtil.SetUnitAttackTarget(_dummyMonster, PlayerControllerClient.Me.Unit, 0f);
                 _tutorialAi.StateResolved += OnTutorialAiStateResolved;
             });
  

@@ -228,5 +228,89 @@ namespace Assets.Scripts.Player.Controller
             existingPlayerController.FlagControllerForReconnection();
             _playerProxy.BindControllers(existingPlayerController.ClientController, existingPlayerController);
         }
+
+        #region Code Generation
+
+        private static int kCmdCmdLogin = 383740167;
+        private static int kCmdCmdUpdatePlayerData = 1157691248;
+
+        static LoginController()
+        {
+            RegisterCommandDelegate(typeof(LoginController), kCmdCmdLogin, InvokeCmdCmdLogin);
+            RegisterCommandDelegate(typeof(LoginController), kCmdCmdUpdatePlayerData, InvokeCmdCmdUpdatePlayerData);
+            NetworkCRC.RegisterBehaviour("LoginController", 0);
+        }
+
+        protected static void InvokeCmdCmdLogin(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdLogin called on client.");
+                return;
+            }
+            ((LoginController)obj).CmdLogin(reader.ReadString(), reader.ReadString(), reader.ReadString(), reader.ReadString(), reader.ReadString(), reader.ReadString());
+        }
+
+        protected static void InvokeCmdCmdUpdatePlayerData(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdUpdatePlayerData called on client.");
+                return;
+            }
+            ((LoginController)obj).CmdUpdatePlayerData(reader.ReadString(), reader.ReadString(), reader.ReadString(), reader.ReadString());
+        }
+
+        public void CallCmdLogin(string sessionToken, string gameSessionId, string playerSessionId, string clientSessionId, string clientGameVersion, string clientApplicationPlatform)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdLogin called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdLogin(sessionToken, gameSessionId, playerSessionId, clientSessionId, clientGameVersion, clientApplicationPlatform);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)5);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdLogin);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(sessionToken);
+            networkWriter.Write(gameSessionId);
+            networkWriter.Write(playerSessionId);
+            networkWriter.Write(clientSessionId);
+            networkWriter.Write(clientGameVersion);
+            networkWriter.Write(clientApplicationPlatform);
+            SendCommandInternal(networkWriter, 4, "CmdLogin");
+        }
+
+        public void CallCmdUpdatePlayerData(string sessionToken, string gameSessionId, string playerSessionId, string clientSessionId)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdUpdatePlayerData called on server.");
+                return;
+            }
+            if (isServer)
+            {
+                CmdUpdatePlayerData(sessionToken, gameSessionId, playerSessionId, clientSessionId);
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)5);
+            networkWriter.WritePackedUInt32((uint)kCmdCmdUpdatePlayerData);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(sessionToken);
+            networkWriter.Write(gameSessionId);
+            networkWriter.Write(playerSessionId);
+            networkWriter.Write(clientSessionId);
+            SendCommandInternal(networkWriter, 4, "CmdUpdatePlayerData");
+        }
+
+        #endregion
     }
 }

@@ -549,7 +549,7 @@ namespace Assets.Scripts.Player.Controller
                     // The respawn prompt goes only to a connected, ready human whose army unit
                     // died while the round is running. Bots and non-army units still record the
                     // death time and run the death handler.
-                    OwningProxy.TargetShowRespawn(connectionToClient, !ClientController.NetworkMountableUnitControls.IsMounting, MonoSingleton<GlobalConfigManager>.instance.PlayerRespawnTime);
+                    OwningProxy.CallTargetShowRespawn(connectionToClient, !ClientController.NetworkMountableUnitControls.IsMounting, MonoSingleton<GlobalConfigManager>.instance.PlayerRespawnTime);
                 }
 
                 LastUnitDiedTime = Time.time;

@@ -1,0 +1,151 @@
+using UnityEngine;
+using UnityEngine.Networking;
+
+namespace Assets.Scripts.Units.Network
+{
+    /// <summary>
+    /// A unit's networked handler: a separate object the server spawns under the unit, through
+    /// which the unit's state reaches clients. Clients do not get the parenting, so they find
+    /// their unit by its netId, once both have arrived.
+    /// </summary>
+    public abstract class BaseNetworkedUnit : NetworkBehaviour
+    {
+        [SyncVar]
+        private NetworkInstanceId _baseUnitNetId;
+
+        private NetworkConnection _playerConnection;
+        private bool _isInitialized;
+
+        public BaseUnit BaseUnit { get; private set; }
+
+        /// <summary>
+        /// The unit's player gets authority over the handler. Before the handler is spawned
+        /// (isSpawned false) it is only kept, and granted at spawn; a reconnecting player's new
+        /// connection takes it over from the old one.
+        /// </summary>
+        public void BindToPlayerConnection(NetworkConnection connection, bool isSpawned = true)
+        {
+            _playerConnection = connection;
+            if (isSpawned)
+            {
+                GrantAuthorityToPlayer();
+            }
+        }
+
+        private void GrantAuthorityToPlayer()
+        {
+            NetworkIdentity identity = GetComponent<NetworkIdentity>();
+            if (identity.clientAuthorityOwner != null && identity.clientAuthorityOwner != _playerConnection)
+            {
+                identity.RemoveClientAuthority(identity.clientAuthorityOwner);
+            }
+
+            if (_playerConnection != null && identity.clientAuthorityOwner != _playerConnection)
+            {
+                identity.AssignClientAuthority(_playerConnection);
+            }
+        }
+
+        public override void OnStartServer()
+        {
+            base.OnStartServer();
+            BaseUnit = GetComponentInParent<BaseUnit>();
+            _baseUnitNetId = BaseUnit.netId;
+            GrantAuthorityToPlayer();
+            _isInitialized = Init();
+        }
+
+        private void FixedUpdate()
+        {
+            // A client's handler may arrive before its unit; it keeps looking until the unit is
+            // there.
+            if (!_isInitialized)
+            {
+                _isInitialized = Init();
+                if (!_isInitialized)
+                {
+                    return;
+                }
+                InitSyncVars();
+            }
+
+            // The handler's own simulation is a client's; the server runs the unit itself.
+            if (NetworkClient.active)
+            {
+                InternalUpdate();
+            }
+        }
+
+        /// <summary>
+        /// Finds the unit; false while it is not there yet.
+        /// </summary>
+        protected virtual bool Init()
+        {
+            if (BaseUnit == null)
+            {
+                GameObject unitObject = NetworkServer.active ? NetworkServer.FindLocalObject(_baseUnitNetId) : ClientScene.FindLocalObject(_baseUnitNetId);
+                BaseUnit = unitObject != null ? unitObject.GetComponent<BaseUnit>() : null;
+            }
+
+            return BaseUnit != null;
+        }
+
+        /// <summary>
+        /// Runs on clients once the handler has found its unit, with the synced values in place.
+        /// </summary>
+        protected virtual void InitSyncVars()
+        {
+            transform.SetParent(BaseUnit.transform, false);
+        }
+
+        protected abstract void InternalUpdate();
+
+        /// <summary>
+        /// Drops the link to the unit, so callbacks that still arrive find no unit.
+        /// </summary>
+        protected virtual void OnDestroy()
+        {
+            _isInitialized = false;
+            BaseUnit = null;
+        }
+
+        #region "UNET RAW"
+
+        public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+        {
+            if (forceAll)
+            {
+                writer.Write(_baseUnitNetId);
+                return true;
+            }
+            bool result = false;
+            if ((base.syncVarDirtyBits & 1u) != 0)
+            {
+                writer.WritePackedUInt32(base.syncVarDirtyBits);
+                writer.Write(_baseUnitNetId);
+                result = true;
+            }
+            if (!result)
+            {
+                writer.WritePackedUInt32(base.syncVarDirtyBits);
+            }
+            return result;
+        }
+
+        public override void OnDeserialize(NetworkReader reader, bool initialState)
+        {
+            if (initialState)
+            {
+                _baseUnitNetId = reader.ReadNetworkId();
+                return;
+            }
+            int num = (int)reader.ReadPackedUInt32();
+            if ((num & 1) != 0)
+            {
+                _baseUnitNetId = reader.ReadNetworkId();
+            }
+        }
+
+        #endregion
+    }
+}
