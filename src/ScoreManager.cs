@@ -2,27 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Abilities;
-using Assets.Scripts.Abilities.UnitSpecific;
-using Assets.Scripts.Aperture;
 using Assets.Scripts.Data;
 #if UNITY_EDITOR_64 || UNITY_EDITOR
-using Assets.Scripts.Debugging;
 #endif
 using Assets.Scripts.Utils;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.Meta;
 using Assets.Scripts.Networking.Meta.Objects;
-using Assets.Scripts.Networking.NetworkMessages.Messages;
-using Assets.Scripts.Networking.NetworkMessages.NetworkMessageContents;
 using Assets.Scripts.Player.Controller;
-using Assets.Scripts.Props.Objects;
 using Assets.Scripts.Score;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
 using Assets.Scripts.Units;
-using Assets.Scripts.Units.Projectiles.Error;
-using Assets.Scripts.Utils.Pools;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.Events;

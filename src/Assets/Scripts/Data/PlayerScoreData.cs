@@ -1,4 +1,4 @@
-using Assets.Scripts.Types;
+using Assets.Scripts.Units;
 
 namespace Assets.Scripts.Data
 {

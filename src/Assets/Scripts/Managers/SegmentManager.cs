@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Scripts.Game;
 using Assets.Scripts.LevelDesign;
 using Assets.Scripts.LevelDesign.Interfaces;
 using Assets.Scripts.Networking;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Networking.Meta.Requests;
 using Assets.Scripts.Networking.Meta.Responses;
@@ -89,13 +90,13 @@ namespace Assets.Scripts.Networking.Meta
         /// </summary>
         private static Dictionary<string, bool> GetSpectatorsInfo()
         {
-            List<PlayerControllerServer> spectators = ServerGameManager.Instance.Game.PlayerControllersManager.Spectators;
+            List<PlayerControllerServer> spectators = ServerPlayerManager.AllHumanPlayers.Where(player => player.Unit == null).ToList();
          
             Dictionary<string, bool> spectatorsInfo = new Dictionary<string, bool>();
             foreach (PlayerControllerServer playerControllerServer in spectators)
             {
-                spectatorsInfo[playerControllerServer.externalSessionId] =
-                    playerControllerServer.Data.SquadId != -1;
+                spectatorsInfo[playerControllerServer.GameLiftPlayerSession] =
+                    false;
             }
 
             return spectatorsInfo;
@@ -107,7 +108,7 @@ namespace Assets.Scripts.Networking.Meta
             MetaServerCommunicator.GameServerCommunicator.SendRequest<PlayerLeftRequest, PlayerLeftResponse>(
                 "player_left",
                 new PlayerLeftRequest
-                {internalSessionId = _gameSessionId, externalSessionId = playerController.externalSessionId}, callback,
+                {internalSessionId = _gameSessionId, externalSessionId = playerController.GameLiftPlayerSession}, callback,
                 null, new string[0]);
         }
 

@@ -1,5 +1,5 @@
 using System;
-using Assets.Scripts.Types;
+using Assets.Scripts.Units;
 using UnityEngine;
 using UnityEngine.Networking;
 

@@ -1,12 +1,9 @@
 using System;
 using Assets.Scripts.Controls;
-using Assets.Scripts.Database;
 using Assets.Scripts.Messages;
-using Assets.Scripts.Messages.Misc;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Networking.Meta.Objects;
-using Assets.Scripts.Related.Audio;
 using Assets.Scripts.Server;
 using Assets.Scripts.Spectating;
 using Assets.Scripts.UI;
@@ -364,6 +361,44 @@ namespace Assets.Scripts.Player.Controller
             ReceivedReward = null;
 
             DefensePoint.ClientDestroyed -= OnDefensePointDestroyed;
+        }
+
+        #endregion
+
+        #region Code Generation
+
+        private static int kTargetRpcTargetCoverScreenWithAcid = -1761469768;
+
+        static PlayerControllerClient()
+        {
+            RegisterRpcDelegate(typeof(PlayerControllerClient), kTargetRpcTargetCoverScreenWithAcid, InvokeRpcTargetCoverScreenWithAcid);
+            NetworkCRC.RegisterBehaviour("PlayerControllerClient", 0);
+        }
+
+        protected static void InvokeRpcTargetCoverScreenWithAcid(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("TargetRPC TargetCoverScreenWithAcid called on server.");
+                return;
+            }
+            ((PlayerControllerClient)obj).TargetCoverScreenWithAcid(ClientScene.readyConnection, reader.ReadSingle());
+        }
+
+        public void CallTargetCoverScreenWithAcid(NetworkConnection connection, float duration)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("TargetRPC Function TargetCoverScreenWithAcid called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)2);
+            networkWriter.WritePackedUInt32((uint)kTargetRpcTargetCoverScreenWithAcid);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(duration);
+            SendTargetRPCInternal(connection, networkWriter, 0, "TargetCoverScreenWithAcid");
         }
 
         #endregion

@@ -2,7 +2,7 @@ using System;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.Meta;
-using Assets.Scripts.Types;
+using Assets.Scripts.Units;
 using Assets.Scripts.Utils.Network;
 using UnityEngine;
 using UnityEngine.Networking;

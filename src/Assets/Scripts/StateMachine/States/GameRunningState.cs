@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using Assets.Scripts.Data;
-using Assets.Scripts.Hud;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Player.Controller;

@@ -1,7 +1,6 @@
 using Assets.Scripts.Analytics;
 using Assets.Scripts.Lobby.Armory;
 using Assets.Scripts.Managers;
-using Assets.Scripts.Player.GameObservers;
 using UnityEngine.Networking;
 
 namespace Assets.Scripts.StateMachine.States
