@@ -560,5 +560,30 @@ namespace Unity
                 }
             }
         }
+
+        /// <summary>
+        /// A ushort count, then the bytes; a null array is sent as empty, the same as
+        /// _WriteArrayString_None does.
+        /// </summary>
+        public static byte[] _ReadArrayByte_None(NetworkReader reader)
+        {
+            int num = (int)reader.ReadUInt16();
+            byte[] array = new byte[num];
+            for (int i = 0; i < num; i++)
+            {
+                array[i] = reader.ReadByte();
+            }
+            return array;
+        }
+
+        public static void _WriteArrayByte_None(NetworkWriter writer, byte[] value)
+        {
+            ushort num = (ushort)(value == null ? 0 : value.Length);
+            writer.Write(num);
+            for (ushort i = 0; i < num; i += 1)
+            {
+                writer.Write(value[(int)i]);
+            }
+        }
     }
 }

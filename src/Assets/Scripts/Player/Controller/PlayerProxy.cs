@@ -347,7 +347,7 @@ namespace Assets.Scripts.Player.Controller
         {
             if (CanInvokeCommand("CmdSendSelection"))
             {
-                ((PlayerProxy)obj).CmdSendSelection((UnitType)reader.ReadInt32(), reader.ReadBytesAndSize());
+                ((PlayerProxy)obj).CmdSendSelection((UnitType)reader.ReadInt32(), Unity.GeneratedNetworkCode._ReadArrayByte_None(reader));
             }
         }
 
@@ -355,7 +355,7 @@ namespace Assets.Scripts.Player.Controller
         {
             if (CanInvokeCommand("CmdOverrideSelection"))
             {
-                ((PlayerProxy)obj).CmdOverrideSelection((UnitType)reader.ReadInt32(), reader.ReadBytesAndSize());
+                ((PlayerProxy)obj).CmdOverrideSelection((UnitType)reader.ReadInt32(), Unity.GeneratedNetworkCode._ReadArrayByte_None(reader));
             }
         }
 
@@ -449,7 +449,7 @@ namespace Assets.Scripts.Player.Controller
             {
                 NetworkWriter networkWriter = StartCommand(kCmdCmdSendSelection);
                 networkWriter.Write((int)selectedUnitType);
-                networkWriter.WriteBytesFull(abilities);
+                Unity.GeneratedNetworkCode._WriteArrayByte_None(networkWriter, abilities);
                 SendCommandInternal(networkWriter, 4, "CmdSendSelection");
             }
         }
@@ -460,7 +460,7 @@ namespace Assets.Scripts.Player.Controller
             {
                 NetworkWriter networkWriter = StartCommand(kCmdCmdOverrideSelection);
                 networkWriter.Write((int)selectedUnitType);
-                networkWriter.WriteBytesFull(abilities);
+                Unity.GeneratedNetworkCode._WriteArrayByte_None(networkWriter, abilities);
                 SendCommandInternal(networkWriter, 4, "CmdOverrideSelection");
             }
         }

@@ -65,7 +65,7 @@ namespace Assets.Scripts.Units.Network
         [Server]
         public void SetAttachedGunner(BaseGunnerUnit gunner)
         {
-            Network_attachedGunnerNetId = gunner != null ? gunner.netId : NetworkInstanceId.Invalid;
+            Network_attachedGunnerNetId = gunner != null ? gunner.netId : default(NetworkInstanceId);
             AttachGunner(gunner);
         }
 

@@ -19,31 +19,27 @@ namespace Assets.Scripts.Units.Network
         public BaseUnit BaseUnit { get; private set; }
 
         /// <summary>
-        /// The unit's player gets authority over the handler. Before the handler is spawned
-        /// (isSpawned false) it is only kept, and granted at spawn; a reconnecting player's new
-        /// connection takes it over from the old one.
+        /// The unit's player's connection always observes this handler; others observe it while
+        /// they observe the unit. A reconnecting player's new connection replaces the old one
+        /// (isReconnection true, the handler already spawned).
         /// </summary>
-        public void BindToPlayerConnection(NetworkConnection connection, bool isSpawned = true)
+        public void BindToPlayerConnection(NetworkConnection connection, bool isReconnection = true)
         {
             _playerConnection = connection;
-            if (isSpawned)
+            if (isReconnection)
             {
-                GrantAuthorityToPlayer();
+                Debug.LogFormat("Networked unit {0} rebound to connection {1}", name, connection);
             }
         }
 
-        private void GrantAuthorityToPlayer()
+        public override bool OnCheckObserver(NetworkConnection connection)
         {
-            NetworkIdentity identity = GetComponent<NetworkIdentity>();
-            if (identity.clientAuthorityOwner != null && identity.clientAuthorityOwner != _playerConnection)
+            if (connection == _playerConnection || BaseUnit == null)
             {
-                identity.RemoveClientAuthority(identity.clientAuthorityOwner);
+                return true;
             }
 
-            if (_playerConnection != null && identity.clientAuthorityOwner != _playerConnection)
-            {
-                identity.AssignClientAuthority(_playerConnection);
-            }
+            return BaseUnit.GetComponent<NetworkIdentity>().observers.Contains(connection);
         }
 
         public override void OnStartServer()
@@ -51,7 +47,6 @@ namespace Assets.Scripts.Units.Network
             base.OnStartServer();
             BaseUnit = GetComponentInParent<BaseUnit>();
             _baseUnitNetId = BaseUnit.netId;
-            GrantAuthorityToPlayer();
             _isInitialized = Init();
         }
 
