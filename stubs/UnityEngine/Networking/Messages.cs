@@ -18,13 +18,12 @@ namespace UnityEngine.Networking
         public short msgType;
         public NetworkConnection conn;
         public NetworkReader reader;
-        public int channelId;
 
         public TMsg ReadMessage<TMsg>() where TMsg : MessageBase, new() => reader.ReadMessage<TMsg>();
     }
 
-    /// <summary>The engine's own message ids; the game's start above <see cref="Highest"/>.</summary>
-    public class MsgType
+    /// <summary>The engine's own message ids; the game's own ids start above them.</summary>
+    internal static class MsgType
     {
         public const short ObjectDestroy = 1;
         public const short Rpc = 2;
@@ -37,7 +36,6 @@ namespace UnityEngine.Networking
         public const short Disconnect = 33;
         public const short Ready = 35;
         public const short NotReady = 36;
-        public const short Highest = 47;
     }
 
     public class Channels

@@ -19,12 +19,12 @@ namespace UnityEngine.Networking
         private NetworkIdentity Identity => _identity != null ? _identity : _identity = GetComponent<NetworkIdentity>();
 
         public bool isServer => Identity != null && Identity.isServer;
-        public bool isClient => Identity != null && Identity.isClient;
-        public bool isLocalPlayer => Identity != null && Identity.isLocalPlayer;
-        public bool hasAuthority => Identity != null && Identity.hasAuthority;
+        public bool isClient => Identity != null && Identity.IsClient;
+        public bool isLocalPlayer => Identity != null && Identity.IsLocalPlayer;
+        public bool hasAuthority => Identity != null && Identity.HasAuthority;
         public NetworkInstanceId netId => Identity == null ? default : Identity.netId;
-        public NetworkConnection connectionToClient => Identity?.connectionToClient;
-        public NetworkConnection connectionToServer => Identity?.connectionToServer;
+        public NetworkConnection connectionToClient => Identity?.ConnectionToClient;
+        public NetworkConnection connectionToServer => Identity?.ConnectionToServer;
 
         [field: NonSerialized]
         internal uint DirtyBits { get; private set; }
@@ -47,13 +47,11 @@ namespace UnityEngine.Networking
         protected void SetSyncVar<T>(T value, ref T fieldValue, uint dirtyBit)
         {
             if (EqualityComparer<T>.Default.Equals(value, fieldValue)) return;
-            SetDirtyBit(dirtyBit);
+            DirtyBits |= dirtyBit;
             fieldValue = value;
         }
 
-        public void SetDirtyBit(uint dirtyBit) => DirtyBits |= dirtyBit;
-
-        public void ClearAllDirtyBits() => DirtyBits = 0;
+        internal void ClearAllDirtyBits() => DirtyBits = 0;
 
         public virtual bool OnSerialize(NetworkWriter writer, bool initialState)
         {
@@ -78,7 +76,7 @@ namespace UnityEngine.Networking
 
         public virtual int GetNetworkChannel() => Settings?.channel ?? Channels.DefaultReliable;
 
-        public virtual float GetNetworkSendInterval() => Settings?.sendInterval ?? 0.1f;
+        internal float SendInterval => Settings?.sendInterval ?? 0.1f;
 
         protected static void RegisterRpcDelegate(Type invokeClass, int cmdHash, CmdDelegate func) => NetworkIdentity.RegisterInvoker(invokeClass, cmdHash, func);
 

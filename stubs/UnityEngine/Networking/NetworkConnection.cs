@@ -87,21 +87,15 @@ namespace UnityEngine.Networking
             handler(new NetworkMessage { msgType = msgType, conn = this, reader = reader });
             return true;
         }
-
-        public override string ToString() => $"connectionId: {connectionId} isReady: {isReady}";
     }
 
     public class PlayerController
     {
-        public short playerControllerId;
         public GameObject gameObject;
-        public NetworkIdentity unetView;
 
-        internal PlayerController(GameObject go, short playerControllerId)
+        internal PlayerController(GameObject go)
         {
             gameObject = go;
-            unetView = go.GetComponent<NetworkIdentity>();
-            this.playerControllerId = playerControllerId;
         }
     }
 
