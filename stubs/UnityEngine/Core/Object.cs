@@ -22,7 +22,6 @@ namespace UnityEngine
             Live.Add(this);
         }
 
-        public int GetInstanceID() => _id;
         public override int GetHashCode() => _id;
         public override bool Equals(object other) => other is Object o ? this == o : other == null && IsDestroyed;
         public override string ToString() => IsDestroyed ? "null" : $"{name} ({GetType().FullName})";
