@@ -390,33 +390,6 @@ public class GameDirector : NetworkBehaviour
         return _rankedBotTypes[Mathf.Max(0, arena - 1)];
     }
 
-    /// <summary>
-    /// On the server: a leaving human monster goes to a bot, a left slot is refilled, round end
-    /// clears surplus bots, and the bots' graphs are rebuilt where buildings fell or a segment
-    /// spawned.
-    /// </summary>
-    public override void OnStartServer()
-    {
-        base.OnStartServer();
-        WelrenexNetworkManager.Instance.StartPlayerDisconnection += OnStartPlayerDisconnection;
-        WelrenexNetworkManager.Instance.EndPlayerDisconnection += OnEndPlayerControllerDisconnection;
-        global::StateMachine.Base.BaseRoundOverState.RoundOverServer += OnRoundOverServer;
-        Building.BuildingDestroyedOnServerGlobally += OnBuildingDestroyedOnServerGlobally;
-        NetworkedSegmentManager.PostSegmentSpawnServer += GameFlowManagerOnPostSegmentSpawnServer;
-    }
-
-    private void OnDestroy()
-    {
-        if (WelrenexNetworkManager.Instance != null)
-        {
-            WelrenexNetworkManager.Instance.StartPlayerDisconnection -= OnStartPlayerDisconnection;
-            WelrenexNetworkManager.Instance.EndPlayerDisconnection -= OnEndPlayerControllerDisconnection;
-        }
-        global::StateMachine.Base.BaseRoundOverState.RoundOverServer -= OnRoundOverServer;
-        Building.BuildingDestroyedOnServerGlobally -= OnBuildingDestroyedOnServerGlobally;
-        NetworkedSegmentManager.PostSegmentSpawnServer -= GameFlowManagerOnPostSegmentSpawnServer;
-    }
-
     public override void OnStartClient()
     {
         base.OnStartClient();

@@ -26,30 +26,6 @@ namespace Assets.Scripts.Analytics
     {
         private static CobraAnalyticsManager _analyticsManager;
 
-        /// <summary>
-        /// Prepares the game server's analytics once: the manager is made when analytics are
-        /// enabled, and the round, login, unit and disconnection handlers are attached.
-        /// </summary>
-        public static void Init()
-        {
-            if (_analyticsManager != null || !StaticConfigurationManager.SharedConfiguration.AnalyticsEnabled)
-            {
-                return;
-            }
-
-            _analyticsManager = CobraAnalyticsManagerInitialiser.InstantiateAnalyticsManager(StaticConfigurationManager.AnalyticsManagerConfiguration);
-            if (_analyticsManager == null)
-            {
-                Debug.LogError("Unable to initialize analytics manager");
-                return;
-            }
-
-            global::StateMachine.Base.BaseRoundOverState.RoundOverResponseServer += RoundOverResponseServer;
-            CobraStateMachine.GameStateChanged += OnGameStateChanged;
-            PlayerControllerServer.PlayerLoggedIn += OnPlayerLoggedIn;
-            WelrenexNetworkManager.Instance.StartPlayerDisconnection += OnStartPlayerDisconnection;
-        }
-
         private static void RoundOverResponseServer(UnitMetaType winningTeam, RoundOverPlayerResult[] roundOverPlayerResults, List<RoundEndPlayerData> roundEndPlayerDatas)
         {
             // Throw out server where there are no players currently on it and never was players on it.
