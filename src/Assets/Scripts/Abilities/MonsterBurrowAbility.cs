@@ -318,7 +318,7 @@ namespace Assets.Scripts.Abilities
                 return;
             }
 
-            DamageManager.ApplyExplosiveDamage(this, OwningBaseUnit.transform.position, _exitDamageRadius, _exitDamage, DamageSourceType.MonsterBurrow, OwningBaseUnit);
+            DamageManager.ApplyExplosiveDamage(this, OwningBaseUnit.transform.position, _exitDamageRadius, _exitDamage, (int)DamageSourceType.MonsterBurrow, OwningBaseUnit);
         }
 
         public void ExitBurrowClient(bool animate = true)

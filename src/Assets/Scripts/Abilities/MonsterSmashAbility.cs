@@ -90,7 +90,7 @@ namespace Assets.Scripts.Abilities
                 var currentSmashPosition = GetSmashPosition(smashIndex, from, forward);
                 var damage = GetSmashDamage(smashIndex);
 
-                DamageManager.ApplyExplosiveDamage(this, currentSmashPosition, _physicsCastData.SphereRadius, damage, DamageSourceType.MonsterSmash, OwningBaseUnit);
+                DamageManager.ApplyExplosiveDamage(this, currentSmashPosition, _physicsCastData.SphereRadius, damage, (int)DamageSourceType.MonsterSmash, OwningBaseUnit);
 
                 yield return new WaitForSeconds(_smashDelay);
             }

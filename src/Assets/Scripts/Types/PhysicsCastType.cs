@@ -6,6 +6,7 @@ namespace Assets.Scripts.Types
     public enum PhysicsCastType
     {
         Rectangle,
-        Cone
+        Cone,
+        Sphere
     }
 }
