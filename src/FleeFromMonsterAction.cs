@@ -1,5 +1,4 @@
 using Assets.Scripts.AI.Behaviors;
-using Assets.Scripts.Managers.Match;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using Assets.Scripts.AI.Behaviors;
 using Assets.Scripts.AI.Influence_Maps;
-using Assets.Scripts.Managers.Match;
 using Assets.Scripts.Units.Monster;
 using Assets.Scripts.Utils;
 using BehaviorDesigner.Runtime;

@@ -1,9 +1,6 @@
 using Assets.Scripts.Abilities.Base;
-using Assets.Scripts.Abilities.Serializable;
 using Assets.Scripts.Networking.V2.Player;
-using Assets.Scripts.Scenes.Manager;
 using Assets.Scripts.Types;
-using Assets.Scripts.UI.InGame.Characters;
 using Assets.Scripts.Weapons;
 using Beebyte.Obfuscator;
 using Newtonsoft.Json;

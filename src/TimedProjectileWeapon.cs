@@ -1,4 +1,3 @@
-using Assets.Scripts.Abilities.Serializable;
 using Assets.Scripts.Weapons;
 using Beebyte.Obfuscator;
 using Newtonsoft.Json;

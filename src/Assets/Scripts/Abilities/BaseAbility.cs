@@ -3,7 +3,6 @@ using Assets.Scripts.Abilities.Base;
 using Assets.Scripts.Interfaces;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking;
-using Assets.Scripts.Networking.Core;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Networking.V2.Unit;
 using Assets.Scripts.Player;

@@ -1,16 +1,8 @@
 using Assets.Scripts.Abilities.Buffs;
-using Assets.Scripts.Abilities.Projectiles;
-using Assets.Scripts.Actions.ScriptableObjects;
-using Assets.Scripts.Audio;
 using Assets.Scripts.Data;
-using Assets.Scripts.Displays.RadialDisplay;
-using Assets.Scripts.Enums;
-using Assets.Scripts.Evaluations.SourceBased;
 using Assets.Scripts.Networking.V2;
 using Assets.Scripts.Networking.V2.Player;
-using Assets.Scripts.Services;
 using Assets.Scripts.Utils;
-using Assets.Scripts.Utils.PlatformSpecific;
 using Assets.Scripts.Weapons;
 using Beebyte.Obfuscator;
 using Newtonsoft.Json;

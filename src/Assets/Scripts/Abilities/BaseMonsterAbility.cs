@@ -1,7 +1,6 @@
 using Beebyte.Obfuscator;
 using Newtonsoft.Json;
 using Assets.Scripts.Data;
-using Assets.Scripts.Monitoring;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Types;
 using Assets.Scripts.Utils;

@@ -2,7 +2,6 @@ using System.Collections;
 using Newtonsoft.Json;
 using Assets.Scripts.Abilities.Base;
 using Assets.Scripts.Managers;
-using Assets.Scripts.Monitoring;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Types;
 using Assets.Scripts.Utils;

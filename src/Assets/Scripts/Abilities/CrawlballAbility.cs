@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Assets.Scripts.AbilityModels;
-using Assets.Scripts.ScriptableObjects;
 using Assets.Scripts.Types;
 using Assets.Scripts.Utils;
 using UnityEngine;

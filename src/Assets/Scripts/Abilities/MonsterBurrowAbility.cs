@@ -4,7 +4,6 @@ using Assets.Scripts.AI.Behaviors;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Player.Controller;
-using Assets.Scripts.Serialization.Schema;
 using Assets.Scripts.Types;
 using Assets.Scripts.Units.Monster;
 using BehaviorDesigner.Runtime;

@@ -1,5 +1,4 @@
 using Assets.Scripts.Abilities.Buffs;
-using Assets.Scripts.AbilityCasting;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Units;

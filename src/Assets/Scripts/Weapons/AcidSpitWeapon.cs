@@ -1,7 +1,6 @@
 using Assets.Scripts.AbilityModels;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Utils;
-using Assets.Scripts.Weapons.Models;
 using UnityEngine;
 
 namespace Assets.Scripts.Weapons

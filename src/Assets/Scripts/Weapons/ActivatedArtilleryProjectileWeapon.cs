@@ -1,7 +1,6 @@
 using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Utils;
-using Assets.Scripts.Weapons.Models;
 using Beebyte.Obfuscator;
 using Newtonsoft.Json;
 using UnityEngine;

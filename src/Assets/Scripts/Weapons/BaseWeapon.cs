@@ -1,7 +1,6 @@
 using System;
 
 using Assets.Scripts.Abilities;
-using Assets.Scripts.Effects;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Player.Controller;

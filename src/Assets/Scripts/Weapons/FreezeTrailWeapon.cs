@@ -1,12 +1,10 @@
 using Assets.Scripts.Data;
 using Assets.Scripts.Networking.V2.Player;
-using Assets.Scripts.Tween;
 using UnityEngine.Networking;
 using Assets.Scripts.Utils;
 using Beebyte.Obfuscator;
 using UnityEngine;
 
-using Assets.Scripts.Support;
 using Assets.Scripts.Types;
 using Newtonsoft.Json;
 

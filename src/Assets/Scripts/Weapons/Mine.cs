@@ -1,4 +1,3 @@
-using Assets.Scripts.Audio;
 using Assets.Scripts.Data;
 using Assets.Scripts.Managers;
 using Beebyte.Obfuscator;

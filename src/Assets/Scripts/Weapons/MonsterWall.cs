@@ -1,4 +1,3 @@
-using Assets.Scripts.Effects.Runtime;
 using Assets.Scripts.Networking.V2.Player;
 using Beebyte.Obfuscator;
 using Newtonsoft.Json;

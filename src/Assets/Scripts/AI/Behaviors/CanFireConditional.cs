@@ -1,6 +1,5 @@
 using Assets.Scripts.Abilities;
 using Assets.Scripts.Data;
-using Assets.Scripts.Managers.Items;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Weapons;
 using BehaviorDesigner.Runtime;

@@ -2,7 +2,6 @@ using Assets.Scripts.Abilities;
 using Assets.Scripts.Data;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Weapons;
-using Assets.Scripts.Weapons.AbilityInterfaces;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 using UnityEngine;

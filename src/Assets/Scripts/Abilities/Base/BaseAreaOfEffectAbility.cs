@@ -1,5 +1,4 @@
 using Assets.Scripts.Data;
-using Assets.Scripts.DataContainers;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Types;
 using Beebyte.Obfuscator;

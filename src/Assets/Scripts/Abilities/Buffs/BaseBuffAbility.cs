@@ -1,7 +1,4 @@
 using System;
-using Assets.Scripts.Actions.ScriptableObjects;
-using Assets.Scripts.Enums;
-using Assets.Scripts.Extensions;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Utils.Helpers;
