@@ -33,6 +33,14 @@ namespace Assets.Scripts.Utils
         }
 
         /// <summary>
+        /// Whether the ability deals damage: an army or a monster damage ability.
+        /// </summary>
+        public static bool IsDamageAbility(this BaseAbility ability)
+        {
+            return ability is BaseDamageAbility || ability is BaseMonsterDamageAbility;
+        }
+
+        /// <summary>
         /// How far the ability reaches from its owner: the reach of its cast shape (with the shape's
         /// offset from the owner when includeCastOffset), else its weapon range; 0 when it has none.
         /// </summary>
