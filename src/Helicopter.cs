@@ -1,5 +1,4 @@
 using Assets.Scripts.Abilities;
-using Assets.Scripts.Abilities.Cooldown;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Types;
 using Assets.Scripts.Units;

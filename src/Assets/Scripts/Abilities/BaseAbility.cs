@@ -4,7 +4,6 @@ using Assets.Scripts.Interfaces;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.V2.Player;
-using Assets.Scripts.Networking.V2.Unit;
 using Assets.Scripts.Player;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Types;

@@ -1,5 +1,4 @@
 using Assets.Scripts.Utils;
-using Assets.Scripts.V2.Weapons.RayCastWeapons;
 
 namespace Assets.Scripts.Weapons
 {

@@ -1,7 +1,7 @@
 namespace Assets.Scripts.Weapons
 {
-    using Utils;
-    using Utils.ObjectPool;
+    using Assets.Scripts.Utils;
+    using Assets.Scripts.Utils.ObjectPool;
 
     using UnityEngine;
 
