@@ -6,7 +6,7 @@ using Assets.Scripts.UI.Menus;
 using Assets.Scripts.UI.Popups;
 using Assets.Scripts.UI.Popups.Smurtles;
 using Assets.Scripts.Utils;
-using Assets.Scripts.Utils.TweenEases;
+using static Assets.Scripts.Utils.TweenEases;
 using UnityEngine;
 using UnityEngine.UI;
 

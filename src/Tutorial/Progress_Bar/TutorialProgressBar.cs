@@ -1,7 +1,7 @@
 using System.Collections;
 using Assets.Scripts.Tutorial.Types;
 using Assets.Scripts.Utils;
-using Assets.Scripts.Utils.TweenEases;
+using static Assets.Scripts.Utils.TweenEases;
 using MideRel.Utils;
 using UnityEngine;
 using UnityEngine.SceneManagement;

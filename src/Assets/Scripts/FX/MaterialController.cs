@@ -3,7 +3,7 @@ using UnityEngine;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
-using Assets.Scripts.Utils.TweenEases;
+using static Assets.Scripts.Utils.TweenEases;
 using Assets.Scripts.Utils;
 using MideRel.Extensions;
 

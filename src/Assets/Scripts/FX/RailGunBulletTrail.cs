@@ -3,7 +3,7 @@ using UnityEngine;
 using System.Collections;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Utils.ObjectPool;
-using Assets.Scripts.Utils.TweenEases;
+using static Assets.Scripts.Utils.TweenEases;
 
 namespace Assets.Scripts.FX
 {

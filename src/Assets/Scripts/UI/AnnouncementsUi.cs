@@ -1,7 +1,7 @@
 using System.Collections;
 using Assets.Scripts.Data;
 using Assets.Scripts.Utils;
-using Assets.Scripts.Utils.TweenEases;
+using static Assets.Scripts.Utils.TweenEases;
 using UnityEngine;
 using UnityEngine.UI;
 

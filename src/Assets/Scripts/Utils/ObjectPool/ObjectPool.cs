@@ -67,6 +67,7 @@ namespace Assets.Scripts.Utils.ObjectPool
             // Recycled instances are reused last in, first out. The same instance pushed twice is
             // stored twice.
             _instances.Push(toRecycle);
+            _recycledFrames[toRecycle] = Time.frameCount;
         }
     }
 }

@@ -1,0 +1,73 @@
+using UnityEngine;
+
+/// <summary>
+/// A component of which the game keeps one instance: the one in the loaded scenes, or, when there is none,
+/// one made on a new game object the first time <see cref="instance"/> is asked for.
+/// </summary>
+/// <typeparam name="T">The deriving class itself</typeparam>
+public abstract class MonoSingleton<T> : MonoBehaviour where T : MonoSingleton<T>
+{
+    private static T _instance;
+    private bool _initialized;
+
+    public static T instance
+    {
+        get
+        {
+            if (_instance == null)
+            {
+                _instance = FindObjectOfType<T>();
+                if (_instance == null)
+                {
+                    _instance = new GameObject(typeof(T).Name).AddComponent<T>();
+                }
+                _instance.Init();
+            }
+            return _instance;
+        }
+    }
+
+    /// <summary>
+    /// The first instance to wake becomes the instance; a subclass that overrides this without calling it is
+    /// initialised when <see cref="instance"/> is first asked for.
+    /// </summary>
+    protected virtual void Awake()
+    {
+        if (_instance == null)
+        {
+            _instance = (T)this;
+        }
+        if (_instance == this)
+        {
+            Init();
+        }
+    }
+
+    private void Init()
+    {
+        if (_initialized)
+        {
+            return;
+        }
+        _initialized = true;
+        InternalInit();
+    }
+
+    private void OnDestroy()
+    {
+        if (_instance != this)
+        {
+            return;
+        }
+        InternalOnDestroy();
+        _instance = null;
+    }
+
+    protected virtual void InternalInit()
+    {
+    }
+
+    protected virtual void InternalOnDestroy()
+    {
+    }
+}
