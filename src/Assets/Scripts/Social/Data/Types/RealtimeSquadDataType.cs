@@ -1,13 +1,13 @@
 namespace Assets.Scripts.Social.Data.Types
 {
     /// <summary>
-    /// Kinds of squad messages: an invite, the answers to it and its cancelling.
+    /// What a squad message on the realtime channel reports.
     /// </summary>
     public enum RealtimeSquadDataType
     {
-        Invite,
         Accept,
-        Reject,
-        Cancel
+        Cancel,
+        Invite,
+        Reject
     }
 }
