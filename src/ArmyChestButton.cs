@@ -12,7 +12,6 @@ using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Networking.Meta.Responses;
 using Assets.Scripts.Networking.Meta.Types;
 using Assets.Scripts.Notifications.Events;
-using Assets.Scripts.UI.MetaBackground;
 using Assets.Scripts.UI.MetaTopBar;
 using Assets.Scripts.Utils;
 using Cobra.Scripts.UI.Store;

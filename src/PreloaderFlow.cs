@@ -2,7 +2,6 @@ using Analytics;
 using Analytics.Events.Objects;
 using Assets.Scripts.Analytics;
 using Assets.Scripts.Configurations;
-using Assets.Scripts.Analytics.Events.Helpers;
 using Assets.Scripts.Lobby.Popups;
 using Assets.Scripts.Lobby.Popups.Requests;
 using Assets.Scripts.Managers;

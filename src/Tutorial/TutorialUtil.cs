@@ -1,5 +1,4 @@
 using System;
-using Assets.Scripts.Engagement.TieredDiscounts;
 using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Tutorial;
 using Assets.Scripts.Tutorial.Popups;
@@ -8,7 +7,6 @@ using Assets.Scripts.UI;
 using Assets.Scripts.UI.Menus;
 using Assets.Scripts.UI.Menus.Init;
 using Assets.Scripts.UI.Menus.MenuManagement.Managers;
-using Assets.Scripts.UI.Services.Panels;
 using Assets.Scripts.Utils;
 
 using UnityEngine;

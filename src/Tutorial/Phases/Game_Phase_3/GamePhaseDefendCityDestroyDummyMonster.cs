@@ -5,7 +5,6 @@ using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Tutorial;
 using Assets.Scripts.Tutorial.Popups;
-using Assets.Scripts.Tutorial.Util;
 using RSG;
 using Tutorial.Indicators;
 using UnityEngine;

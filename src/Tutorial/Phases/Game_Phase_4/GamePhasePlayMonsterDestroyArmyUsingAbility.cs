@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Assets.Scripts.Abilities;
-using Assets.Scripts.Constants;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Tutorial.Popups;
 using Assets.Scripts.Tutorial;

@@ -1,9 +1,11 @@
 using System.Collections.Generic;
 using Assets.Scripts.Networking.Meta.Objects;
+using Assets.Scripts.Networking.Meta.Objects.Chests;
 using Assets.Scripts.Networking.Meta.Objects.Store;
 using Assets.Scripts.Tutorial.Types;
 using Assets.Scripts.Types;
 using Assets.Scripts.UI.PromotionalPopup;
+using Assets.Scripts.Units;
 
 namespace Assets.Scripts.Networking.Meta.Responses
 {
@@ -49,5 +51,33 @@ namespace Assets.Scripts.Networking.Meta.Responses
         public SocialData Social { get; set; }
 
         public ClientVariables ClientVariables { get; set; }
+
+        /// <summary>
+        /// The player's meta state, from which PlayerMetaStateClientManager builds the client's.
+        /// </summary>
+        public string PublicId { get; set; }
+
+        public PlayerData PlayerData { get; set; }
+
+        public ArmoryItemData[] Items { get; set; }
+
+        public UnitEquippedItems[] EquippedItems { get; set; }
+
+        /// <summary>
+        /// Locked units with the class (arena) that unlocks each.
+        /// </summary>
+        public Dictionary<UnitType, int> LockedUnits { get; set; }
+
+        public int MaxRankPoints { get; set; }
+
+        public int PrevMaxRankPoints { get; set; }
+
+        public ArmyChestData[] Chests { get; set; }
+
+        public FreeChestData FreeChest { get; set; }
+
+        public MonsterChestData MonsterChest { get; set; }
+
+        public CrownChestData CrownChest { get; set; }
     }
 }

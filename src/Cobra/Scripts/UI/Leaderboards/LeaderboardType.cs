@@ -1,0 +1,10 @@
+namespace Cobra.Scripts.UI.Leaderboards
+{
+	/// <summary>
+	/// The leaderboard tabs.
+	/// </summary>
+	public enum LeaderboardType
+	{
+		Global
+	}
+}
