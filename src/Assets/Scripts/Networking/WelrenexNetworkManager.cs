@@ -29,7 +29,6 @@ using UnityEngine.Networking;
 using UnityEngine.Networking.NetworkSystem;
 using Environment = System.Environment;
 using Random = UnityEngine.Random;
-using Version = Assets.Scripts.Utils.Version;
 
 namespace Assets.Scripts.Networking
 {
