@@ -2,11 +2,8 @@ using System;
 using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.UI;
-using Assets.Scripts.UI.Menus;
-using Assets.Scripts.UI.Popups;
-using Assets.Scripts.UI.Popups.Smurtles;
 using Assets.Scripts.Utils;
-using Assets.Scripts.Utils.TweenEases;
+using static Assets.Scripts.Utils.TweenEases;
 using UnityEngine;
 using UnityEngine.UI;
 
