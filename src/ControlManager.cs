@@ -43,6 +43,23 @@ public class ControlManager : MonoSingleton<ControlManager>
 	public UltimateJoystick MovementJoystick => _movementJoystick;
 	public UltimateJoystick AttackJoystick => _attackJoystick; 
 	
+	protected override void InternalInit()
+	{
+		_mobileControlsCanvas = _mobileControls.GetComponent<Canvas>();
+		StateMachine.Base.BaseRoundOverState.RoundOverClient += OnRoundOverClient;
+		PlayerControllerClient.LocalUnitSpawned += OnLocalUnitSpawned;
+		Assets.Scripts.Weapons.ActivatedTapArtilleryProjectileWeapon.OnTapListeningStartedClient += OnTapListeningStartedClient;
+		Assets.Scripts.Weapons.ActivatedTapArtilleryProjectileWeapon.OnTapListeningEndedClient += OnTapListeningEndedClient;
+	}
+
+	protected override void InternalOnDestroy()
+	{
+		StateMachine.Base.BaseRoundOverState.RoundOverClient -= OnRoundOverClient;
+		PlayerControllerClient.LocalUnitSpawned -= OnLocalUnitSpawned;
+		Assets.Scripts.Weapons.ActivatedTapArtilleryProjectileWeapon.OnTapListeningStartedClient -= OnTapListeningStartedClient;
+		Assets.Scripts.Weapons.ActivatedTapArtilleryProjectileWeapon.OnTapListeningEndedClient -= OnTapListeningEndedClient;
+	}
+
 	private void OnRoundOverClient(RoundOverData roundOverData)
 	{
 		DisableMobileControls();

@@ -88,6 +88,32 @@ public class GameDirector : NetworkBehaviour
     }
 
     /// <summary>
+    /// Server-only subscriptions, removed again in OnDestroy.
+    /// </summary>
+    public override void OnStartServer()
+    {
+        base.OnStartServer();
+
+        WelrenexNetworkManager.Instance.StartPlayerDisconnection += OnStartPlayerDisconnection;
+        WelrenexNetworkManager.Instance.EndPlayerDisconnection += OnEndPlayerControllerDisconnection;
+        StateMachine.Base.BaseRoundOverState.RoundOverServer += OnRoundOverServer;
+        Building.BuildingDestroyedOnServerGlobally += OnBuildingDestroyedOnServerGlobally;
+        NetworkedSegmentManager.PostSegmentSpawnServer += GameFlowManagerOnPostSegmentSpawnServer;
+    }
+
+    private void OnDestroy()
+    {
+        if (WelrenexNetworkManager.Instance != null)
+        {
+            WelrenexNetworkManager.Instance.StartPlayerDisconnection -= OnStartPlayerDisconnection;
+            WelrenexNetworkManager.Instance.EndPlayerDisconnection -= OnEndPlayerControllerDisconnection;
+        }
+        StateMachine.Base.BaseRoundOverState.RoundOverServer -= OnRoundOverServer;
+        Building.BuildingDestroyedOnServerGlobally -= OnBuildingDestroyedOnServerGlobally;
+        NetworkedSegmentManager.PostSegmentSpawnServer -= GameFlowManagerOnPostSegmentSpawnServer;
+    }
+
+    /// <summary>
     /// Only a human who is picking a monster, or who controls a living monster in a running game,
     /// is taken over. Bots and army players are left to disconnect.
     /// </summary>

@@ -309,6 +309,7 @@ public class GameUIManager : MonoSingleton<GameUIManager>
             HideLoading();
             _networkUi = _nameSelectionScreen;
             _networkUi.gameObject.SetActive(true);
+            _networkUi.NameField.onEndEdit.AddListener(SaveName);
         }
     }
 

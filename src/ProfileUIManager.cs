@@ -51,7 +51,7 @@ public class ProfileUIManager : MonoBehaviour {
         SessionFriendsManager.Instance.FriendStatusChangedClient += OnFriendStatusChangedClient;
         ScoreManager.Instance.ReceivedInGameScore += OnReceivedInGameScore;
         PlayerControllerClient.LocalUnitSpawned += OnLocalUnitSpawned;
-        PlayerControllerClient.Me.connectionToServer.RegisterHandler((short)MsgType.SquadMemberUnitEvent, OnReceivedSquadMemberUnitEvent);
+        PlayerControllerClient.Me.connectionToServer.RegisterHandler((short)GameNetworkMessageType.SquadMemberUnitEvent, OnReceivedSquadMemberUnitEvent);
     }
 
     private void OnGameStateChanged(GameStateType gameStateType)

@@ -26,6 +26,30 @@ namespace Assets.Scripts.Analytics
     {
         private static CobraAnalyticsManager _analyticsManager;
 
+        /// <summary>
+        /// Prepare for analytics logging on the game server; the handlers are attached once, however
+        /// often the server starts a game.
+        /// </summary>
+        public static void Init()
+        {
+            if (_analyticsManager != null || !StaticConfigurationManager.SharedConfiguration.AnalyticsEnabled)
+            {
+                return;
+            }
+
+            _analyticsManager = CobraAnalyticsManagerInitialiser.InstantiateAnalyticsManager(StaticConfigurationManager.AnalyticsManagerConfiguration);
+            if (_analyticsManager == null)
+            {
+                Debug.LogError("Unable to initialize server analytics manager");
+                return;
+            }
+
+            global::StateMachine.Base.BaseRoundOverState.RoundOverResponseServer += RoundOverResponseServer;
+            CobraStateMachine.GameStateChanged += OnGameStateChanged;
+            PlayerControllerServer.PlayerLoggedIn += OnPlayerLoggedIn;
+            WelrenexNetworkManager.Instance.StartPlayerDisconnection += OnStartPlayerDisconnection;
+        }
+
         private static void RoundOverResponseServer(UnitMetaType winningTeam, RoundOverPlayerResult[] roundOverPlayerResults, List<RoundEndPlayerData> roundEndPlayerDatas)
         {
             // Throw out server where there are no players currently on it and never was players on it.

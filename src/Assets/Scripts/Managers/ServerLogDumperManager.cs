@@ -21,6 +21,7 @@ namespace Assets.Scripts.Managers
 
         void Awake()
         {
+            WelrenexNetworkManager.Instance.ServerStarted += OnServerStarted;
         }
 
         private void OnServerStarted()

@@ -265,7 +265,9 @@ namespace Assets.Scripts.Networking
             if (TutorialFlowManager.IsTutorialActive)
             {
                 OnServerStartComplete();
+                return;
             }
+            InternalMetaServerWrapper.ServerStarted(OnServerStartedCallback);
         }
 
         /// <summary>

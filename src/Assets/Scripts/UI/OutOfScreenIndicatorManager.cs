@@ -48,6 +48,18 @@ namespace Assets.Scripts.UI {
 
         #region Private methods
 
+        protected override void InternalInit() {
+            global::StateMachine.Base.BaseRoundOverState.RoundOverClient += OnRoundOverClient;
+            NetworkedSegmentManager.ClientJoinedActiveRound += OnClientJoinedActiveRound;
+            StateMachine.States.GameRunningState.RoundStartedClient += OnRoundStartedClient;
+        }
+
+        protected override void InternalOnDestroy() {
+            global::StateMachine.Base.BaseRoundOverState.RoundOverClient -= OnRoundOverClient;
+            NetworkedSegmentManager.ClientJoinedActiveRound -= OnClientJoinedActiveRound;
+            StateMachine.States.GameRunningState.RoundStartedClient -= OnRoundStartedClient;
+        }
+
         private void DestroyMonsterIndicator(OutOfScreenIndicator indicator) {
             if (!this || !this.gameObject || indicator == null || !indicator || !indicator.gameObject) {
                 return;

@@ -37,6 +37,25 @@ namespace Assets.Scripts.Utils
 		{
 			return InternalTryLoadScene(sceneIndex, LoadSceneMode.Additive, loadAsync);
 		}	
+
+		/// <summary>
+		/// A persistent scene's root objects are kept, once it has loaded, when the scenes around it change.
+		/// </summary>
+		public static bool TryLoadSceneAdditive(SceneIndexEnum sceneIndex, bool isPersistent)
+		{
+			bool isLoading = TryLoadSceneAdditive((int)sceneIndex);
+			if (isLoading && isPersistent)
+			{
+				WaitForScene((int)sceneIndex).Done(() =>
+				{
+					foreach (GameObject rootObject in SceneManager.GetSceneByBuildIndex((int)sceneIndex).GetRootGameObjects())
+					{
+						UnityEngine.Object.DontDestroyOnLoad(rootObject);
+					}
+				});
+			}
+			return isLoading;
+		}
 		
 		private static bool InternalTryLoadScene(int sceneIndex, LoadSceneMode loadSceneMode, bool loadAsync = false)
 		{
@@ -76,7 +95,7 @@ namespace Assets.Scripts.Utils
 		/// Unloads one scene at a time and waits for each to finish. Scenes not loaded are skipped
 		/// with a warning, and a null or empty array does nothing.
 		/// </summary>
-		public static IEnumerator UnloadScenes(int[] scenesToUnload)
+		public static IEnumerator UnloadScenes(params int[] scenesToUnload)
 		{
 			if ((scenesToUnload == null) || (scenesToUnload.Length == 0))
 			{

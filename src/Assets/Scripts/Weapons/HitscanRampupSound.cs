@@ -27,6 +27,18 @@ namespace Assets.Scripts.Weapons
         #endregion
 
         #region Private Methods
+        private void Awake()
+        {
+            _audioSource = GetComponent<AudioSource>();
+            _hitscanWeapon.RampupRatioChanged += HitscanWeaponOnRampupRatioChanged;
+            global::StateMachine.Base.BaseRoundOverState.RoundOverClient += OnRoundOverClient;
+        }
+
+        private void OnDestroy()
+        {
+            global::StateMachine.Base.BaseRoundOverState.RoundOverClient -= OnRoundOverClient;
+        }
+
         private void OnRoundOverClient(RoundOverData roundOverData)
         {
             if (_audioSource != null)

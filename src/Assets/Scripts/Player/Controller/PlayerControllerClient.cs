@@ -181,7 +181,7 @@ namespace Assets.Scripts.Player.Controller
             BasePlayerInputController = gameObject.AddComponent<MobilePlayerInputController>();
 
             //Raise an event on the server to notify the player is the local player
-            connectionToServer.SendByChannel((short)GameNetworkMessageType.IdentifyLocalPlayer, new UnityEngine.Networking.NetworkSystem.EmptyMessage(), 4);
+            connectionToServer.SendByChannel((short)GameNetworkMessageType.ClientControllerSpawned, new UnityEngine.Networking.NetworkSystem.EmptyMessage(), 4);
         }
 
         public void ForceClientDisconnect(bool trulyDisconnected = false)
@@ -203,7 +203,7 @@ namespace Assets.Scripts.Player.Controller
         private void RegisterToNetworkMessages()
         {
             connectionToServer.RegisterHandler((short)GameNetworkMessageType.Teleported, OnTeleported);
-            connectionToServer.RegisterHandler((short)GameNetworkMessageType.LocalPlayerObjectSpawned, PlayerObjectSpawnedMessageReceived);
+            connectionToServer.RegisterHandler((short)GameNetworkMessageType.PlayerObjectSpawned, PlayerObjectSpawnedMessageReceived);
         }
 
         private void PauseEditorHandler(NetworkMessage netMsg)

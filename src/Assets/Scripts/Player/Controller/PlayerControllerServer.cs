@@ -765,9 +765,11 @@ namespace Assets.Scripts.Player.Controller
         {
             switch (inputEvent)
             {
+                case InputEventType.EmptyInputReceived:
                 case InputEventType.GeneralInputReceived:
                     GeneralInputReceived();
                     break;
+                case InputEventType.NonEmptyInputReceived:
                 case InputEventType.NoneIdleInputReceived:
                     NoneIdleInputReceived();
                     break;
