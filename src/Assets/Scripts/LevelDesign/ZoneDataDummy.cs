@@ -348,7 +348,7 @@ namespace Assets.Scripts.LevelDesign
             if (_isEditor)
             {
                 var hideFlagUtil = cellGameobject.AddComponent<HideFlagUtil>();
-                hideFlagUtil.SetHideFlags(HideFlags.HideInHierarchy | HideFlags.HideInInspector | HideFlags.NotEditable, saveInEditor: true, isRecursive: true);
+                hideFlagUtil.SetHideFlags(HideFlags.HideInHierarchy | HideFlags.HideInInspector | HideFlags.NotEditable, includeChildren: true);
             }
 
             _zoneCellsList.Add(zoneCell);
