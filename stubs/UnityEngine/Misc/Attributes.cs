@@ -48,7 +48,7 @@ namespace UnityEngine
 
     public sealed class TextAreaAttribute : PropertyAttribute { }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public sealed class HideInInspector : Attribute { }
 
     [AttributeUsage(AttributeTargets.Class)]

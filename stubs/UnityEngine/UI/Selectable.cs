@@ -80,6 +80,10 @@ namespace UnityEngine.UI
     {
         public string text { get; set; } = "";
         public bool readOnly { get; set; }
+        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
+
+        [Serializable]
+        public class SubmitEvent : UnityEvent<string> { }
     }
 
     public class Dropdown : Selectable
