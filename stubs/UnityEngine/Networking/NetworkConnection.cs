@@ -63,7 +63,7 @@ namespace UnityEngine.Networking
         /// <summary>Reads the inbox, handing each message to <paramref name="dispatch"/>; returns false when the other end disconnected.</summary>
         internal bool Receive(System.Action<NetworkConnection, short, NetworkReader> dispatch)
         {
-            while (Inbox.Count > 0)
+            while (Inbox.Count > 0 && isConnected)
             {
                 byte[] frame = Inbox.Dequeue();
                 if (frame == null)
