@@ -14,6 +14,7 @@ namespace UnityEngine.Networking
 
         [NonSerialized] private NetworkIdentity _identity;
         [NonSerialized] internal float LastSendTime;
+        [NonSerialized] internal uint DirtyBits;
         [NonSerialized] private ISyncList[] _syncLists;
 
         private NetworkIdentity Identity => _identity != null ? _identity : _identity = GetComponent<NetworkIdentity>();
@@ -25,9 +26,6 @@ namespace UnityEngine.Networking
         public NetworkInstanceId netId => Identity == null ? default : Identity.netId;
         public NetworkConnection connectionToClient => Identity?.ConnectionToClient;
         public NetworkConnection connectionToServer => Identity?.ConnectionToServer;
-
-        [field: NonSerialized]
-        internal uint DirtyBits { get; private set; }
 
         protected uint syncVarDirtyBits => DirtyBits;
 
@@ -50,8 +48,6 @@ namespace UnityEngine.Networking
             DirtyBits |= dirtyBit;
             fieldValue = value;
         }
-
-        internal void ClearAllDirtyBits() => DirtyBits = 0;
 
         public virtual bool OnSerialize(NetworkWriter writer, bool initialState)
         {

@@ -101,7 +101,7 @@ namespace UnityEngine.Networking
             foreach (NetworkBehaviour b in behaviours)
             {
                 b.OnSerialize(writer, false);
-                b.ClearAllDirtyBits();
+                b.DirtyBits = 0;
                 b.LastSendTime = Time.time;
             }
             SendToObservers(writer, Channels.DefaultReliable);
