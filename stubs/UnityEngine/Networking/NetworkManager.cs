@@ -17,9 +17,7 @@ namespace UnityEngine.Networking
         public GameObject playerPrefab;
         public List<GameObject> spawnPrefabs = new List<GameObject>();
         public NetworkClient client;
-        [SerializeField] private ConnectionConfig m_ConnectionConfig = new ConnectionConfig();
-
-        public ConnectionConfig connectionConfig => m_ConnectionConfig;
+        public ConnectionConfig connectionConfig { get; } = new ConnectionConfig();
 
         private void Awake()
         {
