@@ -15,6 +15,7 @@ namespace UnityEngine.Networking
         internal readonly Dictionary<NetworkInstanceId, NetworkIdentity> Objects = new Dictionary<NetworkInstanceId, NetworkIdentity>();
         private readonly bool _local;
         private bool _connecting;
+        private bool _announceConnect;
 
         public static bool active { get; private set; }
         public NetworkConnection connection { get; private set; }
@@ -29,11 +30,19 @@ namespace UnityEngine.Networking
             Clients.Add(this);
         }
 
+        /// <summary>A host's own client joins its server at once (its Connect is raised on the next frame); others wait until the server listens.</summary>
         public void Connect(string serverIp, int serverPort)
         {
             connection = new NetworkConnection(1, Handlers) { hostId = _local ? -1 : 0 };
-            _connecting = true;
+            _connecting = !_local;
+            if (_local) Accept();
             NetworkPump.Ensure();
+        }
+
+        private void Accept()
+        {
+            NetworkServer.Accept(connection, _local);
+            _announceConnect = true;
         }
 
         /// <summary>Closes the connection; the server hears of it, this client raises no Disconnect of its own.</summary>
@@ -57,10 +66,14 @@ namespace UnityEngine.Networking
 
         private void Update()
         {
-            if (_connecting && NetworkServer.Accepts(_local))
+            if (_connecting && NetworkServer.Listening)
             {
                 _connecting = false;
-                NetworkServer.Accept(connection, _local);
+                Accept();
+            }
+            if (_announceConnect)
+            {
+                _announceConnect = false;
                 connection.Invoke(MsgType.Connect, null);
             }
             if (isConnected && !connection.Receive(Dispatch)) connection.Invoke(MsgType.Disconnect, null);

@@ -31,8 +31,8 @@ namespace UnityEngine.Networking
 
         public static void RegisterHandler(short msgType, NetworkMessageDelegate handler) => Handlers[msgType] = handler;
 
-        /// <summary>Whether a remote client may connect now; the host's own client always may.</summary>
-        internal static bool Accepts(bool local) => active && (local || _listening && !dontListen);
+        /// <summary>Whether a remote client may connect now.</summary>
+        internal static bool Listening => active && _listening && !dontListen;
 
         /// <summary>Pairs a new server-side connection with the client's and raises Connect on the server.</summary>
         internal static void Accept(NetworkConnection client, bool local)
