@@ -23,7 +23,7 @@ namespace Game.Tests
 
             PlayerLoop.RunFrame(0.02f);
             Assert.True(client.isConnected);
-            NetworkServer.connections[0].SendByChannel(HandshakeMessageId, new HandshakeMessage("1.4.2"), 4);
+            NetworkServer.connections[NetworkServer.connections.Count - 1].SendByChannel(HandshakeMessageId, new HandshakeMessage("1.4.2"), 4);
             Assert.Null(received);
             PlayerLoop.RunFrame(0.02f);
             NetworkServer.Shutdown();
