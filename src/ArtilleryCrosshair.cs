@@ -2,7 +2,6 @@ using Assets.Scripts.Abilities;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.V2.Player;
-using Assets.Scripts.UI.Minimap;
 using Assets.Scripts.Utils;
 using Beebyte.Obfuscator;
 using UnityEngine;

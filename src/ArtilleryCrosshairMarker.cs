@@ -1,4 +1,3 @@
-using Assets.Scripts.Services;
 using UnityEngine;
 using UnityEngine.UI;
 

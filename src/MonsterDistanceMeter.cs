@@ -1,5 +1,4 @@
 using System.Collections;
-using Assets.Scripts.Descriptions;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.StateMachine;

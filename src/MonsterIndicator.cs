@@ -1,4 +1,3 @@
-using Assets.Scripts.Descriptions;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Units;

@@ -1,4 +1,3 @@
-using Assets.Scripts.HUD.Controls;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.Utils;
 using System;

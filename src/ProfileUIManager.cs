@@ -5,7 +5,6 @@ using Assets.Scripts.Managers;
 using Assets.Scripts.Messages;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.StateMachine;
-using Assets.Scripts.Store;
 using Assets.Scripts.Types;
 using Assets.Scripts.Utils;
 

@@ -1,4 +1,3 @@
-using Assets.Scripts.Bounty;
 using Assets.Scripts.Interfaces;
 using UnityEngine;
 

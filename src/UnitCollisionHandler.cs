@@ -1,5 +1,4 @@
 using System;
-using Assets.Scripts.Utils.Extensions;
 using UnityEngine;
 
 public class UnitCollisionHandler : MonoBehaviour

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Scripts.Logging;
 using Assets.Scripts.Networking.Meta;
 using Assets.Scripts.Networking.Meta.Requests;
 using Assets.Scripts.Networking.Meta.Responses;

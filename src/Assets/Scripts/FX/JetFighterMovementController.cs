@@ -1,4 +1,3 @@
-using Assets.Scripts.Player.Skins;
 using UnityEngine;
 
 namespace Assets.Scripts.FX

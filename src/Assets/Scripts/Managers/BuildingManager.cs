@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Assets.Scripts.Bonus;
-using Assets.Scripts.Events;
 using Assets.Scripts.StateMachine;
 using UnityEngine;
 using UnityEngine.Networking;

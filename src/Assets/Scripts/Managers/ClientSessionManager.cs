@@ -1,7 +1,5 @@
 using System;
 using System.Collections;
-using Assets.Scripts.Networking.Analytics;
-using Assets.Scripts.Networking.Analytics.Data;
 using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Utils;
 using MideRel.Utils;

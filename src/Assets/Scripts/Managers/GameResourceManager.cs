@@ -1,6 +1,5 @@
 using Assets.Scripts.Abilities;
 using Assets.Scripts.LevelDesign;
-using Assets.Scripts.LocalStorage.Data.Singletons;
 using Assets.Scripts.Types;
 using Assets.Scripts.UI.MiniMap;
 using Assets.Scripts.Units;

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using Assets.Scripts.Networking.Meta;
 using Assets.Scripts.Utils;
-using Assets.Scripts.Events.Arguments;
 using Assets.Scripts.Networking;
 
 namespace Assets.Scripts.Managers

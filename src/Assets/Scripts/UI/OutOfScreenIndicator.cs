@@ -6,12 +6,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Linq;
 using Beebyte.Obfuscator;
-using Assets.Scripts.Actions;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Player.Controller;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.Units;
-using Assets.Scripts.Units.Monsters.Behaviours;
 using Assets.Scripts.Utils;
 
 namespace Assets.Scripts.UI {

@@ -1,4 +1,3 @@
-using Assets.Scripts.Util;
 using UnityEngine.Networking;
 
 namespace Assets.Scripts.Networking.V2

@@ -1,4 +1,3 @@
-using Assets.Scripts.Descriptions;
 using Assets.Scripts.Player.Controller;
 using UnityEngine;
 using System;

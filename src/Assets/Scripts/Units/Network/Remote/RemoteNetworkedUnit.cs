@@ -5,7 +5,6 @@ using Assets.Scripts.Networking;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
 using Assets.Scripts.Utils;
-using Assets.Scripts.Utils.Extensions;
 using RSG;
 using UnityEngine;
 using UnityEngine.Networking;
