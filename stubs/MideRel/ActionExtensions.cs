@@ -11,9 +11,9 @@ public static class ActionExtensions
         Invoke(action, catchExceptions, handler => ((Action)handler)());
     }
 
-    public static void SafeInvoke<T>(this Action<T> action, T arg, bool catchExceptions = false)
+    public static void SafeInvoke<T>(this Action<T> action, T instigator, bool catchExceptions = false)
     {
-        Invoke(action, catchExceptions, handler => ((Action<T>)handler)(arg));
+        Invoke(action, catchExceptions, handler => ((Action<T>)handler)(instigator));
     }
 
     public static void SafeInvoke<T1, T2>(this Action<T1, T2> action, T1 arg1, T2 arg2, bool catchExceptions = false)

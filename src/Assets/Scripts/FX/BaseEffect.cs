@@ -220,7 +220,7 @@ namespace Assets.Scripts.FX
 
             if (_effectClip != null)
             {
-                SoundManager.instance.PlayClipAtPoint(_effectClip, transform.position, SoundManager.instance.FireSoundMultiplier);
+                SoundManager.instance.PlayClipAtPoint(_effectClip, transform.position, SoundManager.instance.FireSoundMultiplier, 1f);
             }
         }
 
