@@ -100,6 +100,7 @@ namespace UnityEngine
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
 
         public Component GetComponent(Type type) => Components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.IsDestroyed);
+        public Component GetComponent(string type) => Components.FirstOrDefault(c => (c.GetType().Name == type || c.GetType().FullName == type) && !c.IsDestroyed);
 
         public T[] GetComponents<T>() => GetComponents(typeof(T)).Cast<T>().ToArray();
 
