@@ -1,6 +1,7 @@
 // Stand-in for the A* Pathfinding Project's scene component, written from this project's
 // callers: it holds the graphs and applies graph updates at once.
 using System.Collections.Generic;
+using System.Linq;
 using Pathfinding;
 using UnityEngine;
 
@@ -8,7 +9,7 @@ public class AstarPath : MonoBehaviour
 {
     public static AstarPath active;
 
-    private readonly List<GridGraph> _graphs = new List<GridGraph>();
+    public readonly AstarData data = new AstarData();
 
     /// <summary>
     /// Updates are applied when asked for, so none is ever queued.
@@ -16,11 +17,6 @@ public class AstarPath : MonoBehaviour
     public bool IsAnyGraphUpdateQueued
     {
         get { return false; }
-    }
-
-    internal IEnumerable<GridGraph> Graphs
-    {
-        get { return _graphs; }
     }
 
     private void Awake()
@@ -33,8 +29,8 @@ public class AstarPath : MonoBehaviour
     /// </summary>
     public void AddGraph(GridGraph graph)
     {
-        graph.graphIndex = (uint)_graphs.Count;
-        _graphs.Add(graph);
+        graph.graphIndex = (uint)data.Graphs.Count;
+        data.Graphs.Add(graph);
     }
 
     /// <summary>
@@ -42,7 +38,7 @@ public class AstarPath : MonoBehaviour
     /// </summary>
     public void UpdateGraphs(Bounds bounds)
     {
-        foreach (GridGraph graph in _graphs)
+        foreach (GridGraph graph in data.Graphs)
         {
             graph.Scan(bounds);
         }
@@ -61,5 +57,22 @@ public class AstarPath : MonoBehaviour
     /// <summary>Nothing waits: updates are applied by UpdateGraphs.</summary>
     public void FlushWorkItems()
     {
+    }
+}
+
+namespace Pathfinding
+{
+    /// <summary>
+    /// The graphs of the scene, in graph index order.
+    /// </summary>
+    public class AstarData
+    {
+        internal readonly List<GridGraph> Graphs = new List<GridGraph>();
+
+        /// <summary>The first grid graph, or null.</summary>
+        public GridGraph gridGraph
+        {
+            get { return Graphs.FirstOrDefault(); }
+        }
     }
 }

@@ -18,6 +18,9 @@ namespace Pathfinding
         public Vector3 position;
 
         public bool Walkable { get; set; }
+
+        /// <summary>Extra cost of passing the node, in thousandths of a world unit (the library's unit).</summary>
+        public uint Penalty { get; set; }
     }
 
     public class GridNode : GraphNode

@@ -35,7 +35,7 @@ namespace Pathfinding
         /// </summary>
         public Path StartPath(Vector3 start, Vector3 end, OnPathDelegate callback, int graphMask)
         {
-            GridGraph graph = AstarPath.active.Graphs
+            GridGraph graph = AstarPath.active.data.Graphs
                 .Where(g => (graphMask & (1 << (int)g.graphIndex)) != 0 && g.GetNearestForce(start, NNConstraint.Default).node != null)
                 .OrderBy(g => (g.GetNearestForce(start, NNConstraint.Default).node.position - start).sqrMagnitude)
                 .FirstOrDefault();
@@ -49,7 +49,8 @@ namespace Pathfinding
         }
 
         /// <summary>
-        /// A* search over walkable connections, by distance between node positions.
+        /// A* search over walkable connections, by distance between node positions plus the
+        /// penalties of the nodes entered.
         /// </summary>
         private static List<GraphNode> Search(GridNode start, GridNode goal)
         {
@@ -75,7 +76,7 @@ namespace Pathfinding
                 }
                 foreach (GridNode next in node.connectedGridNodes.Where(n => n.Walkable))
                 {
-                    float nextCost = cost[node] + Vector3.Distance(node.position, next.position);
+                    float nextCost = cost[node] + Vector3.Distance(node.position, next.position) + next.Penalty * 0.001f;
                     if (!cost.TryGetValue(next, out float known) || nextCost < known)
                     {
                         cost[next] = nextCost;
