@@ -7,7 +7,6 @@ using Pathfinding;
 using Assets.Scripts.Player;
 using Assets.Scripts.AI.Influence_Maps;
 using Assets.Scripts.AI.Behaviors;
-using Assets.Scripts.AI.Pathfinding;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Weapons;

@@ -59,7 +59,7 @@ namespace Assets.Scripts.Weapons
             
             if(EffectManager.Instance != null)
             {
-                EffectManager.Instance.PlayEffectOnClients(EffectType.SlowArea, transform.position);
+                EffectManager.Instance.PlayEffectOnClients(EffectType.SlowArea, transform.position, 1f, _speedReductionTime);
             }
         }
 
