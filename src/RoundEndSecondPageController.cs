@@ -487,13 +487,13 @@ public class RoundEndSecondPageController : MonoBehaviour
             _storedRoundOverPlayerResult.Cash,
             CURRENCY_TWEEN_TIME,
             MonoSingleton<MetaTopBarUIManager>.instance.BalanceUi.LastCashAmount,
-            numberFormat: "N0");
+            format: "N0");
 
         MonoSingleton<MetaTopBarUIManager>.instance.BalanceUi.PremiumCurrencyAmountText.RunText(
             _storedRoundOverPlayerResult.Gems,
             CURRENCY_TWEEN_TIME,
             MonoSingleton<MetaTopBarUIManager>.instance.BalanceUi.LastPremiumCurrency,
-            numberFormat: "N0");
+            format: "N0");
 
         // Read before it may be overwritten below, so the rank animation gets both the old and the
         // new previous-arena max.

@@ -4,9 +4,6 @@ using Assets.Scripts.Tutorial;
 using Assets.Scripts.Tutorial.Popups;
 using Assets.Scripts.Units;
 using Assets.Scripts.UI;
-using Assets.Scripts.UI.Menus;
-using Assets.Scripts.UI.Menus.Init;
-using Assets.Scripts.UI.Menus.MenuManagement.Managers;
 using Assets.Scripts.Utils;
 
 using UnityEngine;

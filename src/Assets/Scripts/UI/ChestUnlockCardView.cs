@@ -95,7 +95,7 @@ namespace Assets.Scripts.UI
             // Only the outer frame call passes true; the inner frame uses the method's default for
             // that argument.
             chestUnlockUi.SetCardFrameRendererMaterials(_cardOuterFrameRenderers, materialIndex, true);
-            chestUnlockUi.SetCardFrameRendererMaterials(_cardInnerFrameRenderers, materialIndex);
+            chestUnlockUi.SetCardFrameRendererMaterials(_cardInnerFrameRenderers, materialIndex, false);
         }
 
         private void SetNewVisualVisibility(bool isNew)

@@ -13,7 +13,6 @@ using Assets.Scripts.Utils;
 using Assets.Scripts.Weapons;
 using UnityEngine;
 using UnityEngine.UI;
-using Condition = Assets.Scripts.Game.Objectives.Condition;
 
 namespace Assets.Scripts.Lobby.Armory
 {

@@ -1,6 +1,5 @@
 using System;
 using Analytics.Events.Objects;
-using ArmyAnywhere.Controller.Armory;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Messages;
 using Assets.Scripts.Networking;

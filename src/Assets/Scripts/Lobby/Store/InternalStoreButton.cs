@@ -29,7 +29,7 @@ namespace Assets.Scripts.Lobby.Store
 
         protected override void Purchase()
         {
-            StoreManager.InternalPurchase(BaseStorePackageData, storePurchase: true, triggeredByType: global::Types.TriggeredByType.Store);
+            StoreManager.InternalPurchase(BaseStorePackageData, autoUpdatePlayerData: true, triggeredByType: global::Types.TriggeredByType.Store);
         }
     }
 }

@@ -31,7 +31,7 @@ namespace Assets.Scripts.Lobby.Store
 
         protected override void Purchase()
         {
-            StoreManager.InternalSpecialOfferPurchase(BaseStorePackageData, storePurchase: false, triggeredByType: global::Types.TriggeredByType.Store);
+            StoreManager.InternalSpecialOfferPurchase(BaseStorePackageData, autoUpdatePlayerData: false, triggeredByType: global::Types.TriggeredByType.Store);
         }
     }
 }

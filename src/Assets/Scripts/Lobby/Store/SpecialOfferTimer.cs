@@ -5,7 +5,6 @@ using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Networking.Meta.Responses;
 using Assets.Scripts.Utils;
 using MideRel.ServerComms.GameServerComms;
-using Utils;
 
 namespace Assets.Scripts.Lobby.Store
 {

@@ -1,5 +1,4 @@
 using Analytics.Events.Objects;
-using Assets.Scripts.Analytics.Events.Objects.DoodleGold;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.Meta;
 using Assets.Scripts.Networking.Meta.Data;

@@ -5,7 +5,6 @@ using Analytics.Events.Objects;
 using Assets.Scripts.Lobby.Popups;
 using Assets.Scripts.Lobby.Popups.Requests;
 using Assets.Scripts.Managers;
-using Assets.Scripts.Networking.Login.Enums;
 using Assets.Scripts.Networking.Meta;
 using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Networking.Meta.Objects;
