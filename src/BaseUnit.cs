@@ -5,15 +5,12 @@ using System.Linq;
 using Assets.Scripts.Abilities;
 using Assets.Scripts.Abilities.Simple_Attributes;
 using Assets.Scripts.Analytics.Events.Data;
-using Assets.Scripts.AppStore;
 using Assets.Scripts.Bonus;
 using Assets.Scripts.FX;
 using Assets.Scripts.Interfaces;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.Meta.Objects;
-using Assets.Scripts.Networking.MessageKit.Classes;
-using Assets.Scripts.Networking.NetworkBehaviours;
 using Assets.Scripts.Networking.SyncLists;
 using Assets.Scripts.Networking.V2;
 using Assets.Scripts.Networking.V2.Player;
@@ -22,8 +19,6 @@ using Assets.Scripts.Serialization;
 using Assets.Scripts.Server;
 using Assets.Scripts.Spectating;
 using Assets.Scripts.StateMachine;
-using Assets.Scripts.Strings;
-using Assets.Scripts.Strings.Tiers;
 using Assets.Scripts.Types;
 using Assets.Scripts.UI;
 using Assets.Scripts.Units;
@@ -2632,4 +2627,10 @@ public abstract class BaseUnit : CobraNetworkBehaviour, IResource<UnitType>, IBo
 		
 	}
 	#endregion
+
+	public bool NetworkUnitSpawnedSyncVar
+	{
+		get { return UnitSpawnedSyncVar; }
+		set { SetSyncVar(value, ref UnitSpawnedSyncVar, 8u); }
+	}
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.AI.Influence_Maps;
-using Assets.Scripts.Input.Hover;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.Meta.Objects;
@@ -11,7 +10,6 @@ using Assets.Scripts.Player.Controller;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
 using Assets.Scripts.Utils;
-using GodsAndMonsters;
 using MideRel.Extensions;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -85,6 +83,32 @@ public class GameDirector : NetworkBehaviour
     private void Awake()
     {
         Instance = this;
+    }
+
+    /// <summary>
+    /// Server-only subscriptions, removed again in OnDestroy.
+    /// </summary>
+    public override void OnStartServer()
+    {
+        base.OnStartServer();
+
+        WelrenexNetworkManager.Instance.StartPlayerDisconnection += OnStartPlayerDisconnection;
+        WelrenexNetworkManager.Instance.EndPlayerDisconnection += OnEndPlayerControllerDisconnection;
+        StateMachine.Base.BaseRoundOverState.RoundOverServer += OnRoundOverServer;
+        Building.BuildingDestroyedOnServerGlobally += OnBuildingDestroyedOnServerGlobally;
+        NetworkedSegmentManager.PostSegmentSpawnServer += GameFlowManagerOnPostSegmentSpawnServer;
+    }
+
+    private void OnDestroy()
+    {
+        if (WelrenexNetworkManager.Instance != null)
+        {
+            WelrenexNetworkManager.Instance.StartPlayerDisconnection -= OnStartPlayerDisconnection;
+            WelrenexNetworkManager.Instance.EndPlayerDisconnection -= OnEndPlayerControllerDisconnection;
+        }
+        StateMachine.Base.BaseRoundOverState.RoundOverServer -= OnRoundOverServer;
+        Building.BuildingDestroyedOnServerGlobally -= OnBuildingDestroyedOnServerGlobally;
+        NetworkedSegmentManager.PostSegmentSpawnServer -= GameFlowManagerOnPostSegmentSpawnServer;
     }
 
     /// <summary>

@@ -264,7 +264,9 @@ namespace Assets.Scripts.Networking
             if (TutorialFlowManager.IsTutorialActive)
             {
                 OnServerStartComplete();
+                return;
             }
+            InternalMetaServerWrapper.ServerStarted(OnServerStartedCallback);
         }
 
         /// <summary>

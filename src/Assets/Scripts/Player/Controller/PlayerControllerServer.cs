@@ -2,11 +2,9 @@ using System;
 using System.Collections;
 using System.Linq;
 using Assets.Scripts.AI.Behaviors;
-using Assets.Scripts.AI.Goals;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Messages;
 using Assets.Scripts.StateMachine;
-using Assets.Scripts.Actions;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.Meta;
 using Assets.Scripts.Networking.Meta.Data;
@@ -17,10 +15,7 @@ using Assets.Scripts.Spectating;
 using Assets.Scripts.Types;
 using Assets.Scripts.Units;
 using Assets.Scripts.Units.Network.Remote;
-using Assets.Scripts.Units.UnitComponents.Health;
-using Assets.Scripts.UnityLinks;
 using Assets.Scripts.Utils;
-using Assets.Scripts.Utils.ServerPoll;
 using RSG;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -549,7 +544,7 @@ namespace Assets.Scripts.Player.Controller
                     // The respawn prompt goes only to a connected, ready human whose army unit
                     // died while the round is running. Bots and non-army units still record the
                     // death time and run the death handler.
-                    OwningProxy.TargetShowRespawn(connectionToClient, !ClientController.NetworkMountableUnitControls.IsMounting, MonoSingleton<GlobalConfigManager>.instance.PlayerRespawnTime);
+                    OwningProxy.CallTargetShowRespawn(connectionToClient, !ClientController.NetworkMountableUnitControls.IsMounting, MonoSingleton<GlobalConfigManager>.instance.PlayerRespawnTime);
                 }
 
                 LastUnitDiedTime = Time.time;
@@ -765,9 +760,11 @@ namespace Assets.Scripts.Player.Controller
         {
             switch (inputEvent)
             {
+                case InputEventType.EmptyInputReceived:
                 case InputEventType.GeneralInputReceived:
                     GeneralInputReceived();
                     break;
+                case InputEventType.NonEmptyInputReceived:
                 case InputEventType.NoneIdleInputReceived:
                     NoneIdleInputReceived();
                     break;
