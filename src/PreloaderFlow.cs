@@ -15,9 +15,6 @@ using Assets.Scripts.Tutorial;
 using Assets.Scripts.Tutorial.Types;
 using Assets.Scripts.UI.MetaTopBar;
 using Assets.Scripts.Utils;
-using Assets.Scripts.Utils.Extensions;
-using Cobra.Scripts.Managers;
-using Cobra.Scripts.Utils;
 using MideRel.Configuration.Concrete;
 using MideRel.Configuration.Data;
 using MideRel.ServerComms.GameServerComms;
@@ -29,7 +26,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Utils;
 
 /// <summary>
 /// Boots the client: picks server or client mode from command-line flags, checks maintenance, logs

@@ -31,7 +31,7 @@ namespace Assets.Scripts.Lobby.Store
             _text.enabled = true;
             _timeUntilNextSpecialOffer = timeUntilNextSpecialOffer;
 
-            _timer = new Timer(_timeUntilNextSpecialOffer, OnTimerTick, canBeSkipped: true, callback: OnTimerCompleted);
+            _timer = new Timer(_timeUntilNextSpecialOffer, OnTimerTick, ignoreTimescale: true, onCompleteCallback: OnTimerCompleted);
         }
 
         private void OnDestroy()

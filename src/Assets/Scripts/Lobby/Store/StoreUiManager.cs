@@ -85,7 +85,7 @@ namespace Assets.Scripts.Lobby.Store
 
             // A false result means products are already available, so prices are filled in now.
             // Otherwise the ProductListUpdatedEvent fills them in later.
-            bool shouldWaitForInit = StoreManager.Init(packageData: null);
+            bool shouldWaitForInit = StoreManager.Init(baseStorePackageDatas: null);
             if (!shouldWaitForInit)
             {
                 InternalSetupStoreIapButtons(StoreManager.BillingManager.AvailableProducts);
