@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Assets.Scripts.Data;
 using Assets.Scripts.Managers;
-using Assets.Scripts.Models;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.V2.Player;
 using Assets.Scripts.Player;

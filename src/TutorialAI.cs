@@ -35,6 +35,17 @@ public class TutorialAI : MonoBehaviour
     [SerializeField, Tooltip("How near the go-to point counts as reached")]
     private float _reachedTargetDistance = 1f;
 
+    [SerializeField, Tooltip("Node size of the tutorial's path graph")]
+    private float _graphNodeSize = 1f;
+
+    [SerializeField, Tooltip("Erosion of the tutorial's path graph around obstacles")]
+    private int _graphErodeIterations;
+
+    [SerializeField, Tooltip("What blocks the tutorial's path graph")]
+    private LayerMask _graphLayerMask;
+
+    private GridGraph _graph;
+
     private BehaviorTree _behaviorTree;
     private int _state = State.Idle;
     private bool _isStateResolved = true;
@@ -50,14 +61,24 @@ public class TutorialAI : MonoBehaviour
     public event Action<int> StateResolved;
 
     /// <summary>
-    /// The tutorial's one path graph, which the monster's path tasks search.
+    /// The tutorial's one path graph, which the monster's path tasks search; made over the
+    /// influence maps' bounds the first time it is asked for.
     /// </summary>
-    public GridGraph Graph { get; private set; }
+    public GridGraph Graph
+    {
+        get
+        {
+            if (_graph == null)
+            {
+                _graph = InfluenceMapManager.instance.GetGraph(_graphNodeSize, _graphErodeIterations, _graphLayerMask, NumNeighbours.Eight);
+            }
+            return _graph;
+        }
+    }
 
     private void Awake()
     {
         _behaviorTree = GetComponent<BehaviorTree>();
-        Graph = AstarPath.active.data.gridGraph;
     }
 
     public void SetTarget(Vector3 target)

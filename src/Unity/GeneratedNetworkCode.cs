@@ -185,11 +185,7 @@ namespace Unity
         /// </summary>
         public static Reward _ReadReward_None(NetworkReader reader)
         {
-            return new Reward
-            {
-                SoftCurrency = (int)reader.ReadPackedUInt32(),
-                HardCurrency = (int)reader.ReadPackedUInt32()
-            };
+            return new Reward((int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
         }
 
         public static void _WriteReward_None(NetworkWriter writer, Reward value)

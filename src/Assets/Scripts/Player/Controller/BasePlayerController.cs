@@ -18,6 +18,8 @@ namespace Assets.Scripts.Player.Controller
         [SyncVar(hook = "OnOwningProxyNetIdChanged")]
         private NetworkInstanceId _owningProxyNetId;
 
+        private BaseUnit _unit;
+
         /// <summary>
         /// Raised with the local player's unit each time one is associated.
         /// </summary>
@@ -26,7 +28,37 @@ namespace Assets.Scripts.Player.Controller
         public PlayerControllerServer ServerController { get; private set; }
         public PlayerControllerClient ClientController { get; private set; }
         public PlayerProxy OwningProxy { get; private set; }
-        public BaseUnit Unit { get; private set; }
+        /// <summary>
+        /// The unit every controller component of this object plays; dropping it (null) also
+        /// tells the local player's listeners the unit is gone.
+        /// </summary>
+        public BaseUnit Unit
+        {
+            get
+            {
+                return _unit;
+            }
+            set
+            {
+                foreach (BasePlayerController controller in GetComponents<BasePlayerController>())
+                {
+                    controller._unit = value;
+                }
+
+                if (value == null && isLocalPlayer && UnitSet != null)
+                {
+                    UnitSet(null);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The netId of the player's unit, 0 while the player has none.
+        /// </summary>
+        public uint UnitNetId
+        {
+            get { return Unit != null ? Unit.netId.Value : 0; }
+        }
         public UnitType LastUnitType { get; set; }
 
         protected virtual void Awake()
@@ -50,11 +82,7 @@ namespace Assets.Scripts.Player.Controller
         /// </summary>
         public void AssociateUnit(BaseUnit unit, bool shouldSendId)
         {
-            foreach (BasePlayerController controller in GetComponents<BasePlayerController>())
-            {
-                controller.Unit = unit;
-            }
-
+            Unit = unit;
             unit.BindToPlayerController(this);
             InternalUnitAssosicated(unit, shouldSendId);
         }

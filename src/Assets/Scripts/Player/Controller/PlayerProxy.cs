@@ -44,7 +44,7 @@ namespace Assets.Scripts.Player.Controller
         public override void OnStartLocalPlayer()
         {
             base.OnStartLocalPlayer();
-            _loginController.CallCmdLogin(GetSessionToken(), WelrenexNetworkManager.GameSessionId, WelrenexNetworkManager.PlayerSessionId, ClientSessionManager.SessionId, StaticConfigurationManager.SharedConfiguration.GameVersion, ClientSessionManager.ApplicationPlatform);
+            _loginController.CallCmdLogin(GetSessionToken(), WelrenexNetworkManager.GameSessionId, WelrenexNetworkManager.PlayerSessionId, ClientSessionManager.SessionId, StaticConfigurationManager.SharedConfiguration.GameVersion.ToString(), ClientSessionManager.ApplicationPlatform);
         }
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace Assets.Scripts.StateMachine.States
         /// Pairs a display name with its points so the server can send every player's new total in
         /// one targeted call.
         /// </summary>
-        private struct MutationPointState
+        public struct MutationPointState
         {
             public string Name;
             public int Points;

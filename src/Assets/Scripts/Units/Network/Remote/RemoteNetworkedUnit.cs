@@ -5,7 +5,6 @@ using Assets.Scripts.Networking;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
 using Assets.Scripts.Utils;
-using Assets.Scripts.Utils.Extensions;
 using RSG;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -167,11 +166,11 @@ namespace Assets.Scripts.Units.Network.Remote
 
 				if (started)
 				{
-					BaseUnit.GetAbilityByIndex(i).TryActivate(bypassPermissions: true);
+					BaseUnit.GetAbilityByIndex(i).TryActivate(true);
 				}
 				else
 				{
-					BaseUnit.GetAbilityByIndex(i).NoActivation(bypassPermissions: true);
+					BaseUnit.GetAbilityByIndex(i).NoActivation(true);
 				}
 			}
 		}
