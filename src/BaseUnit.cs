@@ -1481,7 +1481,7 @@ public abstract class BaseUnit : CobraNetworkBehaviour, IResource<UnitType>, IBo
 		}
 
 		SoundManager.instance.PlayClipAtPoint(_deathAudioClip, transform.position,
-			SoundManager.instance.DeathSoundMultiplier);
+			SoundManager.instance.DeathSoundMultiplier, 1f);
 	}
 
 	[Client]
@@ -2029,8 +2029,8 @@ public abstract class BaseUnit : CobraNetworkBehaviour, IResource<UnitType>, IBo
 		{
 			return;
 		}
-		TemporalStatModifiers.AddTemporalStatModifier(TemporalStatModifierType.AbilityInputLock, duration);
-		TemporalStatModifiers.AddTemporalStatModifier(TemporalStatModifierType.MovementInputLock, duration);
+		TemporalStatModifiers.AddTemporalStatModifier(TemporalStatModifierType.AbilityInputLock, duration, 0f);
+		TemporalStatModifiers.AddTemporalStatModifier(TemporalStatModifierType.MovementInputLock, duration, 0f);
 		TemporalStatModifiers.AddTemporalStatModifier(TemporalStatModifierType.Speed, duration, 0f);
 		TemporalStatModifiers.AddTemporalStatModifier(TemporalStatModifierType.DamageReceived, duration, 0f);
 	}
