@@ -94,7 +94,7 @@ public class Building : MonoBehaviour, IResource<BuildingType>, IHasUiElements
         // The collider is disabled first so the dead building stops blocking or taking hits before
         // the effects run.
         _collider.enabled = false;
-        BuildingDestroyedOnClientGlobally.SafeInvoke(instigator: this);
+        BuildingDestroyedOnClientGlobally.SafeInvoke(this);
         PlayDestructionEffect();
         DestroyVisualComponents();
         TryDestroyPropsInRadius();
@@ -203,7 +203,7 @@ public class Building : MonoBehaviour, IResource<BuildingType>, IHasUiElements
     private void DamageableOnDiedServerSide(Damageable damageable)
     {
         _collider.enabled = false;
-        BuildingDestroyedOnServerGlobally.SafeInvoke(instigator: this);
+        BuildingDestroyedOnServerGlobally.SafeInvoke(this);
     }
 
     private void Start()

@@ -40,5 +40,12 @@ public enum EffectType
 	SmokeBombCloud,
 	BarrageClusterExplosion,
 	CryoExplosion,
-	RocketExplosion
+	RocketExplosion,
+	AutoTurretExplosion,
+	BuildingExplosion,
+	BuildingSmoke,
+	DefenseExplosion,
+	DefenseUpsideDown,
+	PersonalShieldMech,
+	PersonalShieldMonster
 }

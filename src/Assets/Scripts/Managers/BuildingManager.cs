@@ -315,5 +315,45 @@ namespace Assets.Scripts.Managers
                 HealthBuildings.Remove(building);
             }
         }
+
+        #region Code Generation
+
+        private static int kRpcRpcKillBuilding = -834297225;
+
+        static BuildingManager()
+        {
+            RegisterRpcDelegate(typeof(BuildingManager), kRpcRpcKillBuilding, InvokeRpcRpcKillBuilding);
+            NetworkCRC.RegisterBehaviour("BuildingManager", 0);
+        }
+
+        protected static void InvokeRpcRpcKillBuilding(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcKillBuilding called on server.");
+                return;
+            }
+
+            ((BuildingManager)obj).RpcKillBuilding((ushort)reader.ReadPackedUInt32());
+        }
+
+        public void CallRpcKillBuilding(ushort buildingIndex)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcKillBuilding called on client.");
+                return;
+            }
+
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)2);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcKillBuilding);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.WritePackedUInt32((uint)buildingIndex);
+            SendRPCInternal(networkWriter, 4, "RpcKillBuilding");
+        }
+
+        #endregion
     }
 }

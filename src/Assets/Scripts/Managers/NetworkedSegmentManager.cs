@@ -65,7 +65,7 @@ namespace Assets.Scripts.Managers
 		{
 			base.OnStartServer();
 
-			SegmentManager.Init(isServer:true, numberOfElementsToSpawnPerFrame:_numberOfElementsToSpawnPerFrameServer);
+			SegmentManager.Init(isServer:true, numberOfElementsPerFrame:_numberOfElementsToSpawnPerFrameServer);
             ScorchedEarthManager.Instance.BlockDestroyed += OnBlockDestroyed;
 			PlayerControllerServer.PlayerLoggedIn += OnPlayerLoggedIn;
             PlayerControllerServer.PlayerReconnected += OnPlayerReconnected;

@@ -33,7 +33,7 @@ namespace Assets.Scripts.UnitSpawn
             _boxCollider.enabled = false;
 
             // Monster and army spawns test free space against different layer masks.
-            _mask = UnitMetaType == UnitMetaType.Monster ? Layers.UnitSpawnCollisionCheckMask : Layers.ArmyUnitSpawnCollisionCheckMask;
+            _mask = UnitMetaType == UnitMetaType.Monster ? Masks.SpawnCollisionCheck : Masks.ArmySpawnCollisionCheck;
         }
 
         // called when a new UnitSpawn gets a position
