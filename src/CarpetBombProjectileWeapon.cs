@@ -56,7 +56,7 @@ public class CarpetBombProjectileWeapon : RocketBarrageProjectileWeapon
     _remainingProjectilesToFire = RocketAmountToFire;
     _timer = _ascensionDuration;
     enabled = true;
-    OwningBaseUnit.TemporalStatModifiers.AddTemporalStatModifier(Assets.Scripts.Types.TemporalStatModifierType.AbilityInputLock, TotalAbilityDuration);
+    OwningBaseUnit.TemporalStatModifiers.AddTemporalStatModifier(Assets.Scripts.Types.TemporalStatModifierType.AbilityInputLock, TotalAbilityDuration, 1f);
     StartCoroutine(HandleColliderDelayed(true, TotalAbilityDuration));
   }
 

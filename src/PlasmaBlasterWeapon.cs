@@ -49,7 +49,7 @@ public class PlasmaBlasterWeapon : TimedProjectileWeapon
 
         // The base FireWeapon performs the actual shot; this class's FireWeapon override only
         // starts the charge.
-        base.FireWeapon(isFirstExecution);
+        base.FireWeapon(isFirstExecution, null);
         if (isMine)
         {
             SetRangeIndicatorForcfullyActive(false);

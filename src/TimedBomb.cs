@@ -100,7 +100,7 @@ public class TimedBomb : PlayerOwnedServerObject
             return;
         }
         base.Bind(owner);
-        _activatedTapArtilleryProjectileWeapon = owner.GetAbility<ActivatedTapArtilleryProjectileWeapon>(includeInactive: false);
+        _activatedTapArtilleryProjectileWeapon = owner.GetAbility<ActivatedTapArtilleryProjectileWeapon>(false);
     }
 
     [Client]
@@ -112,7 +112,7 @@ public class TimedBomb : PlayerOwnedServerObject
             return;
         }
         base.OnAssignedToLocalPlayer(unit);
-        _activatedTapArtilleryProjectileWeapon = unit.GetAbility<ActivatedTapArtilleryProjectileWeapon>(includeInactive: false);
+        _activatedTapArtilleryProjectileWeapon = unit.GetAbility<ActivatedTapArtilleryProjectileWeapon>(false);
     }
 
     private void SetTimers()

@@ -595,7 +595,7 @@ namespace Assets.Scripts.Abilities
 
             // While charging, a speed modifier of two fixed steps is refreshed every tick, so it
             // lapses shortly after holding stops.
-            OwningBaseUnit.TemporalStatModifiers.AddTemporalStatModifier(TemporalStatModifierType.Speed, Time.fixedDeltaTime * 2);
+            OwningBaseUnit.TemporalStatModifiers.AddTemporalStatModifier(TemporalStatModifierType.Speed, Time.fixedDeltaTime * 2, 1f);
 
             // TryProgressActivationLogic happens somewhere else
             _isActivated = true;

@@ -95,7 +95,7 @@ namespace Assets.Scripts.Abilities
 				if (_disablesAbilityInput)
 				{
 					// The input lock lasts the ability's duration, not including the delay.
-					OwningBaseUnit.TemporalStatModifiers.AddTemporalStatModifier(TemporalStatModifierType.AbilityInputLock, _abilityDuration);
+					OwningBaseUnit.TemporalStatModifiers.AddTemporalStatModifier(TemporalStatModifierType.AbilityInputLock, _abilityDuration, 1f);
 				}
 				TryActivateNestedBaseAbilities(isFirstExecution);
 			}

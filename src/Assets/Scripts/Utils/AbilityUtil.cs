@@ -44,7 +44,7 @@ namespace Assets.Scripts.Utils
         /// How far the ability reaches from its owner: the reach of its cast shape (with the shape's
         /// offset from the owner when includeCastOffset), else its weapon range; 0 when it has none.
         /// </summary>
-        public static float GetAbilityRange(BaseAbility ability, bool includeCastOffset = true)
+        public static float GetAbilityRange(this BaseAbility ability, bool includeCastOffset = true)
         {
             var castData = ability.GetComponentInChildren<PhysicsCastData>();
             if (castData != null)

@@ -143,9 +143,9 @@ namespace Assets.Scripts.Weapons
                 {
                     // All three locks share the same duration, so the unit can neither act, turn
                     // nor move until the shell launches.
-                    OwningBaseUnit.TemporalStatModifiers.AddTemporalStatModifier(TemporalStatModifierType.AbilityInputLock, _activationDelayTime);
-                    OwningBaseUnit.TemporalStatModifiers.AddTemporalStatModifier(TemporalStatModifierType.RotationLock, _activationDelayTime);
-                    OwningBaseUnit.TemporalStatModifiers.AddTemporalStatModifier(TemporalStatModifierType.MovementLock, _activationDelayTime);
+                    OwningBaseUnit.TemporalStatModifiers.AddTemporalStatModifier(TemporalStatModifierType.AbilityInputLock, _activationDelayTime, 1f);
+                    OwningBaseUnit.TemporalStatModifiers.AddTemporalStatModifier(TemporalStatModifierType.RotationLock, _activationDelayTime, 1f);
+                    OwningBaseUnit.TemporalStatModifiers.AddTemporalStatModifier(TemporalStatModifierType.MovementLock, _activationDelayTime, 1f);
                 }
 
                 PostActivationAnimation();

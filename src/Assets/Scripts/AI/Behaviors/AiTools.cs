@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Units;
+using Assets.Scripts.Weapons;
+using Assets.Scripts.Weapons.Utils;
 using Pathfinding;
 using UnityEngine;
 
@@ -58,6 +60,29 @@ namespace Assets.Scripts.AI.Behaviors
                 return null;
             }
             return parameters[Mathf.Clamp(arena - 1, 0, parameters.Length - 1)];
+        }
+
+        /// <summary>
+        /// How the ability in the slot is aimed: tapped on the ground, aimed for the player, cast
+        /// where the unit faces (so aimed by moving), turned toward with the second stick (other
+        /// weapons), or not aimed at all.
+        /// </summary>
+        public static AimingControls GetAimingControls(this BaseUnit unit, int abilityIndex)
+        {
+            var ability = unit.GetAbilityByIndex(abilityIndex);
+            if (ability is ITappable)
+            {
+                return AimingControls.Tap;
+            }
+            if (ability.GetComponent<AutoAimComponent>() != null)
+            {
+                return AimingControls.AutoAim;
+            }
+            if (ability.GetComponent<PhysicsCastData>() != null)
+            {
+                return AimingControls.Movement;
+            }
+            return ability is BaseWeapon ? AimingControls.DualStick : AimingControls.NoAiming;
         }
 
         public static bool IsInRange(Vector3 from, Vector3 to, float range)
