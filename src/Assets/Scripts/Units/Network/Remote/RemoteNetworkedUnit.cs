@@ -166,11 +166,11 @@ namespace Assets.Scripts.Units.Network.Remote
 
 				if (started)
 				{
-					BaseUnit.GetAbilityByIndex(i).TryActivate(bypassPermissions: true);
+					BaseUnit.GetAbilityByIndex(i).TryActivate(true);
 				}
 				else
 				{
-					BaseUnit.GetAbilityByIndex(i).NoActivation(bypassPermissions: true);
+					BaseUnit.GetAbilityByIndex(i).NoActivation(true);
 				}
 			}
 		}
