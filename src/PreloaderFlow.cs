@@ -26,7 +26,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Utils;
 
 /// <summary>
 /// Boots the client: picks server or client mode from command-line flags, checks maintenance, logs

@@ -5,7 +5,6 @@ using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Networking.Meta.Responses;
 using Assets.Scripts.Utils;
 using MideRel.ServerComms.GameServerComms;
-using Utils;
 
 namespace Assets.Scripts.Lobby.Store
 {
@@ -32,7 +31,7 @@ namespace Assets.Scripts.Lobby.Store
             _text.enabled = true;
             _timeUntilNextSpecialOffer = timeUntilNextSpecialOffer;
 
-            _timer = new Timer(_timeUntilNextSpecialOffer, OnTimerTick, canBeSkipped: true, callback: OnTimerCompleted);
+            _timer = new Timer(_timeUntilNextSpecialOffer, OnTimerTick, ignoreTimescale: true, onCompleteCallback: OnTimerCompleted);
         }
 
         private void OnDestroy()
