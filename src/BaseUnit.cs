@@ -2029,8 +2029,8 @@ public abstract class BaseUnit : CobraNetworkBehaviour, IResource<UnitType>, IBo
 		{
 			return;
 		}
-		TemporalStatModifiers.AddTemporalStatModifier(TemporalStatModifierType.AbilityInputLock, duration);
-		TemporalStatModifiers.AddTemporalStatModifier(TemporalStatModifierType.MovementInputLock, duration);
+		TemporalStatModifiers.AddTemporalStatModifier(TemporalStatModifierType.AbilityInputLock, duration, 1f);
+		TemporalStatModifiers.AddTemporalStatModifier(TemporalStatModifierType.MovementInputLock, duration, 1f);
 		TemporalStatModifiers.AddTemporalStatModifier(TemporalStatModifierType.Speed, duration, 0f);
 		TemporalStatModifiers.AddTemporalStatModifier(TemporalStatModifierType.DamageReceived, duration, 0f);
 	}

@@ -195,7 +195,7 @@ namespace Assets.Scripts.Units.Network.Remote
 			}
 			
 			BaseUnit.TemporalStatModifiers.Tick();
-			BaseUnit.TickAbilities(isNetworkedForm: true);
+			BaseUnit.TickAbilities(true);
 		}
 
 		public void HandleReceivedUnitState(RemotePlayerStateSnapshot snapshot)
