@@ -54,7 +54,7 @@ namespace Tutorial.Phases.Game_Phase_2
                 return _promise;
             }
 
-            ControlManager.instance.SetAbilityButton(secondaryAbilityIndex);
+            ControlManager.instance.SetAbilityButton(secondaryAbilityIndex, true);
             TutorialUiPointers.instance.ActivateUiPointer(HandpointerPositionType.SecondaryAbilityButton);
 
             // Relies on the monster spawned by the previous step being the first monster unit.

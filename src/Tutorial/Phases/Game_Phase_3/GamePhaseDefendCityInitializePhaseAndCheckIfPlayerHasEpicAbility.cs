@@ -41,7 +41,7 @@ namespace Tutorial.Phases.Game_Phase_3
             SpawnDummyMonster();
             // shouldSave false keeps the tutorial respawn time (0–10, default 7) from being saved
             // as the player's setting.
-            MonoSingleton<GlobalConfigManager>.instance.UpdatePlayerRespawnTime(_playerRespawnTime, shouldSave: false);
+            MonoSingleton<GlobalConfigManager>.instance.UpdatePlayerRespawnTime(_playerRespawnTime);
             PlayerControllerClient.Me.ServerController.UnitSelectionControllerServer.TryShowUnitSelectionToClient();
 
             // Stored before the armory can open, because the visibility handler reads this value

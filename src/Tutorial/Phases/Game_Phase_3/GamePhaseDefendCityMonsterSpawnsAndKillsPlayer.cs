@@ -55,7 +55,7 @@ namespace Tutorial.Phases.Game_Phase_3
 
             WaitFor(_timeToWaitBeforeShowingWarningMessage).Done(() =>
             {
-                GameUIManager.instance.InGameAnnouncement.TryPlayMessage(_warningMessage);
+                GameUIManager.instance.InGameAnnouncement.TryPlayMessage(_warningMessage, false);
             });
 
             _dummyMonster = SpawnDummyMonster();

@@ -142,7 +142,7 @@ namespace Assets.Scripts.Lobby.Armory
             if (abilityModel != null)
             {
                 var modelType = isMain ? ContainerType.MainAbility : ContainerType.SpecialAbility;
-                this._displayedModel.TryPlaceAbilityModelOnlyInContainer(abilityModel.transform, abilityModel.Type, modelType);
+                this._displayedModel.TryPlaceAbilityModelOnlyInContainer(abilityModel.transform, abilityModel.Type, (int)modelType);
             }
         }
     }
