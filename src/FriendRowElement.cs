@@ -163,7 +163,7 @@ public class FriendRowElement : PoolableMonoBehaviour<FriendRowElement>, IDynami
 
         ConnectedFriendData connectedFriendData = (ConnectedFriendData)_friendData;
         // Spaces the enum name before capitals, so InSquad becomes "In Squad".
-        _playerStatus.text = connectedFriendData.Status.ToString().InsertCharacterBeforeCaps(" ");
+        _playerStatus.text = StringUtil.InsertCharacterBeforeCaps(connectedFriendData.Status.ToString(), " ");
         
         // Delete mode overrides the online and offline styling and hides the action buttons, so it
         // must be checked before them.
