@@ -39,6 +39,11 @@ namespace Assets.Scripts.Utils
             }
         }
 
+        public static void TryResetTrigger(this Animator animator, AnimatorConsts.AnimatorParameterName parameterName)
+        {
+            animator.TryResetTrigger(Hash(parameterName));
+        }
+
         public static void TrySetBool(this Animator animator, int parameterHash, bool value)
         {
             if (IsReady(animator))

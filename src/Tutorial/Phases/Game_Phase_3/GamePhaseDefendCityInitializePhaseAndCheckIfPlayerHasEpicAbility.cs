@@ -68,7 +68,7 @@ namespace Tutorial.Phases.Game_Phase_3
 
             // Success means a matching ability was found; Failed lets the flow take the other
             // branch when none exists.
-            _promise.Resolve(MonoSingleton<Assets.Scripts.Tutorial.TutorialFlowManager>.instance.TutorialDataManager.AvailableEpicAbilityMetadata != null ? StepResult.Success : StepResult.Failed);
+            _promise.Resolve(MonoSingleton<Assets.Scripts.Tutorial.TutorialFlowManager>.instance.TutorialDataManager.AvailableEpicAbilityMetadata != null ? StepResult.Success : StepResult.Fail);
         }
 
         protected override void OnStepExitSuccess()
