@@ -41,7 +41,7 @@ namespace Tutorial.Phases.Game_Phase_3
             SpawnDummyMonster();
             // shouldSave false keeps the tutorial respawn time (0–10, default 7) from being saved
             // as the player's setting.
-            MonoSingleton<GlobalConfigManager>.instance.UpdatePlayerRespawnTime(_playerRespawnTime, shouldSave: false);
+            MonoSingleton<GlobalConfigManager>.instance.UpdatePlayerRespawnTime(_playerRespawnTime);
             PlayerControllerClient.Me.ServerController.UnitSelectionControllerServer.TryShowUnitSelectionToClient();
 
             // Stored before the armory can open, because the visibility handler reads this value
@@ -68,7 +68,7 @@ namespace Tutorial.Phases.Game_Phase_3
 
             // Success means a matching ability was found; Failed lets the flow take the other
             // branch when none exists.
-            _promise.Resolve(MonoSingleton<Assets.Scripts.Tutorial.TutorialFlowManager>.instance.TutorialDataManager.AvailableEpicAbilityMetadata != null ? StepResult.Success : StepResult.Failed);
+            _promise.Resolve(MonoSingleton<Assets.Scripts.Tutorial.TutorialFlowManager>.instance.TutorialDataManager.AvailableEpicAbilityMetadata != null ? StepResult.Success : StepResult.Fail);
         }
 
         protected override void OnStepExitSuccess()
