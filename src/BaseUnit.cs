@@ -2633,4 +2633,45 @@ public abstract class BaseUnit : CobraNetworkBehaviour, IResource<UnitType>, IBo
 		get { return UnitSpawnedSyncVar; }
 		set { SetSyncVar(value, ref UnitSpawnedSyncVar, 8u); }
 	}
+
+	#region Code Generation
+
+	private static int kRpcRpcBuffReceived = 1561300142;
+
+	static BaseUnit()
+	{
+		RegisterRpcDelegate(typeof(BaseUnit), kRpcRpcBuffReceived, InvokeRpcRpcBuffReceived);
+		NetworkCRC.RegisterBehaviour("BaseUnit", 0);
+	}
+
+	protected static void InvokeRpcRpcBuffReceived(NetworkBehaviour obj, NetworkReader reader)
+	{
+		if (!NetworkClient.active)
+		{
+			Debug.LogError("RPC RpcBuffReceived called on server.");
+			return;
+		}
+
+		((BaseUnit)obj).RpcBuffReceived(reader.ReadBoolean(), reader.ReadSingle());
+	}
+
+	public void CallRpcBuffReceived(bool isPositive, float buffDuration)
+	{
+		if (!NetworkServer.active)
+		{
+			Debug.LogError("RPC Function RpcBuffReceived called on client.");
+			return;
+		}
+
+		NetworkWriter networkWriter = new NetworkWriter();
+		networkWriter.Write((short)0);
+		networkWriter.Write((short)2);
+		networkWriter.WritePackedUInt32((uint)kRpcRpcBuffReceived);
+		networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+		networkWriter.Write(isPositive);
+		networkWriter.Write(buffDuration);
+		SendRPCInternal(networkWriter, 5, "RpcBuffReceived");
+	}
+
+	#endregion
 }

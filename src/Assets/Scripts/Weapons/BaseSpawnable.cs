@@ -79,7 +79,7 @@ namespace Assets.Scripts.Weapons
             {
                 // Killing through Damageable runs its normal death path instead of removing the
                 // object outright.
-                Damageable.Kill(destroyAfterDeath: false);
+                Damageable.Kill(false);
             }
             else
             {
