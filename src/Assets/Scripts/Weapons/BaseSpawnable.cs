@@ -79,7 +79,11 @@ namespace Assets.Scripts.Weapons
             {
                 // Killing through Damageable runs its normal death path instead of removing the
                 // object outright.
+<<<<<<< HEAD
                 Damageable.Kill(false);
+=======
+                Damageable.Kill();
+>>>>>>> main
             }
             else
             {
