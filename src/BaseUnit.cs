@@ -2633,4 +2633,41 @@ public abstract class BaseUnit : CobraNetworkBehaviour, IResource<UnitType>, IBo
 		get { return UnitSpawnedSyncVar; }
 		set { SetSyncVar(value, ref UnitSpawnedSyncVar, 8u); }
 	}
+
+	private static int kRpcRpcBuffReceived;
+
+	static BaseUnit()
+	{
+		kRpcRpcBuffReceived = 1586929858;
+		RegisterRpcDelegate(typeof(BaseUnit), kRpcRpcBuffReceived, new NetworkBehaviour.CmdDelegate(BaseUnit.InvokeRpcRpcBuffReceived));
+	}
+
+	protected static void InvokeRpcRpcBuffReceived(NetworkBehaviour obj, NetworkReader reader)
+	{
+		if (!NetworkClient.active)
+		{
+			UnityEngine.Debug.LogError("RPC RpcBuffReceived called on server.");
+			return;
+		}
+		((BaseUnit)obj).RpcBuffReceived(reader.ReadBoolean(), reader.ReadSingle());
+	}
+
+	public void CallRpcBuffReceived(bool isPositive, float buffDuration)
+	{
+		if (!NetworkServer.active)
+		{
+			UnityEngine.Debug.LogError("RPC Function RpcBuffReceived called on client.");
+			return;
+		}
+		// Message layout: two shorts, the packed RPC hash, netId, then the arguments; sent on
+		// channel 5 to match the attribute.
+		NetworkWriter networkWriter = new NetworkWriter();
+		networkWriter.Write((short)0);
+		networkWriter.Write((short)2);
+		networkWriter.WritePackedUInt32((uint)BaseUnit.kRpcRpcBuffReceived);
+		networkWriter.Write(base.GetComponent<NetworkIdentity>().netId);
+		networkWriter.Write(isPositive);
+		networkWriter.Write(buffDuration);
+		this.SendRPCInternal(networkWriter, 5, "RpcBuffReceived");
+	}
 }
