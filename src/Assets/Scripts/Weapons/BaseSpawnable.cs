@@ -79,11 +79,7 @@ namespace Assets.Scripts.Weapons
             {
                 // Killing through Damageable runs its normal death path instead of removing the
                 // object outright.
-<<<<<<< HEAD
-                Damageable.Kill(false);
-=======
                 Damageable.Kill();
->>>>>>> main
             }
             else
             {
