@@ -67,7 +67,7 @@ namespace Assets.Scripts.FX
 
             yield return new WaitForSeconds(_fadeDelayTime);
 
-            yield return FastTween.Tween(1, 0, _fadeOutTime, FadeOut, EaseType.linear);
+            yield return FastTween.Tween(1f, 0f, _fadeOutTime, FadeOut, EaseType.linear);
 
             Recycle();
         }
