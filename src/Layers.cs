@@ -54,4 +54,19 @@ public static class Layers
 	/// 1 &lt;&lt; Ground sets the sign bit, so that mask is negative as an int.
 	/// </summary>
 	public const int Ground = 31;
+
+	/// <summary>
+	/// The layer a ground unit is on while lifted into the air, the same one air units use.
+	/// </summary>
+	public const int GROUND_CONTACT_AIR_COLLISION_LAYER = AirUnits;
+
+	/// <summary>
+	/// The layer a ground army unit returns to when it lands (only army units are lifted).
+	/// </summary>
+	public const int GROUND_CONTACT_GROUND_COLLISION_LAYER = Army;
+
+	/// <summary>
+	/// What a unit may not stand inside: buildings, defense points, barricades, blockers and walls.
+	/// </summary>
+	public const int NetworkedValidPositionRayCastMask = Masks.MovementBlockers;
 }
