@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Networking.Meta.Requests;
 using Assets.Scripts.Networking.Meta.Responses;
@@ -96,7 +97,7 @@ namespace Assets.Scripts.Networking.Meta
             foreach (PlayerControllerServer playerControllerServer in spectators)
             {
                 spectatorsInfo[playerControllerServer.GameLiftPlayerSession] =
-                    false;
+                    SessionFriendsManager.Instance.GetSquadByTeamMemberId(playerControllerServer.PlayerId) != null;
             }
 
             return spectatorsInfo;
