@@ -130,7 +130,7 @@ namespace Game.Tests
                 // The game's ability table is an asset the host registers; none of these units has abilities.
                 if (Resources.Load<TextAsset>("Data/abilities") == null)
                 {
-                    Resources.Register("Data/abilities", new TextAsset("{\"Abilities\":[]}"));
+                    Resources.Register("Data/abilities", new TextAsset("{\"Abilities\":[{\"Id\":\"Minigun\",\"UnitType\":\"Soldier\"}]}"));
                 }
                 MetaServerWrapper.Login("push-token", null);
                 RunUntil(() => MetaServerWrapper.LoginResponse != null);

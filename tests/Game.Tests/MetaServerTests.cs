@@ -1,9 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Text;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.Meta;
@@ -18,16 +16,14 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Meta jobs through MetaServerWrapper against a meta server this test plays on a free loopback port.
+    /// Meta jobs through MetaServerWrapper against a meta server this test plays at the shipped endpoint (loopback).
     /// </summary>
     public class MetaServerTests : IDisposable
     {
         private const string LoginReply = "{\"SessionToken\":\"token-7\",\"PlayerId\":\"p1\",\"EquippedItems\":[]," +
             "\"PlayerData\":{\"Cash\":500},\"Items\":[{\"Id\":\"Minigun\",\"Level\":1,\"Amount\":10}]}";
 
-        // The communicator reads the endpoint once, on first use: it is pointed here before that, then the
-        // shipped value is put back.
-        private static readonly int Port = PointMetaServerHere();
+        private static readonly int Port = new Uri(StaticConfigurationManager.ClientConfiguration.MetaServerEndpoint).Port;
 
         private readonly HttpListener _metaServer = new HttpListener();
         private ServerResponse _error;
@@ -145,20 +141,6 @@ namespace Game.Tests
                 System.Threading.Thread.Sleep(5);
             }
             Assert.True(arrived(), "no reply reached the game");
-        }
-
-        private static int PointMetaServerHere()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            var configuration = StaticConfigurationManager.ClientConfiguration;
-            var shipped = configuration.MetaServerEndpoint;
-            configuration.MetaServerEndpoint = "http://127.0.0.1:" + port + "/";
-            RuntimeHelpers.RunClassConstructor(typeof(MetaServerCommunicator).TypeHandle);
-            configuration.MetaServerEndpoint = shipped;
-            return port;
         }
     }
 }
