@@ -89,10 +89,11 @@ namespace UnityEngine
 
         public Component AddComponent(Type componentType)
         {
+            // Attached before its requirements, so two components that require each other add once each.
+            Component c = AttachNew(componentType);
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
                     if (t != null && GetComponent(t) == null) AddComponent(t);
-            Component c = AttachNew(componentType);
             if (activeInHierarchy && !Cloner.Building) c.OnActivated();
             return c;
         }

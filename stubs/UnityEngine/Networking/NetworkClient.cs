@@ -59,6 +59,12 @@ namespace UnityEngine.Networking
             active = Clients.Count > 0;
         }
 
+        /// <summary>Shuts down every client of this process.</summary>
+        public static void ShutdownAll()
+        {
+            foreach (NetworkClient client in Clients.ToArray()) client.Shutdown();
+        }
+
         internal static void UpdateClients()
         {
             foreach (NetworkClient client in Clients.ToArray()) client.Update();

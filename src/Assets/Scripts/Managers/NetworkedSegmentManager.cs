@@ -628,7 +628,7 @@ namespace Assets.Scripts.Managers
             MonoSingleton<WallsController>.instance.WallsBounds = ActiveGameBounds;
 
 			// The camera manager may be absent, so it is updated only when present.
-			if (MonoSingleton<CameraManager>.instance != null)
+			if (FindObjectOfType<CameraManager>() != null)
 			{
                 MonoSingleton<CameraManager>.instance.Bounds = ActiveGameBounds;
             }
