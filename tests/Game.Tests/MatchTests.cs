@@ -165,6 +165,7 @@ namespace Game.Tests
                 }
                 PlayerLoop.RunFrame(0.02f);
                 NetworkServer.Shutdown();
+                typeof(WelrenexNetworkManager).GetProperty(nameof(WelrenexNetworkManager.IsServer)).SetValue(null, false);
             }
         }
     }
