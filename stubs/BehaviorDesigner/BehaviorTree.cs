@@ -29,15 +29,6 @@ namespace BehaviorDesigner.Runtime
         }
 
         /// <summary>
-        /// Tasks' variables of this name are bound to it when the tree first starts.
-        /// </summary>
-        public void SetVariable(string name, SharedVariable variable)
-        {
-            variable.Name = name;
-            _variables[name] = variable;
-        }
-
-        /// <summary>
         /// Starts the tree (the first time, its tasks are bound and awoken) or resumes a paused one.
         /// </summary>
         public void EnableBehavior()

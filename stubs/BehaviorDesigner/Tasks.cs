@@ -7,8 +7,7 @@ namespace BehaviorDesigner.Runtime.Tasks
 {
     public enum TaskStatus
     {
-        Inactive,
-        Failure,
+        Failure = 1,
         Success,
         Running
     }

@@ -6,10 +6,6 @@ public class InternetReachabilityVerifier
 {
     public enum Status
     {
-        Offline,
-        PendingVerification,
-        Error,
-        Mismatch,
         NetVerified
     }
 

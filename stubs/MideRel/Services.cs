@@ -43,8 +43,7 @@ namespace MideRel.Facebook.DataTypes
 {
     public enum FacebookSdkCallFailReason
     {
-        NotInitialized,
-        CallFailed
+        NotInitialized
     }
 }
 

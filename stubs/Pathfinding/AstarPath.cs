@@ -68,11 +68,5 @@ namespace Pathfinding
     public class AstarData
     {
         internal readonly List<GridGraph> Graphs = new List<GridGraph>();
-
-        /// <summary>The first grid graph, or null.</summary>
-        public GridGraph gridGraph
-        {
-            get { return Graphs.FirstOrDefault(); }
-        }
     }
 }
