@@ -107,12 +107,8 @@ namespace UnityEngine
 
     public class AsyncOperation : YieldInstruction
     {
-        private float _progress;
-
         public bool isDone { get; internal set; }
-        public float progress { get => isDone ? 1f : _progress; internal set => _progress = value; }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
 
         public event Action<AsyncOperation> completed;
 

@@ -146,17 +146,6 @@ namespace UnityEngine
             base.DestroyNow();
         }
 
-        public static GameObject Find(string name)
-        {
-            if (name.Contains("/"))
-            {
-                string[] parts = name.TrimStart('/').Split(new[] { '/' }, 2);
-                return Roots().Where(g => g.name == parts[0] && g.activeInHierarchy)
-                    .Select(g => g.transform.Find(parts[1])).FirstOrDefault(t => t != null && t.gameObject.activeInHierarchy)?.gameObject;
-            }
-            return All().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
-        }
-
         internal static IEnumerable<GameObject> All() => Live.OfType<GameObject>().Where(g => !g.IsDestroyed).ToArray();
         internal static IEnumerable<GameObject> Roots() => All().Where(g => g.transform.parent == null);
     }

@@ -121,7 +121,6 @@ namespace UnityEngine
             rotation = q * rotation;
         }
 
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
         public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
 
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
@@ -186,7 +185,6 @@ namespace UnityEngine
 
     public enum Space
     {
-        World,
         Self
     }
 }

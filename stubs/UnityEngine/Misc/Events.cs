@@ -19,16 +19,11 @@ namespace UnityEngine.Events
 
         public void AddListener(TAction call) => Listeners.Add(call);
         public void RemoveListener(TAction call) => Listeners.Remove(call);
-        public void RemoveAllListeners() => Listeners.Clear();
     }
 
     [Serializable]
     public class UnityEvent : UnityEventBase<UnityAction>
     {
-        public void Invoke()
-        {
-            foreach (UnityAction call in Listeners.ToArray()) call();
-        }
     }
 
     [Serializable]

@@ -54,6 +54,5 @@ namespace UnityEngine
         }
 
         public string text { get; }
-        public byte[] bytes => System.Text.Encoding.UTF8.GetBytes(text);
     }
 }

@@ -122,9 +122,7 @@ namespace UnityEngine.Networking
     public enum ConnectionAcksType
     {
         Acks32 = 1,
-        Acks64 = 2,
-        Acks96 = 3,
-        Acks128 = 4
+        Acks64 = 2
     }
 
     /// <summary>The transport's clock and delays: one process, one clock, so a delay is the time since the sender's timestamp.</summary>

@@ -36,15 +36,11 @@ namespace UnityEngine.Networking
         }
 
         public void Write(byte value) => _writer.Write(value);
-        public void Write(sbyte value) => _writer.Write(value);
         public void Write(short value) => _writer.Write(value);
         public void Write(ushort value) => _writer.Write(value);
         public void Write(int value) => _writer.Write(value);
         public void Write(uint value) => _writer.Write(value);
-        public void Write(long value) => _writer.Write(value);
-        public void Write(ulong value) => _writer.Write(value);
         public void Write(float value) => _writer.Write(value);
-        public void Write(double value) => _writer.Write(value);
         public void Write(bool value) => _writer.Write(value);
 
         public void Write(string value)

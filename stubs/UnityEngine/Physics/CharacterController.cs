@@ -51,9 +51,7 @@ namespace UnityEngine
     public enum CollisionFlags
     {
         None = 0,
-        Sides = 1,
-        Above = 2,
-        Below = 4
+        Sides = 1
     }
 
     public class ControllerColliderHit
@@ -70,7 +68,5 @@ namespace UnityEngine
         public Collider collider { get; }
         public Vector3 point { get; }
         public Vector3 moveDirection { get; }
-        public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
     }
 }

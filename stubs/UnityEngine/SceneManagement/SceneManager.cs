@@ -34,16 +34,12 @@ namespace UnityEngine.SceneManagement
         public string name => Data?.Name ?? SceneManager.NameOf(buildIndex);
         public bool isLoaded => Data != null && Data.Loaded;
 
-        public bool IsValid() => Data != null;
-
         public GameObject[] GetRootGameObjects()
         {
             int handle = Handle;
             return GameObject.Roots().Where(g => g.SceneHandle == handle).ToArray();
         }
 
-        public static bool operator ==(Scene a, Scene b) => a.Handle == b.Handle;
-        public static bool operator !=(Scene a, Scene b) => a.Handle != b.Handle;
         public override bool Equals(object other) => other is Scene s && s.Handle == Handle;
         public override int GetHashCode() => Handle;
     }

@@ -47,14 +47,12 @@ namespace UnityEngine
 {
     public enum HorizontalWrapMode
     {
-        Wrap,
-        Overflow
+        Overflow = 1
     }
 
     public enum VerticalWrapMode
     {
-        Truncate,
-        Overflow
+        Overflow = 1
     }
 
     public struct TextGenerationSettings
