@@ -66,18 +66,10 @@ namespace RSG
         public IPromise Then(Func<IPromise> onResolved)
         {
             var next = new Promise();
-            WhenSettled(() =>
+            Chain(next, () =>
             {
-                if (CurState == PromiseState.Rejected)
-                {
-                    next.Reject(RejectionException);
-                    return;
-                }
-                Run(next, () =>
-                {
-                    var followed = (PromiseBase)onResolved();
-                    followed.WhenSettled(() => next.Settle(followed.CurState, followed.RejectionException));
-                });
+                var followed = (PromiseBase)onResolved();
+                followed.WhenSettled(() => next.Settle(followed.CurState, followed.RejectionException));
             });
             return next;
         }

@@ -52,6 +52,22 @@ namespace RSG
         }
 
         /// <summary>
+        /// Once settled: a rejection passes on to next; a resolution runs the handler (see <see cref="Run"/>).
+        /// </summary>
+        internal void Chain(PromiseBase next, Action handler)
+        {
+            WhenSettled(() =>
+            {
+                if (CurState == PromiseState.Rejected)
+                {
+                    next.Settle(PromiseState.Rejected, RejectionException);
+                    return;
+                }
+                Run(next, handler);
+            });
+        }
+
+        /// <summary>
         /// Runs a handler of a chain: an exception it throws rejects the chain's next promise.
         /// </summary>
         internal static void Run(PromiseBase next, Action handler)

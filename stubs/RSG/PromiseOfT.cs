@@ -51,18 +51,10 @@ namespace RSG
         public IPromise Then(Action<T> onResolved)
         {
             var next = new Promise();
-            WhenSettled(() =>
+            Chain(next, () =>
             {
-                if (CurState == PromiseState.Rejected)
-                {
-                    next.Reject(RejectionException);
-                    return;
-                }
-                Run(next, () =>
-                {
-                    onResolved(_value);
-                    next.Resolve();
-                });
+                onResolved(_value);
+                next.Resolve();
             });
             return next;
         }
