@@ -1,17 +1,8 @@
-// Stand-in for the engine's ScriptableObject, written from this project's callers: a data object that
-// gets Awake and OnEnable when it is made.
-using System;
-
+// Stand-in for the engine's ScriptableObject, written from this project's callers: the base of the
+// animator's state machine behaviours, a data object that is not a component.
 namespace UnityEngine
 {
     public class ScriptableObject : Object
     {
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            var created = (ScriptableObject)Activator.CreateInstance(type, true);
-            Messages.Call(created, "Awake");
-            Messages.Call(created, "OnEnable");
-            return created;
-        }
     }
 }
