@@ -1,5 +1,5 @@
 // Stand-in for the Ultimate Joystick asset's on-screen stick, written from this project's
-// callers: a device that nobody touches here, so the stick stays at the centre; it draws nothing.
+// callers: a device, so it keeps the stick position set on it and draws nothing.
 using UnityEngine;
 
 public class UltimateJoystick : MonoBehaviour
@@ -15,6 +15,15 @@ public class UltimateJoystick : MonoBehaviour
             var canvasGroup = GetComponent<CanvasGroup>();
             return canvasGroup != null ? canvasGroup : gameObject.AddComponent<CanvasGroup>();
         }
+    }
+
+    /// <summary>
+    /// Holds the stick at this position (each axis -1..1, at most 1 from the centre) as if touched.
+    /// </summary>
+    public void SetPosition(Vector2 position)
+    {
+        _position = position.magnitude > 1f ? position.normalized : position;
+        _isTouched = true;
     }
 
     /// <summary>Releases the stick back to the centre.</summary>

@@ -24,6 +24,10 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent : UnityEventBase<UnityAction>
     {
+        public void Invoke()
+        {
+            foreach (UnityAction call in Listeners.ToArray()) call();
+        }
     }
 
     [Serializable]
