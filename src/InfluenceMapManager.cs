@@ -70,16 +70,17 @@ public class InfluenceMapManager : MonoSingleton<InfluenceMapManager>
     }
 
     /// <summary>
-    /// After the graphs inside the bounds were updated, the maps are scanned over the new graphs.
+    /// After the graphs inside the bounds were updated, the maps are scanned over the new graphs;
+    /// bounds outside the area the graphs cover change no node, so they need no scan.
     /// </summary>
     public void Refresh(Bounds bounds)
     {
-        Scan();
+        Refresh(new List<Bounds> { bounds });
     }
 
     public void Refresh(List<Bounds> bounds)
     {
-        if (bounds.Count > 0)
+        if (bounds.Exists(updated => updated.Intersects(_bounds)))
         {
             Scan();
         }

@@ -63,10 +63,16 @@ public abstract class MonoSingleton<T> : MonoBehaviour where T : MonoSingleton<T
         _instance = null;
     }
 
+    /// <summary>
+    /// The subclass's own setup once it is the instance; the base class has none, so it is empty by design.
+    /// </summary>
     protected virtual void InternalInit()
     {
     }
 
+    /// <summary>
+    /// The subclass's own teardown when the instance goes; empty by design, like InternalInit.
+    /// </summary>
     protected virtual void InternalOnDestroy()
     {
     }
