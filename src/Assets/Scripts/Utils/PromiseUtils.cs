@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using MideRel.Utils;
 using RSG;
 using UnityEngine;
 
@@ -10,32 +11,13 @@ namespace Assets.Scripts.Utils
     /// </summary>
     public static class PromiseUtils
     {
-        private static PromiseRunner _runner;
-
         /// <summary>
-        /// The hidden object whose coroutines drive the waits; it lives across scene loads.
+        /// The waits run as coroutines of the shared helper object, which lives across scene loads.
         /// </summary>
-        private class PromiseRunner : MonoBehaviour
-        {
-        }
-
-        private static PromiseRunner Runner
-        {
-            get
-            {
-                if (_runner == null)
-                {
-                    _runner = new GameObject("PromiseUtils").AddComponent<PromiseRunner>();
-                    UnityEngine.Object.DontDestroyOnLoad(_runner.gameObject);
-                }
-                return _runner;
-            }
-        }
-
         private static IPromise Run(Func<Promise, IEnumerator> routine)
         {
             var promise = new Promise();
-            Runner.StartCoroutine(routine(promise));
+            JBMonoHelper.HelperGameObject.StartCoroutine(routine(promise));
             return promise;
         }
 
