@@ -108,7 +108,7 @@ namespace Assets.Scripts.UI.RoundEnd
 
 		private void OnClientRoundOver(RoundOverData data)
 		{
-			_scoreScreenAnimator.TryResetTrigger(AnimatorConsts.AnimatorParameterHashes[AnimatorConsts.AnimatorParameterName.ResetRoundEndScreen]);
+			_scoreScreenAnimator.TryResetTrigger(AnimatorConsts.AnimatorParameterName.ResetRoundEndScreen);
 			// An empty Id means no result has arrived for this round yet, so a monster row cannot
 			// be marked local from last round's data.
 			_storedRoundOverPlayerResult.Id = string.Empty;
