@@ -55,8 +55,8 @@ namespace Assets.Scripts.Server
     public struct Reward
     {
         // Fields
-        public int SoftCurrency;
-        public int HardCurrency;
+        public readonly int SoftCurrency;
+        public readonly int HardCurrency;
 
 
         // Constructors
