@@ -86,7 +86,7 @@ namespace Assets.Scripts.Managers
 				Debug.LogError("Tried to destroy block with index 0. block doesn't exist.");
 				return;
 			}
-			RpcDestroyBlock(blockIndex);
+			CallRpcDestroyBlock(blockIndex);
 			UpdateBounds();
 		}
 
@@ -113,7 +113,7 @@ namespace Assets.Scripts.Managers
 			var lastDestroyedBlockIndex = SegmentManager.LastDestroyedBlockIndex;
 			var segmentManagerBuildingOffset = SegmentManager.BuildingIndexOffset;
 
-			TargetPlayerLoggedIn(connectionToClient, activeSegmentsNames, deadBuildingsIndexArray, lastDestroyedBlockIndex, segmentManagerBuildingOffset, RoundData.RoundId);
+			CallTargetPlayerLoggedIn(connectionToClient, activeSegmentsNames, deadBuildingsIndexArray, lastDestroyedBlockIndex, segmentManagerBuildingOffset, RoundData.RoundId);
 		}
 
 		[Server]
@@ -137,7 +137,7 @@ namespace Assets.Scripts.Managers
 			var lastDestroyedBlockIndex = SegmentManager.LastDestroyedBlockIndex;
 			var segmentManagerBuildingOffset = SegmentManager.BuildingIndexOffset;
 
-            TargetPlayerReconnected(connectionToClient, activeSegmentsNames, deadBuildingsIndexArray, lastDestroyedBlockIndex, segmentManagerBuildingOffset, RoundData.RoundId);
+            CallTargetPlayerReconnected(connectionToClient, activeSegmentsNames, deadBuildingsIndexArray, lastDestroyedBlockIndex, segmentManagerBuildingOffset, RoundData.RoundId);
         }
 
 		[Server]
@@ -156,7 +156,7 @@ namespace Assets.Scripts.Managers
 			var segmentData = !segmentName.IsNullOrEmpty() ? SegmentManager.GetSegment(segmentName) : SegmentManager.GetSegment(RoundData.CurrentSegmentDifficulty);
 			// This is set before spawning so the SyncVar carries the new name while the coroutine
 			// runs.
-			_currentSyncedSegmentName = segmentData.name;
+			Network_currentSyncedSegmentName = segmentData.name;
 			StartCoroutine(SpawnSegmentServerCoroutine(segmentData, promise));
 			Debug.Log("Spawning new segment: " + segmentData.name);
 			return promise;
@@ -171,7 +171,7 @@ namespace Assets.Scripts.Managers
             yield return SegmentManager.SpawnSegment(segmentData);
 			UpdateBounds();
 			PostSegmentSpawnServer.SafeInvoke();
-            RpcSpawnSegment(segmentData.name);
+            CallRpcSpawnSegment(segmentData.name);
 			promise.Resolve();
 		}
 
@@ -187,7 +187,7 @@ namespace Assets.Scripts.Managers
             RoundData.Reset();
 			SegmentManager.DestroyAllSegments();
 			BuildingManager.Instance.Cleanup();
-			RpcResetSegment();
+			CallRpcResetSegment();
 		}
 
 		#endregion
@@ -635,6 +635,210 @@ namespace Assets.Scripts.Managers
 
 			GameBoundsChanged.SafeInvoke(ActiveGameBounds);
 		}
+
+		#region Code Generation
+
+		private static int kRpcRpcDestroyBlock = 1927726972;
+		private static int kRpcRpcSpawnSegment = -709670044;
+		private static int kRpcRpcResetSegment = -1814681953;
+		private static int kTargetRpcTargetPlayerLoggedIn = -1139110864;
+		private static int kTargetRpcTargetPlayerReconnected = 116700582;
+
+		static NetworkedSegmentManager()
+		{
+			RegisterRpcDelegate(typeof(NetworkedSegmentManager), kRpcRpcDestroyBlock, InvokeRpcRpcDestroyBlock);
+			RegisterRpcDelegate(typeof(NetworkedSegmentManager), kRpcRpcSpawnSegment, InvokeRpcRpcSpawnSegment);
+			RegisterRpcDelegate(typeof(NetworkedSegmentManager), kRpcRpcResetSegment, InvokeRpcRpcResetSegment);
+			RegisterRpcDelegate(typeof(NetworkedSegmentManager), kTargetRpcTargetPlayerLoggedIn, InvokeRpcTargetPlayerLoggedIn);
+			RegisterRpcDelegate(typeof(NetworkedSegmentManager), kTargetRpcTargetPlayerReconnected, InvokeRpcTargetPlayerReconnected);
+			NetworkCRC.RegisterBehaviour("NetworkedSegmentManager", 0);
+		}
+
+		public string Network_currentSyncedSegmentName
+		{
+			get
+			{
+				return _currentSyncedSegmentName;
+			}
+			[param: System.Runtime.InteropServices.In] set
+			{
+				SetSyncVar(value, ref _currentSyncedSegmentName, 1u);
+			}
+		}
+
+		protected static void InvokeRpcRpcDestroyBlock(NetworkBehaviour obj, NetworkReader reader)
+		{
+			if (!NetworkClient.active)
+			{
+				Debug.LogError("RPC RpcDestroyBlock called on server.");
+				return;
+			}
+			((NetworkedSegmentManager)obj).RpcDestroyBlock((byte)reader.ReadPackedUInt32());
+		}
+
+		protected static void InvokeRpcRpcSpawnSegment(NetworkBehaviour obj, NetworkReader reader)
+		{
+			if (!NetworkClient.active)
+			{
+				Debug.LogError("RPC RpcSpawnSegment called on server.");
+				return;
+			}
+			((NetworkedSegmentManager)obj).RpcSpawnSegment(reader.ReadString());
+		}
+
+		protected static void InvokeRpcRpcResetSegment(NetworkBehaviour obj, NetworkReader reader)
+		{
+			if (!NetworkClient.active)
+			{
+				Debug.LogError("RPC RpcResetSegment called on server.");
+				return;
+			}
+			((NetworkedSegmentManager)obj).RpcResetSegment();
+		}
+
+		protected static void InvokeRpcTargetPlayerLoggedIn(NetworkBehaviour obj, NetworkReader reader)
+		{
+			if (!NetworkClient.active)
+			{
+				Debug.LogError("TargetRPC TargetPlayerLoggedIn called on server.");
+				return;
+			}
+			((NetworkedSegmentManager)obj).TargetPlayerLoggedIn(ClientScene.readyConnection, Unity.GeneratedNetworkCode._ReadArrayString_None(reader), Unity.GeneratedNetworkCode._ReadArrayUInt16_None(reader), (byte)reader.ReadPackedUInt32(), (ushort)reader.ReadPackedUInt32(), reader.ReadString());
+		}
+
+		protected static void InvokeRpcTargetPlayerReconnected(NetworkBehaviour obj, NetworkReader reader)
+		{
+			if (!NetworkClient.active)
+			{
+				Debug.LogError("TargetRPC TargetPlayerReconnected called on server.");
+				return;
+			}
+			((NetworkedSegmentManager)obj).TargetPlayerReconnected(ClientScene.readyConnection, Unity.GeneratedNetworkCode._ReadArrayString_None(reader), Unity.GeneratedNetworkCode._ReadArrayUInt16_None(reader), (byte)reader.ReadPackedUInt32(), (ushort)reader.ReadPackedUInt32(), reader.ReadString());
+		}
+
+		public void CallRpcDestroyBlock(byte blockIndex)
+		{
+			if (!NetworkServer.active)
+			{
+				Debug.LogError("RPC Function RpcDestroyBlock called on client.");
+				return;
+			}
+			NetworkWriter networkWriter = new NetworkWriter();
+			networkWriter.Write((short)0);
+			networkWriter.Write((short)2);
+			networkWriter.WritePackedUInt32((uint)kRpcRpcDestroyBlock);
+			networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+			networkWriter.WritePackedUInt32((uint)blockIndex);
+			SendRPCInternal(networkWriter, 4, "RpcDestroyBlock");
+		}
+
+		public void CallRpcSpawnSegment(string segmentName)
+		{
+			if (!NetworkServer.active)
+			{
+				Debug.LogError("RPC Function RpcSpawnSegment called on client.");
+				return;
+			}
+			NetworkWriter networkWriter = new NetworkWriter();
+			networkWriter.Write((short)0);
+			networkWriter.Write((short)2);
+			networkWriter.WritePackedUInt32((uint)kRpcRpcSpawnSegment);
+			networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+			networkWriter.Write(segmentName);
+			SendRPCInternal(networkWriter, 4, "RpcSpawnSegment");
+		}
+
+		public void CallRpcResetSegment()
+		{
+			if (!NetworkServer.active)
+			{
+				Debug.LogError("RPC Function RpcResetSegment called on client.");
+				return;
+			}
+			NetworkWriter networkWriter = new NetworkWriter();
+			networkWriter.Write((short)0);
+			networkWriter.Write((short)2);
+			networkWriter.WritePackedUInt32((uint)kRpcRpcResetSegment);
+			networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+			SendRPCInternal(networkWriter, 4, "RpcResetSegment");
+		}
+
+		public void CallTargetPlayerLoggedIn(NetworkConnection connectionToClient, string[] activeSegmentNames, ushort[] deadBuildingsIndexArray, byte firstBlockIndex, ushort buildingIndexOffset, string roundId)
+		{
+			if (!NetworkServer.active)
+			{
+				Debug.LogError("TargetRPC Function TargetPlayerLoggedIn called on client.");
+				return;
+			}
+			NetworkWriter networkWriter = new NetworkWriter();
+			networkWriter.Write((short)0);
+			networkWriter.Write((short)2);
+			networkWriter.WritePackedUInt32((uint)kTargetRpcTargetPlayerLoggedIn);
+			networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+			Unity.GeneratedNetworkCode._WriteArrayString_None(networkWriter, activeSegmentNames);
+			Unity.GeneratedNetworkCode._WriteArrayUInt16_None(networkWriter, deadBuildingsIndexArray);
+			networkWriter.WritePackedUInt32((uint)firstBlockIndex);
+			networkWriter.WritePackedUInt32((uint)buildingIndexOffset);
+			networkWriter.Write(roundId);
+			SendTargetRPCInternal(connectionToClient, networkWriter, 4, "TargetPlayerLoggedIn");
+		}
+
+		public void CallTargetPlayerReconnected(NetworkConnection connectionToClient, string[] activeSegmentNames, ushort[] deadBuildingsIndexArray, byte firstBlockIndex, ushort buildingIndexOffset, string roundId)
+		{
+			if (!NetworkServer.active)
+			{
+				Debug.LogError("TargetRPC Function TargetPlayerReconnected called on client.");
+				return;
+			}
+			NetworkWriter networkWriter = new NetworkWriter();
+			networkWriter.Write((short)0);
+			networkWriter.Write((short)2);
+			networkWriter.WritePackedUInt32((uint)kTargetRpcTargetPlayerReconnected);
+			networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+			Unity.GeneratedNetworkCode.___WriteArrayString_None(networkWriter, activeSegmentNames);
+			Unity.GeneratedNetworkCode.___WriteArrayUInt16_None(networkWriter, deadBuildingsIndexArray);
+			networkWriter.WritePackedUInt32((uint)firstBlockIndex);
+			networkWriter.WritePackedUInt32((uint)buildingIndexOffset);
+			networkWriter.Write(roundId);
+			SendTargetRPCInternal(connectionToClient, networkWriter, 4, "TargetPlayerReconnected");
+		}
+
+		public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+		{
+			if (forceAll)
+			{
+				writer.Write(_currentSyncedSegmentName);
+				return true;
+			}
+			bool result = false;
+			if ((base.syncVarDirtyBits & 1u) != 0)
+			{
+				writer.WritePackedUInt32(base.syncVarDirtyBits);
+				writer.Write(_currentSyncedSegmentName);
+				result = true;
+			}
+			if (!result)
+			{
+				writer.WritePackedUInt32(base.syncVarDirtyBits);
+			}
+			return result;
+		}
+
+		public override void OnDeserialize(NetworkReader reader, bool initialState)
+		{
+			if (initialState)
+			{
+				_currentSyncedSegmentName = reader.ReadString();
+				return;
+			}
+			int num = (int)reader.ReadPackedUInt32();
+			if ((num & 1) != 0)
+			{
+				_currentSyncedSegmentName = reader.ReadString();
+			}
+		}
+
+		#endregion
 
 	}
 }
