@@ -131,7 +131,7 @@ namespace Assets.Scripts.StateMachine.States
                     continue;
                 }
                 
-                TargetSendNewMutationPointState(player.connectionToClient, player.MutationPoints, player.UnitSelectionControllerServer.IsSelectingMonster, chosenMonsterNames.ToArray(), mutationPointStates.ToArray());
+                CallTargetSendNewMutationPointState(player.connectionToClient, player.MutationPoints, player.UnitSelectionControllerServer.IsSelectingMonster, chosenMonsterNames.ToArray(), mutationPointStates.ToArray());
             }
 
             // Runs whether or not the stats service succeeded, so a failed call never stalls the
@@ -178,5 +178,46 @@ namespace Assets.Scripts.StateMachine.States
         protected override void OnClientExit()
         {
         }
+
+        #region Code Generation
+
+        private static int kTargetRpcTargetSendNewMutationPointState = -1282692229;
+
+        static GameRoundInitializationState()
+        {
+            RegisterRpcDelegate(typeof(GameRoundInitializationState), kTargetRpcTargetSendNewMutationPointState, InvokeRpcTargetSendNewMutationPointState);
+            NetworkCRC.RegisterBehaviour("GameRoundInitializationState", 0);
+        }
+
+        protected static void InvokeRpcTargetSendNewMutationPointState(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("TargetRPC TargetSendNewMutationPointState called on server.");
+                return;
+            }
+            ((GameRoundInitializationState)obj).TargetSendNewMutationPointState(ClientScene.readyConnection, (int)reader.ReadPackedUInt32(), reader.ReadBoolean(), Unity.GeneratedNetworkCode._ReadArrayString_None(reader), Unity.GeneratedNetworkCode._ReadArrayMutationPointState_None(reader));
+        }
+
+        public void CallTargetSendNewMutationPointState(NetworkConnection connection, int playerMutationPoints, bool isPlayerMonster, string[] chosenMonsterNames, MutationPointState[] newMutationPointState)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("TargetRPC Function TargetSendNewMutationPointState called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)2);
+            networkWriter.WritePackedUInt32((uint)kTargetRpcTargetSendNewMutationPointState);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.WritePackedUInt32((uint)playerMutationPoints);
+            networkWriter.Write(isPlayerMonster);
+            Unity.GeneratedNetworkCode.____WriteArrayString_None(networkWriter, chosenMonsterNames);
+            Unity.GeneratedNetworkCode._WriteArrayMutationPointState_None(networkWriter, newMutationPointState);
+            SendTargetRPCInternal(connection, networkWriter, 4, "TargetSendNewMutationPointState");
+        }
+
+        #endregion
     }
 }

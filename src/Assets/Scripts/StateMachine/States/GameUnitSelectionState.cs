@@ -50,7 +50,7 @@ namespace Assets.Scripts.StateMachine.States
             // with every client.
             string roundId = Convert.ToBase64String(Guid.NewGuid().ToByteArray());
             RoundData.SetRoundId(roundId);
-            RpcUpdateRoundId(RoundData.RoundId);
+            CallRpcUpdateRoundId(RoundData.RoundId);
         }
 
         [ClientRpc(channel = 4)]
@@ -93,5 +93,43 @@ namespace Assets.Scripts.StateMachine.States
         protected override void OnClientExit()
         {
         }
+
+        #region Code Generation
+
+        private static int kRpcRpcUpdateRoundId = -435817753;
+
+        static GameUnitSelectionState()
+        {
+            RegisterRpcDelegate(typeof(GameUnitSelectionState), kRpcRpcUpdateRoundId, InvokeRpcRpcUpdateRoundId);
+            NetworkCRC.RegisterBehaviour("GameUnitSelectionState", 0);
+        }
+
+        protected static void InvokeRpcRpcUpdateRoundId(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcUpdateRoundId called on server.");
+                return;
+            }
+            ((GameUnitSelectionState)obj).RpcUpdateRoundId(reader.ReadString());
+        }
+
+        public void CallRpcUpdateRoundId(string roundId)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcUpdateRoundId called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)2);
+            networkWriter.WritePackedUInt32((uint)kRpcRpcUpdateRoundId);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(roundId);
+            SendRPCInternal(networkWriter, 4, "RpcUpdateRoundId");
+        }
+
+        #endregion
     }
 }
