@@ -131,7 +131,7 @@ public class CapturePoint : NetworkBehaviour
     {
         base.OnStartServer();
 
-        _captureTimeSyncVar = _captureTime;
+        Network_captureTimeSyncVar = _captureTime;
         _captureCollider = GetComponent<BoxCollider>();
         CapturePointManager.RegisterCapturePoint(this);
     }
@@ -174,24 +174,24 @@ public class CapturePoint : NetworkBehaviour
         // and the contested flag keeps its last value.
         if (_monsterCountOnPoint <= 0)
         {
-            _isMonsterOnPointSyncVar = false;
+            Network_isMonsterOnPointSyncVar = false;
             return;
         }
 
-        _isMonsterOnPointSyncVar = true;
+        Network_isMonsterOnPointSyncVar = true;
 
         // Defenders only stall the timer; progress is never reduced while contested.
         if (_armyCountOnPoint > 0)
         {
-            _isContestedSyncVar = true;
+            Network_isContestedSyncVar = true;
             return;
         }
 
-        _isContestedSyncVar = false;
+        Network_isContestedSyncVar = false;
         // Clamped so the timer lands exactly on _captureTime and IsCaptured becomes true on that
         // frame instead of overshooting.
         _timeCaptured = Mathf.Min(_timeCaptured + Time.deltaTime, _captureTime);
-        _currentCaptureTimeSyncVar = _timeCaptured;
+        Network_currentCaptureTimeSyncVar = _timeCaptured;
 
         if (IsCaptured)
         {
@@ -261,7 +261,7 @@ public class CapturePoint : NetworkBehaviour
         // Disabling the component stops Update, so ServerUpdate cannot call this a second time.
         enabled = false;
         Captured.SafeInvoke(this, true);
-        RpcPointCaptured();
+        CallRpcPointCaptured();
     }
 
     private void Update()
@@ -521,6 +521,186 @@ public class CapturePoint : NetworkBehaviour
         SetIdleVisuals();
         SetProgressBarVisiblity(false);
     }
+
+    #region Code Generation
+
+    private static int kRpcRpcPointCaptured = -1006745831;
+
+    static CapturePoint()
+    {
+        RegisterRpcDelegate(typeof(CapturePoint), kRpcRpcPointCaptured, InvokeRpcRpcPointCaptured);
+        NetworkCRC.RegisterBehaviour("CapturePoint", 0);
+    }
+
+    public float Network_captureTimeSyncVar
+    {
+        get
+        {
+            return _captureTimeSyncVar;
+        }
+        [param: System.Runtime.InteropServices.In] set
+        {
+            SetSyncVar(value, ref _captureTimeSyncVar, 1u);
+        }
+    }
+
+    public float Network_currentCaptureTimeSyncVar
+    {
+        get
+        {
+            return _currentCaptureTimeSyncVar;
+        }
+        [param: System.Runtime.InteropServices.In] set
+        {
+            SetSyncVar(value, ref _currentCaptureTimeSyncVar, 2u);
+        }
+    }
+
+    public bool Network_isContestedSyncVar
+    {
+        get
+        {
+            return _isContestedSyncVar;
+        }
+        [param: System.Runtime.InteropServices.In] set
+        {
+            if (NetworkServer.localClientActive && !base.syncVarHookGuard)
+            {
+                base.syncVarHookGuard = true;
+                OnIsContestedSyncVarChanged(value);
+                base.syncVarHookGuard = false;
+            }
+            SetSyncVar(value, ref _isContestedSyncVar, 4u);
+        }
+    }
+
+    public bool Network_isMonsterOnPointSyncVar
+    {
+        get
+        {
+            return _isMonsterOnPointSyncVar;
+        }
+        [param: System.Runtime.InteropServices.In] set
+        {
+            if (NetworkServer.localClientActive && !base.syncVarHookGuard)
+            {
+                base.syncVarHookGuard = true;
+                OnIsMonsterOnPointSyncVarChanged(value);
+                base.syncVarHookGuard = false;
+            }
+            SetSyncVar(value, ref _isMonsterOnPointSyncVar, 8u);
+        }
+    }
+
+    protected static void InvokeRpcRpcPointCaptured(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("RPC RpcPointCaptured called on server.");
+            return;
+        }
+        ((CapturePoint)obj).RpcPointCaptured();
+    }
+
+    public void CallRpcPointCaptured()
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("RPC Function RpcPointCaptured called on client.");
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)2);
+        networkWriter.WritePackedUInt32((uint)kRpcRpcPointCaptured);
+        networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+        SendRPCInternal(networkWriter, 4, "RpcPointCaptured");
+    }
+
+    public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+    {
+        if (forceAll)
+        {
+            writer.Write(_captureTimeSyncVar);
+            writer.Write(_currentCaptureTimeSyncVar);
+            writer.Write(_isContestedSyncVar);
+            writer.Write(_isMonsterOnPointSyncVar);
+            return true;
+        }
+        bool result = false;
+        if ((base.syncVarDirtyBits & 1u) != 0)
+        {
+            if (!result)
+            {
+                writer.WritePackedUInt32(base.syncVarDirtyBits);
+                result = true;
+            }
+            writer.Write(_captureTimeSyncVar);
+        }
+        if ((base.syncVarDirtyBits & 2u) != 0)
+        {
+            if (!result)
+            {
+                writer.WritePackedUInt32(base.syncVarDirtyBits);
+                result = true;
+            }
+            writer.Write(_currentCaptureTimeSyncVar);
+        }
+        if ((base.syncVarDirtyBits & 4u) != 0)
+        {
+            if (!result)
+            {
+                writer.WritePackedUInt32(base.syncVarDirtyBits);
+                result = true;
+            }
+            writer.Write(_isContestedSyncVar);
+        }
+        if ((base.syncVarDirtyBits & 8u) != 0)
+        {
+            if (!result)
+            {
+                writer.WritePackedUInt32(base.syncVarDirtyBits);
+                result = true;
+            }
+            writer.Write(_isMonsterOnPointSyncVar);
+        }
+        if (!result)
+        {
+            writer.WritePackedUInt32(base.syncVarDirtyBits);
+        }
+        return result;
+    }
+
+    public override void OnDeserialize(NetworkReader reader, bool initialState)
+    {
+        if (initialState)
+        {
+            _captureTimeSyncVar = reader.ReadSingle();
+            _currentCaptureTimeSyncVar = reader.ReadSingle();
+            _isContestedSyncVar = reader.ReadBoolean();
+            _isMonsterOnPointSyncVar = reader.ReadBoolean();
+            return;
+        }
+        int num = (int)reader.ReadPackedUInt32();
+        if ((num & 1) != 0)
+        {
+            _captureTimeSyncVar = reader.ReadSingle();
+        }
+        if ((num & 2) != 0)
+        {
+            _currentCaptureTimeSyncVar = reader.ReadSingle();
+        }
+        if ((num & 4) != 0)
+        {
+            OnIsContestedSyncVarChanged(reader.ReadBoolean());
+        }
+        if ((num & 8) != 0)
+        {
+            OnIsMonsterOnPointSyncVarChanged(reader.ReadBoolean());
+        }
+    }
+
+    #endregion
 
     private enum CapturePointState
     {

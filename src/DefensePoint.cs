@@ -80,7 +80,7 @@ public class DefensePoint : NetworkBehaviour
 
         ServerDestroyed.SafeInvoke();
 
-        RpcDestroyDefensePoint();
+        CallRpcDestroyDefensePoint();
     }
 
     #endregion Server
@@ -346,4 +346,41 @@ public class DefensePoint : NetworkBehaviour
     private void UNetVersion()
     {
     }
+
+    #region Code Generation
+
+    private static int kRpcRpcDestroyDefensePoint = 1241669517;
+
+    static DefensePoint()
+    {
+        RegisterRpcDelegate(typeof(DefensePoint), kRpcRpcDestroyDefensePoint, InvokeRpcRpcDestroyDefensePoint);
+        NetworkCRC.RegisterBehaviour("DefensePoint", 0);
+    }
+
+    protected static void InvokeRpcRpcDestroyDefensePoint(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("RPC RpcDestroyDefensePoint called on server.");
+            return;
+        }
+        ((DefensePoint)obj).RpcDestroyDefensePoint();
+    }
+
+    public void CallRpcDestroyDefensePoint()
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("RPC Function RpcDestroyDefensePoint called on client.");
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)2);
+        networkWriter.WritePackedUInt32((uint)kRpcRpcDestroyDefensePoint);
+        networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+        SendRPCInternal(networkWriter, 4, "RpcDestroyDefensePoint");
+    }
+
+    #endregion
 }

@@ -263,7 +263,7 @@ public class EffectManager : NetworkBehaviour
     }
 
     // Sends the effect to every client, including a host's own client.
-    RpcPlayEffectOnClients(type, position, scale, duration, ownerNetIt);
+    CallRpcPlayEffectOnClients(type, position, scale, duration, ownerNetIt);
   }
 
   /// <summary> Pools & plays an effect on the clients without replication issues </summary>
@@ -309,6 +309,43 @@ public class EffectManager : NetworkBehaviour
     #endregion
 
     effect.Play();
+  }
+
+  #endregion
+
+  #region Code Generation
+
+  private static int kRpcRpcPlayEffectOnClients = -439497585;
+
+  static EffectManager() {
+    RegisterRpcDelegate(typeof(EffectManager), kRpcRpcPlayEffectOnClients, InvokeRpcRpcPlayEffectOnClients);
+    NetworkCRC.RegisterBehaviour("EffectManager", 0);
+  }
+
+  protected static void InvokeRpcRpcPlayEffectOnClients(NetworkBehaviour obj, NetworkReader reader) {
+    if (!NetworkClient.active) {
+      Debug.LogError("RPC RpcPlayEffectOnClients called on server.");
+      return;
+    }
+    ((EffectManager)obj).RpcPlayEffectOnClients((EffectType)reader.ReadInt32(), reader.ReadVector3(), reader.ReadSingle(), reader.ReadSingle(), reader.ReadNetworkId());
+  }
+
+  public void CallRpcPlayEffectOnClients(EffectType type, Vector3 position, float scale, float duration, NetworkInstanceId ownerNetIt) {
+    if (!NetworkServer.active) {
+      Debug.LogError("RPC Function RpcPlayEffectOnClients called on client.");
+      return;
+    }
+    NetworkWriter networkWriter = new NetworkWriter();
+    networkWriter.Write((short)0);
+    networkWriter.Write((short)2);
+    networkWriter.WritePackedUInt32((uint)kRpcRpcPlayEffectOnClients);
+    networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+    networkWriter.Write((int)type);
+    networkWriter.Write(position);
+    networkWriter.Write(scale);
+    networkWriter.Write(duration);
+    networkWriter.Write(ownerNetIt);
+    SendRPCInternal(networkWriter, 1, "RpcPlayEffectOnClients");
   }
 
   #endregion

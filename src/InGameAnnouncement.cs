@@ -91,7 +91,7 @@ public class InGameAnnouncement : NetworkBehaviour
 		}
 
 		// Monster deaths are reported as good for the Army side.
-		RpcShowAnnouncement(string.Format(_monsterKilledText, unitType.ToString().ToUpper()), UnitMetaType.Army);
+		CallRpcShowAnnouncement(string.Format(_monsterKilledText, unitType.ToString().ToUpper()), UnitMetaType.Army);
 	}
 
 	[Server]
@@ -106,7 +106,7 @@ public class InGameAnnouncement : NetworkBehaviour
 		_portalDestroyedCounter++;
 		// Barricade destruction is good for the Monster side; the counter gives the ordinal in the
 		// banner text.
-		RpcShowAnnouncement(string.Format(_portalDestroyedText, StringUtil.AddOrdinalToNumber(_portalDestroyedCounter)), UnitMetaType.Monster);
+		CallRpcShowAnnouncement(string.Format(_portalDestroyedText, StringUtil.AddOrdinalToNumber(_portalDestroyedCounter)), UnitMetaType.Monster);
 	}
 
 	private void OnDestroy()
@@ -270,6 +270,45 @@ public class InGameAnnouncement : NetworkBehaviour
 
 		var queuedMessage = _queuedMessages.Dequeue();
 		PlayMessage(queuedMessage.Message, queuedMessage.IsGoodForPlayer);
+	}
+
+	#endregion
+
+	#region Code Generation
+
+	private static int kRpcRpcShowAnnouncement = 405577443;
+
+	static InGameAnnouncement()
+	{
+		RegisterRpcDelegate(typeof(InGameAnnouncement), kRpcRpcShowAnnouncement, InvokeRpcRpcShowAnnouncement);
+		NetworkCRC.RegisterBehaviour("InGameAnnouncement", 0);
+	}
+
+	protected static void InvokeRpcRpcShowAnnouncement(NetworkBehaviour obj, NetworkReader reader)
+	{
+		if (!NetworkClient.active)
+		{
+			Debug.LogError("RPC RpcShowAnnouncement called on server.");
+			return;
+		}
+		((InGameAnnouncement)obj).RpcShowAnnouncement(reader.ReadString(), (UnitMetaType)reader.ReadInt32());
+	}
+
+	public void CallRpcShowAnnouncement(string message, UnitMetaType goodForMetaType)
+	{
+		if (!NetworkServer.active)
+		{
+			Debug.LogError("RPC Function RpcShowAnnouncement called on client.");
+			return;
+		}
+		NetworkWriter networkWriter = new NetworkWriter();
+		networkWriter.Write((short)0);
+		networkWriter.Write((short)2);
+		networkWriter.WritePackedUInt32((uint)kRpcRpcShowAnnouncement);
+		networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+		networkWriter.Write(message);
+		networkWriter.Write((int)goodForMetaType);
+		SendRPCInternal(networkWriter, 0, "RpcShowAnnouncement");
 	}
 
 	#endregion

@@ -412,7 +412,7 @@ public class ScoreManager : NetworkBehaviour
                 ranks[0] = playerOrder.Value;
             }
 
-            TargetReceiveInGameScore(player.connectionToClient, ranks, (byte)_armyUnitScores.Count);
+            CallTargetReceiveInGameScore(player.connectionToClient, ranks, (byte)_armyUnitScores.Count);
         }
     }
 
@@ -427,4 +427,43 @@ public class ScoreManager : NetworkBehaviour
 
         handler(relativeRank, totalPlayers);
     }
+
+    #region Code Generation
+
+    private static int kTargetRpcTargetReceiveInGameScore = 1513457139;
+
+    static ScoreManager()
+    {
+        RegisterRpcDelegate(typeof(ScoreManager), kTargetRpcTargetReceiveInGameScore, InvokeRpcTargetReceiveInGameScore);
+        NetworkCRC.RegisterBehaviour("ScoreManager", 0);
+    }
+
+    protected static void InvokeRpcTargetReceiveInGameScore(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("TargetRPC TargetReceiveInGameScore called on server.");
+            return;
+        }
+        ((ScoreManager)obj).TargetReceiveInGameScore(ClientScene.readyConnection, Unity.GeneratedNetworkCode._ReadArrayByte_None(reader), (byte)reader.ReadPackedUInt32());
+    }
+
+    public void CallTargetReceiveInGameScore(NetworkConnection connection, byte[] relativeRank, byte totalPlayers)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("TargetRPC Function TargetReceiveInGameScore called on client.");
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)2);
+        networkWriter.WritePackedUInt32((uint)kTargetRpcTargetReceiveInGameScore);
+        networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+        Unity.GeneratedNetworkCode._WriteArrayByte_None(networkWriter, relativeRank);
+        networkWriter.WritePackedUInt32((uint)totalPlayers);
+        SendTargetRPCInternal(connection, networkWriter, 2, "TargetReceiveInGameScore");
+    }
+
+    #endregion
 }
