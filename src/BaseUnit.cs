@@ -767,7 +767,7 @@ public abstract class BaseUnit : CobraNetworkBehaviour, IResource<UnitType>, IBo
 			{
 				spawnAbility.SpawnCountChanged +=
 					spawnCount =>
-						TargetSpawnCountChanged(PlayerController.ServerController.connectionToClient,
+						CallTargetSpawnCountChanged(PlayerController.ServerController.connectionToClient,
 							abilityIndex, spawnCount);
 			}
 		}
@@ -1904,9 +1904,9 @@ public abstract class BaseUnit : CobraNetworkBehaviour, IResource<UnitType>, IBo
 	[Server]
 	public void Spawn(string playerName, int playerGameServerId, UnitEquippedItems unitEquippedItems)
 	{
-		PlayerName = playerName;
+		NetworkPlayerName = playerName;
 		UnitEquippedItems = unitEquippedItems;
-		_gameServerIdSyncVar = playerGameServerId;
+		Network_gameServerIdSyncVar = playerGameServerId;
 	}
 
 	[Server]
@@ -2202,7 +2202,7 @@ public abstract class BaseUnit : CobraNetworkBehaviour, IResource<UnitType>, IBo
 	[Server]
 	public void SetAbilityCount(int count)
 	{
-		_abilityCountSyncVar = (byte)count;
+		Network_abilityCountSyncVar = (byte)count;
 	}
 
 	[Server]
@@ -2634,13 +2634,57 @@ public abstract class BaseUnit : CobraNetworkBehaviour, IResource<UnitType>, IBo
 		set { SetSyncVar(value, ref UnitSpawnedSyncVar, 8u); }
 	}
 
+	public string NetworkPlayerName
+	{
+		get
+		{
+			return PlayerName;
+		}
+		[param: System.Runtime.InteropServices.In] set
+		{
+			SetSyncVar(value, ref PlayerName, 1u);
+		}
+	}
+
+	public byte Network_abilityCountSyncVar
+	{
+		get
+		{
+			return _abilityCountSyncVar;
+		}
+		[param: System.Runtime.InteropServices.In] set
+		{
+			if (NetworkServer.localClientActive && !base.syncVarHookGuard)
+			{
+				base.syncVarHookGuard = true;
+				OnAbilityCountSyncVarChanged(value);
+				base.syncVarHookGuard = false;
+			}
+			SetSyncVar(value, ref _abilityCountSyncVar, 2u);
+		}
+	}
+
+	public int Network_gameServerIdSyncVar
+	{
+		get
+		{
+			return _gameServerIdSyncVar;
+		}
+		[param: System.Runtime.InteropServices.In] set
+		{
+			SetSyncVar(value, ref _gameServerIdSyncVar, 4u);
+		}
+	}
+
 	#region Code Generation
 
 	private static int kRpcRpcBuffReceived = 1561300142;
+	private static int kTargetRpcTargetSpawnCountChanged = 466181824;
 
 	static BaseUnit()
 	{
 		RegisterRpcDelegate(typeof(BaseUnit), kRpcRpcBuffReceived, InvokeRpcRpcBuffReceived);
+		RegisterRpcDelegate(typeof(BaseUnit), kTargetRpcTargetSpawnCountChanged, InvokeRpcTargetSpawnCountChanged);
 		NetworkCRC.RegisterBehaviour("BaseUnit", 0);
 	}
 
@@ -2671,6 +2715,116 @@ public abstract class BaseUnit : CobraNetworkBehaviour, IResource<UnitType>, IBo
 		networkWriter.Write(isPositive);
 		networkWriter.Write(buffDuration);
 		SendRPCInternal(networkWriter, 5, "RpcBuffReceived");
+	}
+
+	protected static void InvokeRpcTargetSpawnCountChanged(NetworkBehaviour obj, NetworkReader reader)
+	{
+		if (!NetworkClient.active)
+		{
+			Debug.LogError("TargetRPC TargetSpawnCountChanged called on server.");
+			return;
+		}
+		((BaseUnit)obj).TargetSpawnCountChanged(ClientScene.readyConnection, (byte)reader.ReadPackedUInt32(), (byte)reader.ReadPackedUInt32());
+	}
+
+	public void CallTargetSpawnCountChanged(NetworkConnection connection, byte abilityIndex, byte spawnCount)
+	{
+		if (!NetworkServer.active)
+		{
+			Debug.LogError("TargetRPC Function TargetSpawnCountChanged called on client.");
+			return;
+		}
+		NetworkWriter networkWriter = new NetworkWriter();
+		networkWriter.Write((short)0);
+		networkWriter.Write((short)2);
+		networkWriter.WritePackedUInt32((uint)kTargetRpcTargetSpawnCountChanged);
+		networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+		networkWriter.WritePackedUInt32((uint)abilityIndex);
+		networkWriter.WritePackedUInt32((uint)spawnCount);
+		SendTargetRPCInternal(connection, networkWriter, 0, "TargetSpawnCountChanged");
+	}
+
+	public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+	{
+		if (forceAll)
+		{
+			writer.Write(PlayerName);
+			writer.WritePackedUInt32((uint)_abilityCountSyncVar);
+			writer.WritePackedUInt32((uint)_gameServerIdSyncVar);
+			writer.Write(UnitSpawnedSyncVar);
+			return true;
+		}
+		bool result = false;
+		if ((base.syncVarDirtyBits & 1u) != 0)
+		{
+			if (!result)
+			{
+				writer.WritePackedUInt32(base.syncVarDirtyBits);
+				result = true;
+			}
+			writer.Write(PlayerName);
+		}
+		if ((base.syncVarDirtyBits & 2u) != 0)
+		{
+			if (!result)
+			{
+				writer.WritePackedUInt32(base.syncVarDirtyBits);
+				result = true;
+			}
+			writer.WritePackedUInt32((uint)_abilityCountSyncVar);
+		}
+		if ((base.syncVarDirtyBits & 4u) != 0)
+		{
+			if (!result)
+			{
+				writer.WritePackedUInt32(base.syncVarDirtyBits);
+				result = true;
+			}
+			writer.WritePackedUInt32((uint)_gameServerIdSyncVar);
+		}
+		if ((base.syncVarDirtyBits & 8u) != 0)
+		{
+			if (!result)
+			{
+				writer.WritePackedUInt32(base.syncVarDirtyBits);
+				result = true;
+			}
+			writer.Write(UnitSpawnedSyncVar);
+		}
+		if (!result)
+		{
+			writer.WritePackedUInt32(base.syncVarDirtyBits);
+		}
+		return result;
+	}
+
+	public override void OnDeserialize(NetworkReader reader, bool initialState)
+	{
+		if (initialState)
+		{
+			PlayerName = reader.ReadString();
+			_abilityCountSyncVar = (byte)reader.ReadPackedUInt32();
+			_gameServerIdSyncVar = (int)reader.ReadPackedUInt32();
+			UnitSpawnedSyncVar = reader.ReadBoolean();
+			return;
+		}
+		int num = (int)reader.ReadPackedUInt32();
+		if ((num & 1) != 0)
+		{
+			PlayerName = reader.ReadString();
+		}
+		if ((num & 2) != 0)
+		{
+			OnAbilityCountSyncVarChanged((byte)reader.ReadPackedUInt32());
+		}
+		if ((num & 4) != 0)
+		{
+			_gameServerIdSyncVar = (int)reader.ReadPackedUInt32();
+		}
+		if ((num & 8) != 0)
+		{
+			UnitSpawnedSyncVar = reader.ReadBoolean();
+		}
 	}
 
 	#endregion

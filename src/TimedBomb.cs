@@ -139,7 +139,7 @@ public class TimedBomb : PlayerOwnedServerObject
     {
         base.OnStartServer();
         // Stamped on the server so clients can measure how late they received the bomb.
-        _serverTimestampSyncVar = NetworkTransport.GetNetworkTimestamp();
+        Network_serverTimestampSyncVar = NetworkTransport.GetNetworkTimestamp();
         // The server alone schedules the explosion; clients only animate the countdown.
         Invoke("Explode", _duration);
     }
@@ -168,7 +168,7 @@ public class TimedBomb : PlayerOwnedServerObject
             NetworkConnection ownerConnection = Owner.GetNetworkConnection();
             if (null != ownerConnection)
             {
-                TargetOwnerExplosion(ownerConnection);
+                CallTargetOwnerExplosion(ownerConnection);
                 // Waits one frame so the targeted RPC goes out before the object is destroyed.
                 yield return null;
             }
@@ -176,4 +176,93 @@ public class TimedBomb : PlayerOwnedServerObject
         // Reached whether or not an owner connection exists.
         NetworkServer.Destroy(base.gameObject);
     }
+
+    #region Code Generation
+
+    private static int kTargetRpcTargetOwnerExplosion = 263637397;
+
+    static TimedBomb()
+    {
+        RegisterRpcDelegate(typeof(TimedBomb), kTargetRpcTargetOwnerExplosion, InvokeRpcTargetOwnerExplosion);
+        NetworkCRC.RegisterBehaviour("TimedBomb", 0);
+    }
+
+    public int Network_serverTimestampSyncVar
+    {
+        get
+        {
+            return _serverTimestampSyncVar;
+        }
+        [param: System.Runtime.InteropServices.In] set
+        {
+            SetSyncVar(value, ref _serverTimestampSyncVar, 2u);
+        }
+    }
+
+    protected static void InvokeRpcTargetOwnerExplosion(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("TargetRPC TargetOwnerExplosion called on server.");
+            return;
+        }
+        ((TimedBomb)obj).TargetOwnerExplosion(ClientScene.readyConnection);
+    }
+
+    public void CallTargetOwnerExplosion(NetworkConnection ownerNetworkConnection)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("TargetRPC Function TargetOwnerExplosion called on client.");
+            return;
+        }
+        NetworkWriter networkWriter = new NetworkWriter();
+        networkWriter.Write((short)0);
+        networkWriter.Write((short)2);
+        networkWriter.WritePackedUInt32((uint)kTargetRpcTargetOwnerExplosion);
+        networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+        SendTargetRPCInternal(ownerNetworkConnection, networkWriter, 1, "TargetOwnerExplosion");
+    }
+
+    public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+    {
+        bool baseResult = base.OnSerialize(writer, forceAll);
+        if (forceAll)
+        {
+            writer.WritePackedUInt32((uint)_serverTimestampSyncVar);
+            return true;
+        }
+        bool result = false;
+        if ((base.syncVarDirtyBits & 2u) != 0)
+        {
+            if (!result)
+            {
+                writer.WritePackedUInt32(base.syncVarDirtyBits);
+                result = true;
+            }
+            writer.WritePackedUInt32((uint)_serverTimestampSyncVar);
+        }
+        if (!result)
+        {
+            writer.WritePackedUInt32(base.syncVarDirtyBits);
+        }
+        return result || baseResult;
+    }
+
+    public override void OnDeserialize(NetworkReader reader, bool initialState)
+    {
+        base.OnDeserialize(reader, initialState);
+        if (initialState)
+        {
+            _serverTimestampSyncVar = (int)reader.ReadPackedUInt32();
+            return;
+        }
+        int num = (int)reader.ReadPackedUInt32();
+        if ((num & 2) != 0)
+        {
+            _serverTimestampSyncVar = (int)reader.ReadPackedUInt32();
+        }
+    }
+
+    #endregion
 }

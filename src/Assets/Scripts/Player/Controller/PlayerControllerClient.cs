@@ -368,10 +368,18 @@ namespace Assets.Scripts.Player.Controller
         #region Code Generation
 
         private static int kTargetRpcTargetCoverScreenWithAcid = -1761469768;
+        private static int kTargetRpcTargetReconnecting = -1293473853;
+        private static int kTargetRpcTargetSendReceivedReward = 1702127261;
+        private static int kTargetRpcTargetArenaUnlocked = -1000252618;
+        private static int kTargetRpcTargetRoundOverGains = 935980230;
 
         static PlayerControllerClient()
         {
             RegisterRpcDelegate(typeof(PlayerControllerClient), kTargetRpcTargetCoverScreenWithAcid, InvokeRpcTargetCoverScreenWithAcid);
+            RegisterRpcDelegate(typeof(PlayerControllerClient), kTargetRpcTargetReconnecting, InvokeRpcTargetReconnecting);
+            RegisterRpcDelegate(typeof(PlayerControllerClient), kTargetRpcTargetSendReceivedReward, InvokeRpcTargetSendReceivedReward);
+            RegisterRpcDelegate(typeof(PlayerControllerClient), kTargetRpcTargetArenaUnlocked, InvokeRpcTargetArenaUnlocked);
+            RegisterRpcDelegate(typeof(PlayerControllerClient), kTargetRpcTargetRoundOverGains, InvokeRpcTargetRoundOverGains);
             NetworkCRC.RegisterBehaviour("PlayerControllerClient", 0);
         }
 
@@ -399,6 +407,111 @@ namespace Assets.Scripts.Player.Controller
             networkWriter.Write(GetComponent<NetworkIdentity>().netId);
             networkWriter.Write(duration);
             SendTargetRPCInternal(connection, networkWriter, 0, "TargetCoverScreenWithAcid");
+        }
+
+        protected static void InvokeRpcTargetReconnecting(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("TargetRPC TargetReconnecting called on server.");
+                return;
+            }
+            ((PlayerControllerClient)obj).TargetReconnecting(ClientScene.readyConnection);
+        }
+
+        protected static void InvokeRpcTargetSendReceivedReward(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("TargetRPC TargetSendReceivedReward called on server.");
+                return;
+            }
+            ((PlayerControllerClient)obj).TargetSendReceivedReward(ClientScene.readyConnection, Unity.GeneratedNetworkCode._ReadReward_None(reader), reader.ReadVector2());
+        }
+
+        protected static void InvokeRpcTargetArenaUnlocked(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("TargetRPC TargetArenaUnlocked called on server.");
+                return;
+            }
+            ((PlayerControllerClient)obj).TargetArenaUnlocked(ClientScene.readyConnection, reader.ReadString());
+        }
+
+        protected static void InvokeRpcTargetRoundOverGains(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("TargetRPC TargetRoundOverGains called on server.");
+                return;
+            }
+            ((PlayerControllerClient)obj).TargetRoundOverGains(ClientScene.readyConnection, Unity.GeneratedNetworkCode._ReadRoundOverPlayerResult_None(reader), (int)reader.ReadPackedUInt32());
+        }
+
+        public void CallTargetReconnecting(NetworkConnection connection)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("TargetRPC Function TargetReconnecting called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)2);
+            networkWriter.WritePackedUInt32((uint)kTargetRpcTargetReconnecting);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            SendTargetRPCInternal(connection, networkWriter, 0, "TargetReconnecting");
+        }
+
+        public void CallTargetSendReceivedReward(NetworkConnection connection, Reward receivedReward, Vector2 receivedPosition)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("TargetRPC Function TargetSendReceivedReward called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)2);
+            networkWriter.WritePackedUInt32((uint)kTargetRpcTargetSendReceivedReward);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            Unity.GeneratedNetworkCode._WriteReward_None(networkWriter, receivedReward);
+            networkWriter.Write(receivedPosition);
+            SendTargetRPCInternal(connection, networkWriter, 1, "TargetSendReceivedReward");
+        }
+
+        public void CallTargetArenaUnlocked(NetworkConnection playerConnection, string rawJsonData)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("TargetRPC Function TargetArenaUnlocked called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)2);
+            networkWriter.WritePackedUInt32((uint)kTargetRpcTargetArenaUnlocked);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            networkWriter.Write(rawJsonData);
+            SendTargetRPCInternal(playerConnection, networkWriter, 0, "TargetArenaUnlocked");
+        }
+
+        public void CallTargetRoundOverGains(NetworkConnection playerConnection, RoundOverPlayerResult roundOverPlayerResult, int mutationPoints)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("TargetRPC Function TargetRoundOverGains called on client.");
+                return;
+            }
+            NetworkWriter networkWriter = new NetworkWriter();
+            networkWriter.Write((short)0);
+            networkWriter.Write((short)2);
+            networkWriter.WritePackedUInt32((uint)kTargetRpcTargetRoundOverGains);
+            networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+            Unity.GeneratedNetworkCode._WriteRoundOverPlayerResult_None(networkWriter, roundOverPlayerResult);
+            networkWriter.WritePackedUInt32((uint)mutationPoints);
+            SendTargetRPCInternal(playerConnection, networkWriter, 4, "TargetRoundOverGains");
         }
 
         #endregion

@@ -560,7 +560,7 @@ namespace Assets.Scripts.Player.Controller
                 var remoteNetworkedUnit = unit.GetComponentInChildren<RemoteNetworkedUnit>();
                 if (remoteNetworkedUnit)
                 {
-                    remoteNetworkedUnit.RpcActivateSpawnEffect(shouldDelaySpawn);
+                    remoteNetworkedUnit.CallRpcActivateSpawnEffect(shouldDelaySpawn);
                 }
 
                 unit.NetworkUnitSpawnedSyncVar = true;
