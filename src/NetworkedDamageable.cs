@@ -38,8 +38,8 @@ public class NetworkedDamageable : NetworkBehaviour
 
         // Seed both SyncVars before subscribing so the first client spawn already carries current
         // values, even if no change event fires.
-        _maxHealthSyncVar = _damageable.StartingLife;
-        _currentHealthSyncVar = _damageable.CurrentLife;
+        Network_maxHealthSyncVar = _damageable.StartingLife;
+        Network_currentHealthSyncVar = _damageable.CurrentLife;
 
         if (_syncMaxHealthChange)
         {
@@ -57,13 +57,13 @@ public class NetworkedDamageable : NetworkBehaviour
     {
         // Sends the absolute life rather than the delta, so a dropped or merged update still
         // converges on the right value.
-        _currentHealthSyncVar = damageable.CurrentLife;
+        Network_currentHealthSyncVar = damageable.CurrentLife;
     }
 
     [Server]
     private void DamageableOnMaxHealthChanged(Damageable damageable, float newMaxHealthAmount)
     {
-        _maxHealthSyncVar = newMaxHealthAmount;
+        Network_maxHealthSyncVar = newMaxHealthAmount;
     }
 
     public override void OnStartClient()
@@ -140,4 +140,97 @@ public class NetworkedDamageable : NetworkBehaviour
     {
         _damageable = GetComponent<Damageable>();
     }
+
+    #region "UNET RAW"
+
+    public float Network_maxHealthSyncVar
+    {
+        get
+        {
+            return _maxHealthSyncVar;
+        }
+        [param: System.Runtime.InteropServices.In] set
+        {
+            if (NetworkServer.localClientActive && !base.syncVarHookGuard)
+            {
+                base.syncVarHookGuard = true;
+                OnMaxHealthSyncVarChanged(value);
+                base.syncVarHookGuard = false;
+            }
+            SetSyncVar(value, ref _maxHealthSyncVar, 1u);
+        }
+    }
+
+    public float Network_currentHealthSyncVar
+    {
+        get
+        {
+            return _currentHealthSyncVar;
+        }
+        [param: System.Runtime.InteropServices.In] set
+        {
+            if (NetworkServer.localClientActive && !base.syncVarHookGuard)
+            {
+                base.syncVarHookGuard = true;
+                OnHealthSyncVarChanged(value);
+                base.syncVarHookGuard = false;
+            }
+            SetSyncVar(value, ref _currentHealthSyncVar, 2u);
+        }
+    }
+
+    public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+    {
+        if (forceAll)
+        {
+            writer.Write(_maxHealthSyncVar);
+            writer.Write(_currentHealthSyncVar);
+            return true;
+        }
+        bool result = false;
+        if ((base.syncVarDirtyBits & 1u) != 0)
+        {
+            if (!result)
+            {
+                writer.WritePackedUInt32(base.syncVarDirtyBits);
+                result = true;
+            }
+            writer.Write(_maxHealthSyncVar);
+        }
+        if ((base.syncVarDirtyBits & 2u) != 0)
+        {
+            if (!result)
+            {
+                writer.WritePackedUInt32(base.syncVarDirtyBits);
+                result = true;
+            }
+            writer.Write(_currentHealthSyncVar);
+        }
+        if (!result)
+        {
+            writer.WritePackedUInt32(base.syncVarDirtyBits);
+        }
+        return result;
+    }
+
+    public override void OnDeserialize(NetworkReader reader, bool initialState)
+    {
+        if (initialState)
+        {
+            _maxHealthSyncVar = reader.ReadSingle();
+            _currentHealthSyncVar = reader.ReadSingle();
+            return;
+        }
+        int num = (int)reader.ReadPackedUInt32();
+        if ((num & 1) != 0)
+        {
+            OnMaxHealthSyncVarChanged(reader.ReadSingle());
+        }
+        if ((num & 2) != 0)
+        {
+            OnHealthSyncVarChanged(reader.ReadSingle());
+        }
+    }
+
+    #endregion
 }

@@ -95,9 +95,9 @@ public class TimedProjectile : BaseProjectile
         {
             _distanceRemaining = timedProjectileWeapon.MaximumProjectileDistance;
         }
-        _forward = base.transform.forward;
+        Network_forward = base.transform.forward;
         // Velocity follows the spawn rotation, so callers must set the rotation before firing.
-        _velocity = _forward * timedProjectileWeapon.FireSpeed;
+        Network_velocity = _forward * timedProjectileWeapon.FireSpeed;
     }
 
     public Vector3 Network_velocity
@@ -110,5 +110,60 @@ public class TimedProjectile : BaseProjectile
     {
         get { return _forward; }
         set { SetSyncVar(value, ref _forward, 4u); }
+    }
+
+    public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+    {
+        bool baseResult = base.OnSerialize(writer, forceAll);
+        if (forceAll)
+        {
+            writer.Write(_velocity);
+            writer.Write(_forward);
+            return true;
+        }
+        bool result = false;
+        if ((base.syncVarDirtyBits & 2u) != 0)
+        {
+            if (!result)
+            {
+                writer.WritePackedUInt32(base.syncVarDirtyBits);
+                result = true;
+            }
+            writer.Write(_velocity);
+        }
+        if ((base.syncVarDirtyBits & 4u) != 0)
+        {
+            if (!result)
+            {
+                writer.WritePackedUInt32(base.syncVarDirtyBits);
+                result = true;
+            }
+            writer.Write(_forward);
+        }
+        if (!result)
+        {
+            writer.WritePackedUInt32(base.syncVarDirtyBits);
+        }
+        return result || baseResult;
+    }
+
+    public override void OnDeserialize(NetworkReader reader, bool initialState)
+    {
+        base.OnDeserialize(reader, initialState);
+        if (initialState)
+        {
+            _velocity = reader.ReadVector3();
+            _forward = reader.ReadVector3();
+            return;
+        }
+        int num = (int)reader.ReadPackedUInt32();
+        if ((num & 2) != 0)
+        {
+            _velocity = reader.ReadVector3();
+        }
+        if ((num & 4) != 0)
+        {
+            _forward = reader.ReadVector3();
+        }
     }
 }

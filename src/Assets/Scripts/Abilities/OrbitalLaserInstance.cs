@@ -59,7 +59,7 @@ namespace Assets.Scripts.Abilities
                 // The server moves at most FollowSpeed units per second toward the crosshair, then
                 // publishes the new position.
                 transform.position = Vector3.MoveTowards(transform.position, _target.position, _followSpeedSyncVar * Time.deltaTime);
-                _positionVector2SyncVar = transform.position.ToVector2();
+                Network_positionVector2SyncVar = transform.position.ToVector2();
             }
             else if (isClient)
             {
@@ -80,8 +80,8 @@ namespace Assets.Scripts.Abilities
             _target = orbitalLaserWeapon.ArtilleryCrosshair.transform;
             transform.position = _target.position;
             Bind(orbitalLaserWeapon.OwningBaseUnit);
-            _positionVector2SyncVar = transform.position.ToVector2();
-            _followSpeedSyncVar = _orbitalLaserWeapon.FollowSpeed;
+            Network_positionVector2SyncVar = transform.position.ToVector2();
+            Network_followSpeedSyncVar = _orbitalLaserWeapon.FollowSpeed;
 
             // Unsubscribed again in LaserFinished, so the owner's death event keeps no reference
             // to a destroyed laser.
@@ -118,5 +118,88 @@ namespace Assets.Scripts.Abilities
             _orbitalLaserWeapon.OwningBaseUnit.Damageable.Died -= OnOwnerDied;
             Destroy(gameObject);
         }
+
+        #region "UNET RAW"
+
+        public Vector2 Network_positionVector2SyncVar
+        {
+            get
+            {
+                return _positionVector2SyncVar;
+            }
+            [param: System.Runtime.InteropServices.In] set
+            {
+                SetSyncVar(value, ref _positionVector2SyncVar, 2u);
+            }
+        }
+
+        public float Network_followSpeedSyncVar
+        {
+            get
+            {
+                return _followSpeedSyncVar;
+            }
+            [param: System.Runtime.InteropServices.In] set
+            {
+                SetSyncVar(value, ref _followSpeedSyncVar, 4u);
+            }
+        }
+
+        public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+        {
+            bool baseResult = base.OnSerialize(writer, forceAll);
+            if (forceAll)
+            {
+                writer.Write(_positionVector2SyncVar);
+                writer.Write(_followSpeedSyncVar);
+                return true;
+            }
+            bool result = false;
+            if ((base.syncVarDirtyBits & 2u) != 0)
+            {
+                if (!result)
+                {
+                    writer.WritePackedUInt32(base.syncVarDirtyBits);
+                    result = true;
+                }
+                writer.Write(_positionVector2SyncVar);
+            }
+            if ((base.syncVarDirtyBits & 4u) != 0)
+            {
+                if (!result)
+                {
+                    writer.WritePackedUInt32(base.syncVarDirtyBits);
+                    result = true;
+                }
+                writer.Write(_followSpeedSyncVar);
+            }
+            if (!result)
+            {
+                writer.WritePackedUInt32(base.syncVarDirtyBits);
+            }
+            return result || baseResult;
+        }
+
+        public override void OnDeserialize(NetworkReader reader, bool initialState)
+        {
+            base.OnDeserialize(reader, initialState);
+            if (initialState)
+            {
+                _positionVector2SyncVar = reader.ReadVector2();
+                _followSpeedSyncVar = reader.ReadSingle();
+                return;
+            }
+            int num = (int)reader.ReadPackedUInt32();
+            if ((num & 2) != 0)
+            {
+                _positionVector2SyncVar = reader.ReadVector2();
+            }
+            if ((num & 4) != 0)
+            {
+                _followSpeedSyncVar = reader.ReadSingle();
+            }
+        }
+
+        #endregion
     }
 }

@@ -36,7 +36,7 @@ namespace Assets.Scripts.Networking
         {
             Owner = owner;
             // Owner must already have a net id, so bind after it is spawned.
-            _ownerIdSyncVar = owner.netId;
+            Network_ownerIdSyncVar = owner.netId;
         }
 
         #endregion Server
@@ -64,5 +64,59 @@ namespace Assets.Scripts.Networking
         }
 
         #endregion Client
+
+        #region "UNET RAW"
+
+        public NetworkInstanceId Network_ownerIdSyncVar
+        {
+            get
+            {
+                return _ownerIdSyncVar;
+            }
+            [param: System.Runtime.InteropServices.In] set
+            {
+                SetSyncVar(value, ref _ownerIdSyncVar, 1u);
+            }
+        }
+
+        public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+        {
+            if (forceAll)
+            {
+                writer.Write(_ownerIdSyncVar);
+                return true;
+            }
+            bool result = false;
+            if ((base.syncVarDirtyBits & 1u) != 0)
+            {
+                if (!result)
+                {
+                    writer.WritePackedUInt32(base.syncVarDirtyBits);
+                    result = true;
+                }
+                writer.Write(_ownerIdSyncVar);
+            }
+            if (!result)
+            {
+                writer.WritePackedUInt32(base.syncVarDirtyBits);
+            }
+            return result;
+        }
+
+        public override void OnDeserialize(NetworkReader reader, bool initialState)
+        {
+            if (initialState)
+            {
+                _ownerIdSyncVar = reader.ReadNetworkId();
+                return;
+            }
+            int num = (int)reader.ReadPackedUInt32();
+            if ((num & 1) != 0)
+            {
+                _ownerIdSyncVar = reader.ReadNetworkId();
+            }
+        }
+
+        #endregion
     }
 }

@@ -176,7 +176,7 @@ namespace Assets.Scripts.Weapons
         {
             _equippedWeapon.OverrideOwner(owner, true);
 
-            _owningUnitNetIdSyncVar = owner.netId.Value;
+            Network_owningUnitNetIdSyncVar = owner.netId.Value;
         }
 
         public override void OnStartServer()
@@ -226,7 +226,7 @@ namespace Assets.Scripts.Weapons
                     }
 
                     // We ended up here the target unit is dead or we don't have LOS to it anymore. Remove it as our target.
-                    _targettedMonsterNetIdSyncVar = 0;
+                    Network_targettedMonsterNetIdSyncVar = 0;
                     _currentTarget = null;
                 }
 
@@ -248,7 +248,7 @@ namespace Assets.Scripts.Weapons
                     }
 
                     _currentTarget = _foundMonsters[i].GetComponent<BaseUnit>();
-                    _targettedMonsterNetIdSyncVar = _currentTarget.netId.Value;
+                    Network_targettedMonsterNetIdSyncVar = _currentTarget.netId.Value;
 
                     break;
                 }
@@ -264,5 +264,100 @@ namespace Assets.Scripts.Weapons
             return Physics.Raycast(transform.position, (target.position + Vector3.up - transform.position).normalized,
                        out hit, _detectionRadius, 587858176) && hit.transform == target;
         }
+
+        #region "UNET RAW"
+
+        public uint Network_targettedMonsterNetIdSyncVar
+        {
+            get
+            {
+                return _targettedMonsterNetIdSyncVar;
+            }
+            [param: System.Runtime.InteropServices.In] set
+            {
+                if (NetworkServer.localClientActive && !base.syncVarHookGuard)
+                {
+                    base.syncVarHookGuard = true;
+                    OnTargettedMonsterNetIdSyncVarChanged(value);
+                    base.syncVarHookGuard = false;
+                }
+                SetSyncVar(value, ref _targettedMonsterNetIdSyncVar, 2u);
+            }
+        }
+
+        public uint Network_owningUnitNetIdSyncVar
+        {
+            get
+            {
+                return _owningUnitNetIdSyncVar;
+            }
+            [param: System.Runtime.InteropServices.In] set
+            {
+                if (NetworkServer.localClientActive && !base.syncVarHookGuard)
+                {
+                    base.syncVarHookGuard = true;
+                    OnOwningUnitNetIdSyncVarChanged(value);
+                    base.syncVarHookGuard = false;
+                }
+                SetSyncVar(value, ref _owningUnitNetIdSyncVar, 4u);
+            }
+        }
+
+        public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+        {
+            bool baseResult = base.OnSerialize(writer, forceAll);
+            if (forceAll)
+            {
+                writer.WritePackedUInt32(_targettedMonsterNetIdSyncVar);
+                writer.WritePackedUInt32(_owningUnitNetIdSyncVar);
+                return true;
+            }
+            bool result = false;
+            if ((base.syncVarDirtyBits & 2u) != 0)
+            {
+                if (!result)
+                {
+                    writer.WritePackedUInt32(base.syncVarDirtyBits);
+                    result = true;
+                }
+                writer.WritePackedUInt32(_targettedMonsterNetIdSyncVar);
+            }
+            if ((base.syncVarDirtyBits & 4u) != 0)
+            {
+                if (!result)
+                {
+                    writer.WritePackedUInt32(base.syncVarDirtyBits);
+                    result = true;
+                }
+                writer.WritePackedUInt32(_owningUnitNetIdSyncVar);
+            }
+            if (!result)
+            {
+                writer.WritePackedUInt32(base.syncVarDirtyBits);
+            }
+            return result || baseResult;
+        }
+
+        public override void OnDeserialize(NetworkReader reader, bool initialState)
+        {
+            base.OnDeserialize(reader, initialState);
+            if (initialState)
+            {
+                _targettedMonsterNetIdSyncVar = reader.ReadPackedUInt32();
+                _owningUnitNetIdSyncVar = reader.ReadPackedUInt32();
+                return;
+            }
+            int num = (int)reader.ReadPackedUInt32();
+            if ((num & 2) != 0)
+            {
+                OnTargettedMonsterNetIdSyncVarChanged(reader.ReadPackedUInt32());
+            }
+            if ((num & 4) != 0)
+            {
+                OnOwningUnitNetIdSyncVarChanged(reader.ReadPackedUInt32());
+            }
+        }
+
+        #endregion
     }
 }

@@ -300,5 +300,43 @@ namespace Assets.Scripts.Weapons
             get { return _targetSyncVar; }
             set { SetSyncVar(value, ref _targetSyncVar, 1u); }
         }
+
+        public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+        {
+            if (forceAll)
+            {
+                writer.Write(_targetSyncVar);
+                return true;
+            }
+            bool result = false;
+            if ((base.syncVarDirtyBits & 1u) != 0)
+            {
+                if (!result)
+                {
+                    writer.WritePackedUInt32(base.syncVarDirtyBits);
+                    result = true;
+                }
+                writer.Write(_targetSyncVar);
+            }
+            if (!result)
+            {
+                writer.WritePackedUInt32(base.syncVarDirtyBits);
+            }
+            return result;
+        }
+
+        public override void OnDeserialize(NetworkReader reader, bool initialState)
+        {
+            if (initialState)
+            {
+                _targetSyncVar = reader.ReadVector3();
+                return;
+            }
+            int num = (int)reader.ReadPackedUInt32();
+            if ((num & 1) != 0)
+            {
+                _targetSyncVar = reader.ReadVector3();
+            }
+        }
     }
 }

@@ -143,5 +143,43 @@ namespace Assets.Scripts.Weapons
             get { return LevelSyncVar; }
             set { SetSyncVar(value, ref LevelSyncVar, 1u); }
         }
+
+        public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+        {
+            if (forceAll)
+            {
+                writer.WritePackedUInt32((uint)LevelSyncVar);
+                return true;
+            }
+            bool result = false;
+            if ((base.syncVarDirtyBits & 1u) != 0)
+            {
+                if (!result)
+                {
+                    writer.WritePackedUInt32(base.syncVarDirtyBits);
+                    result = true;
+                }
+                writer.WritePackedUInt32((uint)LevelSyncVar);
+            }
+            if (!result)
+            {
+                writer.WritePackedUInt32(base.syncVarDirtyBits);
+            }
+            return result;
+        }
+
+        public override void OnDeserialize(NetworkReader reader, bool initialState)
+        {
+            if (initialState)
+            {
+                LevelSyncVar = (int)reader.ReadPackedUInt32();
+                return;
+            }
+            int num = (int)reader.ReadPackedUInt32();
+            if ((num & 1) != 0)
+            {
+                LevelSyncVar = (int)reader.ReadPackedUInt32();
+            }
+        }
     }
 }

@@ -34,7 +34,7 @@ namespace Assets.Scripts.Weapons
             base.OnStartServer();
 
             // Stores the spawn yaw in a SyncVar so that clients can apply it in OnStartClient.
-            _yRotationSyncVar = transform.eulerAngles.y;
+            Network_yRotationSyncVar = transform.eulerAngles.y;
 
             // Invoke looks the method up by its string name, so renaming DestroyWall without
             // updating this string stops the timed removal.
@@ -89,5 +89,61 @@ namespace Assets.Scripts.Weapons
                                   Random.Range(-_visualRandomnessLimit.z, _visualRandomnessLimit.z));
             _model.eulerAngles = eulerAngles;
         }
+
+        #region "UNET RAW"
+
+        public float Network_yRotationSyncVar
+        {
+            get
+            {
+                return _yRotationSyncVar;
+            }
+            [param: System.Runtime.InteropServices.In] set
+            {
+                SetSyncVar(value, ref _yRotationSyncVar, 2u);
+            }
+        }
+
+        public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+        {
+            bool baseResult = base.OnSerialize(writer, forceAll);
+            if (forceAll)
+            {
+                writer.Write(_yRotationSyncVar);
+                return true;
+            }
+            bool result = false;
+            if ((base.syncVarDirtyBits & 2u) != 0)
+            {
+                if (!result)
+                {
+                    writer.WritePackedUInt32(base.syncVarDirtyBits);
+                    result = true;
+                }
+                writer.Write(_yRotationSyncVar);
+            }
+            if (!result)
+            {
+                writer.WritePackedUInt32(base.syncVarDirtyBits);
+            }
+            return result || baseResult;
+        }
+
+        public override void OnDeserialize(NetworkReader reader, bool initialState)
+        {
+            base.OnDeserialize(reader, initialState);
+            if (initialState)
+            {
+                _yRotationSyncVar = reader.ReadSingle();
+                return;
+            }
+            int num = (int)reader.ReadPackedUInt32();
+            if ((num & 2) != 0)
+            {
+                _yRotationSyncVar = reader.ReadSingle();
+            }
+        }
+
+        #endregion
     }
 }

@@ -105,7 +105,63 @@ namespace Assets.Scripts.Weapons
 
 			transform.position = Vector3.MoveTowards(transform.position, _target.position, _movementSpeed * Time.deltaTime);
 
-			_positionSyncVar = transform.position.ToVector2();
+			Network_positionSyncVar = transform.position.ToVector2();
 		}
+
+		#region "UNET RAW"
+
+		public Vector2 Network_positionSyncVar
+		{
+			get
+			{
+				return _positionSyncVar;
+			}
+			[param: System.Runtime.InteropServices.In] set
+			{
+				SetSyncVar(value, ref _positionSyncVar, 2u);
+			}
+		}
+
+		public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+		{
+			bool baseResult = base.OnSerialize(writer, forceAll);
+			if (forceAll)
+			{
+				writer.Write(_positionSyncVar);
+				return true;
+			}
+			bool result = false;
+			if ((base.syncVarDirtyBits & 2u) != 0)
+			{
+				if (!result)
+				{
+					writer.WritePackedUInt32(base.syncVarDirtyBits);
+					result = true;
+				}
+				writer.Write(_positionSyncVar);
+			}
+			if (!result)
+			{
+				writer.WritePackedUInt32(base.syncVarDirtyBits);
+			}
+			return result || baseResult;
+		}
+
+		public override void OnDeserialize(NetworkReader reader, bool initialState)
+		{
+			base.OnDeserialize(reader, initialState);
+			if (initialState)
+			{
+				_positionSyncVar = reader.ReadVector2();
+				return;
+			}
+			int num = (int)reader.ReadPackedUInt32();
+			if ((num & 2) != 0)
+			{
+				_positionSyncVar = reader.ReadVector2();
+			}
+		}
+
+		#endregion
 	}
 }

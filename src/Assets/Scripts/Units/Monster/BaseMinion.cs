@@ -29,7 +29,7 @@ namespace Assets.Scripts.Units.Monster
             ParentMonster = parent;
             // Set on the server; clients only get the id and resolve ParentMonster themselves in
             // the callback.
-            _ownerIdSyncVar = parent.netId;
+            Network_ownerIdSyncVar = parent.netId;
         }
 
         public override void OnStartServer()
@@ -114,5 +114,61 @@ namespace Assets.Scripts.Units.Monster
                 _findLocalObjectCoroutine = null;
             }
         }
+
+        #region "UNET RAW"
+
+        public NetworkInstanceId Network_ownerIdSyncVar
+        {
+            get
+            {
+                return _ownerIdSyncVar;
+            }
+            [param: System.Runtime.InteropServices.In] set
+            {
+                SetSyncVar(value, ref _ownerIdSyncVar, 16u);
+            }
+        }
+
+        public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+        {
+            bool baseResult = base.OnSerialize(writer, forceAll);
+            if (forceAll)
+            {
+                writer.Write(_ownerIdSyncVar);
+                return true;
+            }
+            bool result = false;
+            if ((base.syncVarDirtyBits & 16u) != 0)
+            {
+                if (!result)
+                {
+                    writer.WritePackedUInt32(base.syncVarDirtyBits);
+                    result = true;
+                }
+                writer.Write(_ownerIdSyncVar);
+            }
+            if (!result)
+            {
+                writer.WritePackedUInt32(base.syncVarDirtyBits);
+            }
+            return result || baseResult;
+        }
+
+        public override void OnDeserialize(NetworkReader reader, bool initialState)
+        {
+            base.OnDeserialize(reader, initialState);
+            if (initialState)
+            {
+                _ownerIdSyncVar = reader.ReadNetworkId();
+                return;
+            }
+            int num = (int)reader.ReadPackedUInt32();
+            if ((num & 16) != 0)
+            {
+                _ownerIdSyncVar = reader.ReadNetworkId();
+            }
+        }
+
+        #endregion
     }
 }

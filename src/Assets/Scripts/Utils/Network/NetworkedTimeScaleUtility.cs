@@ -121,7 +121,7 @@ namespace Assets.Scripts.Utils.Network
         {
             base.OnStartServer();
             // Starts from the server's current time scale.
-            _timeScaleSyncVar = Time.timeScale;
+            Network_timeScaleSyncVar = Time.timeScale;
             CobraStateMachine.GameStateChanged += OnGameStateChanged;
         }
 
@@ -136,7 +136,67 @@ namespace Assets.Scripts.Utils.Network
 
             // Stores the applied Time.timeScale rather than the requested value, so clients
             // receive what the server actually uses.
-            _timeScaleSyncVar = Time.timeScale;
+            Network_timeScaleSyncVar = Time.timeScale;
+        }
+
+        #endregion
+
+        #region "UNET RAW"
+
+        public float Network_timeScaleSyncVar
+        {
+            get
+            {
+                return _timeScaleSyncVar;
+            }
+            [param: System.Runtime.InteropServices.In] set
+            {
+                if (NetworkServer.localClientActive && !base.syncVarHookGuard)
+                {
+                    base.syncVarHookGuard = true;
+                    OnTimeScaleSyncVarChanged(value);
+                    base.syncVarHookGuard = false;
+                }
+                SetSyncVar(value, ref _timeScaleSyncVar, 1u);
+            }
+        }
+
+        public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+        {
+            if (forceAll)
+            {
+                writer.Write(_timeScaleSyncVar);
+                return true;
+            }
+            bool result = false;
+            if ((base.syncVarDirtyBits & 1u) != 0)
+            {
+                if (!result)
+                {
+                    writer.WritePackedUInt32(base.syncVarDirtyBits);
+                    result = true;
+                }
+                writer.Write(_timeScaleSyncVar);
+            }
+            if (!result)
+            {
+                writer.WritePackedUInt32(base.syncVarDirtyBits);
+            }
+            return result;
+        }
+
+        public override void OnDeserialize(NetworkReader reader, bool initialState)
+        {
+            if (initialState)
+            {
+                _timeScaleSyncVar = reader.ReadSingle();
+                return;
+            }
+            int num = (int)reader.ReadPackedUInt32();
+            if ((num & 1) != 0)
+            {
+                OnTimeScaleSyncVarChanged(reader.ReadSingle());
+            }
         }
 
         #endregion
