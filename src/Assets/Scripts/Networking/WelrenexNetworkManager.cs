@@ -656,6 +656,7 @@ namespace Assets.Scripts.Networking
             PlayerControllerServer.PlayerLoggedIn += OnPlayerLoggedIn;
 
             NetworkServer.RegisterHandler(HandshakeMessageId, OnServerCompleteHandshake);
+            NetworkServer.RegisterHandler((short)GameNetworkMessageType.ClientControllerSpawned, OnServerClientControllerSpawned);
         }
 
         /// <summary>
@@ -723,6 +724,21 @@ namespace Assets.Scripts.Networking
             var player = Instantiate(playerPrefab);
             NetworkServer.AddPlayerForConnection(client, player, 0);
             NetworkServer.SetClientReady(client);
+        }
+
+        /// <summary>
+        /// The client's own controller has spawned on it, so the connection's server controller
+        /// finishes its login (or its reconnection).
+        /// </summary>
+        private void OnServerClientControllerSpawned(NetworkMessage netMsg)
+        {
+            PlayerControllerServer controller = netMsg.conn.playerControllers
+                .Select(playerController => playerController.gameObject.GetComponent<PlayerControllerServer>())
+                .FirstOrDefault(playerController => playerController != null);
+            if (controller != null)
+            {
+                controller.FinalizeClientLogin();
+            }
         }
 
         public override void OnServerDisconnect(NetworkConnection conn)
