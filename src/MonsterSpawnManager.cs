@@ -443,10 +443,10 @@ public class MonsterSpawnManager : NetworkBehaviour
 
             // Every revived monster is placed at the same spot, offset to the left of the revive
             // position.
-            var revivedMonster = (BaseMonster)deadMonsters[i].PlayerController.ServerController.SpawnUnit(lastData, revivePosition + Vector3.left * _revivedMonsterSpawnOffset);
-            // The revived monster starts at the configured fraction of its health, 0.25 by
-            // default.
-            revivedMonster.GetComponent<MonsterDynamicLife>().SetRevivedMonsterRelativeHealth(_revivedMonsterRelativeHealth);
+            deadMonsters[i].PlayerController.ServerController.SpawnUnit(lastData, revivePosition + Vector3.left * _revivedMonsterSpawnOffset)
+                // The revived monster starts at the configured fraction of its health, 0.25 by
+                // default.
+                .Done(revivedMonster => revivedMonster.GetComponent<MonsterDynamicLife>().SetRevivedMonsterRelativeHealth(_revivedMonsterRelativeHealth));
         }
 
         return true;
