@@ -112,6 +112,27 @@ namespace Assets.Scripts.StateMachine.States
             }
 
             OnRoundOverResponseServer(winningTeam, response.ResponseData.PlayersData, roundEndPlayersData);
+
+            foreach (RoundOverPlayerResult playerResult in response.ResponseData.PlayersData ?? new RoundOverPlayerResult[0])
+            {
+                PlayerControllerServer player = ServerPlayerManager.GetPlayerControllerByPlayerId(playerResult.Id);
+                if (player == null || player.IsBot || player.connectionToClient == null || !player.connectionToClient.isReady)
+                {
+                    continue;
+                }
+
+                int mutationPoints = player.MutationPoints;
+                if (response.ResponseData.PlayersNewMutationPointState != null)
+                {
+                    response.ResponseData.PlayersNewMutationPointState.TryGetValue(playerResult.Id, out mutationPoints);
+                }
+
+                player.ClientController.CallTargetRoundOverGains(player.connectionToClient, playerResult, mutationPoints);
+                if (playerResult.Unlocks != null)
+                {
+                    player.ClientController.CallTargetArenaUnlocked(player.connectionToClient, MideRel.Utils.JsonUtil.Serialize(playerResult.Unlocks));
+                }
+            }
         }
 
         [Server]
