@@ -138,6 +138,19 @@ namespace Assets.Scripts.Player.Controller
             SpectatingManager.Start(SpectatingType.DefensePoint);
         }
 
+        /// <summary>
+        /// The server moves the dead player's view area to the spectated unit, so that what is
+        /// around it stays visible to this client.
+        /// </summary>
+        private void OnStartSpectating(GameObject spectatedGameObject)
+        {
+            BaseUnit spectatedUnit = spectatedGameObject.GetComponent<BaseUnit>();
+            if (spectatedUnit != null)
+            {
+                OwningProxy.CallCmdTrySpectateArmyUnit(spectatedUnit.netId.Value);
+            }
+        }
+
         private void OnApplicationPause(bool didPause)
         {
             // Only resuming from pause resets the session start time, so time spent paused is not
@@ -176,6 +189,7 @@ namespace Assets.Scripts.Player.Controller
             }
 
             BasePlayerInputController = gameObject.AddComponent<MobilePlayerInputController>();
+            SpectatingManager.StartSpectating += OnStartSpectating;
 
             //Raise an event on the server to notify the player is the local player
             connectionToServer.SendByChannel((short)GameNetworkMessageType.ClientControllerSpawned, new UnityEngine.Networking.NetworkSystem.EmptyMessage(), 4);
@@ -361,6 +375,7 @@ namespace Assets.Scripts.Player.Controller
             ReceivedReward = null;
 
             DefensePoint.ClientDestroyed -= OnDefensePointDestroyed;
+            SpectatingManager.StartSpectating -= OnStartSpectating;
         }
 
         #endregion

@@ -205,6 +205,12 @@ namespace Assets.Scripts.Player.Controller
             ClientController.NetworkMountableUnitControls.LeaveMountableUnitRequest();
         }
 
+        [Command(channel = 4)]
+        private void CmdTrySpectateArmyUnit(uint unitNetworkId)
+        {
+            ServerController.CmdTrySpectateArmyUnit(unitNetworkId);
+        }
+
         /// <summary>
         /// The owner's death screen counts down to the respawn, unless the player is to stay out
         /// (showRespawn false).
@@ -233,6 +239,7 @@ namespace Assets.Scripts.Player.Controller
         private static int kCmdCmdSetMonsterOverride = -709568647;
         private static int kCmdCmdParseEnterMountableUnitRequest = -1799085275;
         private static int kCmdCmdParseLeaveMountableUnitRequest = -1081734220;
+        private static int kCmdCmdTrySpectateArmyUnit = 491524038;
         private static int kTargetRpcTargetShowRespawn = -1459626961;
 
         static PlayerProxy()
@@ -248,6 +255,7 @@ namespace Assets.Scripts.Player.Controller
             RegisterCommandDelegate(typeof(PlayerProxy), kCmdCmdSetMonsterOverride, InvokeCmdCmdSetMonsterOverride);
             RegisterCommandDelegate(typeof(PlayerProxy), kCmdCmdParseEnterMountableUnitRequest, InvokeCmdCmdParseEnterMountableUnitRequest);
             RegisterCommandDelegate(typeof(PlayerProxy), kCmdCmdParseLeaveMountableUnitRequest, InvokeCmdCmdParseLeaveMountableUnitRequest);
+            RegisterCommandDelegate(typeof(PlayerProxy), kCmdCmdTrySpectateArmyUnit, InvokeCmdCmdTrySpectateArmyUnit);
             RegisterRpcDelegate(typeof(PlayerProxy), kTargetRpcTargetShowRespawn, InvokeRpcTargetShowRespawn);
             NetworkCRC.RegisterBehaviour("PlayerProxy", 0);
         }
@@ -383,6 +391,14 @@ namespace Assets.Scripts.Player.Controller
             }
         }
 
+        protected static void InvokeCmdCmdTrySpectateArmyUnit(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (CanInvokeCommand("CmdTrySpectateArmyUnit"))
+            {
+                ((PlayerProxy)obj).CmdTrySpectateArmyUnit(reader.ReadPackedUInt32());
+            }
+        }
+
         protected static void InvokeRpcTargetShowRespawn(NetworkBehaviour obj, NetworkReader reader)
         {
             if (!NetworkClient.active)
@@ -488,6 +504,16 @@ namespace Assets.Scripts.Player.Controller
             if (ShouldSendCommand("CmdParseLeaveMountableUnitRequest", CmdParseLeaveMountableUnitRequest))
             {
                 SendCommandInternal(StartCommand(kCmdCmdParseLeaveMountableUnitRequest), 4, "CmdParseLeaveMountableUnitRequest");
+            }
+        }
+
+        public void CallCmdTrySpectateArmyUnit(uint unitNetworkId)
+        {
+            if (ShouldSendCommand("CmdTrySpectateArmyUnit", () => CmdTrySpectateArmyUnit(unitNetworkId)))
+            {
+                NetworkWriter networkWriter = StartCommand(kCmdCmdTrySpectateArmyUnit);
+                networkWriter.WritePackedUInt32(unitNetworkId);
+                SendCommandInternal(networkWriter, 4, "CmdTrySpectateArmyUnit");
             }
         }
 
