@@ -1,16 +1,42 @@
-// Stand-in for the engine's Animator, written from this project's callers: no animation is played and there
-// is no controller (so no state machine behaviours); the parameters set are kept and read back until Rebind.
+// Stand-in for the engine's Animator, written from this project's callers: no animation is played; the
+// parameters set are kept and read back until Rebind. With a controller (RuntimeAnimatorController) it runs
+// the controller's states once per frame, after Update (PlayerLoop.RunFrame): the entry state is entered
+// first, a set trigger moves it along a transition (the trigger is consumed), the states' behaviours get
+// OnStateEnter, OnStateUpdate each frame and OnStateExit, and the state's animation events are sent to this
+// game object at their time after the state was entered.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
     public class Animator : Behaviour
     {
+        internal static readonly List<Animator> Running = new List<Animator>();
+
         private readonly Dictionary<int, object> _parameters = new Dictionary<int, object>();
+        private RuntimeAnimatorController _controller;
+
+        // This animator's own run of the controller (not copied by Instantiate: a clone makes its own).
+        private readonly Dictionary<string, StateMachineBehaviour[]> _behaviours = new Dictionary<string, StateMachineBehaviour[]>();
+        [System.NonSerialized] private RuntimeAnimatorController _boundController;
+        [System.NonSerialized] private string _state;
+        [System.NonSerialized] private float _stateTime;
+        private readonly List<RuntimeAnimatorController.Event> _eventsDue = new List<RuntimeAnimatorController.Event>();
 
         public float speed { get; set; } = 1f;
         public AnimatorCullingMode cullingMode { get; set; }
         public bool isInitialized => isActiveAndEnabled;
+
+        /// <summary>The controller this animator runs; setting it starts over from its entry state.</summary>
+        public RuntimeAnimatorController runtimeAnimatorController
+        {
+            get => _controller;
+            set
+            {
+                _controller = value;
+                _boundController = null;
+            }
+        }
 
         /// <summary>A stable number for a parameter name (FNV-1a), the same for the same name.</summary>
         public static int StringToHash(string name)
@@ -29,11 +55,74 @@ namespace UnityEngine
         public void SetFloat(int id, float value) => _parameters[id] = value;
         public void SetInteger(string name, int value) => _parameters[StringToHash(name)] = value;
 
-        /// <summary>Back to the start: every parameter returns to its default.</summary>
-        public void Rebind() => _parameters.Clear();
+        /// <summary>Back to the start: every parameter returns to its default and the controller to its entry state.</summary>
+        public void Rebind()
+        {
+            _parameters.Clear();
+            _state = null;
+        }
 
-        public T GetBehaviour<T>() where T : StateMachineBehaviour => null;
-        public T[] GetBehaviours<T>() where T : StateMachineBehaviour => new T[0];
+        /// <summary>The first behaviour of type T in this animator's controller, or null.</summary>
+        public T GetBehaviour<T>() where T : StateMachineBehaviour => GetBehaviours<T>().FirstOrDefault();
+
+        /// <summary>Every behaviour of type T in this animator's controller (this animator's own instances).</summary>
+        public T[] GetBehaviours<T>() where T : StateMachineBehaviour
+        {
+            Bind();
+            return _behaviours.Values.SelectMany(b => b).OfType<T>().ToArray();
+        }
+
+        internal override void OnActivated()
+        {
+            if (!Running.Contains(this)) Running.Add(this);
+        }
+
+        internal override void OnDestroyed() => Running.Remove(this);
+
+        /// <summary>Makes this animator's own behaviour instances when its controller changed.</summary>
+        private void Bind()
+        {
+            if (ReferenceEquals(_boundController, _controller)) return;
+            _boundController = _controller;
+            _behaviours.Clear();
+            _state = null;
+            if (_controller == null) return;
+            foreach (RuntimeAnimatorController.State s in _controller.States)
+                _behaviours[s.Name] = s.Behaviours.Select(b => Instantiate(b)).ToArray();
+        }
+
+        /// <summary>One frame of the controller: enter the entry state if not in one, take at most one transition,
+        /// send the animation events now due, update the state's behaviours.</summary>
+        internal void Step(float deltaTime)
+        {
+            Bind();
+            if (_controller == null || _controller.States.Count == 0) return;
+            if (_state == null) Enter(_controller.States[0].Name);
+            RuntimeAnimatorController.Transition taken = _controller.Transitions.FirstOrDefault(t => t.From == null && GetBool(t.Trigger))
+                ?? _controller.Transitions.FirstOrDefault(t => t.From == _state && GetBool(t.Trigger));
+            if (taken != null)
+            {
+                _parameters[taken.Trigger] = false;
+                foreach (StateMachineBehaviour b in _behaviours[_state]) b.OnStateExit(this, default(AnimatorStateInfo), 0);
+                Enter(taken.To);
+            }
+            else _stateTime += deltaTime * speed;
+
+            string state = _state;
+            foreach (RuntimeAnimatorController.Event e in _eventsDue.ToArray())
+                if (e.Time <= _stateTime && _state == state && _eventsDue.Remove(e)) gameObject.SendMessage(e.Function, e.Argument);
+            if (_state != state) return;
+            foreach (StateMachineBehaviour b in _behaviours[_state]) b.OnStateUpdate(this, default(AnimatorStateInfo), 0);
+        }
+
+        private void Enter(string state)
+        {
+            _state = state;
+            _stateTime = 0f;
+            _eventsDue.Clear();
+            _eventsDue.AddRange(_controller.Events.Where(e => e.State == state));
+            foreach (StateMachineBehaviour b in _behaviours[state]) b.OnStateEnter(this, default(AnimatorStateInfo), 0);
+        }
     }
 
     public enum AnimatorCullingMode

@@ -137,6 +137,15 @@ namespace UnityEngine
             return default;
         }
 
+        /// <summary>Calls the method named <paramref name="methodName"/> on every script of this object that has one.</summary>
+        public void SendMessage(string methodName, object value = null)
+        {
+            bool received = false;
+            foreach (MonoBehaviour b in Components.OfType<MonoBehaviour>().ToArray())
+                if (!b.IsDestroyed) received |= Messages.Send(b, methodName, value);
+            if (!received) Debug.LogError($"SendMessage {methodName} has no receiver!");
+        }
+
         internal override void DestroyNow()
         {
             if (IsDestroyed) return;

@@ -8,8 +8,9 @@
 //   3. as many fixed steps as fit the elapsed time: FixedUpdate, physics contacts, WaitForFixedUpdate;
 //   4. Update, then due Invoke/InvokeRepeating calls, then coroutines waiting for null, WaitForSeconds,
 //      other coroutines and AsyncOperations;
-//   5. LateUpdate, then coroutines waiting for WaitForEndOfFrame;
-//   6. Destroy calls that are due are applied (objects compare == null from then on).
+//   5. animators with a controller step (state machine behaviours, animation events; see Animator);
+//   6. LateUpdate, then coroutines waiting for WaitForEndOfFrame;
+//   7. Destroy calls that are due are applied (objects compare == null from then on).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -74,6 +75,8 @@ namespace UnityEngine
                 if (!i.Target.IsDestroyed) Messages.Call(i.Target, i.Method);
             }
             ResumeCoroutines(Phase.Update);
+            foreach (Animator a in Animator.Running.ToArray())
+                if (a.isActiveAndEnabled) a.Step(Time.deltaTime);
             CallAll("LateUpdate");
             ResumeCoroutines(Phase.EndOfFrame);
 
@@ -83,6 +86,22 @@ namespace UnityEngine
                     Destroys.Remove(d);
                     d.Key.DestroyNow();
                 }
+        }
+
+        /// <summary>Set by Application.Quit(): the program's loop ends once it is set.</summary>
+        public static bool QuitRequested { get; set; }
+
+        /// <summary>Sends OnApplicationPause(<paramref name="paused"/>) to every active behaviour, as the engine does when the
+        /// player leaves or returns to the application.</summary>
+        public static void SendApplicationPause(bool paused) => SendAll("OnApplicationPause", paused);
+
+        /// <summary>Sends OnApplicationQuit to every active behaviour, as the engine does before the application ends.</summary>
+        public static void SendApplicationQuit() => SendAll("OnApplicationQuit", null);
+
+        private static void SendAll(string message, object argument)
+        {
+            foreach (MonoBehaviour b in Snapshot())
+                if (b.isActiveAndEnabled) Messages.Send(b, message, argument);
         }
 
         internal static void ScheduleDestroy(Object obj, float delay) => Destroys.Add(new KeyValuePair<Object, float>(obj, Time.time + delay));

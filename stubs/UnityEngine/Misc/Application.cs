@@ -26,8 +26,12 @@ namespace UnityEngine
         /// <summary>No browser here: the address is only written to the log.</summary>
         public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
 
-        /// <summary>The host owns the process: quitting is only written to the log.</summary>
-        public static void Quit() => Debug.Log("Application.Quit");
+        /// <summary>Ends the program: the host's player loop stops once PlayerLoop.QuitRequested is set.</summary>
+        public static void Quit()
+        {
+            Debug.Log("Application.Quit");
+            PlayerLoop.QuitRequested = true;
+        }
     }
 
     public enum RuntimePlatform
