@@ -1,6 +1,7 @@
 // Stand-in for the engine's Instantiate, written from this project's callers: a game object tree is
 // cloned with its components and their serialized field values (public or [SerializeField]); references to
 // objects inside the tree point at their clones, references outside stay. Awake/OnEnable run once it is built.
+// FillDefaults gives every script the engine creates its serialized defaults (empty strings, arrays, lists).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -102,6 +103,29 @@ namespace UnityEngine
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(type.GetGenericArguments()[0]);
             return type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(Object).IsAssignableFrom(type)
                 || type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(type) && type.Assembly != typeof(object).Assembly;
+        }
+
+        /// <summary>What the engine gives a script it creates: each serialized field left null by the script's initializers
+        /// gets an empty string, an empty array or list, or a new instance of its [Serializable] class (filled the same way).</summary>
+        internal static void FillDefaults(object target, int depth = 0)
+        {
+            if (depth > 7) return;
+            foreach (FieldInfo f in FieldsOf(target.GetType()))
+            {
+                Type type = f.FieldType;
+                if (f.DeclaringType.Assembly == typeof(Object).Assembly || f.GetValue(target) != null || type.IsValueType || typeof(Object).IsAssignableFrom(type)) continue;
+                if (type == typeof(string)) f.SetValue(target, "");
+                else if (type.IsArray) f.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
+                else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(type));
+                else if (!type.IsAbstract && !type.ContainsGenericParameters)
+                {
+                    object value = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                        ? Activator.CreateInstance(type, true)
+                        : RuntimeHelpers.GetUninitializedObject(type);
+                    FillDefaults(value, depth + 1);
+                    f.SetValue(target, value);
+                }
+            }
         }
 
         private static void CopyFields(object from, object to, Dictionary<Object, Object> map)

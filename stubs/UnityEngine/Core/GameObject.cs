@@ -68,6 +68,7 @@ namespace UnityEngine
         internal Component AttachNew(Type type)
         {
             var c = (Component)Activator.CreateInstance(type, true);
+            Cloner.FillDefaults(c);
             c.gameObject = this;
             if (c is Transform t)
             {
