@@ -1,5 +1,6 @@
 // Stand-in for the engine's NetworkClient and ClientScene, written from this project's callers. A
-// client connects to the server of this process (whatever address it names) once that server listens;
+// client connects to the server of this process (whatever address it names) once that server listens,
+// or, when this process runs no server, over TCP to the address and port it names (another program);
 // it makes the spawned objects from the registered prefabs, applies their SyncVars and sync lists,
 // runs Rpcs, and learns which object is its local player. A host's client shares the server's objects.
 using System.Collections.Generic;
@@ -30,12 +31,14 @@ namespace UnityEngine.Networking
             Clients.Add(this);
         }
 
-        /// <summary>A host's own client joins its server at once (its Connect is raised on the next frame); others wait until the server listens.</summary>
+        /// <summary>A host's own client joins its server at once (its Connect is raised on the next frame); others wait until the
+        /// server of this process listens, or, without one, until the socket to the server's program connects or is refused.</summary>
         public void Connect(string serverIp, int serverPort)
         {
             connection = new NetworkConnection(1, Handlers) { hostId = _local ? -1 : 0 };
             _connecting = !_local;
             if (_local) Accept();
+            else if (!NetworkServer.active) connection.Link = TcpLink.Connect(serverIp, serverPort);
             NetworkPump.Ensure();
         }
 
@@ -72,7 +75,15 @@ namespace UnityEngine.Networking
 
         private void Update()
         {
-            if (_connecting && NetworkServer.Listening)
+            bool? linked = _connecting ? connection.Link?.Connected() : null;
+            if (linked != null)
+            {
+                _connecting = false;
+                connection.isConnected = linked.Value;
+                _announceConnect = linked.Value;
+                if (!linked.Value) connection.Invoke(MsgType.Disconnect, null);
+            }
+            else if (_connecting && connection.Link == null && NetworkServer.Listening)
             {
                 _connecting = false;
                 Accept();
@@ -119,14 +130,18 @@ namespace UnityEngine.Networking
 
         internal NetworkIdentity Find(NetworkInstanceId netId) => Objects.TryGetValue(netId, out NetworkIdentity identity) && identity != null ? identity : null;
 
-        /// <summary>A host's client, and any client for a scene object, takes the server's own object; others make it from the prefab.</summary>
+        /// <summary>A host's client takes the server's own object, any client a scene object its copy with the same scene id
+        /// (in one process, the server's); others make it from the prefab.</summary>
         private void Spawn(NetworkReader reader)
         {
             NetworkInstanceId netId = reader.ReadNetworkId();
             string assetId = reader.ReadString();
+            uint sceneId = reader.ReadPackedUInt32();
             Vector3 position = reader.ReadVector3();
             Quaternion rotation = reader.ReadQuaternion();
-            GameObject go = _local || assetId == "" ? NetworkServer.FindLocalObject(netId) : null;
+            GameObject go = _local ? NetworkServer.FindLocalObject(netId) : null;
+            if (go == null && sceneId != 0) go = NetworkIdentity.FindSceneObject(sceneId)?.gameObject;
+            if (go == null && assetId == "") go = NetworkServer.FindLocalObject(netId);
             if (go == null)
             {
                 if (!ClientScene.Prefabs.TryGetValue(assetId, out GameObject prefab))
@@ -168,12 +183,13 @@ namespace UnityEngine.Networking
 
         public static GameObject FindLocalObject(NetworkInstanceId netId) => NetworkClient.Main?.Find(netId)?.gameObject;
 
-        /// <summary>Gives the prefab an asset id (its clones carry it) so a client can make what the server spawns.</summary>
+        /// <summary>Gives the prefab an asset id, its name, which every program gives it (its clones carry the id), so a client
+        /// can make what the server spawns.</summary>
         internal static void RegisterPrefab(GameObject prefab)
         {
             NetworkIdentity identity = prefab.GetComponent<NetworkIdentity>();
             if (identity == null) return;
-            identity.AssetId ??= prefab.name + "#" + prefab.GetHashCode();
+            identity.AssetId = prefab.name;
             Prefabs[identity.AssetId] = prefab;
         }
 

@@ -1,6 +1,7 @@
-// Stand-in for the engine's NetworkConnection, written from this project's callers. The transport is
-// in-process: a connection is one end of a pair, sending puts the written bytes in the other end's
-// inbox, and the inboxes are read when the player loop steps (NetworkPump). Nothing opens a socket.
+// Stand-in for the engine's NetworkConnection, written from this project's callers. In one process a
+// connection is one end of a pair, sending puts the written bytes in the other end's inbox; between
+// programs it sends them over its TCP link (TcpLink), whose frames fill the inbox. The inboxes are read
+// when the player loop steps (NetworkPump).
 using System.Collections.Generic;
 
 namespace UnityEngine.Networking
@@ -8,6 +9,8 @@ namespace UnityEngine.Networking
     public class NetworkConnection
     {
         internal NetworkConnection Peer;
+        /// <summary>The socket to the other program, when the other end is not in this process.</summary>
+        internal TcpLink Link;
         /// <summary>Frames waiting to be read; a null frame means the other end disconnected.</summary>
         internal readonly Queue<byte[]> Inbox = new Queue<byte[]>();
         /// <summary>Shared with the server or client this connection belongs to, as in the engine.</summary>
@@ -46,23 +49,30 @@ namespace UnityEngine.Networking
         public bool SendWriter(NetworkWriter writer, int channelId)
         {
             if (!isConnected) return false;
-            Peer.Inbox.Enqueue(writer.ToArray());
+            if (Link != null) Link.Send(writer.ToArray());
+            else Peer.Inbox.Enqueue(writer.ToArray());
             return true;
         }
 
         /// <summary>Closes both ends; the other end learns of it when it reads its inbox.</summary>
         public void Disconnect()
         {
-            if (!isConnected) return;
+            if (!isConnected)
+            {
+                Link?.Close();
+                return;
+            }
             isConnected = false;
             isReady = false;
-            Peer.Inbox.Enqueue(null);
+            if (Link != null) Link.Close();
+            else Peer.Inbox.Enqueue(null);
             NetworkServer.Closed(this);
         }
 
         /// <summary>Reads the inbox, handing each message to <paramref name="dispatch"/>; returns false when the other end disconnected.</summary>
         internal bool Receive(System.Action<NetworkConnection, short, NetworkReader> dispatch)
         {
+            if (Link != null && isConnected && !Link.Read(Inbox)) Inbox.Enqueue(null);
             while (Inbox.Count > 0 && isConnected)
             {
                 byte[] frame = Inbox.Dequeue();

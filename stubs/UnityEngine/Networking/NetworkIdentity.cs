@@ -1,11 +1,13 @@
 // Stand-in for the engine's NetworkIdentity, written from this project's callers: the net id and the
 // server/client/local-player/authority state of a networked object, its observers, and its side of
 // spawning, SyncVar updates, sync lists, Rpcs, commands and destroying. On a host the server's object
-// is also the local client's, as in the engine.
+// is also the local client's, as in the engine. A scene's objects are numbered in the order its loader
+// built them, so that a client in another program finds its own copy of each.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using UnityEngine.SceneManagement;
 
 namespace UnityEngine.Networking
 {
@@ -13,6 +15,11 @@ namespace UnityEngine.Networking
     {
         /// <summary>Set when the prefab is registered; clones carry it, so a client can make the same object.</summary>
         [SerializeField] internal string AssetId;
+        /// <summary>Set when the scene that holds the object has loaded: the scene's build index and the object's place in the build.</summary>
+        [NonSerialized] internal uint SceneId;
+        [NonSerialized] private readonly int _built = ++_builtCount;
+        private static int _builtCount;
+        private static readonly Dictionary<uint, NetworkIdentity> SceneObjects = new Dictionary<uint, NetworkIdentity>();
         [NonSerialized] private readonly List<NetworkConnection> _observers = new List<NetworkConnection>();
         [NonSerialized] private bool _isServer;
 
@@ -29,6 +36,23 @@ namespace UnityEngine.Networking
         public ReadOnlyCollection<NetworkConnection> observers => _observers.AsReadOnly();
 
         internal NetworkBehaviour[] Behaviours => GetComponents<NetworkBehaviour>();
+
+        static NetworkIdentity()
+        {
+            SceneManager.sceneLoaded += (scene, mode) => NumberSceneObjects(scene);
+        }
+
+        private static void NumberSceneObjects(Scene scene)
+        {
+            uint place = 0;
+            foreach (NetworkIdentity identity in scene.GetRootGameObjects().SelectMany(g => g.GetComponentsInChildren<NetworkIdentity>(true)).OrderBy(i => i._built))
+            {
+                identity.SceneId = (uint)(scene.buildIndex + 1) << 16 | ++place;
+                SceneObjects[identity.SceneId] = identity;
+            }
+        }
+
+        internal static NetworkIdentity FindSceneObject(uint sceneId) => SceneObjects.TryGetValue(sceneId, out NetworkIdentity identity) && identity != null ? identity : null;
 
         internal void SetOwner(NetworkConnection conn, short controllerId)
         {
@@ -64,6 +88,7 @@ namespace UnityEngine.Networking
             writer.StartMessage(MsgType.ObjectSpawn);
             writer.Write(netId);
             writer.Write(AssetId ?? "");
+            writer.WritePackedUInt32(SceneId);
             writer.Write(transform.position);
             writer.Write(transform.rotation);
             foreach (NetworkBehaviour b in Behaviours)
@@ -73,7 +98,13 @@ namespace UnityEngine.Networking
             }
             writer.FinishMessage();
             conn.SendWriter(writer, Channels.DefaultReliable);
-            if (conn != ConnectionToClient) return;
+            if (conn == ConnectionToClient) SendOwner(conn);
+        }
+
+        /// <summary>Tells the owning client that this object is its player.</summary>
+        internal void SendOwner(NetworkConnection conn)
+        {
+            var writer = new NetworkWriter();
             writer.StartMessage(MsgType.Owner);
             writer.Write(netId);
             writer.Write(PlayerControllerId);

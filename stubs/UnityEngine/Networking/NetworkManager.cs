@@ -1,7 +1,8 @@
 // Stand-in for the engine's NetworkManager, written from this project's callers: it starts and stops the
-// in-process server, client or host and calls its virtuals in the engine's order (OnStartServer, then
+// server, client or host and calls its virtuals in the engine's order (OnStartServer, then
 // listening and the scene's objects spawned; OnStartClient; OnServerConnect and OnClientConnect when a
 // client connects; OnServerReady; OnServerDisconnect / OnClientDisconnect when a connection closes).
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.Networking
@@ -125,15 +126,16 @@ namespace UnityEngine.Networking
         Acks64 = 2
     }
 
-    /// <summary>The transport's clock and delays: one process, one clock, so a delay is the time since the sender's timestamp.</summary>
+    /// <summary>The transport's clock and delays: the machine's clock (milliseconds since it started), the same in every
+    /// program on it, so a delay is the time since the sender's timestamp.</summary>
     public static class NetworkTransport
     {
-        public static int GetNetworkTimestamp() => (int)(Time.realtimeSinceStartup * 1000f);
+        public static int GetNetworkTimestamp() => Environment.TickCount;
 
         public static int GetRemoteDelayTimeMS(int hostId, int connectionId, int remoteTime, out byte error)
         {
             error = 0;
-            return GetNetworkTimestamp() - remoteTime;
+            return unchecked(GetNetworkTimestamp() - remoteTime);
         }
 
         public static int GetCurrentRTT(int hostId, int connectionId, out byte error)

@@ -1,9 +1,10 @@
-// Stand-in for the engine's NetworkServer, written from this project's callers: listening (in-process),
-// connections, handlers, readiness, players, spawning with net ids, destroying, commands, and the
+// Stand-in for the engine's NetworkServer, written from this project's callers: listening (in-process, and on
+// 127.0.0.1 at the port once dontListen is off, for clients in other programs), connections, handlers, readiness, players, spawning with net ids, destroying, commands, and the
 // SyncVar updates sent to observers each frame.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Net.Sockets;
 
 namespace UnityEngine.Networking
 {
@@ -15,17 +16,29 @@ namespace UnityEngine.Networking
         private static uint _nextNetId = 1;
         private static int _nextConnectionId = 1;
         private static bool _listening;
+        private static Socket _listener;
 
         public static bool active { get; private set; }
         public static bool localClientActive { get; private set; }
         public static bool dontListen { get; set; }
         public static ReadOnlyCollection<NetworkConnection> connections => Connections.AsReadOnly();
 
+        /// <summary>Starts the server; unless dontListen is set, it also listens on 127.0.0.1 at the port (false when the port is taken).</summary>
         public static bool Listen(int serverPort)
         {
             active = true;
             _listening = true;
             NetworkPump.Ensure();
+            if (dontListen || _listener != null) return true;
+            try
+            {
+                _listener = TcpLink.Listen(serverPort);
+            }
+            catch (SocketException e)
+            {
+                Debug.LogError("Server could not listen on port " + serverPort + ": " + e.Message);
+                return false;
+            }
             return true;
         }
 
@@ -50,8 +63,17 @@ namespace UnityEngine.Networking
             conn.Invoke(MsgType.Connect, null);
         }
 
+        /// <summary>A client of another program has connected: Connect is raised on the server.</summary>
+        private static void Accept(TcpLink link)
+        {
+            var conn = new NetworkConnection(_nextConnectionId++, Handlers) { hostId = 0, Link = link, isConnected = true };
+            Connections.Add(conn);
+            conn.Invoke(MsgType.Connect, null);
+        }
+
         internal static void Update()
         {
+            for (TcpLink link; _listener != null && Listening && (link = TcpLink.Accept(_listener)) != null;) Accept(link);
             foreach (NetworkConnection conn in Connections.ToArray())
                 if (!conn.Receive(Dispatch)) Closed(conn);
             foreach (NetworkIdentity identity in Objects.Values.ToArray())
@@ -100,6 +122,7 @@ namespace UnityEngine.Networking
             identity.SetOwner(conn, playerControllerId);
             conn.playerControllers.Add(new PlayerController(player));
             if (identity.netId.IsEmpty()) Spawn(player);
+            else if (identity.observers.Contains(conn)) identity.SendOwner(conn);
             conn.AddOwnedObject(identity.netId);
             return true;
         }
@@ -152,6 +175,9 @@ namespace UnityEngine.Networking
 
         public static void Reset()
         {
+            _listener?.Close();
+            _listener = null;
+            foreach (NetworkConnection conn in Connections) conn.Link?.Close();
             Connections.Clear();
             Handlers.Clear();
             Objects.Clear();
