@@ -5,6 +5,10 @@ namespace Assets.Scripts.Types
     /// </summary>
     public enum SpawnableType
     {
-        MonsterWall
+        MonsterWall,
+        AutoTurret,
+        EnergyPylon,
+        EnergyShield,
+        SmokeBomb
     }
 }
