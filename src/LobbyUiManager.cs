@@ -5,6 +5,8 @@ using Assets.Scripts.Networking.Meta;
 using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Networking.Meta.Objects.Store;
 using Assets.Scripts.Networking.Meta.Responses;
+using Assets.Scripts.Tutorial;
+using Assets.Scripts.Tutorial.Types;
 using Assets.Scripts.UI.MetaTopBar;
 using Analytics.Events.Objects;
 using UnityEngine;
@@ -44,6 +46,14 @@ public class LobbyUiManager : MonoSingleton<LobbyUiManager>
         }
 
         DisplayLobby();
+        // The lobby opens after each login, so a lobby tutorial phase left to play starts here (from the
+        // waiting phase there is no next one).
+        if (TutorialFlowManager.IsTutorialActive
+            && TutorialFlowManager.CurrentTutorialLobbyPhase != LobbyTutorialPhase.Completed
+            && TutorialFlowManager.CurrentTutorialLobbyPhase != LobbyTutorialPhase.WaitingForGamePhaseCompletion)
+        {
+            TutorialFlowManager.instance.StartLobbyFlow();
+        }
         // The rank-up popup is shown only when the login response carries arena unlocks.
         TryShowUpgradePopup();
     }

@@ -275,7 +275,7 @@ public class PreloaderFlow : MonoBehaviour
                 // skips the lobby setup below.
                 if (response.ResponseData.TutorialGamePhase == GameTutorialPhase.FirstGame)
                 {
-                    Scenes.LoadGameSceneFromPreloaderScene();
+                    SceneUtil.WaitForScene(Scenes.TutorialElements).Done(() => Scenes.LoadGameSceneFromPreloaderScene());
                     return;
                 }
             }
