@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Managers;
+using Assets.Scripts.Networking.Meta;
 using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Networking.Meta.Types;
@@ -41,6 +42,7 @@ public class ArmyChestButtonRow : MonoSingleton<ArmyChestButtonRow>
 
             newButton.ButtonStateUpdated += OnButtonStateUpdated;
         }
+        Init(MetaServerWrapper.LoginResponse.Chests);
     }
 
     /// <summary>

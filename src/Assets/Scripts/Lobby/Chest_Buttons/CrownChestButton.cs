@@ -24,6 +24,11 @@ namespace Assets.Scripts.Lobby.Chest_Buttons
 
         private int _pointAmount;
 
+        private void Start()
+        {
+            Setup(MetaServerWrapper.LoginResponse.CrownChest);
+        }
+
         protected override bool IsAvailableForClaim
         {
             get { return PlayerMetaStateClientManager.HasStarChest; }

@@ -23,6 +23,11 @@ namespace Assets.Scripts.Lobby.Chest_Buttons
 
         private int _freeChestAmount;
 
+        private void Start()
+        {
+            Setup(MetaServerWrapper.LoginResponse.FreeChest);
+        }
+
         protected override bool IsAvailableForClaim
         {
             // Availability comes from the chest count, not from the timer.

@@ -20,6 +20,11 @@ namespace Assets.Scripts.Lobby.Chest_Buttons
         
         private int _wins;
 
+        private void Start()
+        {
+            Setup(MetaServerWrapper.LoginResponse.MonsterChest);
+        }
+
         protected override bool IsAvailableForClaim
         {
             // Claimable whenever at least one win is recorded, whatever the timer says.
