@@ -6,6 +6,7 @@ using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Networking.Meta.Objects.Store;
 using Assets.Scripts.Networking.Meta.Responses;
 using Assets.Scripts.UI.MetaTopBar;
+using Assets.Scripts.UI.PromotionalPopup;
 using Analytics.Events.Objects;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -46,6 +47,10 @@ public class LobbyUiManager : MonoSingleton<LobbyUiManager>
         DisplayLobby();
         // The rank-up popup is shown only when the login response carries arena unlocks.
         TryShowUpgradePopup();
+        foreach (var promotionalPopupData in MetaServerWrapper.LoginResponse.PromotionalPopups ?? new PromotionalPopupData[0])
+        {
+            PromotionalPopupManager.instance.ShowPopup(promotionalPopupData);
+        }
     }
 
     void TryShowUpgradePopup()
@@ -130,6 +135,8 @@ public class LobbyUiManager : MonoSingleton<LobbyUiManager>
     /// </summary>
     protected override void InternalInit()
     {
+        StoreManager.IapPackageRedeemed += OnIapPackageRedeemed;
+        StoreManager.InnerStorePackageRedeemed += OnInnerStorePackageRedeemed;
         if (MetaServerWrapper.LoginResponse == null)
         {
             SceneManager.LoadScene(0);
