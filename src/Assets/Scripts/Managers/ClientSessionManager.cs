@@ -66,6 +66,10 @@ namespace Assets.Scripts.Managers
             JBMonoHelper.HelperGameObject.StartCoroutine(CheckForLostConnectionWhileInLobbyCoroutine());
             LobbyUiManager.EnteredLobby += OnEnteredLobby;
             PlayerMetaStateClientManager.Initialized += PlayerMetaStateClientManagerOnInitialized;
+            if (PlayerMetaStateClientManager.ClientInstance != null)
+            {
+                PlayerMetaStateClientManagerOnInitialized();
+            }
         }
 
         private static IEnumerator CheckForLostConnectionWhileInLobbyCoroutine()

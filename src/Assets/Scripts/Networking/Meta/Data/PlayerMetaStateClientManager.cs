@@ -33,6 +33,7 @@ namespace Assets.Scripts.Networking.Meta.Data
         {
             MetaServerWrapper.LoggedIn += Initialize;
             MetaServerWrapper.OpenedChest += OnOpenedChest;
+            MetaServerWrapper.NameSet += name => PlayerName = name;
             if (MetaServerWrapper.LoginResponse != null)
             {
                 Initialize(MetaServerWrapper.LoginResponse);
