@@ -33,6 +33,7 @@ namespace Assets.Scripts.Networking.Meta.Data
         {
             MetaServerWrapper.LoggedIn += Initialize;
             MetaServerWrapper.OpenedChest += OnOpenedChest;
+            MetaServerWrapper.OpenedChestWithGems += (openedData, response) => OnOpenedChest(response);
             MetaServerWrapper.NameSet += name => PlayerName = name;
             if (MetaServerWrapper.LoginResponse != null)
             {
