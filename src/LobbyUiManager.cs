@@ -8,6 +8,7 @@ using Assets.Scripts.Networking.Meta.Responses;
 using Assets.Scripts.Tutorial;
 using Assets.Scripts.Tutorial.Types;
 using Assets.Scripts.UI.MetaTopBar;
+using Assets.Scripts.UI.PromotionalPopup;
 using Analytics.Events.Objects;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -56,6 +57,10 @@ public class LobbyUiManager : MonoSingleton<LobbyUiManager>
         }
         // The rank-up popup is shown only when the login response carries arena unlocks.
         TryShowUpgradePopup();
+        foreach (var promotionalPopupData in MetaServerWrapper.LoginResponse.PromotionalPopups ?? new PromotionalPopupData[0])
+        {
+            PromotionalPopupManager.instance.ShowPopup(promotionalPopupData);
+        }
     }
 
     void TryShowUpgradePopup()
@@ -140,6 +145,8 @@ public class LobbyUiManager : MonoSingleton<LobbyUiManager>
     /// </summary>
     protected override void InternalInit()
     {
+        StoreManager.IapPackageRedeemed += OnIapPackageRedeemed;
+        StoreManager.InnerStorePackageRedeemed += OnInnerStorePackageRedeemed;
         if (MetaServerWrapper.LoginResponse == null)
         {
             SceneManager.LoadScene(0);
