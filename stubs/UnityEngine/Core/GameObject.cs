@@ -68,6 +68,7 @@ namespace UnityEngine
         internal Component AttachNew(Type type)
         {
             var c = (Component)Activator.CreateInstance(type, true);
+            Cloner.FillDefaults(c);
             c.gameObject = this;
             if (c is Transform t)
             {
@@ -135,6 +136,15 @@ namespace UnityEngine
                 if (found != null) return found;
             }
             return default;
+        }
+
+        /// <summary>Calls the method named <paramref name="methodName"/> on every script of this object that has one.</summary>
+        public void SendMessage(string methodName, object value = null)
+        {
+            bool received = false;
+            foreach (MonoBehaviour b in Components.OfType<MonoBehaviour>().ToArray())
+                if (!b.IsDestroyed) received |= Messages.Send(b, methodName, value);
+            if (!received) Debug.LogError($"SendMessage {methodName} has no receiver!");
         }
 
         internal override void DestroyNow()
