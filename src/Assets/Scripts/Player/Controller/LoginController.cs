@@ -226,7 +226,6 @@ namespace Assets.Scripts.Player.Controller
             // The flag is set before binding so the existing controller knows it is being handed
             // to the new connection.
             existingPlayerController.FlagControllerForReconnection();
-            existingPlayerController.ClientController.CallTargetReconnecting(connectionToClient);
             _playerProxy.BindControllers(existingPlayerController.ClientController, existingPlayerController);
         }
 
