@@ -1,9 +1,9 @@
 // Stand-in for the engine's Animator, written from this project's callers: no animation is played; the
 // parameters set are kept and read back until Rebind. With a controller (RuntimeAnimatorController) it runs
 // the controller's states once per frame, after Update (PlayerLoop.RunFrame): the entry state is entered
-// first, a set trigger moves it along a transition (the trigger is consumed), the states' behaviours get
-// OnStateEnter, OnStateUpdate each frame and OnStateExit, and the state's animation events are sent to this
-// game object at their time after the state was entered.
+// first, a set trigger (or the time spent in the state) moves it along a transition (a trigger is consumed);
+// the states' behaviours get OnStateEnter, OnStateUpdate each frame and OnStateExit, and the state's
+// animation events are sent to this game object at their time after the state was entered.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -98,21 +98,26 @@ namespace UnityEngine
             Bind();
             if (_controller == null || _controller.States.Count == 0) return;
             if (_state == null) Enter(_controller.States[0].Name);
-            RuntimeAnimatorController.Transition taken = _controller.Transitions.FirstOrDefault(t => t.From == null && GetBool(t.Trigger))
-                ?? _controller.Transitions.FirstOrDefault(t => t.From == _state && GetBool(t.Trigger));
+            else _stateTime += deltaTime * speed;
+            RuntimeAnimatorController.Transition taken = _controller.Transitions.FirstOrDefault(t => t.From == null && IsDue(t))
+                ?? _controller.Transitions.FirstOrDefault(t => t.From == _state && IsDue(t));
             if (taken != null)
             {
-                _parameters[taken.Trigger] = false;
+                if (taken.Trigger.HasValue) _parameters[taken.Trigger.Value] = false;
                 foreach (StateMachineBehaviour b in _behaviours[_state]) b.OnStateExit(this, default(AnimatorStateInfo), 0);
                 Enter(taken.To);
             }
-            else _stateTime += deltaTime * speed;
 
             string state = _state;
             foreach (RuntimeAnimatorController.Event e in _eventsDue.ToArray())
                 if (e.Time <= _stateTime && _state == state && _eventsDue.Remove(e)) gameObject.SendMessage(e.Function, e.Argument);
             if (_state != state) return;
             foreach (StateMachineBehaviour b in _behaviours[_state]) b.OnStateUpdate(this, default(AnimatorStateInfo), 0);
+        }
+
+        private bool IsDue(RuntimeAnimatorController.Transition t)
+        {
+            return (!t.Trigger.HasValue || GetBool(t.Trigger.Value)) && (t.ExitTime < 0f || _stateTime >= t.ExitTime);
         }
 
         private void Enter(string state)

@@ -1,7 +1,7 @@
 // Stand-in for the engine's animator controller asset, written from this project's callers (the scripts'
 // Animators and the host that builds their controllers in code): states holding StateMachineBehaviours,
-// transitions taken on trigger names, and animation events at a time after a state is entered. Each Animator
-// that runs it makes its own copies of the behaviours (see Animator).
+// transitions taken on trigger names and/or after a time in the state, and animation events at a time after
+// a state is entered. Each Animator that runs it makes its own copies of the behaviours (see Animator).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -17,8 +17,9 @@ namespace UnityEngine
         internal sealed class Transition
         {
             internal string From;
-            internal int Trigger;
+            internal int? Trigger;
             internal string To;
+            internal float ExitTime;
         }
 
         internal sealed class Event
@@ -40,10 +41,15 @@ namespace UnityEngine
         }
 
         /// <summary>Moves from state <paramref name="from"/> (null: from any state) to <paramref name="to"/> when the
-        /// trigger is set; the trigger stays set until a transition consumes it or it is reset.</summary>
-        public void AddTransition(string from, string trigger, string to)
+        /// trigger is set; the trigger stays set until a transition consumes it or it is reset. With an
+        /// <paramref name="exitTime"/>, not before that many seconds in the state (the state's clip played out); a
+        /// transition with an exit time may have no trigger (null).</summary>
+        public void AddTransition(string from, string trigger, string to, float exitTime = -1f)
         {
-            Transitions.Add(new Transition { From = from, Trigger = Animator.StringToHash(trigger), To = to });
+            Transitions.Add(new Transition
+            {
+                From = from, Trigger = trigger == null ? (int?)null : Animator.StringToHash(trigger), To = to, ExitTime = exitTime
+            });
         }
 
         /// <summary>An animation event: <paramref name="time"/> seconds after <paramref name="state"/> is entered, the
