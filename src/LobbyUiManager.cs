@@ -5,7 +5,10 @@ using Assets.Scripts.Networking.Meta;
 using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Networking.Meta.Objects.Store;
 using Assets.Scripts.Networking.Meta.Responses;
+using Assets.Scripts.Tutorial;
+using Assets.Scripts.Tutorial.Types;
 using Assets.Scripts.UI.MetaTopBar;
+using Assets.Scripts.UI.PromotionalPopup;
 using Analytics.Events.Objects;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -44,8 +47,20 @@ public class LobbyUiManager : MonoSingleton<LobbyUiManager>
         }
 
         DisplayLobby();
+        // The lobby opens after each login, so a lobby tutorial phase left to play starts here (from the
+        // waiting phase there is no next one).
+        if (TutorialFlowManager.IsTutorialActive
+            && TutorialFlowManager.CurrentTutorialLobbyPhase != LobbyTutorialPhase.Completed
+            && TutorialFlowManager.CurrentTutorialLobbyPhase != LobbyTutorialPhase.WaitingForGamePhaseCompletion)
+        {
+            TutorialFlowManager.instance.StartLobbyFlow();
+        }
         // The rank-up popup is shown only when the login response carries arena unlocks.
         TryShowUpgradePopup();
+        foreach (var promotionalPopupData in MetaServerWrapper.LoginResponse.PromotionalPopups ?? new PromotionalPopupData[0])
+        {
+            PromotionalPopupManager.instance.ShowPopup(promotionalPopupData);
+        }
     }
 
     void TryShowUpgradePopup()
@@ -130,6 +145,8 @@ public class LobbyUiManager : MonoSingleton<LobbyUiManager>
     /// </summary>
     protected override void InternalInit()
     {
+        StoreManager.IapPackageRedeemed += OnIapPackageRedeemed;
+        StoreManager.InnerStorePackageRedeemed += OnInnerStorePackageRedeemed;
         if (MetaServerWrapper.LoginResponse == null)
         {
             SceneManager.LoadScene(0);
