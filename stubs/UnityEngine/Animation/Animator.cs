@@ -92,27 +92,33 @@ namespace UnityEngine
         }
 
         /// <summary>One frame of the controller: enter the entry state if not in one, take at most one transition,
-        /// send the animation events now due, update the state's behaviours.</summary>
+        /// send the animation events now due, update the state's behaviours (not in the frame it was entered).
+        /// A behaviour that rebinds the animator ends the frame: the entry state comes again the next one.</summary>
         internal void Step(float deltaTime)
         {
             Bind();
             if (_controller == null || _controller.States.Count == 0) return;
-            if (_state == null) Enter(_controller.States[0].Name);
+            bool entered = _state == null;
+            if (entered) Enter(_controller.States[0].Name);
             else _stateTime += deltaTime * speed;
+            string state = _state;
+            if (state == null) return;
             RuntimeAnimatorController.Transition taken = _controller.Transitions.FirstOrDefault(t => t.From == null && IsDue(t))
-                ?? _controller.Transitions.FirstOrDefault(t => t.From == _state && IsDue(t));
+                ?? _controller.Transitions.FirstOrDefault(t => t.From == state && IsDue(t));
             if (taken != null)
             {
                 if (taken.Trigger.HasValue) _parameters[taken.Trigger.Value] = false;
-                foreach (StateMachineBehaviour b in _behaviours[_state]) b.OnStateExit(this, default(AnimatorStateInfo), 0);
+                foreach (StateMachineBehaviour b in _behaviours[state]) Call(() => b.OnStateExit(this, default(AnimatorStateInfo), 0));
+                if (_state != state) return;
                 Enter(taken.To);
+                entered = true;
+                state = taken.To;
             }
 
-            string state = _state;
             foreach (RuntimeAnimatorController.Event e in _eventsDue.ToArray())
                 if (e.Time <= _stateTime && _state == state && _eventsDue.Remove(e)) gameObject.SendMessage(e.Function, e.Argument);
-            if (_state != state) return;
-            foreach (StateMachineBehaviour b in _behaviours[_state]) b.OnStateUpdate(this, default(AnimatorStateInfo), 0);
+            if (entered || _state != state) return;
+            foreach (StateMachineBehaviour b in _behaviours[state]) Call(() => b.OnStateUpdate(this, default(AnimatorStateInfo), 0));
         }
 
         private bool IsDue(RuntimeAnimatorController.Transition t)
@@ -126,7 +132,20 @@ namespace UnityEngine
             _stateTime = 0f;
             _eventsDue.Clear();
             _eventsDue.AddRange(_controller.Events.Where(e => e.State == state));
-            foreach (StateMachineBehaviour b in _behaviours[state]) b.OnStateEnter(this, default(AnimatorStateInfo), 0);
+            foreach (StateMachineBehaviour b in _behaviours[state]) Call(() => b.OnStateEnter(this, default(AnimatorStateInfo), 0));
+        }
+
+        /// <summary>Calls a behaviour as the engine does: an exception is logged and the animator goes on.</summary>
+        private static void Call(System.Action call)
+        {
+            try
+            {
+                call();
+            }
+            catch (System.Exception e)
+            {
+                Debug.LogException(e);
+            }
         }
     }
 
