@@ -1,14 +1,9 @@
 using System;
 using System.Linq;
-using System.Net;
 using System.Reflection;
-using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using Assets.Scripts.Networking.Meta;
 using Assets.Scripts.Networking.Meta.Data;
-using Assets.Scripts.Networking.Meta.Objects;
-using Assets.Scripts.Networking.Meta.Responses;
 using Assets.Scripts.Networking.Meta.Types;
 using Assets.Scripts.Notifications.Events;
 using Assets.Scripts.Tutorial;
@@ -18,7 +13,7 @@ using Assets.Scripts.Tutorial.Types;
 using Assets.Scripts.UI;
 using Assets.Scripts.UI.MetaTopBar;
 using LocalNotifications;
-using Newtonsoft.Json;
+using MetaServer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -64,7 +59,8 @@ namespace Game.Tests
                 Assert.False(LobbyUiManager.instance.gameObject.activeSelf);
                 Assert.True(leaderboards.gameObject.activeSelf);
                 RunUntil(() => leaderboardText.text != "LOADING...");
-                Assert.Equal("#1 Ann - 7\n", leaderboardText.text);
+                // The stand-in's players by rank points (its data file), the new player last.
+                Assert.StartsWith("#1 Dmitri - 1250\n#2 Ann - 420\n#3 Bob - 260\n", leaderboardText.text);
 
                 MetaTopBarUIManager.instance.SetMetaScreenType(MetaScreenType.Lobby);
                 Assert.True(LobbyUiManager.instance.gameObject.activeSelf);
@@ -97,33 +93,12 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Logs in through the game's login against a meta server answering on loopback, loads the lobby scene
-        /// with the top bar, the lobby, the leaderboard and the tutorial's objects, runs the body, then leaves.
+        /// Logs in through the game's login against the meta server stand-in, loads the lobby scene with the top bar,
+        /// the lobby, the leaderboard and the tutorial's objects, runs the body, then leaves.
         /// </summary>
         private static void InLoggedInLobby(Action<GameObject> body)
         {
-            var login = new LoginResponse
-            {
-                Name = "Tester", SessionToken = "token", PlayerData = new PlayerData(), EquippedItems = new UnitEquippedItems[0]
-            };
-            var board = new GetGlobalLeaderboardsResponse
-            {
-                Leaderboard = new LeaderboardData { Players = new[] { new PublicPlayerData { Name = "Ann", Rank = 7 } } }
-            };
-            var metaServer = new HttpListener();
-            metaServer.Prefixes.Add("http://127.0.0.1:5080/");
-            metaServer.Start();
-            Task.Run(async () =>
-            {
-                while (metaServer.IsListening)
-                {
-                    var context = await metaServer.GetContextAsync();
-                    object reply = context.Request.Url.AbsolutePath.EndsWith("/login") ? login : board;
-                    byte[] bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(reply));
-                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                    context.Response.Close();
-                }
-            });
+            var metaServer = MetaServerApp.Start();
             GameObject lobby = null;
             try
             {
@@ -146,7 +121,7 @@ namespace Game.Tests
             }
             finally
             {
-                metaServer.Stop();
+                metaServer.Dispose();
                 SceneManager.UnloadSceneAsync((int)SceneIndexEnum.MetaScene);
                 PlayerLoop.RunFrame(0.1f);
                 TutorialFlowManager.InitializeTutorialPhases(LobbyTutorialPhase.New, GameTutorialPhase.New);
