@@ -91,6 +91,8 @@ namespace MetaServer
 
         private async Task Handle(HttpListenerContext context)
         {
+            // No connection outlives its request, so none is left over for a caller when this stand-in stops.
+            context.Response.KeepAlive = false;
             var path = context.Request.Url.AbsolutePath;
             try
             {

@@ -6,6 +6,9 @@ using Assets.Scripts.Networking.Meta;
 using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Networking.Meta.Responses;
 using Assets.Scripts.Networking.Meta.Types;
+using Assets.Scripts.Social;
+using Assets.Scripts.Social.Data;
+using Assets.Scripts.Social.Data.Types;
 using Assets.Scripts.Types;
 using MetaServer;
 using MideRel.ServerComms.GameServerComms;
@@ -96,6 +99,33 @@ namespace Game.Tests
             Assert.Equal(2, item.Level);
             Assert.Equal(1, item.Amount);
             Assert.Equal(cash - step.Cash, PlayerMetaStateClientManager.ClientInstance.PlayerData.Cash);
+        }
+
+        [Fact]
+        public void MatchmakingTellsTheGameServersAddressOnThePlayersRealtimeChannel()
+        {
+            MetaServerWrapper.Login(null, null);
+            RunFramesUntil(() => MetaServerWrapper.LoginResponse != null);
+            RealtimeMessage heard = null;
+            Action<RealtimeMessage> onMessage = message => heard = message;
+            RealtimeMessageManager.RealtimeMessageReceived += onMessage;
+            try
+            {
+                RealtimeMessageManager.ListenToChannel(MetaServerWrapper.LoginResponse.PlayerId);
+                Response<MatchmakingResponse> reply = null;
+                MetaServerWrapper.GetGameServerToConnect(true, response => reply = response);
+                RunFramesUntil(() => reply != null && heard != null);
+
+                Assert.True(reply.IsOk);
+                Assert.Equal(RealtimeMessageType.Matchmake, heard.Type);
+                Assert.Equal(_metaServer.State.Data.DedicatedServer.Port, heard.Matchmake.Port);
+                Assert.NotEmpty(heard.Matchmake.PlayerSessionId);
+                Assert.Equal(MetaServerWrapper.LoginResponse.PlayerId, _metaServer.State.PlayerIdByPlayerSession[heard.Matchmake.PlayerSessionId]);
+            }
+            finally
+            {
+                RealtimeMessageManager.RealtimeMessageReceived -= onMessage;
+            }
         }
 
         /// <summary>Replies reach the game's callbacks on the player loop.</summary>
