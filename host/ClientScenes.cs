@@ -15,11 +15,18 @@ namespace Host
 {
     public static partial class HostScenes
     {
-        static partial void RegisterClientScenes()
+        static partial void RegisterClientScenes() => ClientScenes.Register();
+    }
+
+    internal static partial class ClientScenes
+    {
+        internal static void Register()
         {
             SceneManager.RegisterSceneLoader(Scenes.Preloader, "Preloader", BuildPreloaderScene);
             SceneManager.RegisterSceneLoader((int)SceneIndexEnum.SRDebugger, "SRDebugger", BuildDebugScene);
             SceneManager.RegisterSceneLoader(Scenes.SharedElements, "SharedElements", BuildSharedElementsScene);
+            SceneManager.RegisterSceneLoader(Scenes.Lobby, "Lobby", BuildLobbyScene);
+            SceneManager.RegisterSceneLoader(Scenes.Store, "Store", BuildStoreScene);
         }
 
         /// <summary>Scene 0: the boot (PreloaderFlow) with its status text on a fading canvas, and the event system.</summary>
@@ -42,13 +49,9 @@ namespace Host
         private static void BuildDebugScene()
         {
             BuildPopups();
+            BuildRequestBlocker();
             BuildDebugPanel();
             Set(new GameObject("SharedElementsLoader").AddComponent<LoadSceneAdditiveIfNotLoaded>(), "_sceneToLoad", Scenes.SharedElements);
-        }
-
-        /// <summary>Scene 3: what the lobby and the game both use, loaded once and never unloaded.</summary>
-        private static void BuildSharedElementsScene()
-        {
         }
 
         private static void BuildPopups()
@@ -91,6 +94,15 @@ namespace Host
             Set(manager, "_backgroundBody", background);
             Set(manager, "_bodyButton", body);
             Set(manager, "_popupContainer", container);
+        }
+
+        /// <summary>Fades in a "loading" blocker while a meta request takes long.</summary>
+        private static void BuildRequestBlocker()
+        {
+            GameObject canvas = Canvas("RequestBlocker");
+            canvas.GetComponent<Canvas>().sortingOrder = 90;
+            var blocker = canvas.AddComponent<RequestLoadingBlocker>();
+            Set(blocker, "_blocker", Label(canvas, "Loading", "LOADING...").gameObject);
         }
 
         private static void BuildDebugPanel()

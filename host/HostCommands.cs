@@ -13,14 +13,53 @@ using UnityEngine.UI;
 namespace Host
 {
     /// <summary>
-    /// Pointer down, up and click on an object, wired as the scene files' event triggers were (ability buttons
-    /// held down, full-screen taps): `press`, `release` and `click` invoke them.
+    /// A persistent listener as the scene files stored one: a target component and the name of its method (no
+    /// argument). Unlike a listener added by code it is kept by Instantiate, its target re-pointed into the clone.
+    /// </summary>
+    [Serializable]
+    public class PersistentCall
+    {
+        public Component Target;
+        public string Method;
+
+        public PersistentCall(Component target, string method)
+        {
+            Target = target;
+            Method = method;
+        }
+
+        public void Invoke()
+        {
+            if (Target == null || string.IsNullOrEmpty(Method)) return;
+            System.Reflection.MethodInfo method = Target.GetType().GetMethod(Method, Type.EmptyTypes);
+            if (method == null) throw new MissingMethodException(Target.GetType().Name, Method);
+            method.Invoke(Target, null);
+        }
+    }
+
+    /// <summary>The persistent onClick (Button) or onValueChanged (Toggle) target of the control on this object.</summary>
+    public class ClickTarget : MonoBehaviour
+    {
+        public PersistentCall Call;
+
+        private void Awake()
+        {
+            var button = GetComponent<Button>();
+            if (button != null) button.onClick.AddListener(Call.Invoke);
+            var toggle = GetComponent<Toggle>();
+            if (toggle != null) toggle.onValueChanged.AddListener(_ => Call.Invoke());
+        }
+    }
+
+    /// <summary>
+    /// Pointer down, up and click on an object, wired as the scene files' event triggers were (ability buttons held
+    /// down, full-screen taps): `press`, `release` and `click` run them.
     /// </summary>
     public class PointerEvents : MonoBehaviour
     {
-        public UnityEvent Down = new UnityEvent();
-        public UnityEvent Up = new UnityEvent();
-        public UnityEvent Click = new UnityEvent();
+        public PersistentCall Down;
+        public PersistentCall Up;
+        public PersistentCall Click;
     }
 
     public static class HostCommands
@@ -67,7 +106,7 @@ namespace Host
             if ((button != null && (!button.interactable || !button.enabled)) || (toggle != null && (!toggle.interactable || !toggle.enabled))) return name + " is not interactable";
             if (button != null) button.onClick.Invoke();
             if (toggle != null) toggle.isOn = !toggle.isOn;
-            if (pointer != null) pointer.Click.Invoke();
+            if (pointer != null) pointer.Click?.Invoke();
             return "";
         }
 
@@ -90,7 +129,7 @@ namespace Host
             var pointer = target.GetComponent<PointerEvents>();
             if (pointer == null) return name + " takes no press";
             if (down && Blocked(target)) return name + " is not interactable";
-            (down ? pointer.Down : pointer.Up).Invoke();
+            (down ? pointer.Down : pointer.Up)?.Invoke();
             return "";
         }
 
@@ -117,33 +156,47 @@ namespace Host
             {
                 if (canvas.transform.parent != null && canvas.transform.parent.GetComponentInParent<Canvas>() != null) continue;
                 if (Hidden(canvas.transform)) continue;
+                var lines = new List<string>();
+                foreach (Transform child in canvas.transform) lines.AddRange(Describe(child));
+                if (lines.Count == 0) continue;
                 output.Append('[').Append(canvas.gameObject.scene.name).Append("] ").Append(canvas.name).Append('\n');
-                foreach (Transform child in canvas.transform) Describe(child, 1, output);
+                foreach (string line in lines) output.Append("  ").Append(line).Append('\n');
             }
             return output.ToString().TrimEnd('\n');
         }
 
-        private static void Describe(Transform node, int depth, StringBuilder output)
+        /// <summary>
+        /// The lines of an active object and its subtree: its own (name, text, what input it takes), its control's
+        /// label on the same line, and a header for a container that groups several shown parts (a list row).
+        /// </summary>
+        private static List<string> Describe(Transform node)
         {
-            if (!node.gameObject.activeSelf) return;
+            var lines = new List<string>();
+            if (!node.gameObject.activeSelf) return lines;
             var canvas = node.GetComponent<Canvas>();
-            if (canvas != null && !canvas.enabled) return;
+            if (canvas != null && !canvas.enabled) return lines;
             var group = node.GetComponent<CanvasGroup>();
-            if (group != null && group.alpha <= 0f) return;
+            if (group != null && group.alpha <= 0f) return lines;
 
             string line = Line(node.gameObject);
             bool takesInput = node.GetComponent<Selectable>() != null;
-            var children = new List<Transform>();
+            var parts = new List<List<string>>();
             foreach (Transform child in node)
             {
                 // A control's own label reads on the control's line.
                 if (takesInput && line != null && child.gameObject.activeSelf && child.childCount == 0 && child.GetComponent<Selectable>() == null
                     && Line(child.gameObject) is string label && label.StartsWith(child.name + " \""))
                     line += label.Substring(child.name.Length);
-                else children.Add(child);
+                else
+                {
+                    List<string> part = Describe(child);
+                    if (part.Count > 0) parts.Add(part);
+                }
             }
-            if (line != null) output.Append(' ', depth * 2).Append(line).Append('\n');
-            foreach (Transform child in children) Describe(child, line != null ? depth + 1 : depth, output);
+            if (line == null && parts.Count > 1 && node.GetComponent<Canvas>() == null) line = node.name + ":";
+            if (line != null) lines.Add(line);
+            foreach (string childLine in parts.SelectMany(p => p)) lines.Add(line != null ? "  " + childLine : childLine);
+            return lines;
         }
 
         private static string Line(GameObject go)
@@ -187,7 +240,10 @@ namespace Host
             return false;
         }
 
-        /// <summary>The active object of that name, or whose path ends with it (Parent/Child); the one taking input wins.</summary>
+        /// <summary>
+        /// The active object of that name (a copy's "(Clone)" left out), or whose path ends with it (Parent/Child), or the
+        /// control whose label reads it; NAME#2 takes the second of several, in screen order. One taking input wins.
+        /// </summary>
         private static bool Find(string name, out GameObject found, out string error)
         {
             found = null;
@@ -197,18 +253,58 @@ namespace Host
                 error = "a NAME is needed; `screen` lists them";
                 return false;
             }
-            GameObject[] matches = UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => PathEndsWith(g.transform, name)).ToArray();
-            found = matches.FirstOrDefault(g => g.GetComponent<Selectable>() != null || g.GetComponent<PointerEvents>() != null
-                || g.GetComponent<UltimateJoystick>() != null) ?? matches.FirstOrDefault();
-            if (found == null) error = "no active object named '" + name + "'";
+            int index = 1;
+            int hash = name.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int n) && n > 0)
+            {
+                index = n;
+                name = name.Substring(0, hash);
+            }
+            List<GameObject> active = ScreenOrder();
+            List<GameObject> matches = active.Where(g => PathEndsWith(g.transform, name)).ToList();
+            if (matches.Count == 0) matches = active.Where(g => TakesInput(g) && LabelOf(g) == name).ToList();
+            List<GameObject> inputs = matches.Where(TakesInput).ToList();
+            List<GameObject> candidates = inputs.Count > 0 ? inputs : matches;
+            if (candidates.Count >= index) found = candidates[index - 1];
+            else error = candidates.Count == 0 ? "no active object named '" + name + "'" : "only " + candidates.Count + " active objects named '" + name + "'";
             return found != null;
+        }
+
+        private static bool TakesInput(GameObject g) => g.GetComponent<Selectable>() != null || g.GetComponent<PointerEvents>() != null || g.GetComponent<UltimateJoystick>() != null;
+
+        /// <summary>The text a control shows on itself or on a label child.</summary>
+        private static string LabelOf(GameObject g)
+        {
+            foreach (Transform t in new[] { g.transform }.Concat(g.transform.Cast<Transform>()))
+            {
+                string text = t.GetComponent<Text>()?.text ?? t.GetComponent<TMP_Text>()?.text;
+                if (!string.IsNullOrEmpty(text)) return text;
+            }
+            return null;
+        }
+
+        /// <summary>Every active object, canvases' trees first in the order `screen` prints them, then the rest.</summary>
+        private static List<GameObject> ScreenOrder()
+        {
+            var order = new List<GameObject>();
+            void Walk(Transform node)
+            {
+                if (!node.gameObject.activeInHierarchy) return;
+                order.Add(node.gameObject);
+                foreach (Transform child in node) Walk(child);
+            }
+            foreach (Canvas canvas in UnityEngine.Object.FindObjectsOfType<Canvas>())
+                if (canvas.transform.parent == null) Walk(canvas.transform);
+            var seen = new HashSet<GameObject>(order);
+            order.AddRange(UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => !seen.Contains(g)));
+            return order;
         }
 
         private static bool PathEndsWith(Transform node, string path)
         {
             string[] names = path.Split('/');
             for (int i = names.Length - 1; i >= 0; i--, node = node.parent)
-                if (node == null || node.name != names[i]) return false;
+                if (node == null || (node.name != names[i] && node.name != names[i] + "(Clone)")) return false;
             return true;
         }
     }
