@@ -1,0 +1,312 @@
+// The units (Units/), their models (UnitModels/), abilities (Abilities/), spawnables (Spawnables/), projectiles
+// and the unit canvases, as the game's prefab files held them. Abilities are keyed by AbilityType (Data/abilities
+// says which unit carries which), units and models by UnitType.
+using System;
+using Assets.Abilities;
+using Assets.Scripts.Abilities;
+using Assets.Scripts.AI.Behaviors;
+using Assets.Scripts.Data;
+using Assets.Scripts.FX;
+using Assets.Scripts.LevelDesign.Terrain;
+using Assets.Scripts.Score;
+using Assets.Scripts.Types;
+using Assets.Scripts.Units;
+using Assets.Scripts.Units.Army;
+using Assets.Scripts.Units.Network;
+using Assets.Scripts.Units.Network.Remote;
+using Assets.Scripts.Utils;
+using Assets.Scripts.Abilities.Simple_Attributes;
+using Assets.Scripts.Weapons;
+using BehaviorDesigner.Runtime;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    internal static partial class GamePrefabs
+    {
+        private static void RegisterTerrainParameters()
+        {
+            foreach (TerrainType terrainType in Enum.GetValues(typeof(TerrainType)))
+            {
+                var parameters = ScriptableObject.CreateInstance<GlobalTerrainParameters>();
+                parameters.name = terrainType.ToString();
+                Resources.Register("Terrain/GlobalParameters/" + terrainType, parameters);
+            }
+        }
+
+        private static void RegisterUi()
+        {
+            foreach (bool monster in new[] { false, true })
+            {
+                GameObject canvas = Prefab(monster ? "UI/MonsterUnitCanvas" : "UI/ArmyUnitCanvas", typeof(RectTransform), typeof(Canvas), typeof(UnitCanvas), typeof(CanvasFollowWorldObject));
+                GameObject bar = Child(canvas, "Health Bar", typeof(RectTransform));
+                BaseHealthBar healthBar;
+                if (monster)
+                {
+                    healthBar = bar.AddComponent<HealthBarMonster>();
+                    Set(healthBar, "_container", Child(bar, "Container", typeof(RectTransform)));
+                    Set(healthBar, "_healthBarFillSliders", new[] { Child(bar, "Fill", typeof(RectTransform), typeof(Slider)).GetComponent<Slider>() });
+                    Set(healthBar, "_healthBarIndicationSliders", new[] { Child(bar, "Indication", typeof(RectTransform), typeof(Slider)).GetComponent<Slider>() });
+                    Set(healthBar, "_phaseImages", new Image[0]);
+                }
+                else
+                {
+                    healthBar = bar.AddComponent<HealthBar>();
+                    Set(healthBar, "_healthBarContainer", Child(bar, "Container", typeof(RectTransform)));
+                    Set(healthBar, "_progressBar", Bar(bar));
+                }
+                GameObject name = Child(canvas, "Name", typeof(RectTransform), typeof(NameCanvas));
+                Set(name.GetComponent<NameCanvas>(), "_text", Child(name, "Text", typeof(RectTransform), typeof(Text)).GetComponent<Text>());
+                Set(name.GetComponent<NameCanvas>(), "_container", Child(name, "Container", typeof(RectTransform)));
+                Set(name.GetComponent<NameCanvas>(), "_secondPlayerNeededImage", Child(name, "Second Player Needed", typeof(RectTransform), typeof(Image)).GetComponent<Image>());
+                Set(canvas.GetComponent<UnitCanvas>(), "_basehealthBar", healthBar);
+                Set(canvas.GetComponent<UnitCanvas>(), "_nameCanvas", name.GetComponent<NameCanvas>());
+                Set(canvas.GetComponent<UnitCanvas>(), "_canvasFollowWorldObject", canvas.GetComponent<CanvasFollowWorldObject>());
+            }
+            GameObject worldBar = Prefab("UI/Health Bar Canvas", typeof(RectTransform), typeof(Canvas), typeof(HealthBar));
+            Set(worldBar.GetComponent<HealthBar>(), "_healthBarContainer", Child(worldBar, "Container", typeof(RectTransform)));
+            Set(worldBar.GetComponent<HealthBar>(), "_progressBar", Bar(worldBar));
+        }
+
+        private static ProgressBar Bar(GameObject parent)
+        {
+            var bar = Child(parent, "Progress", typeof(RectTransform), typeof(ProgressBar)).GetComponent<ProgressBar>();
+            Set(bar, "_barBg", Child(bar.gameObject, "Background", typeof(RectTransform), typeof(Image)).GetComponent<RectTransform>());
+            Set(bar, "_backgroundImage", bar.transform.Find("Background").GetComponent<Image>());
+            Set(bar, "_fillImage", Child(bar.gameObject, "Fill", typeof(RectTransform), typeof(Image)).GetComponent<Image>());
+            Set(bar, "_maskImage", Child(bar.gameObject, "Mask", typeof(RectTransform), typeof(Image)).GetComponent<Image>());
+            return bar;
+        }
+
+        /// <summary>An ability prefab of the given class and type, with its cooldown.</summary>
+        private static T Ability<T>(AbilityType type, float cooldown) where T : BaseAbility
+        {
+            GameObject go = Prefab("Abilities/" + type, typeof(T));
+            var ability = go.GetComponent<T>();
+            Set(ability, "_type", type);
+            Set(go.GetComponent<Cooldown>(), "_cooldownTime", cooldown);
+            if (go.GetComponent<SimpleAbilityAttributes>() == null)
+            {
+                go.AddComponent<SimpleAbilityAttributes>();
+            }
+            Set(go.GetComponent<SimpleAbilityAttributes>(), "Attributes", new System.Collections.Generic.List<SimpleAbilityAttribute>());
+            Set(ability, "_modelContainer", go.transform);
+            GameObject model = Prefab("AbilityModels/" + type, typeof(BaseAbilityModel));
+            Set(model.GetComponent<BaseAbilityModel>(), "_type", type);
+            Set(model.GetComponent<BaseAbilityModel>(), "_whileActiveParticleSystems", new ParticleSystem[0]);
+            Set(model.GetComponent<BaseAbilityModel>(), "_trailParticleSystems", new ParticleSystem[0]);
+            Set(model.GetComponent<BaseAbilityModel>(), "_animator", Child(model, "Animator", typeof(Animator)).GetComponent<Animator>());
+            return ability;
+        }
+
+        private static T Damage<T>(T ability, UnitMetaType side, float amount) where T : BaseAbility
+        {
+            Set(ability, "_dynamicDamageAmount", new DynamicDamageAmount(side, amount));
+            return ability;
+        }
+
+        private static T Radius<T>(T ability, float radius) where T : BaseAbility
+        {
+            Set(ability.GetComponent<PhysicsCastData>(), "_sphereRadius", radius);
+            return ability;
+        }
+
+        private static T Projectile<T>(string name) where T : BaseProjectile
+        {
+            GameObject go = NetworkPrefab("Projectiles/" + name, typeof(T), typeof(SphereCollider));
+            go.GetComponent<SphereCollider>().radius = 0.3f;
+            go.layer = Layers.ArmyProjectile;
+            return go.GetComponent<T>();
+        }
+
+        private static void RegisterAbilities()
+        {
+            const UnitMetaType army = UnitMetaType.Army;
+            const UnitMetaType monster = UnitMetaType.Monster;
+            // Army weapons.
+            foreach (AbilityType hitscan in new[] { AbilityType.Minigun, AbilityType.GatlingGun, AbilityType.HumveeGun })
+            {
+                HitscanWeapon weapon = Damage(Ability<HitscanWeapon>(hitscan, 0.15f), army, 8f);
+                Set(weapon, "_firingRange", 14f);
+            }
+            Set(Damage(Ability<LaserWeapon>(AbilityType.LaserBeam, 0.1f), army, 6f), "_firingRange", 16f);
+            Set(Damage(Ability<RocketProjectileWeapon>(AbilityType.RocketLauncher, 1f), army, 30f), "_projectilePrefab", Projectile<TimedProjectile>("Rocket"));
+            Set(Damage(Ability<PlasmaBlasterWeapon>(AbilityType.PlasmaBlaster, 0.4f), army, 12f), "_projectilePrefab", Projectile<TimedProjectile>("PlasmaBolt"));
+            Radius(Damage(Ability<FlamethrowerWeapon>(AbilityType.Flamethrower, 0.1f), army, 4f), 4f);
+            Radius(Damage(Ability<FlakCannon>(AbilityType.FlakCannon, 0.5f), army, 15f), 5f);
+            Set(Damage(Ability<RocketBarrageProjectileWeapon>(AbilityType.RocketBarrage, 2f), army, 10f), "_projectilePrefab", Projectile<RocketBarrageProjectile>("BarrageRocket"));
+            Set(Damage(Ability<JetNukeAbility>(AbilityType.JetNuke, 12f), army, 80f), "_projectilePrefab", Projectile<JetRocketProjectile>("JetNukeRocket"));
+            ArtilleryProjectileWeapon cannon = Damage(Ability<ArtilleryProjectileWeapon>(AbilityType.ArtilleryCannon, 1.5f), army, 25f);
+            Set(cannon, "_projectilePrefab", Projectile<ArtilleryProjectile>("ArtilleryShell"));
+            Set(cannon, "_maxDistance", 20f);
+            GameObject crosshair = Child(cannon.gameObject, "Crosshair", typeof(ArtilleryCrosshair));
+            Set(crosshair.GetComponent<ArtilleryCrosshair>(), "_markerObject", Child(crosshair, "Marker"));
+            Set(crosshair.GetComponent<ArtilleryCrosshair>(), "_distanceText", Child(crosshair, "Distance", typeof(RectTransform), typeof(Text)).GetComponent<Text>());
+            Set(cannon, "_artilleryCrosshair", crosshair.GetComponent<ArtilleryCrosshair>());
+            // Army support.
+            Ability<StimpackAbility>(AbilityType.Stimpack, 10f);
+            Ability<JetpackAbility>(AbilityType.Jetpack, 6f);
+            Radius(Ability<PersonalShieldAreaAbility>(AbilityType.PersonalShieldArea, 12f), 6f);
+            Damage(Ability<DashAbility>(AbilityType.Dash, 5f), army, 10f);
+            Ability<BoostAbility>(AbilityType.Boost, 6f);
+            Ability<PersonalShieldAbility>(AbilityType.PersonalShield, 10f);
+            Radius(Damage(Ability<JumpAbility>(AbilityType.Jump, 6f), army, 20f), 4f);
+            Radius(Ability<AreaStunAbility>(AbilityType.AreaStun, 10f), 5f);
+            // Army deployables.
+            Set(Ability<SpawnAbility>(AbilityType.AutoTurret, 12f), "_spawnableType", SpawnableType.AutoTurret);
+            Set(Ability<SpawnAbility>(AbilityType.EnergyPylon, 12f), "_spawnableType", SpawnableType.EnergyPylon);
+            Set(Ability<SpawnAbility>(AbilityType.EnergyShield, 12f), "_spawnableType", SpawnableType.EnergyShield);
+            Set(Ability<ArtillerySmokeBombAbility>(AbilityType.ArtillerySmokeBomb, 12f), "_spawnableType", SpawnableType.SmokeBomb);
+            // Monster abilities.
+            Radius(Damage(Ability<MonsterSwipeAbility>(AbilityType.MonsterSwipe, 1f), monster, 25f), 3f);
+            Radius(Damage(Ability<MonsterSwipeAbility>(AbilityType.Bite, 0.8f), monster, 18f), 2.5f);
+            MonsterSmashAbility smash = Radius(Damage(Ability<MonsterSmashAbility>(AbilityType.MonsterSmash, 8f), monster, 40f), 4f);
+            Set(smash, "_crackAnimator", Child(smash.gameObject, "Crack", typeof(Animator)).GetComponent<Animator>());
+            Set(smash, "_rockFormationAnimators", new[] { Child(smash.gameObject, "Rocks", typeof(Animator)).GetComponent<Animator>() });
+            Set(Radius(Ability<MonsterBlastWaveAbility>(AbilityType.MonsterBlastWave, 10f), 6f), "_affectedLayers", (LayerMask)Masks.AllArmy);
+            Ability<MonsterBurrowAbility>(AbilityType.MonsterBurrow, 8f);
+            // The crawl ball runs nested under a composite that lasts its duration.
+            CompositeDurationAbility crawlball = Ability<CompositeDurationAbility>(AbilityType.Crawlball, 10f);
+            GameObject ball = Child(crawlball.gameObject, "Crawlball", typeof(CrawlballAbility));
+            Set(ball.GetComponent<CrawlballAbility>(), "_type", AbilityType.Crawlball);
+            Set(crawlball, "_abilityDuration", 3f);
+            Set(crawlball, "_baseAbilities", new BaseAbility[] { ball.GetComponent<CrawlballAbility>() });
+        }
+
+        private static void RegisterSpawnables()
+        {
+            GameObject wall = NetworkPrefab("Spawnables/MonsterWall", typeof(MonsterWall), typeof(BoxCollider));
+            Set(wall.GetComponent<MonsterWall>(), "_type", SpawnableType.MonsterWall);
+            Set(wall.GetComponent<MonsterWall>(), "_model", Child(wall, "Model").transform);
+            wall.layer = Layers.Walls;
+
+            GameObject turret = NetworkPrefab("Spawnables/AutoTurret", typeof(AutoTurret), typeof(SphereCollider));
+            Set(turret.GetComponent<AutoTurret>(), "_type", SpawnableType.AutoTurret);
+            Set(turret.GetComponent<AutoTurret>(), "_model", Child(turret, "Model").transform);
+            Set(turret.GetComponent<AutoTurret>(), "_detectionRadius", 10f);
+            GameObject turretGun = Child(turret, "Gun", typeof(HitscanWeapon));
+            Set(turretGun.GetComponent<HitscanWeapon>(), "_type", AbilityType.AutoTurret);
+            Set(turretGun.GetComponent<HitscanWeapon>(), "_dynamicDamageAmount", new DynamicDamageAmount(UnitMetaType.Army, 5f));
+            Set(turretGun.GetComponent<HitscanWeapon>(), "_firingRange", 10f);
+            Set(turretGun.GetComponent<Cooldown>(), "_cooldownTime", 0.3f);
+            Set(turret.GetComponent<AutoTurret>(), "_equippedWeapon", turretGun.GetComponent<HitscanWeapon>());
+            Life(turret.GetComponent<Damageable>(), UnitMetaType.Army, 100f);
+            turret.layer = Layers.ArmyTraps;
+
+            GameObject pylon = NetworkPrefab("Spawnables/EnergyPylon", typeof(EnergyPylon), typeof(SphereCollider));
+            Set(pylon.GetComponent<EnergyPylon>(), "_type", SpawnableType.EnergyPylon);
+            Life(pylon.GetComponent<Damageable>(), UnitMetaType.Army, 80f);
+            pylon.layer = Layers.ArmyTraps;
+
+            GameObject shield = NetworkPrefab("Spawnables/EnergyShield", typeof(EnergyShield));
+            Set(shield.GetComponent<EnergyShield>(), "_type", SpawnableType.EnergyShield);
+            shield.GetComponent<SphereCollider>().radius = 3f;
+            Life(shield.GetComponent<Damageable>(), UnitMetaType.Army, 150f);
+
+            GameObject smoke = NetworkPrefab("Spawnables/SmokeBomb", typeof(SphereCollider), typeof(SmokeBomb));
+            Set(smoke.GetComponent<SmokeBomb>(), "_type", SpawnableType.SmokeBomb);
+        }
+
+        private static void Life(Damageable damageable, UnitMetaType side, float life)
+        {
+            Set(damageable, "_dynamicLifeAmount", new DynamicDamageAmount(side, life));
+        }
+
+        /// <summary>A unit prefab: its network identity, unit class, life, score, collider on the side's layer, model and bot tree.</summary>
+        private static GameObject Unit<T>(UnitType type, float life, int layer) where T : BaseUnit
+        {
+            GameObject go = NetworkPrefab("Units/" + type, typeof(UnitScoreManager), typeof(CapsuleCollider), typeof(T));
+            go.layer = layer;
+            var unit = go.GetComponent<T>();
+            Set(unit, "_type", type);
+            Set(unit, "_abilities", new System.Collections.Generic.List<BaseAbility>());
+            Set(unit, "_modelPosition", Child(go, "Model Position").transform);
+            Set(unit, "_topPivot", Child(go, "Top Pivot").transform);
+            Set(unit, "CameraFollowTransform", go.transform);
+            Set(unit, "_localNetworkedUnitPrefab", Get("Units/Network/LocalNetworkedUnit").GetComponent<LocalNetworkedUnit>());
+            Set(unit, "_remoteNetworkedUnitPrefab", Get("Units/Network/RemoteNetworkedUnit").GetComponent<RemoteNetworkedUnit>());
+            Set(unit, "_rotationTurnSpeed", 10f);
+            Life(go.GetComponent<Damageable>(), type.IsUnitTypeMonster() ? UnitMetaType.Monster : UnitMetaType.Army, life);
+            go.AddComponent<BehaviorTree>().RootTask = BotTree(type);
+            UnitModel<BaseUnitModel>(type);
+            return go;
+        }
+
+        private static T UnitModel<T>(UnitType type) where T : BaseUnitModel
+        {
+            GameObject go = Prefab("UnitModels/" + type, typeof(T));
+            var model = go.GetComponent<T>();
+            Set(model, "_type", type);
+            Set(model, "_abilityContainers", new[] { Child(go, "Ability 0").transform, Child(go, "Ability 1").transform, Child(go, "Ability 2").transform });
+            Set(model, "_dynamicTransforms", new Transform[0]);
+            Set(model, "_staticTransforms", new Transform[0]);
+            Set(model, "_personalShieldEffectContainer", Child(go, "Shield Effect").transform);
+            if (type == UnitType.Soldier || type.IsAirUnitType())
+            {
+                go.AddComponent<HelicopterMovementController>();
+            }
+            return model;
+        }
+
+        private static void RegisterUnits()
+        {
+            NetworkPrefab("Units/Network/LocalNetworkedUnit", typeof(LocalNetworkedUnit));
+            NetworkPrefab("Units/Network/RemoteNetworkedUnit", typeof(RemoteNetworkedUnit));
+
+            foreach (UnitType humanoid in new[] { UnitType.Soldier, UnitType.DummySoldier })
+            {
+                Humanoid(Unit<Soldier>(humanoid, 100f, Layers.Army));
+            }
+            Humanoid(Unit<RpgSoldier>(UnitType.RpgSoldier, 100f, Layers.Army));
+            Humanoid(Unit<Medic>(UnitType.Medic, 100f, Layers.Army));
+            Humanoid(Unit<Engineer>(UnitType.Engineer, 120f, Layers.Army));
+            Unit<Helicopter>(UnitType.Helicopter, 120f, Layers.AirUnits);
+            Unit<Helicopter>(UnitType.DummyHelicopter, 120f, Layers.AirUnits);
+            Unit<JetFighter>(UnitType.JetFighter, 100f, Layers.AirUnits);
+            Unit<Mech>(UnitType.Mech, 250f, Layers.Army);
+            Unit<Artillery>(UnitType.Artillery, 120f, Layers.Army);
+
+            GameObject humvee = Unit<Humvee>(UnitType.Humvee, 200f, Layers.Vehicles);
+            Set(humvee.GetComponent<BaseNetworkedMountableUnit>(), "_gunnerUnitType", UnitType.HumveeGunner);
+            Unit<HumveeGunner>(UnitType.HumveeGunner, 200f, Layers.Vehicles).AddComponent<BaseNetworkedGunner>();
+            Unit<GatlingTurretGunner>(UnitType.GatlingTurretGunner, 200f, Layers.Buildings).AddComponent<BaseNetworkedGunner>();
+
+            foreach (UnitType monsterType in new[] { UnitType.Bruiser, UnitType.DummyMonster })
+            {
+                Unit<Bruiser>(monsterType, 1000f, Layers.Monster).AddComponent<MonsterDynamicLife>().gameObject.AddComponent<UnitCollisionHandler>();
+            }
+            GameObject crawler = Unit<Crawler>(UnitType.Crawler, 800f, Layers.Monster);
+            crawler.AddComponent<MonsterDynamicLife>();
+            crawler.AddComponent<UnitCollisionHandler>();
+            crawler.AddComponent<MonsterPassiveSpawnBugMinionAbility>();
+
+            GameObject minion = Unit<BugMinion>(UnitType.BugMinion, 20f, Layers.Minions);
+            GameObject bite = Child(minion, "Bite", typeof(MonsterSwipeAbility));
+            Set(bite.GetComponent<MonsterSwipeAbility>(), "_type", AbilityType.Bite);
+            Set(bite.GetComponent<MonsterSwipeAbility>(), "_dynamicDamageAmount", new DynamicDamageAmount(UnitMetaType.Monster, 3f));
+            Set(bite.GetComponent<PhysicsCastData>(), "_sphereRadius", 1.5f);
+            Set(minion.GetComponent<BugMinion>(), "_abilities", new System.Collections.Generic.List<BaseAbility> { bite.GetComponent<MonsterSwipeAbility>() });
+        }
+
+        /// <summary>A humanoid detects free vehicles and turrets it may mount with a trigger sphere on a child.</summary>
+        private static void Humanoid(GameObject unit)
+        {
+            GameObject detector = Child(unit, "Mountable Detector", typeof(SphereCollider), typeof(FreeMountableUnitDetector));
+            detector.layer = Layers.MountableDetector;
+            detector.GetComponent<SphereCollider>().isTrigger = true;
+            detector.GetComponent<SphereCollider>().radius = 3f;
+            Set(unit.GetComponent<BaseHumanoidUnit>(), "_freeMountableUnitDetector", detector.GetComponent<FreeMountableUnitDetector>());
+        }
+
+        /// <summary>The bot AI: monsters go for the defense point, army units to where the influence is highest.</summary>
+        private static BehaviorDesigner.Runtime.Tasks.Task BotTree(UnitType type)
+        {
+            if (type.IsUnitTypeMonster())
+            {
+                return new GoToDefensePoint();
+            }
+            return new GoToHighestInfluenceAction();
+        }
+    }
+}
