@@ -69,7 +69,8 @@ namespace Game.Tests
             RunOnServer(() =>
             {
                 var crawler = Unit<Crawler>(UnitType.Crawler, Vector3.zero);
-                var ability = Ability<MonsterSwipeAbility>(crawler, 2f, 2f);
+                // The crawler's bite: a swipe of radius 2.5, 18 damage, a cooldown of 0.8 s.
+                var ability = Object.Instantiate(Resources.Load<MonsterSwipeAbility>("Abilities/Bite"), crawler.transform, false);
                 var near = Target(new Vector3(0f, 0f, 1f));
                 var far = Target(new Vector3(0f, 0f, 6f));
                 var building = Target(new Vector3(1f, 0f, 0f));
@@ -77,16 +78,16 @@ namespace Game.Tests
                 PlayerLoop.RunFrame(0.02f);
 
                 Assert.True(ability.TryActivate(true));
-                // Monster damage varies from 0% to +10% above 10.
-                Assert.InRange(100f - near.CurrentLife, 10f, 11f);
-                Assert.InRange(100f - building.CurrentLife, 10f, 11f);
+                // Monster damage varies from 0% to +10% above 18.
+                Assert.InRange(100f - near.CurrentLife, 18f, 19.8f);
+                Assert.InRange(100f - building.CurrentLife, 18f, 19.8f);
                 Assert.Equal(100f, far.CurrentLife);
 
-                Recharge(ability, 1.9f);
+                Recharge(ability, 0.7f);
                 Assert.False(ability.TryActivate(true));
                 Recharge(ability, 0.11f);
                 Assert.True(ability.TryActivate(true));
-                Assert.True(near.CurrentLife < 90f);
+                Assert.True(near.CurrentLife < 82f);
             });
         }
 
@@ -113,6 +114,12 @@ namespace Game.Tests
             isServer.SetValue(null, true);
             // The game scene's network state manager, which server units record their lag-compensation snapshots with.
             Root(Vector3.zero).AddComponent<NetworkedPlayerStateManager>().gameObject.SetActive(true);
+            // The network manager and monster spawn manager a monster's dynamic life scales with.
+            var managers = Root(Vector3.zero);
+            managers.AddComponent<WelrenexNetworkManager>();
+            managers.AddComponent<NetworkIdentity>();
+            managers.AddComponent<MonsterSpawnManager>();
+            managers.SetActive(true);
             try
             {
                 test();
@@ -139,16 +146,15 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// A unit as a scene holds it: its NetworkIdentity, the unit and its Damageable with 100 life, spawned when a server runs.
+        /// A unit from the game's prefab, with 100 life, spawned when a server runs.
         /// </summary>
         private T Unit<T>(UnitType type, Vector3 position) where T : BaseUnit
         {
-            var go = Root(position);
-            go.AddComponent<NetworkIdentity>();
-            var unit = go.AddComponent<T>();
-            Set(unit, "_type", type);
-            Set(go.GetComponent<Damageable>(), "_dynamicLifeAmount", new DynamicDamageAmount(UnitMetaType.Army, 100f));
-            go.SetActive(true);
+            Host.HostScenes.RegisterAll();
+            var go = Object.Instantiate(Resources.Load<GameObject>("Units/" + type), position, Quaternion.identity);
+            _roots.Add(go);
+            var unit = go.GetComponent<T>();
+            go.GetComponent<Damageable>().InitDynamicLife(UnitMetaType.Army, 100f);
             if (NetworkServer.active)
             {
                 NetworkServer.Spawn(go);

@@ -22,32 +22,6 @@ namespace Game.Tests
 {
     public class MatchTests
     {
-        private static void Set(object target, string field, object value)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-                if (f != null)
-                {
-                    f.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
-
-        /// <summary>An inactive scene object, so its scripts wake only once every field is set.</summary>
-        private static GameObject Inactive(string name, params Type[] components)
-        {
-            var go = new GameObject(name);
-            go.SetActive(false);
-            foreach (Type component in components)
-            {
-                go.AddComponent(component);
-            }
-            return go;
-        }
-
         private static void RunUntil(Func<bool> done, float frameSeconds)
         {
             var watch = System.Diagnostics.Stopwatch.StartNew();
@@ -73,57 +47,25 @@ namespace Game.Tests
             global::StateMachine.Base.BaseRoundOverState.RoundOver onRoundOver = (portalsLeft, didMonstersWin, players) => monstersWon = didMonstersWin;
             // A dedicated server: no client runs in its process (a test may have left one).
             NetworkClient.ShutdownAll();
+            Scene previous = SceneManager.GetActiveScene();
             try
             {
-                // One segment of the first difficulty, with one empty city block.
-                var segment = ScriptableObject.CreateInstance<SegmentData>();
-                segment.name = "MatchTestSegment";
-                segment.Difficulty = 1;
-                segment.BlockDataList = new List<BlockData> { ScriptableObject.CreateInstance<BlockData>() };
-                segment.BlockDataList[0].CellDataArray = new CellData[0];
-                Resources.Register("Segments/MatchTestSegment", segment);
-
-                // Bots fill the army: a soldier each.
-                MonsterSpawnManager.OverrideMonsterAmount(0);
-                GameObject soldier = Inactive("Soldier", typeof(NetworkIdentity), typeof(Soldier), typeof(UnitScoreManager));
-                Set(soldier.GetComponent<Soldier>(), "_type", UnitType.Soldier);
-                Set(soldier.GetComponent<Damageable>(), "_dynamicLifeAmount", new DynamicDamageAmount(UnitMetaType.Army, 100f));
-                Resources.Register("Units/Soldier", soldier);
-                soldier.SetActive(true);
+                // The game scene and the game's prefabs as the program registers them; the match runs without monsters.
+                Host.HostScenes.RegisterAll();
                 if (Resources.Load<TextAsset>("Data/abilities") == null)
                 {
                     Resources.Register("Data/abilities", new TextAsset("{\"Abilities\":[]}"));
                 }
-
-                GameObject controllerPrefab = Inactive("BotController", typeof(NetworkIdentity), typeof(PlayerControllerServer), typeof(BotController), typeof(BotSelectionController));
-                GameObject proxyPrefab = Inactive("BotProxy", typeof(NetworkIdentity), typeof(PlayerProxy));
-                Set(proxyPrefab.GetComponent<PlayerProxy>(), "_controllerPrefab", controllerPrefab);
-                // Registered as assets, so they stay out of the scene and only serve as originals.
-                Resources.Register("MatchTests/BotController", controllerPrefab);
-                Resources.Register("MatchTests/BotProxy", proxyPrefab);
-                controllerPrefab.SetActive(true);
-                proxyPrefab.SetActive(true);
-
-                new GameObject("NetworkManager", typeof(WelrenexNetworkManager));
-                GameObject holder = Inactive("GameStates", typeof(NetworkIdentity), typeof(GameStartingGameServerState), typeof(GameRestartRoundState),
-                    typeof(GameRoundInitializationState), typeof(GameUnitSelectionState), typeof(GameRunningState), typeof(GameRoundOverState), typeof(StatesHolder));
-                Set(holder.GetComponent<StatesHolder>(), "_states", holder.GetComponents<BaseNetworkedGameState>());
-                GameObject machine = Inactive("StateMachine", typeof(NetworkIdentity), typeof(CobraStateMachine));
-                Set(machine.GetComponent<CobraStateMachine>(), "_gameStatesHolder", holder.GetComponent<StatesHolder>());
-                GameObject managers = Inactive("Managers", typeof(NetworkIdentity), typeof(MonsterSpawnManager), typeof(GameDirector),
-                    typeof(RoundTimeManager), typeof(ScorchedEarthManager), typeof(NetworkedSegmentManager), typeof(BuildingManager),
-                    typeof(SegmentUnitSpawnManager), typeof(ScoreManager), typeof(PortalsManager), typeof(NetworkedPlayerStateManager));
-                Set(managers.GetComponent<GameDirector>(), "_botAmount", 2);
-                Set(managers.GetComponent<GameDirector>(), "_botPlayerPrefab", proxyPrefab.GetComponent<PlayerProxy>());
-                holder.SetActive(true);
-                machine.SetActive(true);
-                managers.SetActive(true);
+                MonsterSpawnManager.OverrideMonsterAmount(0);
+                SceneManager.LoadScene(Scenes.Game, LoadSceneMode.Additive);
+                PlayerLoop.RunFrame(0.02f);
+                SceneManager.SetActiveScene(SceneManager.GetSceneByBuildIndex(Scenes.Game));
                 GlobalConfigManager.instance.InitialUnitSelectionTime = 3;
                 GlobalConfigManager.instance.RoundTime = 5;
                 CobraStateMachine.GameStateChanged += onState;
                 global::StateMachine.Base.BaseRoundOverState.RoundOverServer += onRoundOver;
 
-                // Two bots make enough players; the meta server's reply to round_started (here its failure)
+                // The scene's bots make enough players; the meta server's reply to round_started (here its failure)
                 // comes in real time and the round goes on either way.
                 WelrenexNetworkManager.Instance.SimpleServer();
                 GameStateType[] flow = { GameStateType.StartingGameServer, GameStateType.RestartRound, GameStateType.RoundInitialization,
@@ -141,13 +83,13 @@ namespace Game.Tests
                 Assert.Equal(0, RoundTimeManager.Instance.RemainingTimeSyncVar);
                 Assert.False(monstersWon);
 
-                // Each bot logged in as a bot and got the soldier it selected (army units spawn a moment into the round), bound to its controller.
+                // Each of the scene's bots logged in as a bot and got the army unit it selected (army units spawn a moment into the round), bound to its controller.
                 PlayerControllerServer[] bots = ServerPlayerManager.AllBotPlayers.ToArray();
-                Assert.Equal(2, bots.Length);
+                Assert.Equal(4, bots.Length);
                 foreach (PlayerControllerServer bot in bots)
                 {
                     Assert.True(bot.IsLoggedIn);
-                    Assert.IsType<Soldier>(bot.Unit);
+                    Assert.True(bot.Unit.IsArmy);
                     Assert.Same(bot, bot.Unit.PlayerController.ServerController);
                 }
             }
@@ -156,7 +98,9 @@ namespace Game.Tests
                 CobraStateMachine.GameStateChanged -= onState;
                 global::StateMachine.Base.BaseRoundOverState.RoundOverServer -= onRoundOver;
                 MonsterSpawnManager.OverrideMonsterAmount(-1);
-                foreach (GameObject root in SceneManager.GetActiveScene().GetRootGameObjects())
+                SceneManager.SetActiveScene(previous);
+                SceneManager.UnloadSceneAsync(Scenes.Game);
+                foreach (GameObject root in previous.GetRootGameObjects())
                 {
                     if (!before.Contains(root))
                     {
