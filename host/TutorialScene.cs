@@ -1,0 +1,119 @@
+// The host's part of the engine for the tutorial: scene 5 (tutorial elements) as the engine's scene file held
+// it, the tutorial segments with their objective points, and the tutorial flow's animator controller
+// (TutorialController.cs). Art is left blank.
+using Assets.Scripts.AnimatorScripts;
+using Assets.Scripts.Managers;
+using Assets.Scripts.Tutorial;
+using Assets.Scripts.Tutorial.Popups;
+using TMPro;
+using Tutorial.Indicators;
+using Tutorial.Progress_Bar;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static partial class HostScenes
+    {
+        private static TutorialWorldIndiactor _tutorialWorldIndicatorPrefab;
+        private static CanvasFollowWorldObject _tutorialDefendIconPrefab;
+
+        static partial void RegisterTutorialScene()
+        {
+            // World markers and defend icons are made from these two prefabs.
+            var worldIndicator = new GameObject("TutorialWorldIndicator");
+            _tutorialWorldIndicatorPrefab = worldIndicator.AddComponent<TutorialWorldIndiactor>();
+            Resources.Register("Tutorial/TutorialWorldIndicator", worldIndicator);
+            var defendIcon = new GameObject("TutorialDefendIcon", typeof(RectTransform));
+            _tutorialDefendIconPrefab = defendIcon.AddComponent<CanvasFollowWorldObject>();
+            Resources.Register("Tutorial/TutorialDefendIcon", defendIcon);
+
+            SceneManager.RegisterSceneLoader(Scenes.TutorialElements, "TutorialElements", BuildTutorialScene);
+            RegisterTutorialSegments();
+        }
+
+        /// <summary>
+        /// Scene 5: the flow manager with its animator, and a canvas with the hand pointer, the narrator popup
+        /// behind its background blocker, the progress bar, the indicator and objective point managers. Built
+        /// under an inactive root so every component wakes with its fields set.
+        /// </summary>
+        private static void BuildTutorialScene()
+        {
+            var flowObject = new GameObject("TutorialFlowManager");
+            flowObject.SetActive(false);
+            var flowManager = flowObject.AddComponent<TutorialFlowManager>();
+            flowManager.GetComponent<Animator>().runtimeAnimatorController = TutorialController.Build();
+            flowObject.SetActive(true);
+
+            var root = new GameObject("TutorialCanvas", typeof(RectTransform));
+            root.SetActive(false);
+            root.AddComponent<Canvas>().sortingOrder = 100;
+
+            // The hand pointer: a container (with its own canvas, moved onto the pointed element) holding the hand.
+            var pointers = root.AddComponent<TutorialUiPointers>();
+            var pointerRoot = TutorialUiChild(root, "HandpointerRoot");
+            var handpointerContainer = TutorialUiChild(pointerRoot, "HandpointerContainer");
+            var handpointerCanvas = handpointerContainer.AddComponent<Canvas>();
+            var handpointer = TutorialUiChild(handpointerContainer, "Handpointer");
+            handpointer.AddComponent<Image>();
+            SetTutorialField(pointers, "_container", pointerRoot.transform);
+            SetTutorialField(pointers, "_handpointerContainer", handpointerContainer.transform);
+            SetTutorialField(pointers, "_handpointer", handpointer.transform);
+            SetTutorialField(pointers, "_handpointerAnimator", handpointer.AddComponent<Animator>());
+            SetTutorialField(pointers, "_handpointerCanvas", handpointerCanvas);
+
+            // The narrator popup behind a full-screen blocker; a click on either is the popups' event.
+            var popups = root.AddComponent<TutorialPopups>();
+            var blocker = TutorialUiChild(root, "BackgroundBlocker");
+            var blockerButton = blocker.AddComponent<Button>();
+            blockerButton.onClick.AddListener(popups.BackgroundBlockerClicked);
+            SetTutorialField(popups, "_backgroundBlockerImage", blocker.AddComponent<Image>());
+            SetTutorialField(popups, "_backgroundBlockerButton", blockerButton);
+            var narrator = TutorialUiChild(root, "NarratorPopup");
+            var narratorController = narrator.AddComponent<NarratorPopupController>();
+            narrator.AddComponent<Image>();
+            narrator.AddComponent<Button>().onClick.AddListener(narratorController.PopupAreaClicked);
+            var popupAnimator = narrator.AddComponent<Animator>();
+            narrator.AddComponent<TutorialController.ClipEnd>();
+            popupAnimator.runtimeAnimatorController = TutorialController.BuildNarratorPopup();
+            SetTutorialField(narratorController, "_popupAnimator", popupAnimator);
+            SetTutorialField(narratorController, "_popupText", TutorialUiChild(narrator, "PopupText").AddComponent<TextMeshProUGUI>());
+            SetTutorialField(popups, "_narratorPopupController", narratorController);
+
+            // The progress bar: a slider with one marker per game phase boundary (New to Completed).
+            var progressBarObject = TutorialUiChild(root, "TutorialProgressBar");
+            var progressBar = progressBarObject.AddComponent<TutorialProgressBar>();
+            SetTutorialField(progressBar, "_tutorialProgressSlider", progressBarObject.AddComponent<Slider>());
+            var markers = new TutorialProgressMarker[6];
+            for (int i = 0; i < markers.Length; i++)
+            {
+                var markerObject = TutorialUiChild(progressBarObject, "Marker" + i);
+                markers[i] = markerObject.AddComponent<TutorialProgressMarker>();
+                SetTutorialField(markers[i], "_uncompletedContainer", TutorialUiChild(markerObject, "Uncompleted"));
+                SetTutorialField(markers[i], "_completedContainer", TutorialUiChild(markerObject, "Completed"));
+            }
+            SetTutorialField(progressBar, "_progressMarkers", markers);
+            progressBarObject.SetActive(false);
+
+            var indicators = root.AddComponent<TutorialIndicatorManager>();
+            SetTutorialField(indicators, "_worldIndicatorPrefab", _tutorialWorldIndicatorPrefab);
+            SetTutorialField(indicators, "_defendFollowWorldObject", _tutorialDefendIconPrefab);
+
+            root.AddComponent<ObjectivePointsManager>();
+            root.SetActive(true);
+        }
+
+        private static GameObject TutorialUiChild(GameObject parent, string name)
+        {
+            var child = new GameObject(name, typeof(RectTransform));
+            child.transform.SetParent(parent.transform, false);
+            return child;
+        }
+
+        private static void SetTutorialField(object target, string name, object value)
+        {
+            TutorialController.SetField(target, name, value);
+        }
+    }
+}
