@@ -108,7 +108,8 @@ namespace Host
         /// <summary>
         /// The narrator popup's controller: NarratorPopupController takes the popup as opened when its show
         /// animation ("show_popup") ends, and as closed when its close animation ("close_popup") ends, through the
-        /// exit behaviours named after the states. An animation ends by its clip's event (ClipEnd on the popup).
+        /// exit behaviours named after the states. The clips' events show and hide the popup's content and, at
+        /// their end, leave the clip's state (PopupAnimation on the popup).
         /// </summary>
         public static RuntimeAnimatorController BuildNarratorPopup()
         {
@@ -120,8 +121,10 @@ namespace Host
                 var onExit = ScriptableObject.CreateInstance<OnExitStateMachineBehaviour>();
                 SetField(onExit, "_eventName", state);
                 controller.AddState(state, onExit);
-                controller.AddEvent(state, NarratorPopupAnimationDuration, nameof(ClipEnd.OnClipEnded), state + "_ended");
+                controller.AddEvent(state, NarratorPopupAnimationDuration, nameof(PopupAnimation.OnClipEnded), state + "_ended");
             }
+            controller.AddEvent("show_popup", 0f, nameof(PopupAnimation.ShowContent));
+            controller.AddEvent("close_popup", NarratorPopupAnimationDuration, nameof(PopupAnimation.HideContent));
             controller.AddTransition(null, AnimatorConsts.AnimatorParameterName.ShowNarratorPopup.ToString(), "show_popup");
             controller.AddTransition(null, AnimatorConsts.AnimatorParameterName.CloseNarratorPopup.ToString(), "close_popup");
             controller.AddTransition("show_popup", "show_popup_ended", "shown");
@@ -129,18 +132,73 @@ namespace Host
             return controller;
         }
 
+        /// <summary>
+        /// The hand pointer's controller: each gesture trigger plays its (looping) gesture with the hand shown,
+        /// the stop trigger hides it.
+        /// </summary>
+        public static RuntimeAnimatorController BuildHandpointer()
+        {
+            var controller = new RuntimeAnimatorController { name = "Handpointer" };
+            controller.AddState("hidden");
+            controller.AddEvent("hidden", 0f, nameof(PopupAnimation.HideContent));
+            foreach (var gesture in new[]
+                     {
+                         AnimatorConsts.AnimatorParameterName.HandpointerClick, AnimatorConsts.AnimatorParameterName.HandpointerClickAndHold,
+                         AnimatorConsts.AnimatorParameterName.HandpointerSwipeLeft, AnimatorConsts.AnimatorParameterName.HandpointerSwipeRight
+                     })
+            {
+                controller.AddState(gesture.ToString());
+                controller.AddEvent(gesture.ToString(), 0f, nameof(PopupAnimation.ShowContent));
+                controller.AddTransition(null, gesture.ToString(), gesture.ToString());
+            }
+            controller.AddTransition(null, AnimatorConsts.AnimatorParameterName.StopHandpointerClick.ToString(), "hidden");
+            return controller;
+        }
+
         /// <summary>Length of the narrator popup's show and close animations, in seconds.</summary>
         private const float NarratorPopupAnimationDuration = 0.25f;
 
         /// <summary>
-        /// The end of an animation clip: its event sets the trigger that leaves the clip's state, as the
-        /// engine's exit-time transitions do.
+        /// What the popup's animation clips do: show or hide its content, and at a clip's end set the trigger
+        /// that leaves the clip's state, as the engine's exit-time transitions do.
         /// </summary>
-        public class ClipEnd : MonoBehaviour
+        public class PopupAnimation : MonoBehaviour
         {
+            [SerializeField]
+            private GameObject _content;
+
+            public void ShowContent()
+            {
+                _content.SetActive(true);
+            }
+
+            public void HideContent()
+            {
+                _content.SetActive(false);
+            }
+
             public void OnClipEnded(string trigger)
             {
                 GetComponent<Animator>().SetTrigger(trigger);
+            }
+        }
+
+        /// <summary>
+        /// A tap on this element touches the screen: the first mouse button reads as pressed down for the next
+        /// frame (what the tutorial's "touch to continue" waits for), besides the element's own click.
+        /// </summary>
+        public class ScreenTouch : MonoBehaviour
+        {
+            public void Touch()
+            {
+                StartCoroutine(PressForAFrame());
+            }
+
+            private System.Collections.IEnumerator PressForAFrame()
+            {
+                Input.MouseButtonsDown.Add(0);
+                yield return new WaitForEndOfFrame();
+                Input.MouseButtonsDown.Remove(0);
             }
         }
 

@@ -50,35 +50,46 @@ namespace Host
             root.SetActive(false);
             root.AddComponent<Canvas>().sortingOrder = 100;
 
-            // The hand pointer: a container (with its own canvas, moved onto the pointed element) holding the hand.
+            // The hand pointer: a container (with its own canvas and the gesture animator, moved onto the pointed
+            // element) holding the hand, shown while a gesture plays.
             var pointers = root.AddComponent<TutorialUiPointers>();
             var pointerRoot = TutorialUiChild(root, "HandpointerRoot");
             var handpointerContainer = TutorialUiChild(pointerRoot, "HandpointerContainer");
             var handpointerCanvas = handpointerContainer.AddComponent<Canvas>();
+            var handpointerAnimator = handpointerContainer.AddComponent<Animator>();
+            handpointerAnimator.runtimeAnimatorController = TutorialController.BuildHandpointer();
             var handpointer = TutorialUiChild(handpointerContainer, "Handpointer");
-            handpointer.AddComponent<Image>();
+            handpointer.AddComponent<Text>().text = "(hand pointer)";
+            handpointer.SetActive(false);
+            SetTutorialField(handpointerContainer.AddComponent<TutorialController.PopupAnimation>(), "_content", handpointer);
             SetTutorialField(pointers, "_container", pointerRoot.transform);
             SetTutorialField(pointers, "_handpointerContainer", handpointerContainer.transform);
             SetTutorialField(pointers, "_handpointer", handpointer.transform);
-            SetTutorialField(pointers, "_handpointerAnimator", handpointer.AddComponent<Animator>());
+            SetTutorialField(pointers, "_handpointerAnimator", handpointerAnimator);
             SetTutorialField(pointers, "_handpointerCanvas", handpointerCanvas);
 
-            // The narrator popup behind a full-screen blocker; a click on either is the popups' event.
+            // The narrator popup behind a full-screen blocker; a click on either is the popups' event, and a touch
+            // of the screen.
             var popups = root.AddComponent<TutorialPopups>();
             var blocker = TutorialUiChild(root, "BackgroundBlocker");
             var blockerButton = blocker.AddComponent<Button>();
             blockerButton.onClick.AddListener(popups.BackgroundBlockerClicked);
+            blockerButton.onClick.AddListener(blocker.AddComponent<TutorialController.ScreenTouch>().Touch);
             SetTutorialField(popups, "_backgroundBlockerImage", blocker.AddComponent<Image>());
             SetTutorialField(popups, "_backgroundBlockerButton", blockerButton);
             var narrator = TutorialUiChild(root, "NarratorPopup");
             var narratorController = narrator.AddComponent<NarratorPopupController>();
-            narrator.AddComponent<Image>();
-            narrator.AddComponent<Button>().onClick.AddListener(narratorController.PopupAreaClicked);
             var popupAnimator = narrator.AddComponent<Animator>();
-            narrator.AddComponent<TutorialController.ClipEnd>();
             popupAnimator.runtimeAnimatorController = TutorialController.BuildNarratorPopup();
+            var content = TutorialUiChild(narrator, "Narrator");
+            content.AddComponent<Image>();
+            var contentButton = content.AddComponent<Button>();
+            contentButton.onClick.AddListener(narratorController.PopupAreaClicked);
+            contentButton.onClick.AddListener(content.AddComponent<TutorialController.ScreenTouch>().Touch);
+            content.SetActive(false);
+            SetTutorialField(narrator.AddComponent<TutorialController.PopupAnimation>(), "_content", content);
             SetTutorialField(narratorController, "_popupAnimator", popupAnimator);
-            SetTutorialField(narratorController, "_popupText", TutorialUiChild(narrator, "PopupText").AddComponent<TextMeshProUGUI>());
+            SetTutorialField(narratorController, "_popupText", TutorialUiChild(content, "Text").AddComponent<TextMeshProUGUI>());
             SetTutorialField(popups, "_narratorPopupController", narratorController);
 
             // The progress bar: a slider with one marker per game phase boundary (New to Completed).
