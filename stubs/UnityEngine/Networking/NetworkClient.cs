@@ -118,7 +118,7 @@ namespace UnityEngine.Networking
                 case MsgType.SyncList:
                     NetworkIdentity identity = Find(reader.ReadNetworkId());
                     if (identity == null || identity.isServer) return;
-                    NetworkBehaviour behaviour = identity.Behaviours[reader.ReadByte()];
+                    NetworkBehaviour behaviour = identity.SpawnedBehaviours[reader.ReadByte()];
                     behaviour.SyncLists[reader.ReadByte()].ReadChange(reader);
                     break;
                 default:

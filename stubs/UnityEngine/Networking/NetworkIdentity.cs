@@ -37,6 +37,11 @@ namespace UnityEngine.Networking
 
         internal NetworkBehaviour[] Behaviours => GetComponents<NetworkBehaviour>();
 
+        /// <summary>On a client, the behaviours the object had when it spawned, kept as the engine keeps them: one that destroys
+        /// itself there still reads its part of the server's updates.</summary>
+        [field: NonSerialized]
+        internal NetworkBehaviour[] SpawnedBehaviours { get; private set; }
+
         static NetworkIdentity()
         {
             SceneManager.sceneLoaded += (scene, mode) => NumberSceneObjects(scene);
@@ -154,8 +159,9 @@ namespace UnityEngine.Networking
         {
             netId = id;
             IsClient = true;
+            SpawnedBehaviours = Behaviours;
             if (!_isServer)
-                foreach (NetworkBehaviour b in Behaviours)
+                foreach (NetworkBehaviour b in SpawnedBehaviours)
                 {
                     b.OnDeserialize(reader, true);
                     foreach (ISyncList list in b.SyncLists) list.ReadAll(reader);
@@ -166,7 +172,7 @@ namespace UnityEngine.Networking
         internal void ReadVars(NetworkReader reader)
         {
             if (_isServer) return;
-            foreach (NetworkBehaviour b in Behaviours) b.OnDeserialize(reader, false);
+            foreach (NetworkBehaviour b in SpawnedBehaviours) b.OnDeserialize(reader, false);
         }
 
         internal void SetLocalPlayer(NetworkConnection conn, short controllerId)
