@@ -124,11 +124,25 @@ namespace MetaServer
                     return Refuse(StatusCode.FriendInSquad, friend.Name + " is in a game");
             }
             _state.SquadInvites.RemoveAll(invite => invite.From == player.PlayerId);
-            _state.SquadInvites.Add(new SquadInvite
+            var squadInvite = new SquadInvite
             {
                 From = player.PlayerId, To = friend.PlayerId, Expires = _state.Now().AddSeconds(_state.Data.SquadInviteTimeout)
-            });
+            };
+            _state.SquadInvites.Add(squadInvite);
             Push(friend, SquadPush("Invite", player));
+            Task.Run(async () =>
+            {
+                await Task.Delay(TimeSpan.FromSeconds(_state.Data.SquadInviteTimeout)).ConfigureAwait(false);
+                lock (_state)
+                {
+                    // Unanswered: the inviter hears it timed out, the friend's invite goes away.
+                    if (_state.SquadInvites.Remove(squadInvite))
+                    {
+                        Push(player, new JObject { ["Type"] = "Error", ["Error"] = new JObject { ["Reason"] = "Timeout" } });
+                        Push(friend, SquadPush("Cancel", player));
+                    }
+                }
+            });
             return new JObject { ["Timeout"] = _state.Data.SquadInviteTimeout };
         }
 
