@@ -66,9 +66,6 @@ namespace Host
     {
         private const string Usage = "commands: click NAME, type NAME TEXT, press NAME, release NAME, stick NAME X Y, wait SECONDS, screen, quit";
 
-        /// <summary>Set by `quit`: the program's loop ends.</summary>
-        public static bool QuitRequested { get; set; }
-
         /// <summary>Runs one console command and returns what it prints (empty when it has nothing to say).</summary>
         public static string Execute(string line)
         {
@@ -89,7 +86,7 @@ namespace Host
                     return "";
                 case "screen": return Screen();
                 case "quit":
-                    QuitRequested = true;
+                    PlayerLoop.QuitRequested = true;
                     return "";
                 default: return "unknown command '" + words[0] + "'; " + Usage;
             }

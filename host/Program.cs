@@ -1,6 +1,6 @@
 // The program that does the engine's part: it registers what each scene holds and the game's assets, loads
 // scene 0 (the preloader) and runs the player loop paced to real time, reading the player's input from the
-// console between frames (HostCommands). The game reads its own flags (-t server|host|local|remote, -g port)
+// console between frames (HostCommands) until `quit`, the end of the input or the game's own quit. The game reads its own flags (-t server|host|local|remote, -g port)
 // from the process's command line.
 using System;
 using System.Collections.Concurrent;
@@ -19,21 +19,16 @@ namespace Host
         /// <summary>The longest frame the engine steps at once after a stall (its maximum delta time).</summary>
         private const float MaximumDeltaTime = 1f / 3f;
 
-        private static bool _registered;
         private static readonly Stopwatch Clock = Stopwatch.StartNew();
         private static double _lastFrameAt;
 
         /// <summary>One frame at the game's frame rate (Application.targetFrameRate, else the engine's default).</summary>
         public static float FrameSeconds => 1f / (Application.targetFrameRate > 0 ? Application.targetFrameRate : DefaultFrameRate);
 
-        /// <summary>Registers every scene loader and asset (once per process) and loads scene 0; runs no frame.</summary>
+        /// <summary>Registers every scene loader and asset and loads scene 0 (the preloader); runs no frame.</summary>
         public static void Boot(string[] args)
         {
-            if (!_registered)
-            {
-                HostScenes.RegisterAll();
-                _registered = true;
-            }
+            HostScenes.RegisterAll();
             SceneManager.LoadScene((int)SceneIndexEnum.PreloaderScene);
             _lastFrameAt = Clock.Elapsed.TotalSeconds;
         }
@@ -50,23 +45,24 @@ namespace Host
             }) { IsBackground = true };
             reader.Start();
 
-            while (!HostCommands.QuitRequested)
+            while (!PlayerLoop.QuitRequested)
             {
                 RunFrame();
-                while (!HostCommands.QuitRequested && input.TryTake(out string line))
+                while (!PlayerLoop.QuitRequested && input.TryTake(out string line))
                 {
                     string output = HostCommands.Execute(line);
                     if (output.Length > 0) Console.WriteLine(output);
                 }
                 if (input.IsCompleted) break;
             }
+            PlayerLoop.SendApplicationQuit();
         }
 
         /// <summary>Runs the player loop for <paramref name="seconds"/> of game time, frame by frame, paced to real time.</summary>
         public static void RunFor(float seconds)
         {
             float end = Time.time + seconds;
-            while (Time.time < end && !HostCommands.QuitRequested) RunFrame();
+            while (Time.time < end && !PlayerLoop.QuitRequested) RunFrame();
         }
 
         /// <summary>Waits until one frame has passed since the last, then runs a frame of the real time elapsed.</summary>
