@@ -69,6 +69,20 @@ namespace Host
         /// <summary>Runs one console command and returns what it prints (empty when it has nothing to say).</summary>
         public static string Execute(string line)
         {
+            try
+            {
+                return Run(line);
+            }
+            catch (Exception e)
+            {
+                // As the engine's event system does, an exception of the game's handler is logged and the program goes on.
+                Debug.LogException(e is System.Reflection.TargetInvocationException && e.InnerException != null ? e.InnerException : e);
+                return "";
+            }
+        }
+
+        private static string Run(string line)
+        {
             string[] words = (line ?? "").Trim().Split((char[])null, 2, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0) return "";
             string rest = words.Length > 1 ? words[1].Trim() : "";
