@@ -3,6 +3,7 @@
 // Placement follows what the scripts look up and when: a singleton sits, active, in a scene loaded before its
 // first use; a panel the code shows later starts inactive; a panel that hides itself starts active.
 using Assets.Scripts.Lobby.Popups;
+using Assets.Scripts.Tutorial.Popups;
 using Assets.Scripts.UI;
 using Assets.Scripts.Utils;
 using UnityEngine;
@@ -89,7 +90,7 @@ namespace Host
             Button(yesNo, "Yes", "YES", manager.OnYesClicked);
             Button(yesNo, "No", "NO", manager.OnNoClicked);
             Set(manager, "_yesNoButtonContainer", yesNo);
-            Set(manager, "_confirmButton", Button(window, "Confirm", "OK", manager.ConfirmClicked).gameObject);
+            Set(manager, "_confirmButton", Pointable(Button(window, "Confirm", "OK", manager.ConfirmClicked), HandpointerPositionType.PopupConfirmButton).gameObject);
             Set(manager, "_closeButton", Button(window, "Close", "X", manager.Close).gameObject);
             Set(manager, "_backgroundBody", background);
             Set(manager, "_bodyButton", body);

@@ -1,6 +1,8 @@
 // Scene 1 (the lobby, the meta screens): loaded by the preloader after login, unloaded on the way to a match or
 // back to the preloader. LobbyUiManager hides its own object (the lobby screen) when another meta screen opens,
-// so every other screen is a root of its own. Scene 4 (the new store) is asked for here.
+// so every other screen is a root of its own. Scene 4 (the new store) is asked for here. The game's UI hub
+// (GameUIManager) of the lobby hears the squad and matchmaking pushes; the game scene brings its own, which takes
+// over once the lobby is unloaded.
 using Assets.Scripts.Lobby;
 using Assets.Scripts.Lobby.Chest_Buttons;
 using Assets.Scripts.Lobby.Popups;
@@ -44,6 +46,7 @@ namespace Host
             BuildOldStore();
             BuildLeveledUpPopup();
             BuildPromotionalPopup();
+            BuildLobbyGameUi();
             Set(new GameObject("StoreSceneLoader").AddComponent<LoadSceneAdditiveIfNotLoaded>(), "_sceneToLoad", Scenes.Store);
         }
 
@@ -349,6 +352,40 @@ namespace Host
             Set(promotion, "_buttonText", TmpLabel(confirm.gameObject, "Label"));
             Button close = Button(content, "ClosePromotion", "X", promotion.CloseClicked);
             Set(promotion, "_closeButtonImage", close.GetComponent<Image>());
+        }
+
+        /// <summary>
+        /// The lobby's GameUIManager: the squad invite popup, the joining screen and the version; its pushes move the
+        /// player to the game (a match found, a squad joined). The match's screens come with the game scene.
+        /// </summary>
+        private static void BuildLobbyGameUi()
+        {
+            GameObject canvas = Canvas("GameUI");
+            canvas.GetComponent<Canvas>().sortingOrder = 40;
+            var gameUi = canvas.AddComponent<GameUIManager>();
+
+            GameObject network = Hidden(Node(canvas, "NameSelection"));
+            var networkUi = network.AddComponent<NetworkUI>();
+            Set(networkUi, "_nameField", Input(network, "NameField"));
+            Set(gameUi, "_nameSelectionScreen", networkUi);
+
+            GameObject loading = Hidden(Node(canvas, "Loading"));
+            var loadingUi = loading.AddComponent<LoadingUI>();
+            Set(loadingUi, "_message", Label(loading, "Message", "LOADING"));
+            Set(gameUi, "_loadingScreen", loadingUi);
+            Set(gameUi, "_versionText", Label(canvas, "Version"));
+
+            GameObject invite = Hidden(Node(canvas, "SquadInvite"));
+            var invitePopup = invite.AddComponent<InGameSquadInvitePopup>();
+            Set(invitePopup, "_popup", (RectTransform)invite.transform);
+            Set(invitePopup, "_inviteText", AdaptedLabel(invite, "InviteText"));
+            Set(invitePopup, "_timeFillImage", Image(invite, "TimeFill"));
+            Set(invitePopup, "_buttons", new[]
+            {
+                Button(invite, "AcceptInvite", "ACCEPT", () => invitePopup.RespondToSquadInvite(true)),
+                Button(invite, "RejectInvite", "REJECT", () => invitePopup.RespondToSquadInvite(false)),
+            });
+            Set(gameUi, "_inGameSquadInvitePopup", invitePopup);
         }
     }
 }

@@ -1,18 +1,15 @@
 // Scene 3 (shared elements): what the lobby and the game both use, loaded once (by the persistent debug scene,
-// before login) and never unloaded: the top bar, the armory, the art and name tables, and the game's UI hub
-// (GameUIManager), which also hears the squad and matchmaking pushes in the lobby.
-using Assets.Scripts.Abilities;
+// before login) and never unloaded: the top bar, the armory, the art and name tables.
 using Assets.Scripts.Lobby.Armory;
 using Assets.Scripts.Managers;
+using Assets.Scripts.Tutorial.Popups;
 using Assets.Scripts.UI;
 using Assets.Scripts.UI.MetaTopBar;
-using Assets.Scripts.UI.MiniMap;
 using Cobra.Scripts.UI.Store;
 using System.Collections.Generic;
 using System.Reflection;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Networking;
 using UnityEngine.UI;
 using static Host.ClientUi;
 
@@ -25,7 +22,6 @@ namespace Host
             BuildArtTables();
             BuildTopBar();
             BuildArmory();
-            BuildGameUi();
         }
 
         /// <summary>The sprites (blank placeholders) and display names the screens look up.</summary>
@@ -70,8 +66,8 @@ namespace Host
             Set(topBar, "_unitSelection", Hidden(Label(canvas, "UnitSelection", "SELECT YOUR UNIT").gameObject));
 
             GameObject tabs = Node(canvas, "Tabs");
-            Button(tabs, "Lobby", "LOBBY", () => topBar.SetMetaScreenType(MetaScreenType.Lobby));
-            Button(tabs, "Armory", "ARMORY", () => topBar.SetMetaScreenType(MetaScreenType.Armory));
+            Pointable(Button(tabs, "Lobby", "LOBBY", () => topBar.SetMetaScreenType(MetaScreenType.Lobby)), HandpointerPositionType.MetaLobbyButton);
+            Pointable(Button(tabs, "Armory", "ARMORY", () => topBar.SetMetaScreenType(MetaScreenType.Armory)), HandpointerPositionType.MetaArmoryButton);
             Button(tabs, "Monstery", "MONSTERS", () => topBar.SetMetaScreenType(MetaScreenType.Monstery));
             Button(tabs, "Store", "STORE", () => topBar.SetMetaScreenType(MetaScreenType.Store));
             Button(tabs, "Shop", "SHOP", () => topBar.SetMetaScreenType(MetaScreenType.StoreScreen));
@@ -108,7 +104,7 @@ namespace Host
             Set(abilityRow, "_armoryUnitButtonPrefab", AbilityButtonPrefab());
             Set(armory, "_armoryAbilityButtonRow", abilityRow);
 
-            Set(armory, "_selectButton", Button(container, "Select", "SELECT", armory.OnSelectButtonClicked));
+            Set(armory, "_selectButton", Pointable(Button(container, "Select", "SELECT", armory.OnSelectButtonClicked), HandpointerPositionType.ArmorySelectButton));
             Set(armory, "_monsterOverrideToggle", Hidden(Toggle(container, "MonsterOverride", "MONSTER OVERRIDE").gameObject).GetComponent<Toggle>());
             Set(armory, "_sideTabRect", (RectTransform)Node(container, "SideTab").transform);
 
@@ -217,7 +213,7 @@ namespace Host
             Set(popup, "_abilityLevel", TmpLabel(node, "Level"));
             Set(popup, "_upgradeProgressBar", Slider(node, "Progress"));
             Set(popup, "_upgradeProgressBarText", TmpLabel(node, "ProgressText"));
-            Button confirm = Button(node, "ConfirmUpgrade", null, popup.Upgrade);
+            Button confirm = Pointable(Button(node, "ConfirmUpgrade", null, popup.Upgrade), HandpointerPositionType.UpgradePopupConfirmButton);
             Set(popup, "_upgradeCostText", TmpLabel(confirm.gameObject, "Cost"));
             Button(node, "CloseUpgrade", "X", popup.Close);
         }
@@ -241,77 +237,6 @@ namespace Host
             Set(screen, "_armoryAbilityAttributesPlaceHolder", Attributes(container, 4));
             Button(container, "UpgradedOk", "OK", screen.Hide);
             return screen;
-        }
-
-        /// <summary>
-        /// The game's UI hub. Its canvas starts off: the game's states turn it on in a match (GameUIManager.SetActive),
-        /// so in the lobby only its pushes and popups (squad invite, loading) act.
-        /// </summary>
-        private static void BuildGameUi()
-        {
-            GameObject canvas = Canvas("GameUI");
-            canvas.GetComponent<Canvas>().enabled = false;
-            var gameUi = canvas.AddComponent<GameUIManager>();
-
-            GameObject network = Hidden(Node(canvas, "NameSelection"));
-            var networkUi = network.AddComponent<NetworkUI>();
-            Set(networkUi, "_nameField", Input(network, "NameField"));
-            Button(network, "Host", "HOST", () => networkUi.SelectConnection(NetworkUI.ConnectionType.Host));
-            Button(network, "Local", "LOCAL", () => networkUi.SelectConnection(NetworkUI.ConnectionType.Local));
-            Button(network, "Remote", "REMOTE", () => networkUi.SelectConnection(NetworkUI.ConnectionType.Remote));
-            Set(gameUi, "_nameSelectionScreen", networkUi);
-
-            GameObject death = Hidden(Node(canvas, "DeathScreen"));
-            var respawn = death.AddComponent<RespawnUI>();
-            Label(death, "Title", "YOU DIED");
-            Set(respawn, "_timer", Label(death, "RespawnTimer").gameObject.AddComponent<TimerText>());
-            Button(death, "ChangeUnit", "CHANGE UNIT", respawn.ChangeUnitClicked);
-            Set(gameUi, "_deathScreen", respawn);
-
-            Set(gameUi, "_waitingForPlayersScreen", Hidden(Label(canvas, "WaitingForPlayers", "WAITING FOR PLAYERS").gameObject));
-            Set(gameUi, "_unitCanvasContainer", Node(canvas, "UnitCanvases").transform);
-
-            GameObject loading = Hidden(Node(canvas, "Loading"));
-            var loadingUi = loading.AddComponent<LoadingUI>();
-            Set(loadingUi, "_message", Label(loading, "Message", "LOADING"));
-            Set(gameUi, "_loadingScreen", loadingUi);
-
-            Set(gameUi, "_versionText", Label(canvas, "Version"));
-            Set(gameUi, "_joystickCanvas", Canvas("Joysticks", canvas.transform).GetComponent<Canvas>());
-
-            GameObject miniMap = Node(canvas, "MiniMap", typeof(CanvasGroup));
-            var miniMapUi = miniMap.AddComponent<MiniMapUi>();
-            Set(miniMapUi, "_canvasGroup", miniMap.GetComponent<CanvasGroup>());
-            Set(miniMapUi, "_segmentMapImage", Image(miniMap, "Map"));
-            Set(miniMapUi, "_unitIndicatorsContainer", (RectTransform)Node(miniMap, "Indicators").transform);
-            Set(gameUi, "_miniMapUi", miniMapUi);
-
-            Button returnButton = Button(canvas, "ReturnToLobby", "LOBBY", gameUi.ReturnToLobby);
-            Set(gameUi, "_returnToLobbyButton", returnButton);
-            GameObject suicide = Node(canvas, "Suicide", typeof(Image), typeof(Button));
-            var suicideButton = suicide.AddComponent<SuicideButton>();
-            Label(suicide, "Label", "RESPAWN");
-            suicide.GetComponent<Button>().onClick.AddListener(suicideButton.Clicked);
-            Set(gameUi, "_suicideButton", suicideButton);
-
-            GameObject announcement = Node(canvas, "Announcement", typeof(CanvasGroup), typeof(NetworkIdentity));
-            var inGameAnnouncement = announcement.AddComponent<InGameAnnouncement>();
-            Set(inGameAnnouncement, "_canvasGroup", announcement.GetComponent<CanvasGroup>());
-            Set(inGameAnnouncement, "_backgroundImage", Image(announcement, "Background"));
-            Set(inGameAnnouncement, "_announcementText", Label(announcement, "Text"));
-            Set(gameUi, "_inGameAnnouncement", inGameAnnouncement);
-
-            GameObject invite = Hidden(Node(canvas, "SquadInvite"));
-            var invitePopup = invite.AddComponent<InGameSquadInvitePopup>();
-            Set(invitePopup, "_popup", (RectTransform)invite.transform);
-            Set(invitePopup, "_inviteText", AdaptedLabel(invite, "InviteText"));
-            Set(invitePopup, "_timeFillImage", Image(invite, "TimeFill"));
-            Set(invitePopup, "_buttons", new[]
-            {
-                Button(invite, "AcceptInvite", "ACCEPT", () => invitePopup.RespondToSquadInvite(true)),
-                Button(invite, "RejectInvite", "REJECT", () => invitePopup.RespondToSquadInvite(false)),
-            });
-            Set(gameUi, "_inGameSquadInvitePopup", invitePopup);
         }
     }
 }

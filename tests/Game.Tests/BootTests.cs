@@ -21,9 +21,19 @@ namespace Game.Tests
         public void Dispose()
         {
             // Leaves every scene and the kept objects, and the login, as a new process would have them.
+            // The scenes go latest first, so none outlives one it reaches for when it goes.
             SceneManager.RegisterSceneLoader(Empty, "Empty", () => { });
-            SceneManager.LoadScene(Empty);
+            SceneManager.LoadScene(Empty, LoadSceneMode.Additive);
             PlayerLoop.RunFrame(0.02f);
+            SceneManager.SetActiveScene(SceneManager.GetSceneByBuildIndex(Empty));
+            for (int i = SceneManager.sceneCount - 1; i >= 0; i--)
+            {
+                if (SceneManager.GetSceneAt(i).buildIndex != Empty)
+                {
+                    SceneManager.UnloadSceneAsync(SceneManager.GetSceneAt(i));
+                    PlayerLoop.RunFrame(0.02f);
+                }
+            }
             foreach (GameObject kept in UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null && g.scene.buildIndex == -1 && g.scene.name == "DontDestroyOnLoad"))
             {
                 UnityEngine.Object.Destroy(kept);
@@ -34,6 +44,60 @@ namespace Game.Tests
             typeof(MetaServerWrapper).GetField("_isNewSession", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
             typeof(MetaServerWrapper).GetField("_sessionToken", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             PlayerMetaStateClientManager.ClientInstance = null;
+        }
+
+        [Fact]
+        public void AReturningPlayerBootsIntoTheLobbyAndTheTopBarOpensEachMetaScreen()
+        {
+            using (var server = MetaServer.MetaServerApp.Start())
+            {
+                // This device's player (the stand-in keys players by id type and device id), past the tutorial.
+                var player = server.State.NewPlayer(null, null, "0:" + SystemInfo.deviceUniqueIdentifier);
+                player.Name = "Tester";
+                player.Cash = 1234;
+                player.Gems = 56;
+                player.TutorialGamePhase = player.TutorialLobbyPhase = 5;
+
+                Program.Boot(new string[0]);
+                HostCommands.Execute("wait 4");
+
+                string lobby = HostCommands.Execute("screen");
+                Assert.True(SceneManager.GetSceneByBuildIndex(Scenes.Lobby).isLoaded);
+                Assert.False(SceneManager.GetSceneByBuildIndex(Scenes.Preloader).isLoaded);
+                Assert.Contains("Play [click] \"PLAY\"", lobby);
+                Assert.Contains("Coins \"1,234\"", lobby);
+                Assert.Contains("Gems \"56\"", lobby);
+
+                HostCommands.Execute("click Leaderboards");
+                HostCommands.Execute("wait 0.5");
+                string leaderboards = HostCommands.Execute("screen");
+                Assert.DoesNotContain("PLAY", leaderboards);
+                Assert.Contains("Tester", leaderboards);
+
+                HostCommands.Execute("click Armory");
+                HostCommands.Execute("wait 0.2");
+                string armory = HostCommands.Execute("screen");
+                Assert.Contains("[SharedElements] Armory", armory);
+                Assert.DoesNotContain("Tester", armory);
+
+                HostCommands.Execute("click Shop");
+                HostCommands.Execute("wait 0.2");
+                string shop = HostCommands.Execute("screen");
+                Assert.Contains("[Store] StoreScreen", shop);
+                Assert.DoesNotContain("[SharedElements] Armory", shop);
+
+                HostCommands.Execute("click Store");
+                HostCommands.Execute("wait 0.2");
+                string store = HostCommands.Execute("screen");
+                Assert.Contains("StorePackage", store);
+                Assert.DoesNotContain("[Store] StoreScreen", store);
+
+                HostCommands.Execute("click Lobby");
+                HostCommands.Execute("wait 0.2");
+                string back = HostCommands.Execute("screen");
+                Assert.Contains("Play [click] \"PLAY\"", back);
+                Assert.DoesNotContain("StorePackage", back);
+            }
         }
 
         [Fact]

@@ -46,29 +46,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TopBarNavigationShowsTheChosenScreenAndHidesTheOthers()
-        {
-            InLoggedInLobby(lobby =>
-            {
-                var leaderboards = lobby.transform.Find("Leaderboards").GetComponent<GlobalLeaderboards>();
-                var leaderboardText = leaderboards.GetComponent<Text>();
-                Assert.True(LobbyUiManager.instance.gameObject.activeSelf);
-                Assert.False(leaderboards.gameObject.activeSelf);
-
-                MetaTopBarUIManager.instance.SetMetaScreenType(MetaScreenType.LeaderBoard);
-                Assert.False(LobbyUiManager.instance.gameObject.activeSelf);
-                Assert.True(leaderboards.gameObject.activeSelf);
-                RunUntil(() => leaderboardText.text != "LOADING...");
-                // The stand-in's players by rank points (its data file), the new player last.
-                Assert.StartsWith("#1 Dmitri - 1250\n#2 Ann - 420\n#3 Bob - 260\n", leaderboardText.text);
-
-                MetaTopBarUIManager.instance.SetMetaScreenType(MetaScreenType.Lobby);
-                Assert.True(LobbyUiManager.instance.gameObject.activeSelf);
-                Assert.False(leaderboards.gameObject.activeSelf);
-            });
-        }
-
-        [Fact]
         public void ArmoryPointerStepAdvancesTheTutorialOnlyWhenTheArmoryOpens()
         {
             InLoggedInLobby(lobby =>
