@@ -61,7 +61,7 @@ namespace Host
             Set(director, "_randomizeBots", true);
             Set(director, "_botPlayerPrefab", GamePrefabs.Get("Players/BotPlayerProxy").GetComponent<PlayerProxy>());
             Set(director, "_rankedBotTypes", new BotAIType[0]);
-            Set(managers.GetComponent<EffectManager>(), "_effectPrefabs", new System.Collections.Generic.List<EffectManager.EffectContainer>());
+            Set(managers.GetComponent<EffectManager>(), "_effectPrefabs", GamePrefabs.Effects);
             Set(managers.GetComponent<EffectManager>(), "_mechanicalUnitExplosionScales", new System.Collections.Generic.List<UnitTypeScale>());
 
             // The shared elements scene (popups, top bar, armory) joins the game scene.

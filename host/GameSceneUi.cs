@@ -80,17 +80,20 @@ namespace Host
         {
             GameObject canvas = Object("GameUI", typeof(RectTransform), typeof(Canvas), typeof(GameUIManager));
             var ui = canvas.GetComponent<GameUIManager>();
+            // The full-screen states show on a canvas of their own: GameUIManager turns its own canvas off while
+            // players are awaited and units selected.
+            GameObject screens = Object("GameScreens", typeof(RectTransform), typeof(Canvas));
 
-            GameObject nameScreen = Ui(canvas, "Name Selection", typeof(NetworkUI));
+            GameObject nameScreen = Ui(screens, "Name Selection", typeof(NetworkUI));
             Set(nameScreen.GetComponent<NetworkUI>(), "_nameField", Ui<InputField>(nameScreen, "Name"));
             nameScreen.SetActive(false);
-            GameObject waiting = Ui(canvas, "Waiting For Players");
+            GameObject waiting = Ui(screens, "Waiting For Players");
             Label(waiting, "Text", "WAITING FOR PLAYERS");
             waiting.SetActive(false);
-            GameObject loading = Ui(canvas, "Loading", typeof(LoadingUI));
+            GameObject loading = Ui(screens, "Loading", typeof(LoadingUI));
             Set(loading.GetComponent<LoadingUI>(), "_message", Label(loading, "Message"));
             loading.SetActive(false);
-            GameObject death = Ui(canvas, "Respawn", typeof(RespawnUI));
+            GameObject death = Ui(screens, "Respawn", typeof(RespawnUI));
             Set(death.GetComponent<RespawnUI>(), "_timer", Ui<TimerText>(death, "Respawn Timer"));
             death.transform.Find("Respawn Timer").gameObject.AddComponent<Text>();
             death.SetActive(false);
@@ -108,10 +111,10 @@ namespace Host
             canvas.transform.Find("Suicide").gameObject.AddComponent<Button>().onClick.AddListener(() => canvas.transform.Find("Suicide").GetComponent<SuicideButton>().Clicked());
             Button(canvas, "Return To Lobby", ui.ReturnToLobby);
             Set(ui, "_inGameAnnouncement", BuildAnnouncement(canvas));
-            Set(ui, "_inGameSquadInvitePopup", BuildSquadInvite(canvas));
+            Set(ui, "_inGameSquadInvitePopup", BuildSquadInvite(screens));
 
-            BuildUnitSelection(canvas);
-            BuildRoundEnd(canvas);
+            BuildUnitSelection(screens);
+            BuildRoundEnd(screens);
             BuildDebugPanel(canvas);
         }
 
@@ -144,6 +147,10 @@ namespace Host
                 Set(ability, "_abilityNumberMax", Label(number, "Max"));
                 Set(ability, "_fadeInOutImages", new Image[0]);
                 Set(ability, "_fillRangeMax", 1f);
+                // Held down while pressed, as the scene's event trigger called it.
+                var pointer = button.AddComponent<PointerEvents>();
+                pointer.Down.AddListener(ability.Clicked);
+                pointer.Up.AddListener(ability.Released);
                 buttons[i] = ability;
             }
             Set(manager, "_abilityButtons", buttons);

@@ -86,6 +86,30 @@ namespace Host
             RegisterUnits();
             RegisterPlayers();
             RegisterCity();
+            RegisterEffects();
+        }
+
+        /// <summary>The effect manager's pooled effects, one blank effect per effect type.</summary>
+        internal static readonly List<EffectManager.EffectContainer> Effects = new List<EffectManager.EffectContainer>();
+
+        private static void RegisterEffects()
+        {
+            foreach (EffectType type in Enum.GetValues(typeof(EffectType)))
+            {
+                if (type == EffectType.None || Effects.Exists(effect => effect.Type == type))
+                {
+                    continue;
+                }
+                bool shield = type == EffectType.PersonalShield || type == EffectType.PersonalShieldMech || type == EffectType.PersonalShieldMonster;
+                GameObject go = Prefab("FX/" + type, shield ? typeof(PersonalShieldEffect) : typeof(Assets.Scripts.FX.BaseEffect));
+                if (shield)
+                {
+                    Set(go.GetComponent<PersonalShieldEffect>(), "_singleParticleParticleSystems", new ParticleSystem[0]);
+                    Set(go.GetComponent<PersonalShieldEffect>(), "_durationParticleSystems", new ParticleSystem[0]);
+                }
+                Set(go.GetComponent<Assets.Scripts.FX.BaseEffect>(), "_maxDuration", 1f);
+                Effects.Add(new EffectManager.EffectContainer { Type = type, Prefab = go.GetComponent<Assets.Scripts.FX.BaseEffect>() });
+            }
         }
 
         /// <summary>The human proxy (the network manager's playerPrefab) and the bot proxy, each with its controller.</summary>

@@ -153,6 +153,9 @@ namespace Host
             segment.ArmyBlockData = Block("Army Block", BlockData.BlockType.Army,
                 CellAt(CellType.ArmySpawnArea, 2f, 0f), CellAt(CellType.Defense, 10f, 0f), CellAt(CellType.GatlingTurret, 4f, 8f));
             Resources.Register("Segments/" + segment.name, segment);
+            var map = new Sprite();
+            map.name = segment.name;
+            Resources.Register("UI/MiniMap/Maps/" + segment.name, map);
         }
     }
 }

@@ -17,6 +17,7 @@ using Assets.Scripts.Units.Network.Remote;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Abilities.Simple_Attributes;
 using Assets.Scripts.Weapons;
+using Assets.Scripts.UI.MiniMap;
 using BehaviorDesigner.Runtime;
 using UnityEngine;
 using UnityEngine.UI;
@@ -48,7 +49,8 @@ namespace Host
                     Set(healthBar, "_container", Child(bar, "Container", typeof(RectTransform)));
                     Set(healthBar, "_healthBarFillSliders", new[] { Child(bar, "Fill", typeof(RectTransform), typeof(Slider)).GetComponent<Slider>() });
                     Set(healthBar, "_healthBarIndicationSliders", new[] { Child(bar, "Indication", typeof(RectTransform), typeof(Slider)).GetComponent<Slider>() });
-                    Set(healthBar, "_phaseImages", new Image[0]);
+                    Set(healthBar, "_phaseImages", new[] { Child(bar, "Phase 1", typeof(RectTransform), typeof(Image)).GetComponent<Image>(),
+                        Child(bar, "Phase 2", typeof(RectTransform), typeof(Image)).GetComponent<Image>(), Child(bar, "Phase 3", typeof(RectTransform), typeof(Image)).GetComponent<Image>() });
                 }
                 else
                 {
@@ -63,6 +65,17 @@ namespace Host
                 Set(canvas.GetComponent<UnitCanvas>(), "_basehealthBar", healthBar);
                 Set(canvas.GetComponent<UnitCanvas>(), "_nameCanvas", name.GetComponent<NameCanvas>());
                 Set(canvas.GetComponent<UnitCanvas>(), "_canvasFollowWorldObject", canvas.GetComponent<CanvasFollowWorldObject>());
+            }
+            foreach (MiniMapUnitType type in Enum.GetValues(typeof(MiniMapUnitType)))
+            {
+                Type indicator = type == MiniMapUnitType.CapturePoint ? typeof(global::UI.MiniMap.MiniMapCapturePointIndicator)
+                    : type == MiniMapUnitType.DefensePoint ? typeof(MiniMapDefensePointIndicator)
+                    : type == MiniMapUnitType.SpawnArea ? typeof(MiniMapSpawnAreaIndicator)
+                    : type == MiniMapUnitType.Barricade || type == MiniMapUnitType.HealthBuilding || type == MiniMapUnitType.GatlingGun ? typeof(MiniMapBuildingIndicator)
+                    : typeof(MiniMapUnitIndicator);
+                GameObject go = Prefab("UI/MiniMap/" + type, typeof(RectTransform), typeof(Image), indicator);
+                Set(go.GetComponent<MiniMapBaseIndicator>(), "_type", type);
+                Set(go.GetComponent<MiniMapBaseIndicator>(), "_image", go.GetComponent<Image>());
             }
             GameObject worldBar = Prefab("UI/Health Bar Canvas", typeof(RectTransform), typeof(Canvas), typeof(HealthBar));
             Set(worldBar.GetComponent<HealthBar>(), "_healthBarContainer", Child(worldBar, "Container", typeof(RectTransform)));
@@ -229,14 +242,29 @@ namespace Host
             Set(unit, "_rotationTurnSpeed", 10f);
             Life(go.GetComponent<Damageable>(), type.IsUnitTypeMonster() ? UnitMetaType.Monster : UnitMetaType.Army, life);
             go.AddComponent<BehaviorTree>().RootTask = BotTree(type);
-            UnitModel<BaseUnitModel>(type);
+            if (type == UnitType.Crawler || type == UnitType.BugMinion)
+            {
+                UnitModel<CrawlerModel>(type).gameObject.AddComponent<CrawlerAnimationListener>();
+            }
+            else if (type.IsUnitTypeMonster())
+            {
+                UnitModel<BruiserModel>(type).gameObject.AddComponent<MonsterAnimationListener>();
+            }
+            else
+            {
+                UnitModel<BaseUnitModel>(type);
+            }
             return go;
         }
 
         private static T UnitModel<T>(UnitType type) where T : BaseUnitModel
         {
-            GameObject go = Prefab("UnitModels/" + type, typeof(T));
+            GameObject go = Prefab("UnitModels/" + type, typeof(Animator), typeof(T));
             var model = go.GetComponent<T>();
+            if (model is MonsterModel)
+            {
+                Set(model, "_meshesContainer", Child(go, "Meshes"));
+            }
             Set(model, "_type", type);
             Set(model, "_abilityContainers", new[] { Child(go, "Ability 0").transform, Child(go, "Ability 1").transform, Child(go, "Ability 2").transform });
             Set(model, "_dynamicTransforms", new Transform[0]);
