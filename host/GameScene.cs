@@ -35,6 +35,7 @@ namespace Host
 
         internal static void Build()
         {
+            new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
             GameObject network = Object("NetworkManager", typeof(WelrenexNetworkManager));
             var manager = network.GetComponent<WelrenexNetworkManager>();
             manager.playerPrefab = GamePrefabs.Get("Players/HumanPlayerProxy");
@@ -64,11 +65,40 @@ namespace Host
             Set(managers.GetComponent<EffectManager>(), "_effectPrefabs", GamePrefabs.Effects);
             Set(managers.GetComponent<EffectManager>(), "_mechanicalUnitExplosionScales", new System.Collections.Generic.List<UnitTypeScale>());
 
-            // The shared elements scene (popups, top bar, armory) joins the game scene.
-            Set(Object("SharedElementsLoader").AddComponent<LoadSceneAdditiveIfNotLoaded>(), "_sceneToLoad", Scenes.SharedElements);
-
             BuildCamera();
             BuildUi();
+
+            // The shared elements scene (the game's UI hub, top bar, armory) joins the game scene; where the game
+            // scene comes first (-t), its scripts wake once the shared elements are there, so they find its singletons.
+            GameObject loader = Object("SharedElementsLoader");
+            Set(loader.AddComponent<LoadSceneAdditiveIfNotLoaded>(), "_sceneToLoad", Scenes.SharedElements);
+            if (!SceneManager.GetSceneByBuildIndex(Scenes.SharedElements).isLoaded)
+            {
+                loader.AddComponent<WakeWithSharedElements>().Roots = SceneManager.GetSceneByBuildIndex(Scenes.Game).GetRootGameObjects().Where(root => root != loader).ToArray();
+                foreach (GameObject root in loader.GetComponent<WakeWithSharedElements>().Roots)
+                {
+                    root.SetActive(false);
+                }
+            }
+        }
+    }
+
+    /// <summary>Wakes the game scene's objects once the shared elements scene has loaded.</summary>
+    public class WakeWithSharedElements : MonoBehaviour
+    {
+        public GameObject[] Roots;
+
+        private void Update()
+        {
+            if (!SceneManager.GetSceneByBuildIndex(Scenes.SharedElements).isLoaded)
+            {
+                return;
+            }
+            foreach (GameObject root in Roots)
+            {
+                root.SetActive(true);
+            }
+            Destroy(this);
         }
     }
 }

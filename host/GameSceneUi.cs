@@ -1,12 +1,10 @@
-// Scene 2's camera and the match's UI: GameUIManager's screens (name selection, waiting, loading, death/respawn),
-// the controls (joysticks, ability buttons, mount button), unit selection, round-end results, the HUD (mini map,
-// round timer, announcements, score), the squad invite popup and the debug panel; buttons call their scripts'
-// click methods. Art is blank: images without sprites.
+// Scene 2's camera and the match's UI: the controls (joysticks, ability buttons, mount button), unit selection,
+// round-end results, the HUD (round timer, announcements) and the debug panel; buttons call their scripts' click
+// methods. Art is blank: images without sprites.
 using System.Collections.Generic;
 using Assets.Scripts.AnimatorScripts;
 using Assets.Scripts.Managers;
 using Assets.Scripts.UI;
-using Assets.Scripts.UI.MiniMap;
 using Assets.Scripts.UI.RoundEnd;
 using Assets.Scripts.Units;
 using Assets.Scripts.Utils;
@@ -76,50 +74,24 @@ namespace Host
             Set(manager, "_unitDatas", datas);
         }
 
+        /// <summary>
+        /// The match's own UI. GameUIManager (name selection, waiting, loading, respawn, mini map, announcement, squad
+        /// invite) lives in the shared elements scene (3) that the game scene loads; the game scene holds the controls,
+        /// the HUD, unit selection, round end and the debug panel.
+        /// </summary>
         private static void BuildUi()
         {
-            GameObject canvas = Object("GameUI", typeof(RectTransform), typeof(Canvas), typeof(GameUIManager));
-            var ui = canvas.GetComponent<GameUIManager>();
-            // The full-screen states show on a canvas of their own: GameUIManager turns its own canvas off while
-            // players are awaited and units selected.
+            GameObject canvas = Object("GameHud", typeof(RectTransform), typeof(Canvas));
+            BuildControls(canvas);
+            BuildHud(canvas);
+            BuildDebugPanel(canvas);
             GameObject screens = Object("GameScreens", typeof(RectTransform), typeof(Canvas));
-
-            GameObject nameScreen = Ui(screens, "Name Selection", typeof(NetworkUI));
-            Set(nameScreen.GetComponent<NetworkUI>(), "_nameField", Ui<InputField>(nameScreen, "Name"));
-            nameScreen.SetActive(false);
-            GameObject waiting = Ui(screens, "Waiting For Players");
-            Label(waiting, "Text", "WAITING FOR PLAYERS");
-            waiting.SetActive(false);
-            GameObject loading = Ui(screens, "Loading", typeof(LoadingUI));
-            Set(loading.GetComponent<LoadingUI>(), "_message", Label(loading, "Message"));
-            loading.SetActive(false);
-            GameObject death = Ui(screens, "Respawn", typeof(RespawnUI));
-            Set(death.GetComponent<RespawnUI>(), "_timer", Ui<TimerText>(death, "Respawn Timer"));
-            death.transform.Find("Respawn Timer").gameObject.AddComponent<Text>();
-            death.SetActive(false);
-            GameObject unitCanvases = Ui(canvas, "Unit Canvases");
-
-            Set(ui, "_nameSelectionScreen", nameScreen.GetComponent<NetworkUI>());
-            Set(ui, "_waitingForPlayersScreen", waiting);
-            Set(ui, "_loadingScreen", loading.GetComponent<LoadingUI>());
-            Set(ui, "_deathScreen", death.GetComponent<RespawnUI>());
-            Set(ui, "_unitCanvasContainer", unitCanvases.transform);
-            Set(ui, "_versionText", Label(canvas, "Version"));
-            Set(ui, "_joystickCanvas", BuildControls(canvas));
-            Set(ui, "_miniMapUi", BuildHud(canvas));
-            Set(ui, "_suicideButton", Ui<SuicideButton>(canvas, "Suicide"));
-            canvas.transform.Find("Suicide").gameObject.AddComponent<Button>().onClick.AddListener(() => canvas.transform.Find("Suicide").GetComponent<SuicideButton>().Clicked());
-            Button(canvas, "Return To Lobby", ui.ReturnToLobby);
-            Set(ui, "_inGameAnnouncement", BuildAnnouncement(canvas));
-            Set(ui, "_inGameSquadInvitePopup", BuildSquadInvite(screens));
-
             BuildUnitSelection(screens);
             BuildRoundEnd(screens);
-            BuildDebugPanel(canvas);
         }
 
         /// <summary>The mobile controls: movement and attack joysticks, three ability buttons and the mount button.</summary>
-        private static Canvas BuildControls(GameObject canvas)
+        private static void BuildControls(GameObject canvas)
         {
             GameObject controls = Ui(canvas, "Controls", typeof(Canvas), typeof(ControlManager));
             GameObject mobile = Ui(controls, "Mobile Controls", typeof(Canvas));
@@ -149,8 +121,8 @@ namespace Host
                 Set(ability, "_fillRangeMax", 1f);
                 // Held down while pressed, as the scene's event trigger called it.
                 var pointer = button.AddComponent<PointerEvents>();
-                pointer.Down.AddListener(ability.Clicked);
-                pointer.Up.AddListener(ability.Released);
+                pointer.Down = new PersistentCall(ability, nameof(AbilityCooldownButton.Clicked));
+                pointer.Up = new PersistentCall(ability, nameof(AbilityCooldownButton.Released));
                 buttons[i] = ability;
             }
             Set(manager, "_abilityButtons", buttons);
@@ -163,7 +135,6 @@ namespace Host
             Set(mount.GetComponent<MountableUnitButton>(), "_exitSprite", Blank("Exit"));
             mountButton.GetComponent<Button>().onClick.AddListener(mount.GetComponent<MountableUnitButton>().Clicked);
             mountButton.SetActive(false);
-            return controls.GetComponent<Canvas>();
         }
 
         private static Sprite Blank(string name)
@@ -173,46 +144,14 @@ namespace Host
             return sprite;
         }
 
-        /// <summary>The HUD: mini map, round timer and score.</summary>
-        private static MiniMapUi BuildHud(GameObject canvas)
+        /// <summary>The HUD: the round timer and the round's victory and defeat announcements.</summary>
+        private static void BuildHud(GameObject canvas)
         {
             GameObject hud = Ui(canvas, "HUD");
-            GameObject miniMap = Ui(hud, "Mini Map", typeof(CanvasGroup), typeof(MiniMapUi));
-            Set(miniMap.GetComponent<MiniMapUi>(), "_canvasGroup", miniMap.GetComponent<CanvasGroup>());
-            Set(miniMap.GetComponent<MiniMapUi>(), "_unitIndicatorsContainer", Ui(miniMap, "Indicators").GetComponent<RectTransform>());
-            Set(miniMap.GetComponent<MiniMapUi>(), "_segmentMapImage", Ui<Image>(miniMap, "Segment Map"));
             Ui(hud, "Round Timer", typeof(RoundTimer));
             GameObject announcements = Ui(hud, "Announcements", typeof(AnnouncementsUi));
             Set(announcements.GetComponent<AnnouncementsUi>(), "_victoryVisualsContainer", Ui(announcements, "Victory"));
             Set(announcements.GetComponent<AnnouncementsUi>(), "_defeatVisualsContainer", Ui(announcements, "Defeat"));
-            return miniMap.GetComponent<MiniMapUi>();
-        }
-
-        private static InGameAnnouncement BuildAnnouncement(GameObject canvas)
-        {
-            GameObject announcement = Ui(canvas, "In Game Announcement", typeof(UnityEngine.Networking.NetworkIdentity), typeof(CanvasGroup), typeof(InGameAnnouncement));
-            var script = announcement.GetComponent<InGameAnnouncement>();
-            Set(script, "_canvasGroup", announcement.GetComponent<CanvasGroup>());
-            Set(script, "_backgroundImage", Ui<Image>(announcement, "Background"));
-            Set(script, "_announcementText", Label(announcement, "Announcement"));
-            return script;
-        }
-
-        private static InGameSquadInvitePopup BuildSquadInvite(GameObject canvas)
-        {
-            GameObject popup = Ui(canvas, "Squad Invite", typeof(InGameSquadInvitePopup));
-            var script = popup.GetComponent<InGameSquadInvitePopup>();
-            GameObject window = Ui(popup, "Popup");
-            Label(window, "Invite Text");
-            Set(script, "_inviteText", window.transform.Find("Invite Text").gameObject.AddComponent<TextAdapter>());
-            Set(script, "_timeFillImage", Ui<Image>(window, "Time Fill"));
-            Set(script, "_popup", window.GetComponent<RectTransform>());
-            Set(script, "_buttons", new[]
-            {
-                Button(window, "Accept Squad", () => script.RespondToSquadInvite(true)),
-                Button(window, "Decline Squad", () => script.RespondToSquadInvite(false))
-            });
-            return script;
         }
 
         private static void BuildUnitSelection(GameObject canvas)
@@ -239,7 +178,7 @@ namespace Host
             Set(controller, "_frameImage", button.GetComponent<Image>());
             Set(controller, "_suggestedIndication", Ui(button, "Suggested"));
             Set(controller, "_selectedIndication", Ui(button, "Selected"));
-            button.GetComponent<Button>().onClick.AddListener(controller.OnClick);
+            button.AddComponent<ClickTarget>().Call = new PersistentCall(controller, nameof(UnitSelectionButtonController.OnClick));
             Set(script, "_unitSelectionButtonPrefab", controller);
         }
 

@@ -58,7 +58,7 @@ namespace Game.Tests
                 }
                 MonsterSpawnManager.OverrideMonsterAmount(0);
                 SceneManager.LoadScene(Scenes.Game, LoadSceneMode.Additive);
-                PlayerLoop.RunFrame(0.02f);
+                RunUntil(() => WelrenexNetworkManager.Instance != null, 0.02f);
                 SceneManager.SetActiveScene(SceneManager.GetSceneByBuildIndex(Scenes.Game));
                 GlobalConfigManager.instance.InitialUnitSelectionTime = 3;
                 GlobalConfigManager.instance.RoundTime = 5;
