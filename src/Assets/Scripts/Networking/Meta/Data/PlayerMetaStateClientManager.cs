@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Analytics;
+using Assets.Scripts.Analytics.Events.Data;
 using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Networking.Meta.Objects.Chests;
 using Assets.Scripts.Networking.Meta.Responses;
@@ -33,7 +34,7 @@ namespace Assets.Scripts.Networking.Meta.Data
         {
             MetaServerWrapper.LoggedIn += Initialize;
             MetaServerWrapper.OpenedChest += OnOpenedChest;
-            MetaServerWrapper.OpenedChestWithGems += (openedData, response) => OnOpenedChest(response);
+            MetaServerWrapper.OpenedChestWithGems += OnOpenedChestWithGems;
             MetaServerWrapper.NameSet += name => PlayerName = name;
             if (MetaServerWrapper.LoginResponse != null)
             {
@@ -110,7 +111,7 @@ namespace Assets.Scripts.Networking.Meta.Data
         }
 
         /// <summary>
-        /// Any chest's contents join the armory; the abilities it unlocked are flagged new.
+        /// Any chest's contents join the armory and the balance; the abilities it unlocked are flagged new.
         /// </summary>
         private static void OnOpenedChest(OpenChestResponse response)
         {
@@ -119,6 +120,12 @@ namespace Assets.Scripts.Networking.Meta.Data
                 return;
             }
             ClientInstance.UpdateByOpenChestMessage(response.ChestData);
+            if (response.ChestData != null)
+            {
+                ClientInstance.PlayerData.Cash += response.ChestData.Coins;
+                ClientInstance.PlayerData.Gems += response.ChestData.Gems;
+                ClientInstance.UpdatePlayerData(ClientInstance.PlayerData);
+            }
             foreach (var unlockedItem in response.UnlockedItems ?? new UnlockedItemData[0])
             {
                 RecentlyUnlockedAbilities.Add(unlockedItem.Id);
@@ -127,6 +134,18 @@ namespace Assets.Scripts.Networking.Meta.Data
                     NewAbilityModified.SafeInvoke(unlockedItem.Id, true, true);
                 }
             }
+        }
+
+        /// <summary>
+        /// A chest opened with gems costs the gems paid, then counts as any opened chest.
+        /// </summary>
+        private static void OnOpenedChestWithGems(OpenedArmyChestWithGemsData openedData, OpenChestResponse response)
+        {
+            if (ClientInstance != null)
+            {
+                ClientInstance.PlayerData.Gems -= openedData.PaidGems;
+            }
+            OnOpenedChest(response);
         }
 
         /// <summary>
