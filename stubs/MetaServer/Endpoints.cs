@@ -27,6 +27,7 @@ namespace MetaServer
     public partial class Endpoints
     {
         private const int LastTutorialPhase = 4;
+        private const int UpgradeAbilityPhase = 2;
         private const int TutorialCompleted = 5;
         private const int LeaderboardSize = 10;
         private const int RelativePlayers = 2;
@@ -293,6 +294,11 @@ namespace MetaServer
             }
             if (lobbyPhase != null)
             {
+                if (lobbyPhase == UpgradeAbilityPhase && player.TutorialLobbyPhase < TutorialCompleted)
+                {
+                    // The lobby tutorial's next phase has the player open a monster chest: one is ready.
+                    player.MonsterWins = Math.Max(1, player.MonsterWins);
+                }
                 player.TutorialLobbyPhase = lobbyPhase >= LastTutorialPhase ? TutorialCompleted : lobbyPhase.Value;
             }
             return Ok();
