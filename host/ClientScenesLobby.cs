@@ -44,7 +44,6 @@ namespace Host
 
             BuildLeaderboards();
             BuildOldStore();
-            BuildLeveledUpPopup();
             BuildPromotionalPopup();
             BuildLobbyGameUi();
             Set(new GameObject("StoreSceneLoader").AddComponent<LoadSceneAdditiveIfNotLoaded>(), "_sceneToLoad", Scenes.Store);
@@ -306,36 +305,6 @@ namespace Host
             Set(button, "_titleText", Label(node, "Title"));
             Set(button, "_priceText", Label(node, "Price"));
             return Prefab(button);
-        }
-
-        /// <summary>Active at load as a singleton must be; its animator shows the popup, the background and rows are parts.</summary>
-        private static void BuildLeveledUpPopup()
-        {
-            GameObject canvas = Canvas("LeveledUp");
-            var popup = canvas.AddComponent<LeveledUpPopup>();
-            // The animator (no controller here) shows the container; it starts hidden.
-            GameObject container = Hidden(Node(canvas, "PopupContainer"));
-            Set(popup, "PopupContainer", container);
-            Set(popup, "BackgroundBlocker", Hidden(Button(canvas, "LevelUpBackground", null, () => popup.Hide(false)).gameObject));
-            Set(popup, "Animator", canvas.AddComponent<Animator>());
-            GameObject first = Node(container, "FirstNewUnitContainer");
-            Set(popup, "FirstNewUnitContainer", first);
-            Set(popup, "FirstNewUnit", Image(first, "FirstNewUnit"));
-            Set(popup, "FirstNewUnitBackground", Image(first, "FirstNewUnitBackground"));
-            GameObject second = Node(container, "SecondNewUnitContainer");
-            Set(popup, "SecondNewUnitContainer", second);
-            Set(popup, "SecondNewUnit", Image(second, "SecondNewUnit"));
-            Set(popup, "SecondNewUnitBackground", Image(second, "SecondNewUnitBackground"));
-            Set(popup, "Rank", Image(container, "Rank"));
-            Set(popup, "RankText", TmpLabel(container, "RankText"));
-            Set(popup, "ArenaName", TmpLabel(container, "ArenaName"));
-            Set(popup, "Disclaimer", TmpLabel(container, "Disclaimer"));
-            Set(popup, "AbilitiesTopRow", Node(container, "AbilitiesTopRow").transform);
-            Set(popup, "AbilitiesBottomRow", Node(container, "AbilitiesBottomRow").transform);
-            GameObject icon = Node((Transform)null, "AbilityIcon", typeof(Animator));
-            Fill(icon.AddComponent<Assets.Scripts.Abilities.AbilityIcon>());
-            Set(popup, "AbilityIconPrefab", Prefab(icon.transform).gameObject);
-            Button(container, "LevelUpOk", "OK", () => popup.Hide(true));
         }
 
         /// <summary>Starts active (its first Awake tells the promotions it is ready, then hides it); shown by a promotion.</summary>

@@ -1,6 +1,7 @@
 // Scene 3 (shared elements): what the lobby and the game both use, loaded once (by the persistent debug scene,
-// before login) and never unloaded: the top bar, the armory, the art and name tables.
+// before login) and never unloaded: the top bar, the armory, the rank-up popup, the art and name tables.
 using Assets.Scripts.Lobby.Armory;
+using Assets.Scripts.Lobby.Popups;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Tutorial.Popups;
 using Assets.Scripts.UI;
@@ -22,6 +23,7 @@ namespace Host
             BuildArtTables();
             BuildTopBar();
             BuildArmory();
+            BuildLeveledUpPopup();
         }
 
         /// <summary>The sprites (blank placeholders) and display names the screens look up.</summary>
@@ -237,6 +239,36 @@ namespace Host
             Set(screen, "_armoryAbilityAttributesPlaceHolder", Attributes(container, 4));
             Button(container, "UpgradedOk", "OK", screen.Hide);
             return screen;
+        }
+
+        /// <summary>The rank-up popup of the lobby and of a match's end: active at load as a singleton must be; its animator shows the popup.</summary>
+        private static void BuildLeveledUpPopup()
+        {
+            GameObject canvas = Canvas("LeveledUp");
+            var popup = canvas.AddComponent<LeveledUpPopup>();
+            // The animator (no controller here) shows the container; it starts hidden.
+            GameObject container = Hidden(Node(canvas, "PopupContainer"));
+            Set(popup, "PopupContainer", container);
+            Set(popup, "BackgroundBlocker", Hidden(Button(canvas, "LevelUpBackground", null, () => popup.Hide(false)).gameObject));
+            Set(popup, "Animator", canvas.AddComponent<Animator>());
+            GameObject first = Node(container, "FirstNewUnitContainer");
+            Set(popup, "FirstNewUnitContainer", first);
+            Set(popup, "FirstNewUnit", Image(first, "FirstNewUnit"));
+            Set(popup, "FirstNewUnitBackground", Image(first, "FirstNewUnitBackground"));
+            GameObject second = Node(container, "SecondNewUnitContainer");
+            Set(popup, "SecondNewUnitContainer", second);
+            Set(popup, "SecondNewUnit", Image(second, "SecondNewUnit"));
+            Set(popup, "SecondNewUnitBackground", Image(second, "SecondNewUnitBackground"));
+            Set(popup, "Rank", Image(container, "Rank"));
+            Set(popup, "RankText", TmpLabel(container, "RankText"));
+            Set(popup, "ArenaName", TmpLabel(container, "ArenaName"));
+            Set(popup, "Disclaimer", TmpLabel(container, "Disclaimer"));
+            Set(popup, "AbilitiesTopRow", Node(container, "AbilitiesTopRow").transform);
+            Set(popup, "AbilitiesBottomRow", Node(container, "AbilitiesBottomRow").transform);
+            GameObject icon = Node((Transform)null, "AbilityIcon", typeof(Animator));
+            Fill(icon.AddComponent<Assets.Scripts.Abilities.AbilityIcon>());
+            Set(popup, "AbilityIconPrefab", Prefab(icon.transform).gameObject);
+            Button(container, "LevelUpOk", "OK", () => popup.Hide(true));
         }
     }
 }
