@@ -121,8 +121,12 @@ namespace Host
             GameObject container = Node(root, "ChestUnlockContainer");
             Set(unlock, "_chestUnlockContainer", container);
             Set(unlock, "_uiContainer", Node(container, "UiContainer"));
-            Set(unlock, "_uiAnimator", container.AddComponent<Animator>());
-            Set(unlock, "_focusCardAnimator", Node(container, "FocusCard").AddComponent<Animator>());
+            var uiAnimator = container.AddComponent<Animator>();
+            uiAnimator.runtimeAnimatorController = ChestUnlockUiController();
+            Set(unlock, "_uiAnimator", uiAnimator);
+            var cardAnimator = Node(container, "FocusCard").AddComponent<Animator>();
+            cardAnimator.runtimeAnimatorController = FocusCardController();
+            Set(unlock, "_focusCardAnimator", cardAnimator);
             Set(unlock, "_chestAnimator", Node(container, "Chest").AddComponent<Animator>());
             Set(unlock, "_fullscreenButton", Hidden(Button(container, "Continue", "TAP TO CONTINUE", unlock.OnClick).gameObject));
             GameObject chests = Node(container, "ChestVisuals");
@@ -158,11 +162,53 @@ namespace Host
             Set(unlock, "_upgradableItemQuantityBarBackgroundColor", Gray);
             Set(unlock, "_nonUpgradableItemQuantityBarColor", Color.blue);
             Set(unlock, "_nonUpgradableItemQuantityBarBackgroundColor", Gray);
-            Set(unlock, "_uiAnimatorInExitEventName", "In");
-            Set(unlock, "_cardAnimatorSummaryOutEventName", "SummaryOut");
-            Set(unlock, "_cardAnimatorSummaryInEventName", "SummaryIn");
-            Set(unlock, "_cardAnimatorOpenEventName", "Open");
             return Fill(unlock, container);
+        }
+
+        /// <summary>The chest screen's own animation: its "in" plays out, then the cards come; leaving "in" tells the screen.</summary>
+        private static RuntimeAnimatorController ChestUnlockUiController()
+        {
+            var controller = new RuntimeAnimatorController { name = "ChestUnlockUi" };
+            controller.AddState("Empty");
+            controller.AddState("In", ExitEvent("InExit"));
+            controller.AddState("Shown");
+            controller.AddState("Out");
+            controller.AddTransition(null, "In", "In");
+            controller.AddTransition("In", null, "Shown", 0.5f);
+            controller.AddTransition(null, "CardIn", "Shown");
+            controller.AddTransition(null, "Opened", "Shown");
+            controller.AddTransition(null, "ForceEmpty", "Empty");
+            controller.AddTransition(null, "Out", "Out");
+            controller.AddTransition("Out", null, "Empty", 0.5f);
+            controller.AddTransition(null, "ForceClosed", "Empty");
+            return controller;
+        }
+
+        /// <summary>The focus card: each card opens (or is tapped open), then the summary comes in and goes out.</summary>
+        private static RuntimeAnimatorController FocusCardController()
+        {
+            var controller = new RuntimeAnimatorController { name = "ChestUnlockFocusCard" };
+            controller.AddState("Hidden");
+            controller.AddState("Opening", ExitEvent("OpenExit"));
+            controller.AddState("Opened");
+            controller.AddState("SummaryIn", ExitEvent("SummaryInExit"));
+            controller.AddState("Summary");
+            controller.AddState("SummaryOut", ExitEvent("SummaryOutExit"));
+            controller.AddTransition(null, "In", "Opening");
+            controller.AddTransition("Opening", null, "Opened", 0.5f);
+            controller.AddTransition(null, "Opened", "Opened");
+            controller.AddTransition(null, "SummaryIn", "SummaryIn");
+            controller.AddTransition("SummaryIn", null, "Summary", 0.5f);
+            controller.AddTransition(null, "SummaryOpened", "Summary");
+            controller.AddTransition(null, "SummaryOut", "SummaryOut");
+            controller.AddTransition("SummaryOut", null, "Hidden", 0.5f);
+            controller.AddTransition(null, "ForceClosed", "Hidden");
+            return controller;
+        }
+
+        private static Assets.Scripts.AnimatorScripts.OnExitStateMachineBehaviour ExitEvent(string eventName)
+        {
+            return Set(ScriptableObject.CreateInstance<Assets.Scripts.AnimatorScripts.OnExitStateMachineBehaviour>(), "_eventName", eventName);
         }
 
         private static ChestUnlockUi.CardTypeVisual[] CardVisuals(GameObject parent)
