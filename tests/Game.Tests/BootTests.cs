@@ -18,27 +18,33 @@ namespace Game.Tests
     {
         private const int Empty = 99;
 
+        public BootTests()
+        {
+            Leave();
+        }
+
         public void Dispose()
         {
-            // Leaves every scene and the kept objects, and the login, as a new process would have them.
-            // The scenes go latest first, so none outlives one it reaches for when it goes.
+            Leave();
+        }
+
+        /// <summary>
+        /// Leaves every scene and every object (those kept across scenes, and singletons a leaving object asked for
+        /// again), and the login, as a new process would have them.
+        /// </summary>
+        private static void Leave()
+        {
             SceneManager.RegisterSceneLoader(Empty, "Empty", () => { });
-            SceneManager.LoadScene(Empty, LoadSceneMode.Additive);
+            SceneManager.LoadScene(Empty);
             PlayerLoop.RunFrame(0.02f);
-            SceneManager.SetActiveScene(SceneManager.GetSceneByBuildIndex(Empty));
-            for (int i = SceneManager.sceneCount - 1; i >= 0; i--)
+            for (int pass = 0; pass < 3; pass++)
             {
-                if (SceneManager.GetSceneAt(i).buildIndex != Empty)
+                foreach (GameObject root in UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null))
                 {
-                    SceneManager.UnloadSceneAsync(SceneManager.GetSceneAt(i));
-                    PlayerLoop.RunFrame(0.02f);
+                    UnityEngine.Object.Destroy(root);
                 }
+                PlayerLoop.RunFrame(0.02f);
             }
-            foreach (GameObject kept in UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null && g.scene.buildIndex == -1 && g.scene.name == "DontDestroyOnLoad"))
-            {
-                UnityEngine.Object.Destroy(kept);
-            }
-            PlayerLoop.RunFrame(0.02f);
             PlayerLoop.QuitRequested = false;
             MetaServerWrapper.LoginResponse = null;
             typeof(MetaServerWrapper).GetField("_isNewSession", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
