@@ -44,7 +44,6 @@ namespace Host
 
             BuildLeaderboards();
             BuildOldStore();
-            BuildLeveledUpPopup();
             BuildPromotionalPopup();
             BuildLobbyGameUi();
             Set(new GameObject("StoreSceneLoader").AddComponent<LoadSceneAdditiveIfNotLoaded>(), "_sceneToLoad", Scenes.Store);
@@ -122,8 +121,12 @@ namespace Host
             GameObject container = Node(root, "ChestUnlockContainer");
             Set(unlock, "_chestUnlockContainer", container);
             Set(unlock, "_uiContainer", Node(container, "UiContainer"));
-            Set(unlock, "_uiAnimator", container.AddComponent<Animator>());
-            Set(unlock, "_focusCardAnimator", Node(container, "FocusCard").AddComponent<Animator>());
+            var uiAnimator = container.AddComponent<Animator>();
+            uiAnimator.runtimeAnimatorController = ChestUnlockUiController();
+            Set(unlock, "_uiAnimator", uiAnimator);
+            var cardAnimator = Node(container, "FocusCard").AddComponent<Animator>();
+            cardAnimator.runtimeAnimatorController = FocusCardController();
+            Set(unlock, "_focusCardAnimator", cardAnimator);
             Set(unlock, "_chestAnimator", Node(container, "Chest").AddComponent<Animator>());
             Set(unlock, "_fullscreenButton", Hidden(Button(container, "Continue", "TAP TO CONTINUE", unlock.OnClick).gameObject));
             GameObject chests = Node(container, "ChestVisuals");
@@ -159,11 +162,53 @@ namespace Host
             Set(unlock, "_upgradableItemQuantityBarBackgroundColor", Gray);
             Set(unlock, "_nonUpgradableItemQuantityBarColor", Color.blue);
             Set(unlock, "_nonUpgradableItemQuantityBarBackgroundColor", Gray);
-            Set(unlock, "_uiAnimatorInExitEventName", "In");
-            Set(unlock, "_cardAnimatorSummaryOutEventName", "SummaryOut");
-            Set(unlock, "_cardAnimatorSummaryInEventName", "SummaryIn");
-            Set(unlock, "_cardAnimatorOpenEventName", "Open");
             return Fill(unlock, container);
+        }
+
+        /// <summary>The chest screen's own animation: its "in" plays out, then the cards come; leaving "in" tells the screen.</summary>
+        private static RuntimeAnimatorController ChestUnlockUiController()
+        {
+            var controller = new RuntimeAnimatorController { name = "ChestUnlockUi" };
+            controller.AddState("Empty");
+            controller.AddState("In", ExitEvent("InExit"));
+            controller.AddState("Shown");
+            controller.AddState("Out");
+            controller.AddTransition(null, "In", "In");
+            controller.AddTransition("In", null, "Shown", 0.5f);
+            controller.AddTransition(null, "CardIn", "Shown");
+            controller.AddTransition(null, "Opened", "Shown");
+            controller.AddTransition(null, "ForceEmpty", "Empty");
+            controller.AddTransition(null, "Out", "Out");
+            controller.AddTransition("Out", null, "Empty", 0.5f);
+            controller.AddTransition(null, "ForceClosed", "Empty");
+            return controller;
+        }
+
+        /// <summary>The focus card: each card opens (or is tapped open), then the summary comes in and goes out.</summary>
+        private static RuntimeAnimatorController FocusCardController()
+        {
+            var controller = new RuntimeAnimatorController { name = "ChestUnlockFocusCard" };
+            controller.AddState("Hidden");
+            controller.AddState("Opening", ExitEvent("OpenExit"));
+            controller.AddState("Opened");
+            controller.AddState("SummaryIn", ExitEvent("SummaryInExit"));
+            controller.AddState("Summary");
+            controller.AddState("SummaryOut", ExitEvent("SummaryOutExit"));
+            controller.AddTransition(null, "In", "Opening");
+            controller.AddTransition("Opening", null, "Opened", 0.5f);
+            controller.AddTransition(null, "Opened", "Opened");
+            controller.AddTransition(null, "SummaryIn", "SummaryIn");
+            controller.AddTransition("SummaryIn", null, "Summary", 0.5f);
+            controller.AddTransition(null, "SummaryOpened", "Summary");
+            controller.AddTransition(null, "SummaryOut", "SummaryOut");
+            controller.AddTransition("SummaryOut", null, "Hidden", 0.5f);
+            controller.AddTransition(null, "ForceClosed", "Hidden");
+            return controller;
+        }
+
+        private static Assets.Scripts.AnimatorScripts.OnExitStateMachineBehaviour ExitEvent(string eventName)
+        {
+            return Set(ScriptableObject.CreateInstance<Assets.Scripts.AnimatorScripts.OnExitStateMachineBehaviour>(), "_eventName", eventName);
         }
 
         private static ChestUnlockUi.CardTypeVisual[] CardVisuals(GameObject parent)
@@ -306,36 +351,6 @@ namespace Host
             Set(button, "_titleText", Label(node, "Title"));
             Set(button, "_priceText", Label(node, "Price"));
             return Prefab(button);
-        }
-
-        /// <summary>Active at load as a singleton must be; its animator shows the popup, the background and rows are parts.</summary>
-        private static void BuildLeveledUpPopup()
-        {
-            GameObject canvas = Canvas("LeveledUp");
-            var popup = canvas.AddComponent<LeveledUpPopup>();
-            // The animator (no controller here) shows the container; it starts hidden.
-            GameObject container = Hidden(Node(canvas, "PopupContainer"));
-            Set(popup, "PopupContainer", container);
-            Set(popup, "BackgroundBlocker", Hidden(Button(canvas, "LevelUpBackground", null, () => popup.Hide(false)).gameObject));
-            Set(popup, "Animator", canvas.AddComponent<Animator>());
-            GameObject first = Node(container, "FirstNewUnitContainer");
-            Set(popup, "FirstNewUnitContainer", first);
-            Set(popup, "FirstNewUnit", Image(first, "FirstNewUnit"));
-            Set(popup, "FirstNewUnitBackground", Image(first, "FirstNewUnitBackground"));
-            GameObject second = Node(container, "SecondNewUnitContainer");
-            Set(popup, "SecondNewUnitContainer", second);
-            Set(popup, "SecondNewUnit", Image(second, "SecondNewUnit"));
-            Set(popup, "SecondNewUnitBackground", Image(second, "SecondNewUnitBackground"));
-            Set(popup, "Rank", Image(container, "Rank"));
-            Set(popup, "RankText", TmpLabel(container, "RankText"));
-            Set(popup, "ArenaName", TmpLabel(container, "ArenaName"));
-            Set(popup, "Disclaimer", TmpLabel(container, "Disclaimer"));
-            Set(popup, "AbilitiesTopRow", Node(container, "AbilitiesTopRow").transform);
-            Set(popup, "AbilitiesBottomRow", Node(container, "AbilitiesBottomRow").transform);
-            GameObject icon = Node((Transform)null, "AbilityIcon", typeof(Animator));
-            Fill(icon.AddComponent<Assets.Scripts.Abilities.AbilityIcon>());
-            Set(popup, "AbilityIconPrefab", Prefab(icon.transform).gameObject);
-            Button(container, "LevelUpOk", "OK", () => popup.Hide(true));
         }
 
         /// <summary>Starts active (its first Awake tells the promotions it is ready, then hides it); shown by a promotion.</summary>
