@@ -48,11 +48,11 @@ namespace Host
         private static void BuildCamera()
         {
             GameObject camera = Object("CameraManager", typeof(CameraManager), typeof(ManualTimeScaleController));
-            GameObject position = Ui(camera, "Position Pivot");
-            GameObject rotation = Ui(position, "Rotation Pivot");
-            GameObject distance = Ui(rotation, "Distance Pivot");
-            GameObject shake = Ui(distance, "Shake Pivot", typeof(Animator));
-            Ui(shake, "Main Camera", typeof(Camera), typeof(AudioListener));
+            GameObject position = Ui(camera, "PositionPivot");
+            GameObject rotation = Ui(position, "RotationPivot");
+            GameObject distance = Ui(rotation, "DistancePivot");
+            GameObject shake = Ui(distance, "ShakePivot", typeof(Animator));
+            Ui(shake, "MainCamera", typeof(Camera), typeof(AudioListener));
             var manager = camera.GetComponent<CameraManager>();
             Set(manager, "_positionPivot", position.transform);
             Set(manager, "_rotationPivot", rotation.transform);
@@ -81,38 +81,39 @@ namespace Host
         /// </summary>
         private static void BuildUi()
         {
+            // The round end screen first: the HUD's announcements look it up when they wake.
+            GameObject screens = Object("GameScreens", typeof(RectTransform), typeof(Canvas));
+            BuildRoundEnd(screens);
+            BuildUnitSelection(screens);
             GameObject canvas = Object("GameHud", typeof(RectTransform), typeof(Canvas));
             BuildControls(canvas);
             BuildHud(canvas);
             BuildDebugPanel(canvas);
-            GameObject screens = Object("GameScreens", typeof(RectTransform), typeof(Canvas));
-            BuildUnitSelection(screens);
-            BuildRoundEnd(screens);
         }
 
         /// <summary>The mobile controls: movement and attack joysticks, three ability buttons and the mount button.</summary>
         private static void BuildControls(GameObject canvas)
         {
             GameObject controls = Ui(canvas, "Controls", typeof(Canvas), typeof(ControlManager));
-            GameObject mobile = Ui(controls, "Mobile Controls", typeof(Canvas));
-            GameObject fire = Ui(mobile, "Fire Controls");
+            GameObject mobile = Ui(controls, "MobileControls", typeof(Canvas));
+            GameObject fire = Ui(mobile, "FireControls");
             var manager = controls.GetComponent<ControlManager>();
             Set(manager, "_mobileControls", mobile);
             Set(manager, "_fireControls", fire);
-            Set(manager, "_movementJoystick", Ui<UltimateJoystick>(mobile, "Movement Joystick"));
-            Set(manager, "_attackJoystick", Ui<UltimateJoystick>(fire, "Attack Joystick"));
+            Set(manager, "_movementJoystick", Ui<UltimateJoystick>(mobile, "MovementJoystick"));
+            Set(manager, "_attackJoystick", Ui<UltimateJoystick>(fire, "AttackJoystick"));
             var buttons = new AbilityCooldownButton[3];
             for (var i = 0; i < buttons.Length; i++)
             {
-                GameObject button = Ui(fire, "Ability " + (i + 1), typeof(AbilityCooldownButton));
+                GameObject button = Ui(fire, "Ability" + (i + 1), typeof(AbilityCooldownButton));
                 GameObject container = Ui(button, "Container");
-                GameObject number = Ui(container, "Ability Number");
+                GameObject number = Ui(container, "AbilityNumber");
                 var ability = button.GetComponent<AbilityCooldownButton>();
                 Set(ability, "_container", container);
-                Set(ability, "_abilityImage", Ui<Image>(container, "Ability Image"));
+                Set(ability, "_abilityImage", Ui<Image>(container, "AbilityImage"));
                 Set(ability, "_fillerImage", Ui<Image>(container, "Filler"));
                 Set(ability, "_emptyImage", Ui<Image>(container, "Empty"));
-                Set(ability, "_buttonClickMask", Ui<Image>(container, "Click Mask"));
+                Set(ability, "_buttonClickMask", Ui<Image>(container, "ClickMask"));
                 Set(ability, "_cooldownTimerText", Label(container, "Cooldown"));
                 Set(ability, "_abilityNumberContainer", number);
                 Set(ability, "_abilityNumberCurrent", Label(number, "Current"));
@@ -128,7 +129,7 @@ namespace Host
             Set(manager, "_abilityButtons", buttons);
 
             GameObject mount = Ui(controls, "Mount", typeof(MountableUnitButton));
-            GameObject mountButton = Ui(mount, "Mount Button", typeof(Image), typeof(Button));
+            GameObject mountButton = Ui(mount, "MountButton", typeof(Image), typeof(Button));
             Set(mount.GetComponent<MountableUnitButton>(), "_buttonGameobject", mountButton);
             Set(mount.GetComponent<MountableUnitButton>(), "_buttonImage", mountButton.GetComponent<Image>());
             Set(mount.GetComponent<MountableUnitButton>(), "_enterSprite", Blank("Enter"));
@@ -148,7 +149,7 @@ namespace Host
         private static void BuildHud(GameObject canvas)
         {
             GameObject hud = Ui(canvas, "HUD");
-            Ui(hud, "Round Timer", typeof(RoundTimer));
+            Ui(hud, "RoundTimer", typeof(RoundTimer));
             GameObject announcements = Ui(hud, "Announcements", typeof(AnnouncementsUi));
             Set(announcements.GetComponent<AnnouncementsUi>(), "_victoryVisualsContainer", Ui(announcements, "Victory"));
             Set(announcements.GetComponent<AnnouncementsUi>(), "_defeatVisualsContainer", Ui(announcements, "Defeat"));
@@ -156,24 +157,24 @@ namespace Host
 
         private static void BuildUnitSelection(GameObject canvas)
         {
-            GameObject selection = Ui(canvas, "Unit Selection", typeof(UnitSelectionUIController));
+            GameObject selection = Ui(canvas, "UnitSelection", typeof(UnitSelectionUIController));
             var script = selection.GetComponent<UnitSelectionUIController>();
             GameObject container = Ui(selection, "Container");
             Set(script, "_container", container);
             Set(script, "_unitGridLayoutGroup", Ui<GridLayoutGroup>(container, "Units"));
-            Button(container, "Select Unit", script.SelectedButtonClicked);
-            Set(script, "_monsterOverrideToggle", Ui<Toggle>(container, "Play As Monster"));
-            GameObject starting = Ui(selection, "Game Starting");
+            Button(container, "SelectUnit", script.SelectedButtonClicked);
+            Set(script, "_monsterOverrideToggle", Ui<Toggle>(container, "PlayAsMonster"));
+            GameObject starting = Ui(selection, "GameStarting");
             Set(script, "_gameStartingContainer", starting);
-            Set(script, "_gameStartingText", Label(starting, "Starting Text"));
-            Set(script, "_gameStartingTimer", Ui(starting, "Starting Timer", typeof(Text), typeof(TimerText)).GetComponent<TimerText>());
+            Set(script, "_gameStartingText", Label(starting, "StartingText"));
+            Set(script, "_gameStartingTimer", Ui(starting, "StartingTimer", typeof(Text), typeof(TimerText)).GetComponent<TimerText>());
             starting.SetActive(false);
             container.SetActive(false);
 
             // The button each selectable unit gets; its click selects that unit.
             GameObject button = GamePrefabs.Prefab("UI/UnitSelectionButton", typeof(RectTransform), typeof(Image), typeof(Button), typeof(UnitSelectionButtonController));
             var controller = button.GetComponent<UnitSelectionButtonController>();
-            Set(controller, "_unitNameText", Label(button, "Unit Name"));
+            Set(controller, "_unitNameText", Label(button, "UnitName"));
             Set(controller, "_unitPortrait", Ui<Image>(button, "Portrait"));
             Set(controller, "_frameImage", button.GetComponent<Image>());
             Set(controller, "_suggestedIndication", Ui(button, "Suggested"));
@@ -184,45 +185,45 @@ namespace Host
 
         private static void BuildRoundEnd(GameObject canvas)
         {
-            GameObject roundEnd = Ui(canvas, "Round End", typeof(RoundEndUiController));
+            GameObject roundEnd = Ui(canvas, "RoundEnd", typeof(RoundEndUiController));
             var script = roundEnd.GetComponent<RoundEndUiController>();
-            GameObject root = Ui(roundEnd, "Round End Root", typeof(Animator));
-            GameObject first = Ui(root, "First Page");
-            GameObject second = Ui(root, "Second Page", typeof(RoundEndSecondPageController));
+            GameObject root = Ui(roundEnd, "RoundEndRoot", typeof(Animator));
+            GameObject first = Ui(root, "FirstPage");
+            GameObject second = Ui(root, "SecondPage", typeof(RoundEndSecondPageController));
             Set(script, "_roundEndUiRoot", root);
             Set(script, "_firstPageGameObject", first);
             Set(script, "_secondPageGameObject", second);
-            Set(script, "_roundEndCamera", Ui<Camera>(root, "Round End Camera"));
-            Set(script, "_monsterWonBackground", Blank("Monster Won"));
-            Set(script, "_armyWonBackground", Blank("Army Won"));
+            Set(script, "_roundEndCamera", Ui<Camera>(root, "RoundEndCamera"));
+            Set(script, "_monsterWonBackground", Blank("MonsterWon"));
+            Set(script, "_armyWonBackground", Blank("ArmyWon"));
             Set(script, "_roundEndScreenBackground", Ui<Image>(root, "Background"));
             Set(script, "_scoreScreenAnimator", root.GetComponent<Animator>());
-            Set(script, "_armyWonLogoObject", Ui(first, "Army Won"));
-            Set(script, "_monstersWonLogoObject", Ui(first, "Monsters Won"));
+            Set(script, "_armyWonLogoObject", Ui(first, "ArmyWon"));
+            Set(script, "_monstersWonLogoObject", Ui(first, "MonstersWon"));
             var army = new TopArmyListItem[4];
             for (var i = 0; i < army.Length; i++)
             {
-                army[i] = ListItem<TopArmyListItem>(first, "Army " + (i + 1));
+                army[i] = ListItem<TopArmyListItem>(first, "Army" + (i + 1));
                 Set(army[i], "_takenPlaceText", Ui<TextMeshProUGUI>(army[i].gameObject, "Place"));
             }
             Set(script, "_armyListItems", army);
-            Set(script, "_monsterListItems", new[] { ListItem<TopMonsterListItem>(first, "Monster 1"), ListItem<TopMonsterListItem>(first, "Monster 2") });
+            Set(script, "_monsterListItems", new[] { ListItem<TopMonsterListItem>(first, "Monster1"), ListItem<TopMonsterListItem>(first, "Monster2") });
 
             var page = second.GetComponent<RoundEndSecondPageController>();
-            Set(page, "_dnaChainView", Ui<Cobra.Scripts.Dna.Views.DnaChainView>(second, "Dna Chain"));
-            Set(second.transform.Find("Dna Chain").GetComponent<Cobra.Scripts.Dna.Views.DnaChainView>(), "_coloredPairs", new GameObject[0]);
-            Set(page, "_armyChestContainer", Ui(second, "Army Chest"));
-            Set(page, "_armyChestImage", Ui<Image>(second, "Army Chest Image"));
-            Set(page, "_crownChestProgressText", Ui<TextMeshProUGUI>(second, "Crown Chest Progress"));
+            Set(page, "_dnaChainView", Ui<Cobra.Scripts.Dna.Views.DnaChainView>(second, "DnaChain"));
+            Set(second.transform.Find("DnaChain").GetComponent<Cobra.Scripts.Dna.Views.DnaChainView>(), "_coloredPairs", new GameObject[0]);
+            Set(page, "_armyChestContainer", Ui(second, "ArmyChest"));
+            Set(page, "_armyChestImage", Ui<Image>(second, "ArmyChestImage"));
+            Set(page, "_crownChestProgressText", Ui<TextMeshProUGUI>(second, "CrownChestProgress"));
             Set(page, "_crownChestProgressionBars", new Image[0]);
-            Set(page, "_crownChestImage", Ui<Image>(second, "Crown Chest Image"));
-            Set(page, "_crownChestStarPosition", Ui(second, "Crown Chest Star"));
-            Set(page, "_monsterChestImage", Ui<Image>(second, "Monster Chest Image"));
-            Set(page, "_monsterLock", Ui<Image>(second, "Monster Lock"));
-            Set(page, "_monsterChestMessageText", Ui<TextMeshProUGUI>(second, "Monster Chest Message"));
-            Set(page, "_coinsRewardText", Ui<TextMeshProUGUI>(second, "Coins Reward"));
+            Set(page, "_crownChestImage", Ui<Image>(second, "CrownChestImage"));
+            Set(page, "_crownChestStarPosition", Ui(second, "CrownChestStar"));
+            Set(page, "_monsterChestImage", Ui<Image>(second, "MonsterChestImage"));
+            Set(page, "_monsterLock", Ui<Image>(second, "MonsterLock"));
+            Set(page, "_monsterChestMessageText", Ui<TextMeshProUGUI>(second, "MonsterChestMessage"));
+            Set(page, "_coinsRewardText", Ui<TextMeshProUGUI>(second, "CoinsReward"));
             Set(page, "_coinContainer", Ui(second, "Coins"));
-            Set(page, "_rankRewardText", Ui<TextMeshProUGUI>(second, "Rank Reward"));
+            Set(page, "_rankRewardText", Ui<TextMeshProUGUI>(second, "RankReward"));
             Set(page, "_rankContainer", Ui(second, "Rank"));
             Set(page, "_starConainters", new GameObject[0]);
             Set(page, "_starStartPosition", new GameObject[0]);
@@ -236,7 +237,7 @@ namespace Host
         {
             var item = Ui<T>(parent, name);
             Set(item, "_portraitTargetImage", Ui<Image>(item.gameObject, "Portrait"));
-            Set(item, "_starsImages", new[] { Ui<Image>(item.gameObject, "Star 1"), Ui<Image>(item.gameObject, "Star 2"), Ui<Image>(item.gameObject, "Star 3") });
+            Set(item, "_starsImages", new[] { Ui<Image>(item.gameObject, "Star1"), Ui<Image>(item.gameObject, "Star2"), Ui<Image>(item.gameObject, "Star3") });
             Set(item, "_unitNicknameText", Label(item.gameObject, "Nickname"));
             Set(item, "_backgroundGradientImage", Ui<Image>(item.gameObject, "Background"));
             Set(item, "_gainedScoreText", Label(item.gameObject, "Score"));
@@ -247,19 +248,19 @@ namespace Host
         {
             GameObject debug = Ui(canvas, "Debug", typeof(InGameDebugPanelUI));
             var script = debug.GetComponent<InGameDebugPanelUI>();
-            Button(debug, "Open Debug Panel", script.OpenDebugPanel);
-            GameObject panel = Ui(debug, "Debug Panel");
-            Set(script, "_killMonstersButton", Button(panel, "Kill Monsters", script.KillMonstersClicked));
-            Set(script, "_destroyPortalButton", Button(panel, "Destroy Portal", script.DestroyPortalClicked));
-            Set(script, "_forceDisconnectButton", Button(panel, "Force Disconnect", script.ForceDisconnect));
-            Set(script, "_whiteCityModeButton", Button(panel, "White City Mode", script.ToggleWhiteCityMode));
-            var cameraLog = Ui<Toggle>(panel, "Camera Log");
+            Button(debug, "OpenDebugPanel", script.OpenDebugPanel);
+            GameObject panel = Ui(debug, "DebugPanel");
+            Set(script, "_killMonstersButton", Button(panel, "KillMonsters", script.KillMonstersClicked));
+            Set(script, "_destroyPortalButton", Button(panel, "DestroyPortal", script.DestroyPortalClicked));
+            Set(script, "_forceDisconnectButton", Button(panel, "ForceDisconnect", script.ForceDisconnect));
+            Set(script, "_whiteCityModeButton", Button(panel, "WhiteCityMode", script.ToggleWhiteCityMode));
+            var cameraLog = Ui<Toggle>(panel, "CameraLog");
             cameraLog.onValueChanged.AddListener(on => script.CameraDebugToggleClicked());
             Set(script, "_cameraLogToggle", cameraLog);
-            Button(panel, "Close Debug Panel", script.CloseDebugPanel);
-            GameObject timeScale = Ui(panel, "Time Scale", typeof(UnityEngine.Networking.NetworkIdentity), typeof(Assets.Scripts.Utils.Network.NetworkedTimeScaleUtility));
-            Set(timeScale.GetComponent<Assets.Scripts.Utils.Network.NetworkedTimeScaleUtility>(), "_timeScaleText", Label(timeScale, "Time Scale Text"));
-            Set(timeScale.GetComponent<Assets.Scripts.Utils.Network.NetworkedTimeScaleUtility>(), "_timeScaleSlider", Ui<Slider>(timeScale, "Time Scale Slider"));
+            Button(panel, "CloseDebugPanel", script.CloseDebugPanel);
+            GameObject timeScale = Ui(panel, "TimeScale", typeof(UnityEngine.Networking.NetworkIdentity), typeof(Assets.Scripts.Utils.Network.NetworkedTimeScaleUtility));
+            Set(timeScale.GetComponent<Assets.Scripts.Utils.Network.NetworkedTimeScaleUtility>(), "_timeScaleText", Label(timeScale, "TimeScaleText"));
+            Set(timeScale.GetComponent<Assets.Scripts.Utils.Network.NetworkedTimeScaleUtility>(), "_timeScaleSlider", Ui<Slider>(timeScale, "TimeScaleSlider"));
             panel.SetActive(false);
         }
     }

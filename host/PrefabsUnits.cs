@@ -138,12 +138,17 @@ namespace Host
             const UnitMetaType army = UnitMetaType.Army;
             const UnitMetaType monster = UnitMetaType.Monster;
             // Army weapons.
-            foreach (AbilityType hitscan in new[] { AbilityType.Minigun, AbilityType.GatlingGun, AbilityType.HumveeGun })
+            GameObject trail = Prefab("FX/BulletTrail", typeof(BulletTrail), typeof(LineRenderer));
+            Set(trail.GetComponent<BulletTrail>(), "_bulletRenderer", trail.GetComponent<LineRenderer>());
+            GameObject ricochet = Prefab("FX/Ricochet", typeof(Assets.Scripts.FX.BaseEffect));
+            Set(ricochet.GetComponent<Assets.Scripts.FX.BaseEffect>(), "_maxDuration", 0.2f);
+            foreach (AbilityType hitscan in new[] { AbilityType.Minigun, AbilityType.GatlingGun, AbilityType.HumveeGun, AbilityType.LaserBeam })
             {
-                HitscanWeapon weapon = Damage(Ability<HitscanWeapon>(hitscan, 0.15f), army, 8f);
-                Set(weapon, "_firingRange", 14f);
+                HitscanWeapon weapon = hitscan == AbilityType.LaserBeam ? Damage(Ability<LaserWeapon>(hitscan, 0.1f), army, 6f) : Damage(Ability<HitscanWeapon>(hitscan, 0.15f), army, 8f);
+                Set(weapon, "_firingRange", 15f);
+                Set(weapon, "_bulletTrailPrefab", trail.GetComponent<BulletTrail>());
+                Set(weapon, "_ricochetPrefab", ricochet.GetComponent<Assets.Scripts.FX.BaseEffect>());
             }
-            Set(Damage(Ability<LaserWeapon>(AbilityType.LaserBeam, 0.1f), army, 6f), "_firingRange", 16f);
             Set(Damage(Ability<RocketProjectileWeapon>(AbilityType.RocketLauncher, 1f), army, 30f), "_projectilePrefab", Projectile<TimedProjectile>("Rocket"));
             Set(Damage(Ability<PlasmaBlasterWeapon>(AbilityType.PlasmaBlaster, 0.4f), army, 12f), "_projectilePrefab", Projectile<TimedProjectile>("PlasmaBolt"));
             Radius(Damage(Ability<FlamethrowerWeapon>(AbilityType.Flamethrower, 0.1f), army, 4f), 4f);
@@ -202,6 +207,8 @@ namespace Host
             Set(turretGun.GetComponent<HitscanWeapon>(), "_type", AbilityType.AutoTurret);
             Set(turretGun.GetComponent<HitscanWeapon>(), "_dynamicDamageAmount", new DynamicDamageAmount(UnitMetaType.Army, 5f));
             Set(turretGun.GetComponent<HitscanWeapon>(), "_firingRange", 10f);
+            Set(turretGun.GetComponent<HitscanWeapon>(), "_bulletTrailPrefab", Get("FX/BulletTrail").GetComponent<BulletTrail>());
+            Set(turretGun.GetComponent<HitscanWeapon>(), "_ricochetPrefab", Get("FX/Ricochet").GetComponent<Assets.Scripts.FX.BaseEffect>());
             Set(turretGun.GetComponent<Cooldown>(), "_cooldownTime", 0.3f);
             Set(turret.GetComponent<AutoTurret>(), "_equippedWeapon", turretGun.GetComponent<HitscanWeapon>());
             Life(turret.GetComponent<Damageable>(), UnitMetaType.Army, 100f);
