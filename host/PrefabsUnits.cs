@@ -105,11 +105,15 @@ namespace Host
             }
             Set(go.GetComponent<SimpleAbilityAttributes>(), "Attributes", new System.Collections.Generic.List<SimpleAbilityAttribute>());
             Set(ability, "_modelContainer", go.transform);
-            GameObject model = Prefab("AbilityModels/" + type, typeof(BaseAbilityModel));
-            Set(model.GetComponent<BaseAbilityModel>(), "_type", type);
-            Set(model.GetComponent<BaseAbilityModel>(), "_whileActiveParticleSystems", new ParticleSystem[0]);
-            Set(model.GetComponent<BaseAbilityModel>(), "_trailParticleSystems", new ParticleSystem[0]);
-            Set(model.GetComponent<BaseAbilityModel>(), "_animator", Child(model, "Animator", typeof(Animator)).GetComponent<Animator>());
+            // The in-match model and the armory's high-detail one.
+            foreach (string folder in new[] { "AbilityModels/", "HighPolyAbilityModels/" })
+            {
+                GameObject model = Prefab(folder + type, typeof(BaseAbilityModel));
+                Set(model.GetComponent<BaseAbilityModel>(), "_type", type);
+                Set(model.GetComponent<BaseAbilityModel>(), "_whileActiveParticleSystems", new ParticleSystem[0]);
+                Set(model.GetComponent<BaseAbilityModel>(), "_trailParticleSystems", new ParticleSystem[0]);
+                Set(model.GetComponent<BaseAbilityModel>(), "_animator", Child(model, "Animator", typeof(Animator)).GetComponent<Animator>());
+            }
             return ability;
         }
 
@@ -264,9 +268,16 @@ namespace Host
             return go;
         }
 
+        /// <summary>The unit's in-match model (returned) and the armory's high-detail one.</summary>
         private static T UnitModel<T>(UnitType type) where T : BaseUnitModel
         {
-            GameObject go = Prefab("UnitModels/" + type, typeof(Animator), typeof(T));
+            UnitModel<T>("HighPolyUnitModels/", type);
+            return UnitModel<T>("UnitModels/", type);
+        }
+
+        private static T UnitModel<T>(string folder, UnitType type) where T : BaseUnitModel
+        {
+            GameObject go = Prefab(folder + type, typeof(Animator), typeof(T));
             var model = go.GetComponent<T>();
             if (model is MonsterModel)
             {
