@@ -94,12 +94,16 @@ namespace Host
                 NewStep<LobbyPhaseMetaArmoryPointerStep>("Meta Armory Pointer"),
                 NewStep<LobbyPhaseUpgradeAbilityPopupStep>("Upgrade Ability Popup"));
 
+            // The last lobby phase names the player (the lobby asks for no name while the tutorial is on); the
+            // one that waits for the game phases first closes the armory part, then does the same.
             AddPhase(controller, "Lobby Phase 1.3",
                 NewStep<LobbyPhaseReturnToLobbyScreen>("Return To Lobby Screen"),
                 NewStep<LobbyPhaseSetName>("Set Name"));
 
             AddPhase(controller, "Lobby Phase 1.4",
-                NewStep<LobbyPhaseCompletedArmoryTutorialPopupStep>("Completed Armory Tutorial Popup"));
+                NewStep<LobbyPhaseCompletedArmoryTutorialPopupStep>("Completed Armory Tutorial Popup"),
+                NewStep<LobbyPhaseReturnToLobbyScreen>("Waiting Return To Lobby Screen"),
+                NewStep<LobbyPhaseSetName>("Waiting Set Name"));
 
             controller.AddTransition(null, StopTrigger, IdleState);
             return controller;
@@ -184,21 +188,25 @@ namespace Host
         }
 
         /// <summary>
-        /// A tap on this element touches the screen: the first mouse button reads as pressed down for the next
-        /// frame (what the tutorial's "touch to continue" waits for), besides the element's own click.
+        /// A tap on this element: the finger touches the screen (the first mouse button reads as pressed down
+        /// for the next frame, what the tutorial's "touch to continue" waits for), and lifting it at that
+        /// frame's end releases the element (its own click).
         /// </summary>
         public class ScreenTouch : MonoBehaviour
         {
+            public UnityEngine.Events.UnityEvent Released = new UnityEngine.Events.UnityEvent();
+
             public void Touch()
             {
-                StartCoroutine(PressForAFrame());
+                StartCoroutine(TouchForAFrame());
             }
 
-            private System.Collections.IEnumerator PressForAFrame()
+            private System.Collections.IEnumerator TouchForAFrame()
             {
                 Input.MouseButtonsDown.Add(0);
                 yield return new WaitForEndOfFrame();
                 Input.MouseButtonsDown.Remove(0);
+                Released.Invoke();
             }
         }
 

@@ -68,13 +68,14 @@ namespace Host
             SetTutorialField(pointers, "_handpointerAnimator", handpointerAnimator);
             SetTutorialField(pointers, "_handpointerCanvas", handpointerCanvas);
 
-            // The narrator popup behind a full-screen blocker; a click on either is the popups' event, and a touch
-            // of the screen.
+            // The narrator popup behind a full-screen blocker; a tap on either touches the screen, then is the
+            // popups' click event.
             var popups = root.AddComponent<TutorialPopups>();
             var blocker = TutorialUiChild(root, "BackgroundBlocker");
             var blockerButton = blocker.AddComponent<Button>();
-            blockerButton.onClick.AddListener(popups.BackgroundBlockerClicked);
-            blockerButton.onClick.AddListener(blocker.AddComponent<TutorialController.ScreenTouch>().Touch);
+            var blockerTouch = blocker.AddComponent<TutorialController.ScreenTouch>();
+            blockerButton.onClick.AddListener(blockerTouch.Touch);
+            blockerTouch.Released.AddListener(popups.BackgroundBlockerClicked);
             SetTutorialField(popups, "_backgroundBlockerImage", blocker.AddComponent<Image>());
             SetTutorialField(popups, "_backgroundBlockerButton", blockerButton);
             var narrator = TutorialUiChild(root, "NarratorPopup");
@@ -83,9 +84,9 @@ namespace Host
             popupAnimator.runtimeAnimatorController = TutorialController.BuildNarratorPopup();
             var content = TutorialUiChild(narrator, "Narrator");
             content.AddComponent<Image>();
-            var contentButton = content.AddComponent<Button>();
-            contentButton.onClick.AddListener(narratorController.PopupAreaClicked);
-            contentButton.onClick.AddListener(content.AddComponent<TutorialController.ScreenTouch>().Touch);
+            var contentTouch = content.AddComponent<TutorialController.ScreenTouch>();
+            content.AddComponent<Button>().onClick.AddListener(contentTouch.Touch);
+            contentTouch.Released.AddListener(narratorController.PopupAreaClicked);
             content.SetActive(false);
             SetTutorialField(narrator.AddComponent<TutorialController.PopupAnimation>(), "_content", content);
             SetTutorialField(narratorController, "_popupAnimator", popupAnimator);
