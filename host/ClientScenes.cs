@@ -3,6 +3,7 @@
 // Placement follows what the scripts look up and when: a singleton sits, active, in a scene loaded before its
 // first use; a panel the code shows later starts inactive; a panel that hides itself starts active.
 using Assets.Scripts.Lobby.Popups;
+using Assets.Scripts.Tutorial.Popups;
 using Assets.Scripts.UI;
 using Assets.Scripts.Utils;
 using UnityEngine;
@@ -15,11 +16,18 @@ namespace Host
 {
     public static partial class HostScenes
     {
-        static partial void RegisterClientScenes()
+        static partial void RegisterClientScenes() => ClientScenes.Register();
+    }
+
+    internal static partial class ClientScenes
+    {
+        internal static void Register()
         {
             SceneManager.RegisterSceneLoader(Scenes.Preloader, "Preloader", BuildPreloaderScene);
             SceneManager.RegisterSceneLoader((int)SceneIndexEnum.SRDebugger, "SRDebugger", BuildDebugScene);
             SceneManager.RegisterSceneLoader(Scenes.SharedElements, "SharedElements", BuildSharedElementsScene);
+            SceneManager.RegisterSceneLoader(Scenes.Lobby, "Lobby", BuildLobbyScene);
+            SceneManager.RegisterSceneLoader(Scenes.Store, "Store", BuildStoreScene);
         }
 
         /// <summary>Scene 0: the boot (PreloaderFlow) with its status text on a fading canvas, and the event system.</summary>
@@ -42,13 +50,9 @@ namespace Host
         private static void BuildDebugScene()
         {
             BuildPopups();
+            BuildRequestBlocker();
             BuildDebugPanel();
             Set(new GameObject("SharedElementsLoader").AddComponent<LoadSceneAdditiveIfNotLoaded>(), "_sceneToLoad", Scenes.SharedElements);
-        }
-
-        /// <summary>Scene 3: what the lobby and the game both use, loaded once and never unloaded.</summary>
-        private static void BuildSharedElementsScene()
-        {
         }
 
         private static void BuildPopups()
@@ -86,11 +90,20 @@ namespace Host
             Button(yesNo, "Yes", "YES", manager.OnYesClicked);
             Button(yesNo, "No", "NO", manager.OnNoClicked);
             Set(manager, "_yesNoButtonContainer", yesNo);
-            Set(manager, "_confirmButton", Button(window, "Confirm", "OK", manager.ConfirmClicked).gameObject);
+            Set(manager, "_confirmButton", Pointable(Button(window, "Confirm", "OK", manager.ConfirmClicked), HandpointerPositionType.PopupConfirmButton).gameObject);
             Set(manager, "_closeButton", Button(window, "Close", "X", manager.Close).gameObject);
             Set(manager, "_backgroundBody", background);
             Set(manager, "_bodyButton", body);
             Set(manager, "_popupContainer", container);
+        }
+
+        /// <summary>Fades in a "loading" blocker while a meta request takes long.</summary>
+        private static void BuildRequestBlocker()
+        {
+            GameObject canvas = Canvas("RequestBlocker");
+            canvas.GetComponent<Canvas>().sortingOrder = 90;
+            var blocker = canvas.AddComponent<RequestLoadingBlocker>();
+            Set(blocker, "_blocker", Label(canvas, "Loading", "LOADING...").gameObject);
         }
 
         private static void BuildDebugPanel()

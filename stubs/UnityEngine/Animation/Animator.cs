@@ -1,9 +1,9 @@
 // Stand-in for the engine's Animator, written from this project's callers: no animation is played; the
 // parameters set are kept and read back until Rebind. With a controller (RuntimeAnimatorController) it runs
 // the controller's states once per frame, after Update (PlayerLoop.RunFrame): the entry state is entered
-// first, a set trigger moves it along a transition (the trigger is consumed), the states' behaviours get
-// OnStateEnter, OnStateUpdate each frame and OnStateExit, and the state's animation events are sent to this
-// game object at their time after the state was entered.
+// first, a set trigger (or the time spent in the state) moves it along a transition (a trigger is consumed);
+// the states' behaviours get OnStateEnter, OnStateUpdate each frame and OnStateExit, and the state's
+// animation events are sent to this game object at their time after the state was entered.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -92,27 +92,38 @@ namespace UnityEngine
         }
 
         /// <summary>One frame of the controller: enter the entry state if not in one, take at most one transition,
-        /// send the animation events now due, update the state's behaviours.</summary>
+        /// send the animation events now due, update the state's behaviours (not in the frame it was entered).
+        /// A behaviour that rebinds the animator ends the frame: the entry state comes again the next one.</summary>
         internal void Step(float deltaTime)
         {
             Bind();
             if (_controller == null || _controller.States.Count == 0) return;
-            if (_state == null) Enter(_controller.States[0].Name);
-            RuntimeAnimatorController.Transition taken = _controller.Transitions.FirstOrDefault(t => t.From == null && GetBool(t.Trigger))
-                ?? _controller.Transitions.FirstOrDefault(t => t.From == _state && GetBool(t.Trigger));
+            bool entered = _state == null;
+            if (entered) Enter(_controller.States[0].Name);
+            else _stateTime += deltaTime * speed;
+            string state = _state;
+            if (state == null) return;
+            RuntimeAnimatorController.Transition taken = _controller.Transitions.FirstOrDefault(t => t.From == null && IsDue(t))
+                ?? _controller.Transitions.FirstOrDefault(t => t.From == state && IsDue(t));
             if (taken != null)
             {
-                _parameters[taken.Trigger] = false;
-                foreach (StateMachineBehaviour b in _behaviours[_state]) b.OnStateExit(this, default(AnimatorStateInfo), 0);
+                if (taken.Trigger.HasValue) _parameters[taken.Trigger.Value] = false;
+                foreach (StateMachineBehaviour b in _behaviours[state]) Call(() => b.OnStateExit(this, default(AnimatorStateInfo), 0));
+                if (_state != state) return;
                 Enter(taken.To);
+                entered = true;
+                state = taken.To;
             }
-            else _stateTime += deltaTime * speed;
 
-            string state = _state;
             foreach (RuntimeAnimatorController.Event e in _eventsDue.ToArray())
                 if (e.Time <= _stateTime && _state == state && _eventsDue.Remove(e)) gameObject.SendMessage(e.Function, e.Argument);
-            if (_state != state) return;
-            foreach (StateMachineBehaviour b in _behaviours[_state]) b.OnStateUpdate(this, default(AnimatorStateInfo), 0);
+            if (entered || _state != state) return;
+            foreach (StateMachineBehaviour b in _behaviours[state]) Call(() => b.OnStateUpdate(this, default(AnimatorStateInfo), 0));
+        }
+
+        private bool IsDue(RuntimeAnimatorController.Transition t)
+        {
+            return (!t.Trigger.HasValue || GetBool(t.Trigger.Value)) && (t.ExitTime < 0f || _stateTime >= t.ExitTime);
         }
 
         private void Enter(string state)
@@ -121,7 +132,20 @@ namespace UnityEngine
             _stateTime = 0f;
             _eventsDue.Clear();
             _eventsDue.AddRange(_controller.Events.Where(e => e.State == state));
-            foreach (StateMachineBehaviour b in _behaviours[state]) b.OnStateEnter(this, default(AnimatorStateInfo), 0);
+            foreach (StateMachineBehaviour b in _behaviours[state]) Call(() => b.OnStateEnter(this, default(AnimatorStateInfo), 0));
+        }
+
+        /// <summary>Calls a behaviour as the engine does: an exception is logged and the animator goes on.</summary>
+        private static void Call(System.Action call)
+        {
+            try
+            {
+                call();
+            }
+            catch (System.Exception e)
+            {
+                Debug.LogException(e);
+            }
         }
     }
 
