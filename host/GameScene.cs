@@ -10,6 +10,7 @@ using Assets.Scripts.StateMachine;
 using Assets.Scripts.StateMachine.Base;
 using Assets.Scripts.StateMachine.States;
 using Assets.Scripts.StateMachine.Tutorial_States;
+using Assets.Scripts.Units;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Utils.Network;
 using UnityEngine;
@@ -63,12 +64,15 @@ namespace Host
             Set(director, "_botPlayerPrefab", GamePrefabs.Get("Players/BotPlayerProxy").GetComponent<PlayerProxy>());
             Set(director, "_rankedBotTypes", new BotAIType[0]);
             Set(managers.GetComponent<EffectManager>(), "_effectPrefabs", GamePrefabs.Effects);
-            Set(managers.GetComponent<EffectManager>(), "_mechanicalUnitExplosionScales", new System.Collections.Generic.List<UnitTypeScale>());
+            // The machines' explosions, scaled by size.
+            Set(managers.GetComponent<EffectManager>(), "_mechanicalUnitExplosionScales", new[] { UnitType.Helicopter, UnitType.JetFighter, UnitType.Mech, UnitType.Artillery,
+                UnitType.Humvee, UnitType.HumveeGunner, UnitType.GatlingTurretGunner, UnitType.DummyHelicopter }
+                .Select(type => new UnitTypeScale { UnitType = type, Scale = type == UnitType.Mech || type == UnitType.Humvee ? 6f : 5f }).ToList());
 
             BuildCamera();
             BuildUi();
 
-            // The shared elements scene (the game's UI hub, top bar, armory) joins the game scene; where the game
+            // The shared elements scene (top bar, armory, art tables) joins the game scene; where the game
             // scene comes first (-t), its scripts wake once the shared elements are there, so they find its singletons.
             GameObject loader = Object("SharedElementsLoader");
             Set(loader.AddComponent<LoadSceneAdditiveIfNotLoaded>(), "_sceneToLoad", Scenes.SharedElements);

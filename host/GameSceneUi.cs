@@ -1,10 +1,12 @@
-// Scene 2's camera and the match's UI: the controls (joysticks, ability buttons, mount button), unit selection,
-// round-end results, the HUD (round timer, announcements) and the debug panel; buttons call their scripts' click
+// Scene 2's camera and the match's UI: GameUIManager's screens (name selection, waiting, loading, death/respawn),
+// the controls (joysticks, ability buttons, mount button), unit selection, round-end results, the HUD (mini map,
+// round timer, announcements), the squad invite popup and the debug panel; buttons call their scripts' click
 // methods. Art is blank: images without sprites.
 using System.Collections.Generic;
 using Assets.Scripts.AnimatorScripts;
 using Assets.Scripts.Managers;
 using Assets.Scripts.UI;
+using Assets.Scripts.UI.MiniMap;
 using Assets.Scripts.UI.RoundEnd;
 using Assets.Scripts.Units;
 using Assets.Scripts.Utils;
@@ -75,9 +77,8 @@ namespace Host
         }
 
         /// <summary>
-        /// The match's own UI. GameUIManager (name selection, waiting, loading, respawn, mini map, announcement, squad
-        /// invite) lives in the shared elements scene (3) that the game scene loads; the game scene holds the controls,
-        /// the HUD, unit selection, round end and the debug panel.
+        /// The match's UI: GameUIManager (the lobby's own goes with the lobby) on the HUD canvas, which the game's
+        /// states turn off while players are awaited and units selected; the full-screen states on a canvas of their own.
         /// </summary>
         private static void BuildUi()
         {
@@ -85,14 +86,43 @@ namespace Host
             GameObject screens = Object("GameScreens", typeof(RectTransform), typeof(Canvas));
             BuildRoundEnd(screens);
             BuildUnitSelection(screens);
-            GameObject canvas = Object("GameHud", typeof(RectTransform), typeof(Canvas));
-            BuildControls(canvas);
-            BuildHud(canvas);
+            GameObject canvas = Object("GameUI", typeof(RectTransform), typeof(Canvas), typeof(GameUIManager));
+            var ui = canvas.GetComponent<GameUIManager>();
+
+            GameObject nameScreen = Ui(screens, "NameSelection", typeof(NetworkUI));
+            Set(nameScreen.GetComponent<NetworkUI>(), "_nameField", Ui<InputField>(nameScreen, "NameField"));
+            nameScreen.SetActive(false);
+            GameObject waiting = Ui(screens, "WaitingForPlayers");
+            Label(waiting, "Text", "WAITING FOR PLAYERS");
+            waiting.SetActive(false);
+            GameObject loading = Ui(screens, "Loading", typeof(LoadingUI));
+            Set(loading.GetComponent<LoadingUI>(), "_message", Label(loading, "Message"));
+            loading.SetActive(false);
+            GameObject death = Ui(screens, "Respawn", typeof(RespawnUI));
+            Set(death.GetComponent<RespawnUI>(), "_timer", Ui(death, "RespawnTimer", typeof(Text), typeof(TimerText)).GetComponent<TimerText>());
+            Button(death, "ChangeUnit", death.GetComponent<RespawnUI>().ChangeUnitClicked);
+            death.SetActive(false);
+
+            Set(ui, "_nameSelectionScreen", nameScreen.GetComponent<NetworkUI>());
+            Set(ui, "_waitingForPlayersScreen", waiting);
+            Set(ui, "_loadingScreen", loading.GetComponent<LoadingUI>());
+            Set(ui, "_deathScreen", death.GetComponent<RespawnUI>());
+            Set(ui, "_unitCanvasContainer", Ui(canvas, "UnitCanvases").transform);
+            Set(ui, "_versionText", Label(canvas, "Version"));
+            Set(ui, "_joystickCanvas", BuildControls(canvas));
+            Set(ui, "_miniMapUi", BuildHud(canvas));
+            GameObject suicide = Ui(canvas, "Suicide", typeof(SuicideButton));
+            suicide.AddComponent<Button>().onClick.AddListener(suicide.GetComponent<SuicideButton>().Clicked);
+            Label(suicide, "Text", "RESPAWN");
+            Set(ui, "_suicideButton", suicide.GetComponent<SuicideButton>());
+            Set(ui, "_returnToLobbyButton", Button(canvas, "ReturnToLobby", ui.ReturnToLobby));
+            Set(ui, "_inGameAnnouncement", BuildAnnouncement(canvas));
+            Set(ui, "_inGameSquadInvitePopup", BuildSquadInvite(screens));
             BuildDebugPanel(canvas);
         }
 
         /// <summary>The mobile controls: movement and attack joysticks, three ability buttons and the mount button.</summary>
-        private static void BuildControls(GameObject canvas)
+        private static Canvas BuildControls(GameObject canvas)
         {
             GameObject controls = Ui(canvas, "Controls", typeof(Canvas), typeof(ControlManager));
             GameObject mobile = Ui(controls, "MobileControls", typeof(Canvas));
@@ -136,6 +166,7 @@ namespace Host
             Set(mount.GetComponent<MountableUnitButton>(), "_exitSprite", Blank("Exit"));
             mountButton.GetComponent<Button>().onClick.AddListener(mount.GetComponent<MountableUnitButton>().Clicked);
             mountButton.SetActive(false);
+            return controls.GetComponent<Canvas>();
         }
 
         private static Sprite Blank(string name)
@@ -145,14 +176,46 @@ namespace Host
             return sprite;
         }
 
-        /// <summary>The HUD: the round timer and the round's victory and defeat announcements.</summary>
-        private static void BuildHud(GameObject canvas)
+        /// <summary>The HUD: mini map, round timer and the round's victory and defeat announcements.</summary>
+        private static MiniMapUi BuildHud(GameObject canvas)
         {
             GameObject hud = Ui(canvas, "HUD");
+            GameObject miniMap = Ui(hud, "MiniMap", typeof(CanvasGroup), typeof(MiniMapUi));
+            Set(miniMap.GetComponent<MiniMapUi>(), "_canvasGroup", miniMap.GetComponent<CanvasGroup>());
+            Set(miniMap.GetComponent<MiniMapUi>(), "_unitIndicatorsContainer", Ui(miniMap, "Indicators").GetComponent<RectTransform>());
+            Set(miniMap.GetComponent<MiniMapUi>(), "_segmentMapImage", Ui<Image>(miniMap, "SegmentMap"));
             Ui(hud, "RoundTimer", typeof(RoundTimer));
             GameObject announcements = Ui(hud, "Announcements", typeof(AnnouncementsUi));
             Set(announcements.GetComponent<AnnouncementsUi>(), "_victoryVisualsContainer", Ui(announcements, "Victory"));
             Set(announcements.GetComponent<AnnouncementsUi>(), "_defeatVisualsContainer", Ui(announcements, "Defeat"));
+            return miniMap.GetComponent<MiniMapUi>();
+        }
+
+        private static InGameAnnouncement BuildAnnouncement(GameObject canvas)
+        {
+            GameObject announcement = Ui(canvas, "InGameAnnouncement", typeof(UnityEngine.Networking.NetworkIdentity), typeof(CanvasGroup), typeof(InGameAnnouncement));
+            var script = announcement.GetComponent<InGameAnnouncement>();
+            Set(script, "_canvasGroup", announcement.GetComponent<CanvasGroup>());
+            Set(script, "_backgroundImage", Ui<Image>(announcement, "Background"));
+            Set(script, "_announcementText", Label(announcement, "Announcement"));
+            return script;
+        }
+
+        private static InGameSquadInvitePopup BuildSquadInvite(GameObject canvas)
+        {
+            GameObject popup = Ui(canvas, "SquadInvite", typeof(InGameSquadInvitePopup));
+            var script = popup.GetComponent<InGameSquadInvitePopup>();
+            GameObject window = Ui(popup, "Popup");
+            Set(script, "_inviteText", Label(window, "InviteText").gameObject.AddComponent<TextAdapter>());
+            Set(script, "_timeFillImage", Ui<Image>(window, "TimeFill"));
+            Set(script, "_popup", window.GetComponent<RectTransform>());
+            Set(script, "_buttons", new[]
+            {
+                Button(window, "AcceptInvite", () => script.RespondToSquadInvite(true)),
+                Button(window, "RejectInvite", () => script.RespondToSquadInvite(false))
+            });
+            popup.SetActive(false);
+            return script;
         }
 
         private static void BuildUnitSelection(GameObject canvas)
