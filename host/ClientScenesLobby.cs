@@ -215,6 +215,7 @@ namespace Host
             GameObject canvas = Canvas("FriendsPanel");
             var panel = canvas.AddComponent<FriendsPanel>();
             GameObject list = Node(canvas, "FriendList", typeof(ScrollRect));
+            ((RectTransform)list.transform).sizeDelta = new Vector2(100, 800); // eight rows in view, as on a phone
             var scrollList = list.AddComponent<FriendsDynamicScrollList>();
             Set(scrollList, "_scrollRect", list.GetComponent<ScrollRect>());
             Set(scrollList, "_content", (RectTransform)Node(list, "Content").transform);

@@ -245,10 +245,10 @@ namespace Host
 
         private static void BuildDebugPanel(GameObject canvas)
         {
-            GameObject debug = Ui(canvas, "Debug", typeof(InGameDebugPanelUI));
-            var script = debug.GetComponent<InGameDebugPanelUI>();
+            GameObject debug = Ui(canvas, "Debug");
+            GameObject panel = Ui(debug, "Debug Panel", typeof(InGameDebugPanelUI));
+            var script = panel.GetComponent<InGameDebugPanelUI>();
             Button(debug, "Open Debug Panel", script.OpenDebugPanel);
-            GameObject panel = Ui(debug, "Debug Panel");
             Set(script, "_killMonstersButton", Button(panel, "Kill Monsters", script.KillMonstersClicked));
             Set(script, "_destroyPortalButton", Button(panel, "Destroy Portal", script.DestroyPortalClicked));
             Set(script, "_forceDisconnectButton", Button(panel, "Force Disconnect", script.ForceDisconnect));

@@ -20,7 +20,15 @@ namespace UnityEngine
     {
         public static string operatingSystem => System.Runtime.InteropServices.RuntimeInformation.OSDescription;
         public static string deviceModel => "Stand-in";
-        public static string deviceUniqueIdentifier { get; set; } = "00000000000000000000000000000000";
+        /// <summary>This install's id: made once and kept under persistentDataPath (another install, another device).</summary>
+        public static string deviceUniqueIdentifier { get; set; } = DeviceId();
+
+        private static string DeviceId()
+        {
+            string path = System.IO.Path.Combine(Application.persistentDataPath, "DeviceId");
+            if (!System.IO.File.Exists(path)) System.IO.File.WriteAllText(path, System.Guid.NewGuid().ToString("N"));
+            return System.IO.File.ReadAllText(path);
+        }
     }
 
     /// <summary>Input state for the current frame; the host (or a test) sets it, nothing reads a device.</summary>
