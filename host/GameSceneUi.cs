@@ -309,10 +309,10 @@ namespace Host
 
         private static void BuildDebugPanel(GameObject canvas)
         {
-            GameObject debug = Ui(canvas, "Debug", typeof(InGameDebugPanelUI));
-            var script = debug.GetComponent<InGameDebugPanelUI>();
+            GameObject debug = Ui(canvas, "Debug");
+            GameObject panel = Ui(debug, "DebugPanel", typeof(InGameDebugPanelUI));
+            var script = panel.GetComponent<InGameDebugPanelUI>();
             Button(debug, "OpenDebugPanel", script.OpenDebugPanel);
-            GameObject panel = Ui(debug, "DebugPanel");
             Set(script, "_killMonstersButton", Button(panel, "KillMonsters", script.KillMonstersClicked));
             Set(script, "_destroyPortalButton", Button(panel, "DestroyPortal", script.DestroyPortalClicked));
             Set(script, "_forceDisconnectButton", Button(panel, "ForceDisconnect", script.ForceDisconnect));
