@@ -1,6 +1,8 @@
 // Scene 1 (the lobby, the meta screens): loaded by the preloader after login, unloaded on the way to a match or
 // back to the preloader. LobbyUiManager hides its own object (the lobby screen) when another meta screen opens,
-// so every other screen is a root of its own. Scene 4 (the new store) is asked for here.
+// so every other screen is a root of its own. Scene 4 (the new store) is asked for here. The game's UI hub
+// (GameUIManager) of the lobby hears the squad and matchmaking pushes; the game scene brings its own, which takes
+// over once the lobby is unloaded.
 using Assets.Scripts.Lobby;
 using Assets.Scripts.Lobby.Chest_Buttons;
 using Assets.Scripts.Lobby.Popups;
@@ -42,8 +44,8 @@ namespace Host
 
             BuildLeaderboards();
             BuildOldStore();
-            BuildLeveledUpPopup();
             BuildPromotionalPopup();
+            BuildLobbyGameUi();
             Set(new GameObject("StoreSceneLoader").AddComponent<LoadSceneAdditiveIfNotLoaded>(), "_sceneToLoad", Scenes.Store);
         }
 
@@ -119,8 +121,12 @@ namespace Host
             GameObject container = Node(root, "ChestUnlockContainer");
             Set(unlock, "_chestUnlockContainer", container);
             Set(unlock, "_uiContainer", Node(container, "UiContainer"));
-            Set(unlock, "_uiAnimator", container.AddComponent<Animator>());
-            Set(unlock, "_focusCardAnimator", Node(container, "FocusCard").AddComponent<Animator>());
+            var uiAnimator = container.AddComponent<Animator>();
+            uiAnimator.runtimeAnimatorController = ChestUnlockUiController();
+            Set(unlock, "_uiAnimator", uiAnimator);
+            var cardAnimator = Node(container, "FocusCard").AddComponent<Animator>();
+            cardAnimator.runtimeAnimatorController = FocusCardController();
+            Set(unlock, "_focusCardAnimator", cardAnimator);
             Set(unlock, "_chestAnimator", Node(container, "Chest").AddComponent<Animator>());
             Set(unlock, "_fullscreenButton", Hidden(Button(container, "Continue", "TAP TO CONTINUE", unlock.OnClick).gameObject));
             GameObject chests = Node(container, "ChestVisuals");
@@ -156,11 +162,53 @@ namespace Host
             Set(unlock, "_upgradableItemQuantityBarBackgroundColor", Gray);
             Set(unlock, "_nonUpgradableItemQuantityBarColor", Color.blue);
             Set(unlock, "_nonUpgradableItemQuantityBarBackgroundColor", Gray);
-            Set(unlock, "_uiAnimatorInExitEventName", "In");
-            Set(unlock, "_cardAnimatorSummaryOutEventName", "SummaryOut");
-            Set(unlock, "_cardAnimatorSummaryInEventName", "SummaryIn");
-            Set(unlock, "_cardAnimatorOpenEventName", "Open");
             return Fill(unlock, container);
+        }
+
+        /// <summary>The chest screen's own animation: its "in" plays out, then the cards come; leaving "in" tells the screen.</summary>
+        private static RuntimeAnimatorController ChestUnlockUiController()
+        {
+            var controller = new RuntimeAnimatorController { name = "ChestUnlockUi" };
+            controller.AddState("Empty");
+            controller.AddState("In", ExitEvent("InExit"));
+            controller.AddState("Shown");
+            controller.AddState("Out");
+            controller.AddTransition(null, "In", "In");
+            controller.AddTransition("In", null, "Shown", 0.5f);
+            controller.AddTransition(null, "CardIn", "Shown");
+            controller.AddTransition(null, "Opened", "Shown");
+            controller.AddTransition(null, "ForceEmpty", "Empty");
+            controller.AddTransition(null, "Out", "Out");
+            controller.AddTransition("Out", null, "Empty", 0.5f);
+            controller.AddTransition(null, "ForceClosed", "Empty");
+            return controller;
+        }
+
+        /// <summary>The focus card: each card opens (or is tapped open), then the summary comes in and goes out.</summary>
+        private static RuntimeAnimatorController FocusCardController()
+        {
+            var controller = new RuntimeAnimatorController { name = "ChestUnlockFocusCard" };
+            controller.AddState("Hidden");
+            controller.AddState("Opening", ExitEvent("OpenExit"));
+            controller.AddState("Opened");
+            controller.AddState("SummaryIn", ExitEvent("SummaryInExit"));
+            controller.AddState("Summary");
+            controller.AddState("SummaryOut", ExitEvent("SummaryOutExit"));
+            controller.AddTransition(null, "In", "Opening");
+            controller.AddTransition("Opening", null, "Opened", 0.5f);
+            controller.AddTransition(null, "Opened", "Opened");
+            controller.AddTransition(null, "SummaryIn", "SummaryIn");
+            controller.AddTransition("SummaryIn", null, "Summary", 0.5f);
+            controller.AddTransition(null, "SummaryOpened", "Summary");
+            controller.AddTransition(null, "SummaryOut", "SummaryOut");
+            controller.AddTransition("SummaryOut", null, "Hidden", 0.5f);
+            controller.AddTransition(null, "ForceClosed", "Hidden");
+            return controller;
+        }
+
+        private static Assets.Scripts.AnimatorScripts.OnExitStateMachineBehaviour ExitEvent(string eventName)
+        {
+            return Set(ScriptableObject.CreateInstance<Assets.Scripts.AnimatorScripts.OnExitStateMachineBehaviour>(), "_eventName", eventName);
         }
 
         private static ChestUnlockUi.CardTypeVisual[] CardVisuals(GameObject parent)
@@ -212,6 +260,7 @@ namespace Host
             GameObject canvas = Canvas("FriendsPanel");
             var panel = canvas.AddComponent<FriendsPanel>();
             GameObject list = Node(canvas, "FriendList", typeof(ScrollRect));
+            ((RectTransform)list.transform).sizeDelta = new Vector2(100, 800); // eight rows in view, as on a phone
             var scrollList = list.AddComponent<FriendsDynamicScrollList>();
             Set(scrollList, "_scrollRect", list.GetComponent<ScrollRect>());
             Set(scrollList, "_content", (RectTransform)Node(list, "Content").transform);
@@ -305,36 +354,6 @@ namespace Host
             return Prefab(button);
         }
 
-        /// <summary>Active at load as a singleton must be; its animator shows the popup, the background and rows are parts.</summary>
-        private static void BuildLeveledUpPopup()
-        {
-            GameObject canvas = Canvas("LeveledUp");
-            var popup = canvas.AddComponent<LeveledUpPopup>();
-            // The animator (no controller here) shows the container; it starts hidden.
-            GameObject container = Hidden(Node(canvas, "PopupContainer"));
-            Set(popup, "PopupContainer", container);
-            Set(popup, "BackgroundBlocker", Hidden(Button(canvas, "LevelUpBackground", null, () => popup.Hide(false)).gameObject));
-            Set(popup, "Animator", canvas.AddComponent<Animator>());
-            GameObject first = Node(container, "FirstNewUnitContainer");
-            Set(popup, "FirstNewUnitContainer", first);
-            Set(popup, "FirstNewUnit", Image(first, "FirstNewUnit"));
-            Set(popup, "FirstNewUnitBackground", Image(first, "FirstNewUnitBackground"));
-            GameObject second = Node(container, "SecondNewUnitContainer");
-            Set(popup, "SecondNewUnitContainer", second);
-            Set(popup, "SecondNewUnit", Image(second, "SecondNewUnit"));
-            Set(popup, "SecondNewUnitBackground", Image(second, "SecondNewUnitBackground"));
-            Set(popup, "Rank", Image(container, "Rank"));
-            Set(popup, "RankText", TmpLabel(container, "RankText"));
-            Set(popup, "ArenaName", TmpLabel(container, "ArenaName"));
-            Set(popup, "Disclaimer", TmpLabel(container, "Disclaimer"));
-            Set(popup, "AbilitiesTopRow", Node(container, "AbilitiesTopRow").transform);
-            Set(popup, "AbilitiesBottomRow", Node(container, "AbilitiesBottomRow").transform);
-            GameObject icon = Node((Transform)null, "AbilityIcon", typeof(Animator));
-            Fill(icon.AddComponent<Assets.Scripts.Abilities.AbilityIcon>());
-            Set(popup, "AbilityIconPrefab", Prefab(icon.transform).gameObject);
-            Button(container, "LevelUpOk", "OK", () => popup.Hide(true));
-        }
-
         /// <summary>Starts active (its first Awake tells the promotions it is ready, then hides it); shown by a promotion.</summary>
         private static void BuildPromotionalPopup()
         {
@@ -349,6 +368,40 @@ namespace Host
             Set(promotion, "_buttonText", TmpLabel(confirm.gameObject, "Label"));
             Button close = Button(content, "ClosePromotion", "X", promotion.CloseClicked);
             Set(promotion, "_closeButtonImage", close.GetComponent<Image>());
+        }
+
+        /// <summary>
+        /// The lobby's GameUIManager: the squad invite popup, the joining screen and the version; its pushes move the
+        /// player to the game (a match found, a squad joined). The match's screens come with the game scene.
+        /// </summary>
+        private static void BuildLobbyGameUi()
+        {
+            GameObject canvas = Canvas("GameUI");
+            canvas.GetComponent<Canvas>().sortingOrder = 40;
+            var gameUi = canvas.AddComponent<GameUIManager>();
+
+            GameObject network = Hidden(Node(canvas, "NameSelection"));
+            var networkUi = network.AddComponent<NetworkUI>();
+            Set(networkUi, "_nameField", Input(network, "NameField"));
+            Set(gameUi, "_nameSelectionScreen", networkUi);
+
+            GameObject loading = Hidden(Node(canvas, "Loading"));
+            var loadingUi = loading.AddComponent<LoadingUI>();
+            Set(loadingUi, "_message", Label(loading, "Message", "LOADING"));
+            Set(gameUi, "_loadingScreen", loadingUi);
+            Set(gameUi, "_versionText", Label(canvas, "Version"));
+
+            GameObject invite = Hidden(Node(canvas, "SquadInvite"));
+            var invitePopup = invite.AddComponent<InGameSquadInvitePopup>();
+            Set(invitePopup, "_popup", (RectTransform)invite.transform);
+            Set(invitePopup, "_inviteText", AdaptedLabel(invite, "InviteText"));
+            Set(invitePopup, "_timeFillImage", Image(invite, "TimeFill"));
+            Set(invitePopup, "_buttons", new[]
+            {
+                Button(invite, "AcceptInvite", "ACCEPT", () => invitePopup.RespondToSquadInvite(true)),
+                Button(invite, "RejectInvite", "REJECT", () => invitePopup.RespondToSquadInvite(false)),
+            });
+            Set(gameUi, "_inGameSquadInvitePopup", invitePopup);
         }
     }
 }

@@ -10,6 +10,7 @@ using Assets.Scripts.StateMachine;
 using Assets.Scripts.StateMachine.Base;
 using Assets.Scripts.StateMachine.States;
 using Assets.Scripts.StateMachine.Tutorial_States;
+using Assets.Scripts.Units;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Utils.Network;
 using UnityEngine;
@@ -35,6 +36,7 @@ namespace Host
 
         internal static void Build()
         {
+            new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
             GameObject network = Object("NetworkManager", typeof(WelrenexNetworkManager));
             var manager = network.GetComponent<WelrenexNetworkManager>();
             manager.playerPrefab = GamePrefabs.Get("Players/HumanPlayerProxy");
@@ -61,14 +63,46 @@ namespace Host
             Set(director, "_randomizeBots", true);
             Set(director, "_botPlayerPrefab", GamePrefabs.Get("Players/BotPlayerProxy").GetComponent<PlayerProxy>());
             Set(director, "_rankedBotTypes", new BotAIType[0]);
-            Set(managers.GetComponent<EffectManager>(), "_effectPrefabs", new System.Collections.Generic.List<EffectManager.EffectContainer>());
-            Set(managers.GetComponent<EffectManager>(), "_mechanicalUnitExplosionScales", new System.Collections.Generic.List<UnitTypeScale>());
-
-            // The shared elements scene (popups, top bar, armory) joins the game scene.
-            Set(Object("SharedElementsLoader").AddComponent<LoadSceneAdditiveIfNotLoaded>(), "_sceneToLoad", Scenes.SharedElements);
+            Set(managers.GetComponent<EffectManager>(), "_effectPrefabs", GamePrefabs.Effects);
+            // The machines' explosions, scaled by size.
+            Set(managers.GetComponent<EffectManager>(), "_mechanicalUnitExplosionScales", new[] { UnitType.Helicopter, UnitType.JetFighter, UnitType.Mech, UnitType.Artillery,
+                UnitType.Humvee, UnitType.HumveeGunner, UnitType.GatlingTurretGunner, UnitType.DummyHelicopter }
+                .Select(type => new UnitTypeScale { UnitType = type, Scale = type == UnitType.Mech || type == UnitType.Humvee ? 6f : 5f }).ToList());
 
             BuildCamera();
             BuildUi();
+
+            // The shared elements scene (top bar, armory, art tables) joins the game scene; where the game
+            // scene comes first (-t), its scripts wake once the shared elements are there, so they find its singletons.
+            GameObject loader = Object("SharedElementsLoader");
+            Set(loader.AddComponent<LoadSceneAdditiveIfNotLoaded>(), "_sceneToLoad", Scenes.SharedElements);
+            if (!SceneManager.GetSceneByBuildIndex(Scenes.SharedElements).isLoaded)
+            {
+                loader.AddComponent<WakeWithSharedElements>().Roots = SceneManager.GetSceneByBuildIndex(Scenes.Game).GetRootGameObjects().Where(root => root != loader).ToArray();
+                foreach (GameObject root in loader.GetComponent<WakeWithSharedElements>().Roots)
+                {
+                    root.SetActive(false);
+                }
+            }
+        }
+    }
+
+    /// <summary>Wakes the game scene's objects once the shared elements scene has loaded.</summary>
+    public class WakeWithSharedElements : MonoBehaviour
+    {
+        public GameObject[] Roots;
+
+        private void Update()
+        {
+            if (!SceneManager.GetSceneByBuildIndex(Scenes.SharedElements).isLoaded)
+            {
+                return;
+            }
+            foreach (GameObject root in Roots)
+            {
+                root.SetActive(true);
+            }
+            Destroy(this);
         }
     }
 }

@@ -66,11 +66,22 @@ namespace Host
     {
         private const string Usage = "commands: click NAME, type NAME TEXT, press NAME, release NAME, stick NAME X Y, wait SECONDS, screen, quit";
 
-        /// <summary>Set by `quit`: the program's loop ends.</summary>
-        public static bool QuitRequested { get; set; }
-
         /// <summary>Runs one console command and returns what it prints (empty when it has nothing to say).</summary>
         public static string Execute(string line)
+        {
+            try
+            {
+                return Run(line);
+            }
+            catch (Exception e)
+            {
+                // As the engine's event system does, an exception of the game's handler is logged and the program goes on.
+                Debug.LogException(e is System.Reflection.TargetInvocationException && e.InnerException != null ? e.InnerException : e);
+                return "";
+            }
+        }
+
+        private static string Run(string line)
         {
             string[] words = (line ?? "").Trim().Split((char[])null, 2, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0) return "";
@@ -89,7 +100,7 @@ namespace Host
                     return "";
                 case "screen": return Screen();
                 case "quit":
-                    QuitRequested = true;
+                    PlayerLoop.QuitRequested = true;
                     return "";
                 default: return "unknown command '" + words[0] + "'; " + Usage;
             }
