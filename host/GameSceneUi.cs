@@ -99,7 +99,7 @@ namespace Host
             var manager = controls.GetComponent<ControlManager>();
             Set(manager, "_mobileControls", mobile);
             Set(manager, "_fireControls", fire);
-            Set(manager, "_movementJoystick", Ui<UltimateJoystick>(mobile, "Movement Joystick"));
+            Set(manager, "_movementJoystick", ClientUi.Pointable(Ui<UltimateJoystick>(mobile, "Movement Joystick"), Assets.Scripts.Tutorial.Popups.HandpointerPositionType.Joystick));
             Set(manager, "_attackJoystick", Ui<UltimateJoystick>(fire, "Attack Joystick"));
             var buttons = new AbilityCooldownButton[3];
             for (var i = 0; i < buttons.Length; i++)
@@ -107,7 +107,7 @@ namespace Host
                 GameObject button = Ui(fire, "Ability " + (i + 1), typeof(AbilityCooldownButton));
                 GameObject container = Ui(button, "Container");
                 GameObject number = Ui(container, "Ability Number");
-                var ability = button.GetComponent<AbilityCooldownButton>();
+                var ability = ClientUi.Pointable(button.GetComponent<AbilityCooldownButton>(), Assets.Scripts.Tutorial.Popups.HandpointerPositionType.MainAbilityButton + i);
                 Set(ability, "_container", container);
                 Set(ability, "_abilityImage", Ui<Image>(container, "Ability Image"));
                 Set(ability, "_fillerImage", Ui<Image>(container, "Filler"));
