@@ -130,7 +130,7 @@ namespace Host
             var manager = controls.GetComponent<ControlManager>();
             Set(manager, "_mobileControls", mobile);
             Set(manager, "_fireControls", fire);
-            Set(manager, "_movementJoystick", Ui<UltimateJoystick>(mobile, "MovementJoystick"));
+            Set(manager, "_movementJoystick", ClientUi.Pointable(Ui<UltimateJoystick>(mobile, "MovementJoystick"), Assets.Scripts.Tutorial.Popups.HandpointerPositionType.Joystick));
             Set(manager, "_attackJoystick", Ui<UltimateJoystick>(fire, "AttackJoystick"));
             var buttons = new AbilityCooldownButton[3];
             for (var i = 0; i < buttons.Length; i++)
@@ -138,7 +138,7 @@ namespace Host
                 GameObject button = Ui(fire, "Ability" + (i + 1), typeof(AbilityCooldownButton));
                 GameObject container = Ui(button, "Container");
                 GameObject number = Ui(container, "AbilityNumber");
-                var ability = button.GetComponent<AbilityCooldownButton>();
+                var ability = ClientUi.Pointable(button.GetComponent<AbilityCooldownButton>(), Assets.Scripts.Tutorial.Popups.HandpointerPositionType.MainAbilityButton + i);
                 Set(ability, "_container", container);
                 Set(ability, "_abilityImage", Ui<Image>(container, "AbilityImage"));
                 Set(ability, "_fillerImage", Ui<Image>(container, "Filler"));
