@@ -1,10 +1,12 @@
-// Scene 2's camera and the match's UI: the controls (joysticks, ability buttons, mount button), unit selection,
-// round-end results, the HUD (round timer, announcements) and the debug panel; buttons call their scripts' click
+// Scene 2's camera and the match's UI: GameUIManager's screens (name selection, waiting, loading, death/respawn),
+// the controls (joysticks, ability buttons, mount button), unit selection, round-end results, the HUD (mini map,
+// round timer, announcements), the squad invite popup and the debug panel; buttons call their scripts' click
 // methods. Art is blank: images without sprites.
 using System.Collections.Generic;
 using Assets.Scripts.AnimatorScripts;
 using Assets.Scripts.Managers;
 using Assets.Scripts.UI;
+using Assets.Scripts.UI.MiniMap;
 using Assets.Scripts.UI.RoundEnd;
 using Assets.Scripts.Units;
 using Assets.Scripts.Utils;
@@ -48,11 +50,11 @@ namespace Host
         private static void BuildCamera()
         {
             GameObject camera = Object("CameraManager", typeof(CameraManager), typeof(ManualTimeScaleController));
-            GameObject position = Ui(camera, "Position Pivot");
-            GameObject rotation = Ui(position, "Rotation Pivot");
-            GameObject distance = Ui(rotation, "Distance Pivot");
-            GameObject shake = Ui(distance, "Shake Pivot", typeof(Animator));
-            Ui(shake, "Main Camera", typeof(Camera), typeof(AudioListener));
+            GameObject position = Ui(camera, "PositionPivot");
+            GameObject rotation = Ui(position, "RotationPivot");
+            GameObject distance = Ui(rotation, "DistancePivot");
+            GameObject shake = Ui(distance, "ShakePivot", typeof(Animator));
+            Ui(shake, "MainCamera", typeof(Camera), typeof(AudioListener));
             var manager = camera.GetComponent<CameraManager>();
             Set(manager, "_positionPivot", position.transform);
             Set(manager, "_rotationPivot", rotation.transform);
@@ -75,44 +77,73 @@ namespace Host
         }
 
         /// <summary>
-        /// The match's own UI. GameUIManager (name selection, waiting, loading, respawn, mini map, announcement, squad
-        /// invite) lives in the shared elements scene (3) that the game scene loads; the game scene holds the controls,
-        /// the HUD, unit selection, round end and the debug panel.
+        /// The match's UI: GameUIManager (the lobby's own goes with the lobby) on the HUD canvas, which the game's
+        /// states turn off while players are awaited and units selected; the full-screen states on a canvas of their own.
         /// </summary>
         private static void BuildUi()
         {
-            GameObject canvas = Object("GameHud", typeof(RectTransform), typeof(Canvas));
-            BuildControls(canvas);
-            BuildHud(canvas);
-            BuildDebugPanel(canvas);
+            // The round end screen first: the HUD's announcements look it up when they wake.
             GameObject screens = Object("GameScreens", typeof(RectTransform), typeof(Canvas));
-            BuildUnitSelection(screens);
             BuildRoundEnd(screens);
+            BuildUnitSelection(screens);
+            GameObject canvas = Object("GameUI", typeof(RectTransform), typeof(Canvas), typeof(GameUIManager));
+            var ui = canvas.GetComponent<GameUIManager>();
+
+            GameObject nameScreen = Ui(screens, "NameSelection", typeof(NetworkUI));
+            Set(nameScreen.GetComponent<NetworkUI>(), "_nameField", Ui<InputField>(nameScreen, "NameField"));
+            nameScreen.SetActive(false);
+            GameObject waiting = Ui(screens, "WaitingForPlayers");
+            Label(waiting, "Text", "WAITING FOR PLAYERS");
+            waiting.SetActive(false);
+            GameObject loading = Ui(screens, "Loading", typeof(LoadingUI));
+            Set(loading.GetComponent<LoadingUI>(), "_message", Label(loading, "Message"));
+            loading.SetActive(false);
+            GameObject death = Ui(screens, "Respawn", typeof(RespawnUI));
+            Set(death.GetComponent<RespawnUI>(), "_timer", Ui(death, "RespawnTimer", typeof(Text), typeof(TimerText)).GetComponent<TimerText>());
+            Button(death, "ChangeUnit", death.GetComponent<RespawnUI>().ChangeUnitClicked);
+            death.SetActive(false);
+
+            Set(ui, "_nameSelectionScreen", nameScreen.GetComponent<NetworkUI>());
+            Set(ui, "_waitingForPlayersScreen", waiting);
+            Set(ui, "_loadingScreen", loading.GetComponent<LoadingUI>());
+            Set(ui, "_deathScreen", death.GetComponent<RespawnUI>());
+            Set(ui, "_unitCanvasContainer", Ui(canvas, "UnitCanvases").transform);
+            Set(ui, "_versionText", Label(canvas, "Version"));
+            Set(ui, "_joystickCanvas", BuildControls(canvas));
+            Set(ui, "_miniMapUi", BuildHud(canvas));
+            GameObject suicide = Ui(canvas, "Suicide", typeof(SuicideButton));
+            suicide.AddComponent<Button>().onClick.AddListener(suicide.GetComponent<SuicideButton>().Clicked);
+            Label(suicide, "Text", "RESPAWN");
+            Set(ui, "_suicideButton", suicide.GetComponent<SuicideButton>());
+            Set(ui, "_returnToLobbyButton", Button(canvas, "ReturnToLobby", ui.ReturnToLobby));
+            Set(ui, "_inGameAnnouncement", BuildAnnouncement(canvas));
+            Set(ui, "_inGameSquadInvitePopup", BuildSquadInvite(screens));
+            BuildDebugPanel(canvas);
         }
 
         /// <summary>The mobile controls: movement and attack joysticks, three ability buttons and the mount button.</summary>
-        private static void BuildControls(GameObject canvas)
+        private static Canvas BuildControls(GameObject canvas)
         {
             GameObject controls = Ui(canvas, "Controls", typeof(Canvas), typeof(ControlManager));
-            GameObject mobile = Ui(controls, "Mobile Controls", typeof(Canvas));
-            GameObject fire = Ui(mobile, "Fire Controls");
+            GameObject mobile = Ui(controls, "MobileControls", typeof(Canvas));
+            GameObject fire = Ui(mobile, "FireControls");
             var manager = controls.GetComponent<ControlManager>();
             Set(manager, "_mobileControls", mobile);
             Set(manager, "_fireControls", fire);
-            Set(manager, "_movementJoystick", Ui<UltimateJoystick>(mobile, "Movement Joystick"));
-            Set(manager, "_attackJoystick", Ui<UltimateJoystick>(fire, "Attack Joystick"));
+            Set(manager, "_movementJoystick", ClientUi.Pointable(Ui<UltimateJoystick>(mobile, "MovementJoystick"), Assets.Scripts.Tutorial.Popups.HandpointerPositionType.Joystick));
+            Set(manager, "_attackJoystick", Ui<UltimateJoystick>(fire, "AttackJoystick"));
             var buttons = new AbilityCooldownButton[3];
             for (var i = 0; i < buttons.Length; i++)
             {
-                GameObject button = Ui(fire, "Ability " + (i + 1), typeof(AbilityCooldownButton));
+                GameObject button = Ui(fire, "Ability" + (i + 1), typeof(AbilityCooldownButton));
                 GameObject container = Ui(button, "Container");
-                GameObject number = Ui(container, "Ability Number");
-                var ability = button.GetComponent<AbilityCooldownButton>();
+                GameObject number = Ui(container, "AbilityNumber");
+                var ability = ClientUi.Pointable(button.GetComponent<AbilityCooldownButton>(), Assets.Scripts.Tutorial.Popups.HandpointerPositionType.MainAbilityButton + i);
                 Set(ability, "_container", container);
-                Set(ability, "_abilityImage", Ui<Image>(container, "Ability Image"));
+                Set(ability, "_abilityImage", Ui<Image>(container, "AbilityImage"));
                 Set(ability, "_fillerImage", Ui<Image>(container, "Filler"));
                 Set(ability, "_emptyImage", Ui<Image>(container, "Empty"));
-                Set(ability, "_buttonClickMask", Ui<Image>(container, "Click Mask"));
+                Set(ability, "_buttonClickMask", Ui<Image>(container, "ClickMask"));
                 Set(ability, "_cooldownTimerText", Label(container, "Cooldown"));
                 Set(ability, "_abilityNumberContainer", number);
                 Set(ability, "_abilityNumberCurrent", Label(number, "Current"));
@@ -128,13 +159,14 @@ namespace Host
             Set(manager, "_abilityButtons", buttons);
 
             GameObject mount = Ui(controls, "Mount", typeof(MountableUnitButton));
-            GameObject mountButton = Ui(mount, "Mount Button", typeof(Image), typeof(Button));
+            GameObject mountButton = Ui(mount, "MountButton", typeof(Image), typeof(Button));
             Set(mount.GetComponent<MountableUnitButton>(), "_buttonGameobject", mountButton);
             Set(mount.GetComponent<MountableUnitButton>(), "_buttonImage", mountButton.GetComponent<Image>());
             Set(mount.GetComponent<MountableUnitButton>(), "_enterSprite", Blank("Enter"));
             Set(mount.GetComponent<MountableUnitButton>(), "_exitSprite", Blank("Exit"));
             mountButton.GetComponent<Button>().onClick.AddListener(mount.GetComponent<MountableUnitButton>().Clicked);
             mountButton.SetActive(false);
+            return controls.GetComponent<Canvas>();
         }
 
         private static Sprite Blank(string name)
@@ -144,36 +176,68 @@ namespace Host
             return sprite;
         }
 
-        /// <summary>The HUD: the round timer and the round's victory and defeat announcements.</summary>
-        private static void BuildHud(GameObject canvas)
+        /// <summary>The HUD: mini map, round timer and the round's victory and defeat announcements.</summary>
+        private static MiniMapUi BuildHud(GameObject canvas)
         {
             GameObject hud = Ui(canvas, "HUD");
-            Ui(hud, "Round Timer", typeof(RoundTimer));
+            GameObject miniMap = Ui(hud, "MiniMap", typeof(CanvasGroup), typeof(MiniMapUi));
+            Set(miniMap.GetComponent<MiniMapUi>(), "_canvasGroup", miniMap.GetComponent<CanvasGroup>());
+            Set(miniMap.GetComponent<MiniMapUi>(), "_unitIndicatorsContainer", Ui(miniMap, "Indicators").GetComponent<RectTransform>());
+            Set(miniMap.GetComponent<MiniMapUi>(), "_segmentMapImage", Ui<Image>(miniMap, "SegmentMap"));
+            Ui(hud, "RoundTimer", typeof(RoundTimer));
             GameObject announcements = Ui(hud, "Announcements", typeof(AnnouncementsUi));
             Set(announcements.GetComponent<AnnouncementsUi>(), "_victoryVisualsContainer", Ui(announcements, "Victory"));
             Set(announcements.GetComponent<AnnouncementsUi>(), "_defeatVisualsContainer", Ui(announcements, "Defeat"));
+            return miniMap.GetComponent<MiniMapUi>();
+        }
+
+        private static InGameAnnouncement BuildAnnouncement(GameObject canvas)
+        {
+            GameObject announcement = Ui(canvas, "InGameAnnouncement", typeof(UnityEngine.Networking.NetworkIdentity), typeof(CanvasGroup), typeof(InGameAnnouncement));
+            var script = announcement.GetComponent<InGameAnnouncement>();
+            Set(script, "_canvasGroup", announcement.GetComponent<CanvasGroup>());
+            Set(script, "_backgroundImage", Ui<Image>(announcement, "Background"));
+            Set(script, "_announcementText", Label(announcement, "Announcement"));
+            return script;
+        }
+
+        private static InGameSquadInvitePopup BuildSquadInvite(GameObject canvas)
+        {
+            GameObject popup = Ui(canvas, "SquadInvite", typeof(InGameSquadInvitePopup));
+            var script = popup.GetComponent<InGameSquadInvitePopup>();
+            GameObject window = Ui(popup, "Popup");
+            Set(script, "_inviteText", Label(window, "InviteText").gameObject.AddComponent<TextAdapter>());
+            Set(script, "_timeFillImage", Ui<Image>(window, "TimeFill"));
+            Set(script, "_popup", window.GetComponent<RectTransform>());
+            Set(script, "_buttons", new[]
+            {
+                Button(window, "AcceptInvite", () => script.RespondToSquadInvite(true)),
+                Button(window, "RejectInvite", () => script.RespondToSquadInvite(false))
+            });
+            popup.SetActive(false);
+            return script;
         }
 
         private static void BuildUnitSelection(GameObject canvas)
         {
-            GameObject selection = Ui(canvas, "Unit Selection", typeof(UnitSelectionUIController));
+            GameObject selection = Ui(canvas, "UnitSelection", typeof(UnitSelectionUIController));
             var script = selection.GetComponent<UnitSelectionUIController>();
             GameObject container = Ui(selection, "Container");
             Set(script, "_container", container);
             Set(script, "_unitGridLayoutGroup", Ui<GridLayoutGroup>(container, "Units"));
-            Button(container, "Select Unit", script.SelectedButtonClicked);
-            Set(script, "_monsterOverrideToggle", Ui<Toggle>(container, "Play As Monster"));
-            GameObject starting = Ui(selection, "Game Starting");
+            Button(container, "SelectUnit", script.SelectedButtonClicked);
+            Set(script, "_monsterOverrideToggle", Ui<Toggle>(container, "PlayAsMonster"));
+            GameObject starting = Ui(selection, "GameStarting");
             Set(script, "_gameStartingContainer", starting);
-            Set(script, "_gameStartingText", Label(starting, "Starting Text"));
-            Set(script, "_gameStartingTimer", Ui(starting, "Starting Timer", typeof(Text), typeof(TimerText)).GetComponent<TimerText>());
+            Set(script, "_gameStartingText", Label(starting, "StartingText"));
+            Set(script, "_gameStartingTimer", Ui(starting, "StartingTimer", typeof(Text), typeof(TimerText)).GetComponent<TimerText>());
             starting.SetActive(false);
             container.SetActive(false);
 
             // The button each selectable unit gets; its click selects that unit.
             GameObject button = GamePrefabs.Prefab("UI/UnitSelectionButton", typeof(RectTransform), typeof(Image), typeof(Button), typeof(UnitSelectionButtonController));
             var controller = button.GetComponent<UnitSelectionButtonController>();
-            Set(controller, "_unitNameText", Label(button, "Unit Name"));
+            Set(controller, "_unitNameText", Label(button, "UnitName"));
             Set(controller, "_unitPortrait", Ui<Image>(button, "Portrait"));
             Set(controller, "_frameImage", button.GetComponent<Image>());
             Set(controller, "_suggestedIndication", Ui(button, "Suggested"));
@@ -184,45 +248,45 @@ namespace Host
 
         private static void BuildRoundEnd(GameObject canvas)
         {
-            GameObject roundEnd = Ui(canvas, "Round End", typeof(RoundEndUiController));
+            GameObject roundEnd = Ui(canvas, "RoundEnd", typeof(RoundEndUiController));
             var script = roundEnd.GetComponent<RoundEndUiController>();
-            GameObject root = Ui(roundEnd, "Round End Root", typeof(Animator));
-            GameObject first = Ui(root, "First Page");
-            GameObject second = Ui(root, "Second Page", typeof(RoundEndSecondPageController));
+            GameObject root = Ui(roundEnd, "RoundEndRoot", typeof(Animator));
+            GameObject first = Ui(root, "FirstPage");
+            GameObject second = Ui(root, "SecondPage", typeof(RoundEndSecondPageController));
             Set(script, "_roundEndUiRoot", root);
             Set(script, "_firstPageGameObject", first);
             Set(script, "_secondPageGameObject", second);
-            Set(script, "_roundEndCamera", Ui<Camera>(root, "Round End Camera"));
-            Set(script, "_monsterWonBackground", Blank("Monster Won"));
-            Set(script, "_armyWonBackground", Blank("Army Won"));
+            Set(script, "_roundEndCamera", Ui<Camera>(root, "RoundEndCamera"));
+            Set(script, "_monsterWonBackground", Blank("MonsterWon"));
+            Set(script, "_armyWonBackground", Blank("ArmyWon"));
             Set(script, "_roundEndScreenBackground", Ui<Image>(root, "Background"));
             Set(script, "_scoreScreenAnimator", root.GetComponent<Animator>());
-            Set(script, "_armyWonLogoObject", Ui(first, "Army Won"));
-            Set(script, "_monstersWonLogoObject", Ui(first, "Monsters Won"));
+            Set(script, "_armyWonLogoObject", Ui(first, "ArmyWon"));
+            Set(script, "_monstersWonLogoObject", Ui(first, "MonstersWon"));
             var army = new TopArmyListItem[4];
             for (var i = 0; i < army.Length; i++)
             {
-                army[i] = ListItem<TopArmyListItem>(first, "Army " + (i + 1));
+                army[i] = ListItem<TopArmyListItem>(first, "Army" + (i + 1));
                 Set(army[i], "_takenPlaceText", Ui<TextMeshProUGUI>(army[i].gameObject, "Place"));
             }
             Set(script, "_armyListItems", army);
-            Set(script, "_monsterListItems", new[] { ListItem<TopMonsterListItem>(first, "Monster 1"), ListItem<TopMonsterListItem>(first, "Monster 2") });
+            Set(script, "_monsterListItems", new[] { ListItem<TopMonsterListItem>(first, "Monster1"), ListItem<TopMonsterListItem>(first, "Monster2") });
 
             var page = second.GetComponent<RoundEndSecondPageController>();
-            Set(page, "_dnaChainView", Ui<Cobra.Scripts.Dna.Views.DnaChainView>(second, "Dna Chain"));
-            Set(second.transform.Find("Dna Chain").GetComponent<Cobra.Scripts.Dna.Views.DnaChainView>(), "_coloredPairs", new GameObject[0]);
-            Set(page, "_armyChestContainer", Ui(second, "Army Chest"));
-            Set(page, "_armyChestImage", Ui<Image>(second, "Army Chest Image"));
-            Set(page, "_crownChestProgressText", Ui<TextMeshProUGUI>(second, "Crown Chest Progress"));
+            Set(page, "_dnaChainView", Ui<Cobra.Scripts.Dna.Views.DnaChainView>(second, "DnaChain"));
+            Set(second.transform.Find("DnaChain").GetComponent<Cobra.Scripts.Dna.Views.DnaChainView>(), "_coloredPairs", new GameObject[0]);
+            Set(page, "_armyChestContainer", Ui(second, "ArmyChest"));
+            Set(page, "_armyChestImage", Ui<Image>(second, "ArmyChestImage"));
+            Set(page, "_crownChestProgressText", Ui<TextMeshProUGUI>(second, "CrownChestProgress"));
             Set(page, "_crownChestProgressionBars", new Image[0]);
-            Set(page, "_crownChestImage", Ui<Image>(second, "Crown Chest Image"));
-            Set(page, "_crownChestStarPosition", Ui(second, "Crown Chest Star"));
-            Set(page, "_monsterChestImage", Ui<Image>(second, "Monster Chest Image"));
-            Set(page, "_monsterLock", Ui<Image>(second, "Monster Lock"));
-            Set(page, "_monsterChestMessageText", Ui<TextMeshProUGUI>(second, "Monster Chest Message"));
-            Set(page, "_coinsRewardText", Ui<TextMeshProUGUI>(second, "Coins Reward"));
+            Set(page, "_crownChestImage", Ui<Image>(second, "CrownChestImage"));
+            Set(page, "_crownChestStarPosition", Ui(second, "CrownChestStar"));
+            Set(page, "_monsterChestImage", Ui<Image>(second, "MonsterChestImage"));
+            Set(page, "_monsterLock", Ui<Image>(second, "MonsterLock"));
+            Set(page, "_monsterChestMessageText", Ui<TextMeshProUGUI>(second, "MonsterChestMessage"));
+            Set(page, "_coinsRewardText", Ui<TextMeshProUGUI>(second, "CoinsReward"));
             Set(page, "_coinContainer", Ui(second, "Coins"));
-            Set(page, "_rankRewardText", Ui<TextMeshProUGUI>(second, "Rank Reward"));
+            Set(page, "_rankRewardText", Ui<TextMeshProUGUI>(second, "RankReward"));
             Set(page, "_rankContainer", Ui(second, "Rank"));
             Set(page, "_starConainters", new GameObject[0]);
             Set(page, "_starStartPosition", new GameObject[0]);
@@ -236,7 +300,7 @@ namespace Host
         {
             var item = Ui<T>(parent, name);
             Set(item, "_portraitTargetImage", Ui<Image>(item.gameObject, "Portrait"));
-            Set(item, "_starsImages", new[] { Ui<Image>(item.gameObject, "Star 1"), Ui<Image>(item.gameObject, "Star 2"), Ui<Image>(item.gameObject, "Star 3") });
+            Set(item, "_starsImages", new[] { Ui<Image>(item.gameObject, "Star1"), Ui<Image>(item.gameObject, "Star2"), Ui<Image>(item.gameObject, "Star3") });
             Set(item, "_unitNicknameText", Label(item.gameObject, "Nickname"));
             Set(item, "_backgroundGradientImage", Ui<Image>(item.gameObject, "Background"));
             Set(item, "_gainedScoreText", Label(item.gameObject, "Score"));
@@ -245,21 +309,21 @@ namespace Host
 
         private static void BuildDebugPanel(GameObject canvas)
         {
-            GameObject debug = Ui(canvas, "Debug", typeof(InGameDebugPanelUI));
-            var script = debug.GetComponent<InGameDebugPanelUI>();
-            Button(debug, "Open Debug Panel", script.OpenDebugPanel);
-            GameObject panel = Ui(debug, "Debug Panel");
-            Set(script, "_killMonstersButton", Button(panel, "Kill Monsters", script.KillMonstersClicked));
-            Set(script, "_destroyPortalButton", Button(panel, "Destroy Portal", script.DestroyPortalClicked));
-            Set(script, "_forceDisconnectButton", Button(panel, "Force Disconnect", script.ForceDisconnect));
-            Set(script, "_whiteCityModeButton", Button(panel, "White City Mode", script.ToggleWhiteCityMode));
-            var cameraLog = Ui<Toggle>(panel, "Camera Log");
+            GameObject debug = Ui(canvas, "Debug");
+            GameObject panel = Ui(debug, "DebugPanel", typeof(InGameDebugPanelUI));
+            var script = panel.GetComponent<InGameDebugPanelUI>();
+            Button(debug, "OpenDebugPanel", script.OpenDebugPanel);
+            Set(script, "_killMonstersButton", Button(panel, "KillMonsters", script.KillMonstersClicked));
+            Set(script, "_destroyPortalButton", Button(panel, "DestroyPortal", script.DestroyPortalClicked));
+            Set(script, "_forceDisconnectButton", Button(panel, "ForceDisconnect", script.ForceDisconnect));
+            Set(script, "_whiteCityModeButton", Button(panel, "WhiteCityMode", script.ToggleWhiteCityMode));
+            var cameraLog = Ui<Toggle>(panel, "CameraLog");
             cameraLog.onValueChanged.AddListener(on => script.CameraDebugToggleClicked());
             Set(script, "_cameraLogToggle", cameraLog);
-            Button(panel, "Close Debug Panel", script.CloseDebugPanel);
-            GameObject timeScale = Ui(panel, "Time Scale", typeof(UnityEngine.Networking.NetworkIdentity), typeof(Assets.Scripts.Utils.Network.NetworkedTimeScaleUtility));
-            Set(timeScale.GetComponent<Assets.Scripts.Utils.Network.NetworkedTimeScaleUtility>(), "_timeScaleText", Label(timeScale, "Time Scale Text"));
-            Set(timeScale.GetComponent<Assets.Scripts.Utils.Network.NetworkedTimeScaleUtility>(), "_timeScaleSlider", Ui<Slider>(timeScale, "Time Scale Slider"));
+            Button(panel, "CloseDebugPanel", script.CloseDebugPanel);
+            GameObject timeScale = Ui(panel, "TimeScale", typeof(UnityEngine.Networking.NetworkIdentity), typeof(Assets.Scripts.Utils.Network.NetworkedTimeScaleUtility));
+            Set(timeScale.GetComponent<Assets.Scripts.Utils.Network.NetworkedTimeScaleUtility>(), "_timeScaleText", Label(timeScale, "TimeScaleText"));
+            Set(timeScale.GetComponent<Assets.Scripts.Utils.Network.NetworkedTimeScaleUtility>(), "_timeScaleSlider", Ui<Slider>(timeScale, "TimeScaleSlider"));
             panel.SetActive(false);
         }
     }
