@@ -5,6 +5,8 @@ using Assets.Scripts.Data;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Networking.Meta;
+using Assets.Scripts.Networking.Meta.Objects;
+using Assets.Scripts.Player.Controller;
 using Assets.Scripts.StateMachine;
 using Assets.Scripts.Types;
 using Host;
@@ -16,7 +18,8 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// A match in the host's game scene: the server's intermission.
+    /// A match in the host's game scene: a human in a host (server and player in one program, as -t host runs it)
+    /// against the meta server stand-in, and the server's own intermission.
     /// </summary>
     public class MatchJoinTests : IDisposable
     {
@@ -41,6 +44,18 @@ namespace Game.Tests
             RunUntil(() => WelrenexNetworkManager.Instance != null && SceneManager.GetSceneByBuildIndex(Scenes.SharedElements).isLoaded, 5);
             PlayerLoop.RunFrame(1f / 30f);
             PlayerLoop.RunFrame(1f / 30f);
+        }
+
+        /// <summary>
+        /// -t host's start: the game scene hosts at once and the preloader's meta login comes in before the
+        /// player's proxy logs in to the game server.
+        /// </summary>
+        private static void HostWithMetaLogin()
+        {
+            LoadGameScene();
+            MetaServerWrapper.Login(null, response => { });
+            RunUntil(() => MetaServerWrapper.LoginResponse != null, 5);
+            WelrenexNetworkManager.Instance.Host();
         }
 
         /// <summary>Each test starts, as a new program would, with no scene objects left by another (singletons made on demand included).</summary>
@@ -105,6 +120,58 @@ namespace Game.Tests
             {
                 CobraStateMachine.GameStateChanged -= onState;
             }
+        }
+
+        [Fact]
+        public void AHumanInAHostLogsInAndIsShownUnitSelection()
+        {
+            using (var server = MetaServer.MetaServerApp.Start())
+            {
+                NewPlayer(server);
+
+                HostWithMetaLogin();
+                RunUntil(() => HostCommands.Execute("screen").Contains("[SharedElements] Armory"), 20);
+
+                PlayerControllerServer human = ServerPlayerManager.AllHumanPlayers.Single();
+                Assert.True(human.IsLoggedIn);
+                Assert.Equal("Tester", human.PlayerName);
+                string screen = HostCommands.Execute("screen");
+                Assert.Contains("[SharedElements] Armory", screen);
+                Assert.Contains("UnitButton(Clone) [click] \"Soldier\"", screen);
+                Assert.Contains("Select [click] \"SELECT\"", screen);
+            }
+        }
+
+        [Fact]
+        public void AHumanWhoPlaysARoundReceivesItsResultsFromTheMetaServer()
+        {
+            using (var server = MetaServer.MetaServerApp.Start())
+            {
+                MetaServer.Player player = NewPlayer(server);
+                RoundOverPlayerResult received = null;
+
+                HostWithMetaLogin();
+                RunUntil(() => CobraStateMachine.Instance.GameState != GameStateType.StartingGameServer, 10);
+                GlobalConfigManager.instance.InitialUnitSelectionTime = 2;
+                GlobalConfigManager.instance.RoundTime = 3;
+                RunUntil(() => HostCommands.Execute("screen").Contains("[SharedElements] Armory"), 20);
+                PlayerControllerClient.Me.ReceivedRoundOverResults += (result, mutationPoints) => received = result;
+                Assert.Equal("", HostCommands.Execute("click Select"));
+                RunUntil(() => received != null, 30);
+
+                Assert.NotNull(received);
+                Assert.Equal(player.PlayerId, received.Id);
+                Assert.Equal(player.Rank, received.TotalRankPoints);
+            }
+        }
+
+        /// <summary>This device's player at the meta server stand-in, past the tutorial.</summary>
+        private static MetaServer.Player NewPlayer(MetaServer.MetaServerApp server)
+        {
+            var player = server.State.NewPlayer(null, null, "0:" + SystemInfo.deviceUniqueIdentifier);
+            player.Name = "Tester";
+            player.TutorialGamePhase = player.TutorialLobbyPhase = 5;
+            return player;
         }
     }
 }
