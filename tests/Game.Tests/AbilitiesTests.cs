@@ -18,7 +18,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class AbilitiesTests
+    public class AbilitiesTests : FreshProcess
     {
         private const int TargetLayer = 9;
 

@@ -1,6 +1,3 @@
-using System;
-using System.Linq;
-using System.Reflection;
 using Assets.Scripts.Networking.Meta;
 using Assets.Scripts.Networking.Meta.Data;
 using Host;
@@ -14,44 +11,8 @@ namespace Game.Tests
     /// The client's start as the program runs it: scene 0 loaded by the host, the host's scenes, the player's
     /// console commands, a meta server at the shipped endpoint (or none).
     /// </summary>
-    public class BootTests : IDisposable
+    public class BootTests : FreshProcess
     {
-        private const int Empty = 99;
-
-        public BootTests()
-        {
-            Leave();
-        }
-
-        public void Dispose()
-        {
-            Leave();
-        }
-
-        /// <summary>
-        /// Leaves every scene and every object (those kept across scenes, and singletons a leaving object asked for
-        /// again), and the login, as a new process would have them.
-        /// </summary>
-        private static void Leave()
-        {
-            SceneManager.RegisterSceneLoader(Empty, "Empty", () => { });
-            SceneManager.LoadScene(Empty);
-            PlayerLoop.RunFrame(0.02f);
-            for (int pass = 0; pass < 3; pass++)
-            {
-                foreach (GameObject root in UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null))
-                {
-                    UnityEngine.Object.Destroy(root);
-                }
-                PlayerLoop.RunFrame(0.02f);
-            }
-            PlayerLoop.QuitRequested = false;
-            MetaServerWrapper.LoginResponse = null;
-            typeof(MetaServerWrapper).GetField("_isNewSession", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
-            typeof(MetaServerWrapper).GetField("_sessionToken", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            PlayerMetaStateClientManager.ClientInstance = null;
-        }
-
         [Fact]
         public void AReturningPlayerBootsIntoTheLobbyAndTheTopBarOpensEachMetaScreen()
         {

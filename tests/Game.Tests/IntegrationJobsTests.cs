@@ -22,49 +22,18 @@ namespace Game.Tests
     /// console commands, the meta server stand-in at the shipped endpoint; the other player's or the server's
     /// side is what the stand-in holds or is told.
     /// </summary>
-    public class IntegrationJobsTests : IDisposable
+    public class IntegrationJobsTests : FreshProcess
     {
-        private const int Empty = 98;
         private readonly MetaServer.MetaServerApp _server = MetaServer.MetaServerApp.Start();
         private readonly bool _connectLocal = StaticConfigurationManager.ClientConfiguration.ConnectLocal;
         private readonly bool _debugMode = StaticConfigurationManager.SharedConfiguration.DebugMode;
 
-        public IntegrationJobsTests()
-        {
-            // A new process has no session yet: the next login starts one.
-            typeof(ClientSessionManager).GetField("_shouldStartNewSession", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
-        }
-
-        public void Dispose()
+        public override void Dispose()
         {
             _server.Dispose();
             StaticConfigurationManager.ClientConfiguration.ConnectLocal = _connectLocal;
             StaticConfigurationManager.SharedConfiguration.DebugMode = _debugMode;
-            NetworkClient.ShutdownAll();
-            // Leaves every scene and the kept objects, and the login, as a new process would have them.
-            SceneManager.RegisterSceneLoader(Empty, "Empty", () => { });
-            SceneManager.LoadScene(Empty, LoadSceneMode.Additive);
-            PlayerLoop.RunFrame(0.02f);
-            SceneManager.SetActiveScene(SceneManager.GetSceneByBuildIndex(Empty));
-            for (int i = SceneManager.sceneCount - 1; i >= 0; i--)
-            {
-                if (SceneManager.GetSceneAt(i).buildIndex != Empty)
-                {
-                    SceneManager.UnloadSceneAsync(SceneManager.GetSceneAt(i));
-                    PlayerLoop.RunFrame(0.02f);
-                }
-            }
-            foreach (GameObject kept in UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null && g.scene.name == "DontDestroyOnLoad"))
-            {
-                UnityEngine.Object.Destroy(kept);
-            }
-            PlayerLoop.RunFrame(0.02f);
-            PlayerLoop.QuitRequested = false;
-            MetaServerWrapper.LoginResponse = null;
-            typeof(MetaServerWrapper).GetField("_isNewSession", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
-            typeof(MetaServerWrapper).GetField("_sessionToken", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            PlayerMetaStateClientManager.ClientInstance = null;
-            TutorialFlowManager.InitializeTutorialPhases(LobbyTutorialPhase.New, GameTutorialPhase.New);
+            base.Dispose();
         }
 
         /// <summary>This device's player, past the tutorial, and the client booted into the lobby.</summary>

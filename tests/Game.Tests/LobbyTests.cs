@@ -21,7 +21,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class LobbyTests
+    public class LobbyTests : FreshProcess
     {
         [Fact]
         public void ChestNotificationEventsResolveToTheirTriggerTimesAndSameMinuteOnesMerge()

@@ -20,7 +20,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class MatchTests
+    public class MatchTests : FreshProcess
     {
         private static void RunUntil(Func<bool> done, float frameSeconds)
         {

@@ -21,26 +21,14 @@ namespace Game.Tests
     /// Meta jobs through MetaServerWrapper against the meta server stand-in, started in this process at the shipped
     /// endpoint (loopback).
     /// </summary>
-    public class MetaServerTests : IDisposable
+    public class MetaServerTests : FreshProcess
     {
         private readonly MetaServerApp _metaServer = MetaServerApp.Start();
 
-        public MetaServerTests()
-        {
-            if (Resources.Load<TextAsset>("Data/abilities") == null)
-            {
-                Resources.Register("Data/abilities", new TextAsset("{\"Abilities\":[{\"Id\":\"Minigun\",\"UnitType\":\"Soldier\"}]}"));
-            }
-        }
-
-        public void Dispose()
+        public override void Dispose()
         {
             _metaServer.Dispose();
-            MetaServerWrapper.LoginResponse = null;
-            // The session the login opened: no public way back, so its fields are reset as the process started them.
-            typeof(MetaServerWrapper).GetField("_isNewSession", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
-            typeof(MetaServerWrapper).GetField("_sessionToken", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            PlayerMetaStateClientManager.ClientInstance = null;
+            base.Dispose();
         }
 
         [Fact]

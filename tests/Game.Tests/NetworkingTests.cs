@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class NetworkingTests
+    public class NetworkingTests : FreshProcess
     {
         private const short HandshakeMessageId = 56;
 

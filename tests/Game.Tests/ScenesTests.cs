@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class ScenesTests
+    public class ScenesTests : FreshProcess
     {
         [Fact]
         public void ThePersistentDebugSceneOutlivesTheNextSingleLoadAndTheOtherDoesNot()

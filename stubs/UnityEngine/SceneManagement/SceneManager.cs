@@ -173,10 +173,11 @@ namespace UnityEngine.SceneManagement
         private static void Unload(SceneData data)
         {
             if (!Loaded.Contains(data)) return;
+            // Objects made while the scene goes (a leaving object asking a singleton back) join the scene that stays active.
+            if (data == _active && Loaded.Count > 1) ChangeActive(Loaded.First(s => s != data));
             foreach (GameObject root in new Scene(data.Handle).GetRootGameObjects()) root.DestroyNow();
             data.Loaded = false;
             Loaded.Remove(data);
-            if (data == _active && Loaded.Count > 0) ChangeActive(Loaded[0]);
         }
 
         private static void Load(int buildIndex, LoadSceneMode mode)
@@ -187,6 +188,7 @@ namespace UnityEngine.SceneManagement
             if (mode == LoadSceneMode.Single)
             {
                 _active = data;
+                TargetHandle = data.Handle;
                 foreach (SceneData other in Loaded.Where(s => s != data).ToArray()) Unload(other);
             }
 
