@@ -16,9 +16,8 @@ namespace Game.Tests
     /// The lobby's chest and promotion jobs as the program runs them: the host's scenes from scene 0, a returning
     /// player's login against the meta server stand-in at the shipped endpoint, the player's console commands.
     /// </summary>
-    public class LobbyJobsTests : IDisposable
+    public class LobbyJobsTests : FreshProcess
     {
-        private const int Empty = 99;
         private readonly MetaServerApp _metaServer = MetaServerApp.Start();
 
         public LobbyJobsTests()
@@ -33,23 +32,10 @@ namespace Game.Tests
             WaitFor(screen => screen.Contains("DailyChests:"));
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             _metaServer.Dispose();
-            SceneManager.RegisterSceneLoader(Empty, "Empty", () => { });
-            SceneManager.LoadScene(Empty);
-            PlayerLoop.RunFrame(0.02f);
-            // The kept objects go, but for the process's coroutine helper, which the game's static timers tick on.
-            foreach (GameObject kept in UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null && g.scene.name == "DontDestroyOnLoad"
-                && g.GetComponent<MideRel.Utils.JBMonoHelper>() == null))
-            {
-                UnityEngine.Object.Destroy(kept);
-            }
-            PlayerLoop.RunFrame(0.02f);
-            MetaServerWrapper.LoginResponse = null;
-            typeof(MetaServerWrapper).GetField("_isNewSession", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
-            typeof(MetaServerWrapper).GetField("_sessionToken", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            PlayerMetaStateClientManager.ClientInstance = null;
+            base.Dispose();
         }
 
         private Player Me => _metaServer.State.PlayerBySession(MetaServerWrapper.LoginResponse.SessionToken);

@@ -14,31 +14,8 @@ namespace Game.Tests
     /// The tutorial as a player meets it: the program's boot against the meta server stand-in, the host's scenes
     /// (scene 5 with the flow's animator controller), the player's console commands.
     /// </summary>
-    public class TutorialTests : IDisposable
+    public class TutorialTests : FreshProcess
     {
-        public TutorialTests()
-        {
-            // As a new process: another test's scenes may have left objects behind (a hand pointer made by a
-            // lookup, say), in no scene that unloads.
-            new BootTests().Dispose();
-            foreach (GameObject root in UnityEngine.Object.FindObjectsOfType<GameObject>())
-            {
-                if (root.transform.parent == null)
-                {
-                    UnityEngine.Object.Destroy(root);
-                }
-            }
-            PlayerLoop.RunFrame(0.02f);
-        }
-
-        public void Dispose()
-        {
-            // The tutorial's phases are the process's; the next test's login sets them anew.
-            TutorialFlowManager.SetTutorial(false);
-            TutorialFlowManager.InitializeTutorialPhases(LobbyTutorialPhase.Completed, GameTutorialPhase.Completed);
-            new BootTests().Dispose();
-        }
-
         [Fact]
         public void ALobbyPhaseLeftToPlayStartsWhenTheLobbyOpensAndItsStepAdvancesWhenThePlayerOpensTheArmory()
         {
