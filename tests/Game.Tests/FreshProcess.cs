@@ -59,6 +59,7 @@ namespace Game.Tests
                 PlayerLoop.RunFrame(0.02f);
             }
             PlayerLoop.QuitRequested = false;
+            Time.timeScale = 1f;
 
             MetaServerWrapper.LoginResponse = null;
             PlayerMetaStateClientManager.ClientInstance = null;
@@ -70,6 +71,7 @@ namespace Game.Tests
             SetStatic(typeof(MetaServerWrapper), "_sessionToken", null);
             SetStatic(typeof(MetaServerWrapper), "<IsConnectingToGameServer>k__BackingField", false);
             SetStatic(typeof(ClientSessionManager), "_shouldStartNewSession", true);
+            SetStatic(typeof(ClientSessionManager), "_didLoseConnection", false);
             SetStatic(typeof(WelrenexNetworkManager), "<IsServer>k__BackingField", false);
             SetStatic(typeof(WelrenexNetworkManager), "<IsClient>k__BackingField", false);
         }
