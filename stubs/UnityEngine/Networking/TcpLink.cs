@@ -104,7 +104,11 @@ namespace UnityEngine.Networking
             if (Closed || _connecting || _outgoing.Count == 0) return;
             int sent = _socket.Send(_outgoing.ToArray(), 0, _outgoing.Count, SocketFlags.None, out SocketError error);
             if (error == SocketError.Success) _outgoing.RemoveRange(0, sent);
-            else if (error != SocketError.WouldBlock) Close();
+            else if (error != SocketError.WouldBlock)
+            {
+                _outgoing.Clear();
+                Close();
+            }
         }
 
         /// <summary>Sends what waits, then puts each whole frame received in the inbox; false once the other end has closed.</summary>
