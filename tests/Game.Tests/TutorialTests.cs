@@ -18,8 +18,23 @@ namespace Game.Tests
     {
         public TutorialTests()
         {
-            // As a new process: another test's scenes may have left objects behind (a hand pointer made by a
-            // lookup, say), in no scene that unloads.
+            LeaveNothingBehind();
+        }
+
+        public void Dispose()
+        {
+            // The tutorial's phases are the process's; the next test's login sets them anew.
+            TutorialFlowManager.SetTutorial(false);
+            TutorialFlowManager.InitializeTutorialPhases(LobbyTutorialPhase.Completed, GameTutorialPhase.Completed);
+            LeaveNothingBehind();
+        }
+
+        /// <summary>
+        /// As a new process: every scene, kept object and login gone, and the objects a scene's teardown made
+        /// in no scene that unloads (a hand pointer made by a lookup, say).
+        /// </summary>
+        private static void LeaveNothingBehind()
+        {
             new BootTests().Dispose();
             foreach (GameObject root in UnityEngine.Object.FindObjectsOfType<GameObject>())
             {
@@ -29,14 +44,6 @@ namespace Game.Tests
                 }
             }
             PlayerLoop.RunFrame(0.02f);
-        }
-
-        public void Dispose()
-        {
-            // The tutorial's phases are the process's; the next test's login sets them anew.
-            TutorialFlowManager.SetTutorial(false);
-            TutorialFlowManager.InitializeTutorialPhases(LobbyTutorialPhase.Completed, GameTutorialPhase.Completed);
-            new BootTests().Dispose();
         }
 
         [Fact]
