@@ -45,6 +45,7 @@ public class PreloaderFlow : MonoBehaviour
     private const string CLIENT_MESSAGE_TITLE = "Message from HQ";
     private string clientMessage;
     private Coroutine _pushWaitCoroutine;
+    private bool _isDedicatedServer;
 
     private void Awake()
     {
@@ -73,6 +74,7 @@ public class PreloaderFlow : MonoBehaviour
                     // Any "-t" argument makes this a server instance, which skips client startup
                     // and goes straight to the game scene.
                     serverFlag = true;
+                    _isDedicatedServer = string.Equals(cmdArgs[iter + 1], "server", StringComparison.OrdinalIgnoreCase);
                 }
 
                 if (cmdArgs[iter] == "-g")
@@ -118,6 +120,9 @@ public class PreloaderFlow : MonoBehaviour
 
     private void Start()
     {
+        // A dedicated server never logs in as a player.
+        if (_isDedicatedServer) return;
+
         // Login is only attempted once the preloader data says the game is not in maintenance.
         Assets.Scripts.Networking.Meta.Objects.PreloaderData.LoadData().Done(delegate (Assets.Scripts.Networking.Meta.Objects.PreloaderData data)
         {

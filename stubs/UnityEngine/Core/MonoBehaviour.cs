@@ -48,6 +48,11 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
+            if (this == null)
+            {
+                Debug.LogError($"Coroutine couldn't be started because the behaviour '{GetType().Name}' has been destroyed!");
+                return null;
+            }
             if (!gameObject.activeInHierarchy)
             {
                 Debug.LogError($"Coroutine couldn't be started because the the game object '{name}' is inactive!");
