@@ -66,14 +66,15 @@ namespace Game.Tests
             TutorialFlowManager.InitializeTutorialPhases(LobbyTutorialPhase.New, GameTutorialPhase.New);
             TutorialFlowManager.SetTutorial(false);
             MonsterSpawnManager.OverrideMonsterAmount(-1);
+            ServerPlayerManager.Clear();
             // No public way back for these: set as the process starts them.
             SetStatic(typeof(MetaServerWrapper), "_isNewSession", true);
             SetStatic(typeof(MetaServerWrapper), "_sessionToken", null);
-            SetStatic(typeof(MetaServerWrapper), "<IsConnectingToGameServer>k__BackingField", false);
             SetStatic(typeof(ClientSessionManager), "_shouldStartNewSession", true);
             SetStatic(typeof(ClientSessionManager), "_didLoseConnection", false);
-            SetStatic(typeof(WelrenexNetworkManager), "<IsServer>k__BackingField", false);
-            SetStatic(typeof(WelrenexNetworkManager), "<IsClient>k__BackingField", false);
+            typeof(WelrenexNetworkManager).GetProperty(nameof(WelrenexNetworkManager.IsServer)).SetValue(null, false);
+            typeof(WelrenexNetworkManager).GetProperty(nameof(WelrenexNetworkManager.IsClient)).SetValue(null, false);
+            typeof(MetaServerWrapper).GetProperty(nameof(MetaServerWrapper.IsConnectingToGameServer)).SetValue(null, false);
         }
 
         private static void SetStatic(Type type, string field, object value)

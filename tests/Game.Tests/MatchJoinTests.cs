@@ -21,10 +21,8 @@ namespace Game.Tests
     /// A match in the host's game scene: a human in a host (server and player in one program, as -t host runs it)
     /// against the meta server stand-in, and the server's own intermission.
     /// </summary>
-    public class MatchJoinTests : IDisposable
+    public class MatchJoinTests : FreshProcess
     {
-        private const int Empty = 98;
-
         private static void RunUntil(Func<bool> done, float seconds, float frameSeconds = 1f / 30f)
         {
             var watch = System.Diagnostics.Stopwatch.StartNew();
@@ -56,38 +54,6 @@ namespace Game.Tests
             MetaServerWrapper.Login(null, response => { });
             RunUntil(() => MetaServerWrapper.LoginResponse != null, 5);
             WelrenexNetworkManager.Instance.Host();
-        }
-
-        /// <summary>Each test starts, as a new program would, with no scene objects left by another (singletons made on demand included).</summary>
-        public MatchJoinTests()
-        {
-            DestroySceneObjects();
-        }
-
-        private static void DestroySceneObjects()
-        {
-            for (int pass = 0; pass < 2; pass++)
-            {
-                foreach (GameObject left in UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null && g.scene.name != "DontDestroyOnLoad"))
-                {
-                    UnityEngine.Object.Destroy(left);
-                }
-                PlayerLoop.RunFrame(0.02f);
-            }
-        }
-
-        public void Dispose()
-        {
-            NetworkServer.Shutdown();
-            NetworkClient.ShutdownAll();
-            SceneManager.RegisterSceneLoader(Empty, "Empty", () => { });
-            SceneManager.LoadScene(Empty);
-            PlayerLoop.RunFrame(0.02f);
-            DestroySceneObjects();
-            ServerPlayerManager.Clear();
-            MetaServerWrapper.LoginResponse = null;
-            typeof(WelrenexNetworkManager).GetProperty(nameof(WelrenexNetworkManager.IsServer)).SetValue(null, false);
-            typeof(WelrenexNetworkManager).GetProperty(nameof(WelrenexNetworkManager.IsClient)).SetValue(null, false);
         }
 
         [Fact]
