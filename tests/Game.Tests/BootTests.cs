@@ -39,7 +39,7 @@ namespace Game.Tests
             PlayerLoop.RunFrame(0.02f);
             for (int pass = 0; pass < 3; pass++)
             {
-                foreach (GameObject root in UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null))
+                foreach (GameObject root in UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null && g.GetComponent<MideRel.Utils.JBMonoHelper>() == null))
                 {
                     UnityEngine.Object.Destroy(root);
                 }

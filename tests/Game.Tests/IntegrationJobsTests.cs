@@ -54,7 +54,7 @@ namespace Game.Tests
                     PlayerLoop.RunFrame(0.02f);
                 }
             }
-            foreach (GameObject kept in UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null && g.scene.name == "DontDestroyOnLoad"))
+            foreach (GameObject kept in UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null && g.scene.name == "DontDestroyOnLoad" && g.GetComponent<MideRel.Utils.JBMonoHelper>() == null))
             {
                 UnityEngine.Object.Destroy(kept);
             }

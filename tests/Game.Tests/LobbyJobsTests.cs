@@ -1,11 +1,14 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Assets.Scripts.Networking.Meta;
 using Assets.Scripts.Networking.Meta.Data;
 using Assets.Scripts.Tutorial.Types;
+using Assets.Scripts.Utils;
 using Host;
 using MetaServer;
+using MideRel.Utils;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -27,6 +30,14 @@ namespace Game.Tests
             _metaServer.State.Data.StartingProfile.TutorialGamePhase = (int)GameTutorialPhase.Completed;
             _metaServer.State.Data.StartingProfile.TutorialLobbyPhase = (int)LobbyTutorialPhase.Completed;
             _metaServer.State.Data.Chests["Tutorial"].UnlockSeconds = 2;
+            // The game's timers tick on the coroutine helper they found first; a test before this one may have destroyed it.
+            RuntimeHelpers.RunClassConstructor(typeof(Timer).TypeHandle);
+            var onUpdateFrame = (Delegate)typeof(JBMonoHelper).GetField("OnUpdateFrame", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(JBMonoHelper.HelperGameObject);
+            if (onUpdateFrame == null || onUpdateFrame.GetInvocationList().All(handler => handler.Method.DeclaringType != typeof(Timer)))
+            {
+                JBMonoHelper.HelperGameObject.OnUpdateFrame += (Action)Delegate.CreateDelegate(typeof(Action),
+                    typeof(Timer).GetMethod("UpdateTimersEveryFrame", BindingFlags.NonPublic | BindingFlags.Static));
+            }
             Host.Program.Boot(new string[0]);
             // The game reads its ability table once per process: a test before this one may have read a smaller one.
             typeof(DynamicAbilityMetadataManager).GetMethod("InitData", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
@@ -41,7 +52,7 @@ namespace Game.Tests
             PlayerLoop.RunFrame(0.02f);
             // The kept objects go, but for the process's coroutine helper, which the game's static timers tick on.
             foreach (GameObject kept in UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null && g.scene.name == "DontDestroyOnLoad"
-                && g.GetComponent<MideRel.Utils.JBMonoHelper>() == null))
+                && g.GetComponent<JBMonoHelper>() == null))
             {
                 UnityEngine.Object.Destroy(kept);
             }
