@@ -104,6 +104,9 @@ namespace Game.Tests
         [Fact]
         public void TheFirstLoginStartsASessionAndALostMetaServerShowsThePopupWhoseOkLogsInAgain()
         {
+            // The session manager polls once per process on the helper object; an earlier test's cleanup may have taken it.
+            var poll = (System.Collections.IEnumerator)typeof(ClientSessionManager).GetMethod("CheckForLostConnectionWhileInLobbyCoroutine", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            MideRel.Utils.JBMonoHelper.HelperGameObject.StartCoroutine(poll);
             BootIntoLobby("Tester");
             string firstToken = MetaServerWrapper.LoginResponse.SessionToken;
             Assert.Equal(firstToken + "_" + MetaServerWrapper.LoginResponse.Timestamp, ClientSessionManager.SessionId);
@@ -213,6 +216,49 @@ namespace Game.Tests
             Assert.Equal("", HostCommands.Execute("click MonsterOverride"));
             Assert.Equal(!monsterOverride, StaticConfigurationManager.ClientConfiguration.MonsterOverride);
             StaticConfigurationManager.ClientConfiguration.MonsterOverride = monsterOverride;
+        }
+    
+
+        [Fact]
+        public void WithLogShippingOnTheStartedDedicatedServerShipsItsWarningsOnceTheBatchIsFull()
+        {
+            var config = StaticConfigurationManager.GameServerConfiguration;
+            bool logToSqs = config.LogToSqs;
+            string sqsLogUrl = config.SqsLogUrl;
+            config.LogToSqs = true;
+            config.SqsLogUrl = _server.Url + "sqs/logs";
+            // A dedicated server: no client runs in its process.
+            NetworkClient.ShutdownAll();
+            try
+            {
+                HostScenes.RegisterAll();
+                SceneManager.LoadScene(Scenes.Game, LoadSceneMode.Additive);
+                for (var frame = 0; frame < 50 && WelrenexNetworkManager.Instance == null; frame++)
+                {
+                    PlayerLoop.RunFrame(0.02f);
+                }
+                SceneManager.SetActiveScene(SceneManager.GetSceneByBuildIndex(Scenes.Game));
+                WelrenexNetworkManager.Instance.networkPort = ClosedPort();
+                WelrenexNetworkManager.Instance.SimpleServer();
+
+                for (var line = 0; line < 50; line++)
+                {
+                    Debug.LogWarning("shipped warning " + line);
+                }
+                var communicator = (InfraClient.SQS.SqsCommunicator)typeof(Assets.Scripts.Utils.SQSLogSender)
+                    .GetField("_communicator", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                Assert.Equal(config.SqsLogUrl, communicator.QueueUrl);
+                Assert.Contains("shipped warning 0", communicator.LastMessage);
+                Assert.Contains("shipped warning 49", communicator.LastMessage);
+                Assert.Contains("\"Severity\":" + (int)Assets.Scripts.Types.LogSeverityLevel.Warning, communicator.LastMessage);
+            }
+            finally
+            {
+                config.LogToSqs = logToSqs;
+                config.SqsLogUrl = sqsLogUrl;
+                NetworkServer.Shutdown();
+                typeof(WelrenexNetworkManager).GetProperty(nameof(WelrenexNetworkManager.IsServer)).SetValue(null, false);
+            }
         }
     }
 }
