@@ -73,9 +73,6 @@ namespace Game.Tests
         [Fact]
         public void TheFirstLoginStartsASessionAndALostMetaServerShowsThePopupWhoseOkLogsInAgain()
         {
-            // The session manager polls once per process on the helper object; an earlier test's cleanup may have taken it.
-            var poll = (System.Collections.IEnumerator)typeof(ClientSessionManager).GetMethod("CheckForLostConnectionWhileInLobbyCoroutine", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-            MideRel.Utils.JBMonoHelper.HelperGameObject.StartCoroutine(poll);
             BootIntoLobby("Tester");
             string firstToken = MetaServerWrapper.LoginResponse.SessionToken;
             Assert.Equal(firstToken + "_" + MetaServerWrapper.LoginResponse.Timestamp, ClientSessionManager.SessionId);
@@ -186,7 +183,6 @@ namespace Game.Tests
             Assert.Equal(!monsterOverride, StaticConfigurationManager.ClientConfiguration.MonsterOverride);
             StaticConfigurationManager.ClientConfiguration.MonsterOverride = monsterOverride;
         }
-    
 
         [Fact]
         public void WithLogShippingOnTheStartedDedicatedServerShipsItsWarningsOnceTheBatchIsFull()
