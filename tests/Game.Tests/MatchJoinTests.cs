@@ -148,7 +148,7 @@ namespace Game.Tests
             using (var server = MetaServer.MetaServerApp.Start())
             {
                 MetaServer.Player player = NewPlayer(server);
-                RoundOverPlayerResult received = null;
+                RoundOverPlayerResult? received = null;
 
                 HostWithMetaLogin();
                 RunUntil(() => CobraStateMachine.Instance.GameState != GameStateType.StartingGameServer, 10);
@@ -160,8 +160,8 @@ namespace Game.Tests
                 RunUntil(() => received != null, 30);
 
                 Assert.NotNull(received);
-                Assert.Equal(player.PlayerId, received.Id);
-                Assert.Equal(player.Rank, received.TotalRankPoints);
+                Assert.Equal(player.PlayerId, received.Value.Id);
+                Assert.Equal(player.Rank, received.Value.TotalRankPoints);
             }
         }
 

@@ -7,7 +7,7 @@ namespace Assets.Scripts.Networking.Meta.Objects
     /// One player's round result from the meta server. The public fields are sent to the player's
     /// client in the order GeneratedNetworkCode writes them.
     /// </summary>
-    public class RoundOverPlayerResult
+    public struct RoundOverPlayerResult
     {
         public string Id;
         public int CrownPoints;
