@@ -248,7 +248,8 @@ namespace Assets.Scripts.Networking
                     Server();
                     break;
                 case BuildToolConsts.ClientType.Host:
-                    Host();
+                    // The preloader's login answers after this scene loads; the local player logs in with its session.
+                    if (MetaServerWrapper.LoginResponse != null) Host(); else MetaServerWrapper.LoggedIn += HostOnLoggedIn;
                     break;
                 case BuildToolConsts.ClientType.Local:
                     JoinLocal();
@@ -257,6 +258,12 @@ namespace Assets.Scripts.Networking
                     JoinAws();
                     break;
             }
+        }
+
+        private void HostOnLoggedIn(LoginResponse loginResponse)
+        {
+            MetaServerWrapper.LoggedIn -= HostOnLoggedIn;
+            Host();
         }
 
         private void InitServer()
