@@ -142,8 +142,8 @@ namespace Host
             const UnitMetaType army = UnitMetaType.Army;
             const UnitMetaType monster = UnitMetaType.Monster;
             // Army weapons.
-            GameObject trail = Prefab("FX/BulletTrail", typeof(BulletTrail), typeof(LineRenderer));
-            Set(trail.GetComponent<BulletTrail>(), "_bulletRenderer", trail.GetComponent<LineRenderer>());
+            GameObject trail = Prefab("FX/BulletTrail", typeof(BulletTrail), typeof(MeshRenderer));
+            Set(trail.GetComponent<BulletTrail>(), "_bulletRenderer", trail.GetComponent<MeshRenderer>());
             GameObject ricochet = Prefab("FX/Ricochet", typeof(Assets.Scripts.FX.BaseEffect));
             Set(ricochet.GetComponent<Assets.Scripts.FX.BaseEffect>(), "_maxDuration", 0.2f);
             foreach (AbilityType hitscan in new[] { AbilityType.Minigun, AbilityType.GatlingGun, AbilityType.HumveeGun, AbilityType.LaserBeam })
