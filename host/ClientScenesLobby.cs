@@ -7,8 +7,10 @@ using Assets.Scripts.Lobby;
 using Assets.Scripts.Lobby.Chest_Buttons;
 using Assets.Scripts.Lobby.Popups;
 using Assets.Scripts.Lobby.Store;
+using Assets.Scripts.Tutorial.Popups;
 using Assets.Scripts.UI;
 using Assets.Scripts.UI.Lobby;
+using Assets.Scripts.UI.MetaTopBar;
 using Assets.Scripts.UI.Social;
 using Assets.Scripts.Utils;
 using Cobra.Scripts.UI.Leaderboards;
@@ -41,6 +43,17 @@ namespace Host
             Set(manager, "_lobbyCanvas", lobbyUi);
             Set(manager, "_enterNameCanvas", enterName);
             Set(manager, "_chestUnlockUi", chestUnlock);
+
+            // The tabs move between the lobby's screens, so they go with the lobby scene (a match has none).
+            GameObject tabsCanvas = Canvas("TopBarTabs");
+            tabsCanvas.GetComponent<Canvas>().sortingOrder = 10;
+            GameObject tabs = Node(tabsCanvas, "Tabs");
+            Pointable(Button(tabs, "Lobby", "LOBBY", () => MetaTopBarUIManager.instance.SetMetaScreenType(MetaScreenType.Lobby)), HandpointerPositionType.MetaLobbyButton);
+            Pointable(Button(tabs, "Armory", "ARMORY", () => MetaTopBarUIManager.instance.SetMetaScreenType(MetaScreenType.Armory)), HandpointerPositionType.MetaArmoryButton);
+            Button(tabs, "Monstery", "MONSTERS", () => MetaTopBarUIManager.instance.SetMetaScreenType(MetaScreenType.Monstery));
+            Button(tabs, "Store", "STORE", () => MetaTopBarUIManager.instance.SetMetaScreenType(MetaScreenType.Store));
+            Button(tabs, "Shop", "SHOP", () => MetaTopBarUIManager.instance.SetMetaScreenType(MetaScreenType.StoreScreen));
+            Button(tabs, "Leaderboards", "LEADERBOARDS", () => MetaTopBarUIManager.instance.SetMetaScreenType(MetaScreenType.LeaderBoard));
 
             BuildLeaderboards();
             BuildOldStore();

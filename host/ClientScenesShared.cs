@@ -66,14 +66,6 @@ namespace Host
             Text timer = Label(canvas, "RoundTimer");
             Set(topBar, "_timerText", Hidden(timer.gameObject).AddComponent<TimerText>());
             Set(topBar, "_unitSelection", Hidden(Label(canvas, "UnitSelection", "SELECT YOUR UNIT").gameObject));
-
-            GameObject tabs = Node(canvas, "Tabs");
-            Pointable(Button(tabs, "Lobby", "LOBBY", () => topBar.SetMetaScreenType(MetaScreenType.Lobby)), HandpointerPositionType.MetaLobbyButton);
-            Pointable(Button(tabs, "Armory", "ARMORY", () => topBar.SetMetaScreenType(MetaScreenType.Armory)), HandpointerPositionType.MetaArmoryButton);
-            Button(tabs, "Monstery", "MONSTERS", () => topBar.SetMetaScreenType(MetaScreenType.Monstery));
-            Button(tabs, "Store", "STORE", () => topBar.SetMetaScreenType(MetaScreenType.Store));
-            Button(tabs, "Shop", "SHOP", () => topBar.SetMetaScreenType(MetaScreenType.StoreScreen));
-            Button(tabs, "Leaderboards", "LEADERBOARDS", () => topBar.SetMetaScreenType(MetaScreenType.LeaderBoard));
         }
 
         private static void BuildArmory()
