@@ -240,7 +240,7 @@ namespace Host
         /// <summary>A unit prefab: its network identity, unit class, life, score, collider on the side's layer, model and bot tree.</summary>
         private static GameObject Unit<T>(UnitType type, float life, int layer) where T : BaseUnit
         {
-            GameObject go = NetworkPrefab("Units/" + type, typeof(UnitScoreManager), typeof(CapsuleCollider), typeof(T));
+            GameObject go = NetworkPrefab("Units/" + type, typeof(UnitScoreManager), typeof(CapsuleCollider), typeof(Animator), typeof(T));
             go.layer = layer;
             var unit = go.GetComponent<T>();
             Set(unit, "_type", type);

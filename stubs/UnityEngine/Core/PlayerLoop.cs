@@ -3,8 +3,9 @@
 // PlayerLoop.RunFrame(deltaTime) is THE call that advances the game by one frame of deltaTime seconds:
 // the host example and the tests drive everything through it. One frame runs, in this order:
 //   1. Time moves (Time.time, deltaTime, frameCount, ...; deltaTime is scaled by Time.timeScale);
-//      pending scene loads finish (SceneManager);
-//   2. Start on behaviours that are enabled and have not started yet;
+//   2. Start on behaviours that are enabled and have not started yet; then pending scene loads finish
+//      (SceneManager): as in the engine, a loaded scene's objects get Awake/OnEnable now and Start next frame,
+//      after the code waiting on the load has run;
 //   3. as many fixed steps as fit the elapsed time: FixedUpdate, physics contacts, WaitForFixedUpdate;
 //   4. Update, then due Invoke/InvokeRepeating calls, then coroutines waiting for null, WaitForSeconds,
 //      other coroutines and AsyncOperations;
@@ -47,7 +48,6 @@ namespace UnityEngine
         public static void RunFrame(float deltaTime)
         {
             Time.Advance(deltaTime);
-            SceneManagement.SceneManager.FinishPendingLoads();
 
             foreach (MonoBehaviour b in Snapshot())
                 if (!b.Started && b.isActiveAndEnabled)
@@ -55,6 +55,7 @@ namespace UnityEngine
                     b.Started = true;
                     Messages.Call(b, "Start");
                 }
+            SceneManagement.SceneManager.FinishPendingLoads();
 
             while (Time.fixedTime + Time.fixedDeltaTime <= Time.time)
             {

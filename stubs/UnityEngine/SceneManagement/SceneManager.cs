@@ -1,6 +1,6 @@
 // Stand-in for the engine's scene management, written from this project's callers. No scene files exist:
 // the host registers, per build index, a loader that builds what the scene holds
-// (SceneManager.RegisterSceneLoader). A load asked for finishes at the start of the next frame
+// (SceneManager.RegisterSceneLoader). A load asked for finishes in the next frame, after its Start calls
 // (PlayerLoop.RunFrame): game objects made by the loader join that scene, and their Awake/OnEnable run once
 // the loader has built them all. A single-mode load destroys the objects of every other loaded scene except
 // those kept with DontDestroyOnLoad.
