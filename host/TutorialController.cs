@@ -225,14 +225,18 @@ namespace Host
             return new Step { Name = name, Behaviour = behaviour, OnFail = onFail };
         }
 
-        /// <summary>The phase trigger leads from any state to the first step; the last step's advance leads to idle.</summary>
+        /// <summary>The phase trigger leads from any state to the phase's entry state, which plays out in a frame to
+        /// the first step (the phase's level, spawned the frame it starts, has started by then); the last step's
+        /// advance leads to idle.</summary>
         private static void AddPhase(RuntimeAnimatorController controller, string trigger, params Step[] steps)
         {
+            controller.AddState(trigger);
             foreach (Step step in steps)
             {
                 controller.AddState(step.Name, step.Behaviour);
             }
-            controller.AddTransition(null, trigger, steps[0].Name);
+            controller.AddTransition(null, trigger, trigger);
+            controller.AddTransition(trigger, null, steps[0].Name, 0f);
             for (int i = 0; i < steps.Length; i++)
             {
                 controller.AddTransition(steps[i].Name, AdvanceTrigger, i + 1 < steps.Length ? steps[i + 1].Name : IdleState);
