@@ -29,7 +29,7 @@ namespace Game.Tests
             Host.Program.Boot(new string[0]);
             // The game reads its ability table once per process: a test before this one may have read a smaller one.
             typeof(DynamicAbilityMetadataManager).GetMethod("InitData", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-            WaitFor(screen => screen.Contains("DailyChests:"));
+            WaitFor(screen => screen.Contains("DailyChests:") && !screen.Contains("[Preloader]"));
         }
 
         public override void Dispose()
