@@ -54,6 +54,7 @@ namespace Host
             GameObject rotation = Ui(position, "RotationPivot");
             GameObject distance = Ui(rotation, "DistancePivot");
             GameObject shake = Ui(distance, "ShakePivot", typeof(Animator));
+            shake.GetComponent<Animator>().runtimeAnimatorController = TutorialController.BuildCameraCinematics();
             Ui(shake, "MainCamera", typeof(Camera), typeof(AudioListener));
             var manager = camera.GetComponent<CameraManager>();
             Set(manager, "_positionPivot", position.transform);

@@ -159,6 +159,29 @@ namespace Host
             return controller;
         }
 
+        /// <summary>
+        /// The game camera's cinematics (CameraManager.SetCinematicState), which the tutorial's steps wait on: each
+        /// cinematic trigger plays its clip, whose state hands the camera back when it is left (at the clip's
+        /// end or at "ForceEmpty").
+        /// </summary>
+        public static RuntimeAnimatorController BuildCameraCinematics()
+        {
+            var controller = new RuntimeAnimatorController { name = "CameraCinematics" };
+            controller.AddState("Empty");
+            foreach (var cinematic in new[]
+                     {
+                         (AnimatorConsts.AnimatorParameterName.RoundStartArmy, 2.166f), (AnimatorConsts.AnimatorParameterName.RoundStartMonster, 3f),
+                         (AnimatorConsts.AnimatorParameterName.ArmyWon, 3f), (AnimatorConsts.AnimatorParameterName.MonstersWon, 3f)
+                     })
+            {
+                controller.AddState(cinematic.Item1.ToString(), ScriptableObject.CreateInstance<CameraOnExitStateMachineBehaviour>());
+                controller.AddTransition(null, cinematic.Item1.ToString(), cinematic.Item1.ToString());
+                controller.AddTransition(cinematic.Item1.ToString(), null, "Empty", cinematic.Item2);
+            }
+            controller.AddTransition(null, AnimatorConsts.AnimatorParameterName.ForceEmpty.ToString(), "Empty");
+            return controller;
+        }
+
         /// <summary>Length of the narrator popup's show and close animations, in seconds.</summary>
         private const float NarratorPopupAnimationDuration = 0.25f;
 

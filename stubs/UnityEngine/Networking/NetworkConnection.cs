@@ -51,6 +51,8 @@ namespace UnityEngine.Networking
             if (!isConnected) return false;
             if (Link != null) Link.Send(writer.ToArray());
             else Peer.Inbox.Enqueue(writer.ToArray());
+            // A host's own client reaches its server at once, as the engine's local connection to the server does.
+            if (Link == null && hostId == -1 && connectionId != 0) NetworkServer.ReceiveNow(Peer);
             return true;
         }
 

@@ -80,6 +80,11 @@ namespace UnityEngine.Networking
                 if (identity != null) identity.SendDirtyVars();
         }
 
+        internal static void ReceiveNow(NetworkConnection conn)
+        {
+            if (Connections.Contains(conn) && !conn.Receive(Dispatch)) Closed(conn);
+        }
+
         private static void Dispatch(NetworkConnection conn, short msgType, NetworkReader reader)
         {
             if (msgType == MsgType.Command) NetworkIdentity.Invoke(reader, Objects, conn);
