@@ -185,10 +185,29 @@ namespace Host
             Set(miniMap.GetComponent<MiniMapUi>(), "_unitIndicatorsContainer", Ui(miniMap, "Indicators").GetComponent<RectTransform>());
             Set(miniMap.GetComponent<MiniMapUi>(), "_segmentMapImage", Ui<Image>(miniMap, "SegmentMap"));
             Ui(hud, "RoundTimer", typeof(RoundTimer));
+            GameObject profiles = Ui(hud, "Profiles", typeof(ProfileUIManager));
+            Set(profiles.GetComponent<ProfileUIManager>(), "_localPlayerProfile", Profile(profiles, "LocalPlayerProfile"));
+            Set(profiles.GetComponent<ProfileUIManager>(), "_squadMateProfile", Profile(profiles, "SquadMateProfile"));
+            profiles.transform.Find("SquadMateProfile").gameObject.SetActive(false);
+            Set(profiles.GetComponent<ProfileUIManager>(), "_buttons", Ui(profiles, "Buttons").GetComponent<RectTransform>());
             GameObject announcements = Ui(hud, "Announcements", typeof(AnnouncementsUi));
             Set(announcements.GetComponent<AnnouncementsUi>(), "_victoryVisualsContainer", Ui(announcements, "Victory"));
             Set(announcements.GetComponent<AnnouncementsUi>(), "_defeatVisualsContainer", Ui(announcements, "Defeat"));
             return miniMap.GetComponent<MiniMapUi>();
+        }
+
+        /// <summary>A player's portrait with the in-round rank among the army ("rank" of "total").</summary>
+        private static ProfileUI Profile(GameObject parent, string name)
+        {
+            var profile = Ui<ProfileUI>(parent, name);
+            Set(profile, "_portraitSprite", Ui<Image>(profile.gameObject, "Portrait"));
+            Set(profile, "_backgroundImage", Ui<Image>(profile.gameObject, "Background"));
+            Set(profile, "_edgeImage", Ui<Image>(profile.gameObject, "Edge"));
+            GameObject score = Ui(profile.gameObject, "InRoundScore");
+            Set(profile, "_inRoundScoreContainer", score);
+            Set(profile, "_playerRelativeRankText", Label(score, "Rank"));
+            Set(profile, "_totalArmyUnitsText", Label(score, "Of"));
+            return profile;
         }
 
         private static InGameAnnouncement BuildAnnouncement(GameObject canvas)

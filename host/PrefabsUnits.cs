@@ -77,6 +77,13 @@ namespace Host
                 Set(go.GetComponent<MiniMapBaseIndicator>(), "_type", type);
                 Set(go.GetComponent<MiniMapBaseIndicator>(), "_image", go.GetComponent<Image>());
             }
+            // The local player's range of an ability, shown on the ground while the ability acts.
+            GameObject range = Prefab("FX/Temporary Range Indicator", typeof(RectTransform), typeof(Canvas), typeof(Assets.Scripts.Player.RangeIndicator));
+            Set(range.GetComponent<Assets.Scripts.Player.RangeIndicator>(), "_fillImage", Child(range, "Fill", typeof(RectTransform), typeof(Image)).GetComponent<Image>());
+            Set(range.GetComponent<Assets.Scripts.Player.RangeIndicator>(), "_leftBorder", Child(range, "Left Border", typeof(RectTransform), typeof(Image)).transform);
+            Set(range.GetComponent<Assets.Scripts.Player.RangeIndicator>(), "_rightBorder", Child(range, "Right Border", typeof(RectTransform), typeof(Image)).transform);
+            Set(range.GetComponent<Assets.Scripts.Player.RangeIndicator>(), "_circleImage", Child(range, "Circle", typeof(RectTransform), typeof(Image)).transform);
+            Set(range.GetComponent<Assets.Scripts.Player.RangeIndicator>(), "_rectangleImage", Child(range, "Rectangle", typeof(RectTransform), typeof(Image)).GetComponent<RectTransform>());
             GameObject worldBar = Prefab("UI/Health Bar Canvas", typeof(RectTransform), typeof(Canvas), typeof(HealthBar));
             Set(worldBar.GetComponent<HealthBar>(), "_healthBarContainer", Child(worldBar, "Container", typeof(RectTransform)));
             Set(worldBar.GetComponent<HealthBar>(), "_progressBar", Bar(worldBar));
@@ -129,6 +136,15 @@ namespace Host
             return ability;
         }
 
+        /// <summary>The weapon turns its unit toward the nearest monster in its range and shoots at it.</summary>
+        private static T AutoAim<T>(T weapon) where T : BaseAbility
+        {
+            AutoAimComponent aim = weapon.GetComponent<AutoAimComponent>() ?? weapon.gameObject.AddComponent<AutoAimComponent>();
+            Set(aim, "_targetLayerMask", (LayerMask)(Masks.Monster | Masks.Minion | Masks.RollingMonster));
+            Set(aim, "_collisionLayerMask", (LayerMask)Masks.BulletCollisions);
+            return weapon;
+        }
+
         private static T Projectile<T>(string name) where T : BaseProjectile
         {
             GameObject go = NetworkPrefab("Projectiles/" + name, typeof(T), typeof(SphereCollider));
@@ -148,14 +164,14 @@ namespace Host
             Set(ricochet.GetComponent<Assets.Scripts.FX.BaseEffect>(), "_maxDuration", 0.2f);
             foreach (AbilityType hitscan in new[] { AbilityType.Minigun, AbilityType.GatlingGun, AbilityType.HumveeGun, AbilityType.LaserBeam })
             {
-                HitscanWeapon weapon = hitscan == AbilityType.LaserBeam ? Damage(Ability<LaserWeapon>(hitscan, 0.1f), army, 6f) : Damage(Ability<HitscanWeapon>(hitscan, 0.15f), army, 8f);
+                HitscanWeapon weapon = hitscan == AbilityType.LaserBeam ? Damage(Ability<LaserWeapon>(hitscan, 0.1f), army, 6f) : AutoAim(Damage(Ability<AutoAimHitscanWeapon>(hitscan, 0.15f), army, 8f));
                 Set(weapon, "_firingRange", 15f);
                 Set(weapon, "_bulletTrailPrefab", trail.GetComponent<BulletTrail>());
                 Set(weapon, "_ricochetPrefab", ricochet.GetComponent<Assets.Scripts.FX.BaseEffect>());
             }
             Set(Damage(Ability<RocketProjectileWeapon>(AbilityType.RocketLauncher, 1f), army, 30f), "_projectilePrefab", Projectile<TimedProjectile>("Rocket"));
             Set(Damage(Ability<PlasmaBlasterWeapon>(AbilityType.PlasmaBlaster, 0.4f), army, 12f), "_projectilePrefab", Projectile<TimedProjectile>("PlasmaBolt"));
-            Radius(Damage(Ability<FlamethrowerWeapon>(AbilityType.Flamethrower, 0.1f), army, 4f), 4f);
+            AutoAim(Radius(Damage(Ability<FlamethrowerWeapon>(AbilityType.Flamethrower, 0.1f), army, 4f), 4f));
             Radius(Damage(Ability<FlakCannon>(AbilityType.FlakCannon, 0.5f), army, 15f), 5f);
             Set(Damage(Ability<RocketBarrageProjectileWeapon>(AbilityType.RocketBarrage, 2f), army, 10f), "_projectilePrefab", Projectile<RocketBarrageProjectile>("BarrageRocket"));
             Set(Damage(Ability<JetNukeAbility>(AbilityType.JetNuke, 12f), army, 80f), "_projectilePrefab", Projectile<JetRocketProjectile>("JetNukeRocket"));
@@ -250,9 +266,26 @@ namespace Host
             Set(unit, "CameraFollowTransform", go.transform);
             Set(unit, "_localNetworkedUnitPrefab", Get("Units/Network/LocalNetworkedUnit").GetComponent<LocalNetworkedUnit>());
             Set(unit, "_remoteNetworkedUnitPrefab", Get("Units/Network/RemoteNetworkedUnit").GetComponent<RemoteNetworkedUnit>());
-            Set(unit, "_rotationTurnSpeed", 10f);
+            // Vehicles and walkers turn toward the stick; the rest face it at once.
+            Set(unit, "_baseMovementSpeedMultiplier", type.IsUnitTypeMonster() ? 5f : 7f);
+            Set(unit, "_rotationTurnSpeed", type == UnitType.Mech || type == UnitType.Humvee ? 180f : 0f);
             Life(go.GetComponent<Damageable>(), type.IsUnitTypeMonster() ? UnitMetaType.Monster : UnitMetaType.Army, life);
             go.AddComponent<BehaviorTree>().RootTask = BotTree(type);
+            // What the unit earns score for: the army for damage, absorbing, stunning, slowing and buffing; monsters
+            // for destruction, ground gained toward the army's side and the defense point.
+            if (type.IsUnitTypeMonster())
+            {
+                Set(go.AddComponent<TravelDistanceScoreHandler>(), "_travelDirection", TravelDistanceScoreHandler.TravelDirectionType.Right);
+                go.AddComponent<Assets.Scripts.Score.Handlers.DestructionScoreHandler>();
+                go.AddComponent<DefensePointDestroyedScoreHandler>();
+            }
+            else
+            {
+                foreach (Type handler in new[] { typeof(DamageInflictedScoreHandler), typeof(DamageAbsorbedScoreHandler), typeof(StunnedEnemyScoreHandler), typeof(FrozeEnemyScoreHandler), typeof(BuffedAllyScoreHandler) })
+                {
+                    go.AddComponent(handler);
+                }
+            }
             if (type == UnitType.Crawler || type == UnitType.BugMinion)
             {
                 UnitModel<CrawlerModel>(type).gameObject.AddComponent<CrawlerAnimationListener>();
@@ -277,8 +310,11 @@ namespace Host
 
         private static T UnitModel<T>(string folder, UnitType type) where T : BaseUnitModel
         {
-            GameObject go = Prefab(folder + type, typeof(Animator), typeof(T));
+            GameObject go = Prefab(folder + type, typeof(Animator), typeof(MaterialController), typeof(T));
             var model = go.GetComponent<T>();
+            Set(model, "_materialController", go.GetComponent<MaterialController>());
+            // The mesh the material controller tints (blank art: a renderer with a plain material).
+            Child(go, "Mesh", typeof(MeshRenderer)).GetComponent<MeshRenderer>().sharedMaterial = (Material)Activator.CreateInstance(typeof(Material), true);
             if (model is MonsterModel)
             {
                 Set(model, "_meshesContainer", Child(go, "Meshes"));
