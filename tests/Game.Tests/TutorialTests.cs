@@ -1,5 +1,7 @@
 using System;
+using Assets.Scripts.Managers;
 using Assets.Scripts.Tutorial;
+using Assets.Scripts.Tutorial.Phases.Game_Phase_1;
 using Assets.Scripts.Tutorial.Phases.Lobby_Phase_1;
 using Assets.Scripts.Tutorial.Types;
 using Host;
@@ -16,6 +18,49 @@ namespace Game.Tests
     /// </summary>
     public class TutorialTests : FreshProcess
     {
+        [Fact]
+        public void ANewPlayerIsTakenIntoTheFirstGamePhaseAndPlaysItsStepsByTheSticksAndButtons()
+        {
+            using (MetaServer.MetaServerApp.Start())
+            {
+                Program.Boot(new string[0]);
+                HostCommands.Execute("wait 4");
+
+                // The soldier has landed (the spawn cinematic handed the camera back) and no unit selection covers the HUD.
+                Assert.Equal(GameTutorialPhase.PlaySoldier, TutorialFlowManager.CurrentTutorialGamePhase);
+                Assert.IsType<GamePhaseWelcomeToGamePopupStep>(TutorialStepBehaviour.Instance);
+                string welcome = HostCommands.Execute("screen");
+                Assert.Contains("Training Monster", welcome);
+                Assert.DoesNotContain("SELECT", welcome);
+
+                HostCommands.Execute("click Narrator");
+                HostCommands.Execute("wait 1.5");
+                HostCommands.Execute("click Narrator");
+                HostCommands.Execute("wait 1.5");
+                Assert.IsType<GamePhaseIntroduceJoystickAndMoveToWaypointStep>(TutorialStepBehaviour.Instance);
+
+                // To the waypoint, then firing while walking on to the next one: the monster comes in range.
+                HostCommands.Execute("stick MovementJoystick -1 0");
+                HostCommands.Execute("wait 1.8");
+                HostCommands.Execute("stick MovementJoystick 0 0");
+                HostCommands.Execute("wait 0.5");
+                Assert.IsType<GamePhaseIntroduceMainAbilityAndDamageMonsterStep>(TutorialStepBehaviour.Instance);
+                HostCommands.Execute("press Ability1");
+                HostCommands.Execute("wait 0.5");
+                HostCommands.Execute("stick MovementJoystick -1 0");
+                HostCommands.Execute("wait 0.5");
+                HostCommands.Execute("stick MovementJoystick 0 0");
+                for (int i = 0; i < 15 && TutorialStepBehaviour.Instance is GamePhaseIntroduceMainAbilityAndDamageMonsterStep; i++)
+                {
+                    HostCommands.Execute("wait 1");
+                }
+                HostCommands.Execute("release Ability1");
+
+                Assert.IsType<GamePhaseIntroduceSecondaryAbilityAndKillMonsterStep>(TutorialStepBehaviour.Instance);
+                Assert.True(UnitManager.MonsterUnits[0].Damageable.LifeRatio <= 0.5f);
+            }
+        }
+
         [Fact]
         public void ALobbyPhaseLeftToPlayStartsWhenTheLobbyOpensAndItsStepAdvancesWhenThePlayerOpensTheArmory()
         {
