@@ -71,6 +71,8 @@ namespace Host
 
             BuildCamera();
             BuildUi();
+            GameObject offScreen = Object("OutOfScreenIndicators", typeof(RectTransform), typeof(Canvas), typeof(Assets.Scripts.UI.OutOfScreenIndicatorManager));
+            Set(offScreen.GetComponent<Assets.Scripts.UI.OutOfScreenIndicatorManager>(), "_outOfScreenIndicatorPrefab", GamePrefabs.Get("UI/OutOfScreenIndicator").GetComponent<Assets.Scripts.UI.OutOfScreenIndicator>());
 
             // The shared elements scene (top bar, armory, art tables) joins the game scene; where the game
             // scene comes first (-t), its scripts wake once the shared elements are there, so they find its singletons.

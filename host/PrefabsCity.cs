@@ -2,6 +2,7 @@
 // points, a portal), city blocks (buildings, capture points, a rift) and an army block (army spawn area, the
 // defense point, a gatling turret to mount); the Cells/, Buildings/, Rifts/ prefabs they pull. Art is blank.
 using System.Collections.Generic;
+using System.Linq;
 using Assets.Scripts.Data;
 using Assets.Scripts.LevelDesign;
 using Assets.Scripts.Types;
@@ -106,6 +107,16 @@ namespace Host
             {
                 Segment(difficulty);
             }
+
+            // The HUD's edge-of-screen pointer to a monster or to the defense point.
+            GameObject offScreen = Prefab("UI/OutOfScreenIndicator", typeof(RectTransform), typeof(OutOfScreenIndicator));
+            GameObject arrow = Child(offScreen, "Arrow", typeof(RectTransform));
+            Set(offScreen.GetComponent<OutOfScreenIndicator>(), "_arrowTransform", arrow.transform);
+            Set(offScreen.GetComponent<OutOfScreenIndicator>(), "_monsterArrow", Child(arrow, "Monster Arrow", typeof(RectTransform), typeof(Image)));
+            Set(offScreen.GetComponent<OutOfScreenIndicator>(), "_defensePointArrow", Child(arrow, "Defense Point Arrow", typeof(RectTransform), typeof(Image)));
+            Set(offScreen.GetComponent<OutOfScreenIndicator>(), "_defensePointIcon", Child(offScreen, "Defense Point Icon", typeof(RectTransform), typeof(Image)));
+            Set(offScreen.GetComponent<OutOfScreenIndicator>(), "_monsterIcons", new[] { Assets.Scripts.Units.UnitType.Bruiser, Assets.Scripts.Units.UnitType.Crawler }
+                .Select(type => new OutOfScreenIndicator.MonsterTypeImage { MonsterType = type, MonsterImage = Child(offScreen, type + " Icon", typeof(RectTransform), typeof(Image)) }).ToArray());
         }
 
         private static CellData CellAt(CellType type, float x, float z, float health = 0f)
