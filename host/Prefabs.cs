@@ -79,6 +79,11 @@ namespace Host
             {
                 return;
             }
+            // The project's layer collision matrix: a unit's mount detector meets only turrets and vehicles.
+            for (int layer = 0; layer < 32; layer++)
+            {
+                Physics.IgnoreLayerCollision(Layers.MountableDetector, layer, layer != Layers.Buildings && layer != Layers.Vehicles);
+            }
             RegisterTerrainParameters();
             RegisterUi();
             RegisterAbilities();

@@ -164,7 +164,9 @@ namespace Host
             Set(ricochet.GetComponent<Assets.Scripts.FX.BaseEffect>(), "_maxDuration", 0.2f);
             foreach (AbilityType hitscan in new[] { AbilityType.Minigun, AbilityType.GatlingGun, AbilityType.HumveeGun, AbilityType.LaserBeam })
             {
-                HitscanWeapon weapon = hitscan == AbilityType.LaserBeam ? Damage(Ability<LaserWeapon>(hitscan, 0.1f), army, 6f) : AutoAim(Damage(Ability<AutoAimHitscanWeapon>(hitscan, 0.15f), army, 8f));
+                // The soldier's minigun aims itself; the laser and the gunners' guns fire where their unit faces.
+                HitscanWeapon weapon = hitscan == AbilityType.LaserBeam ? Damage(Ability<LaserWeapon>(hitscan, 0.1f), army, 6f)
+                    : hitscan == AbilityType.Minigun ? AutoAim(Damage(Ability<AutoAimHitscanWeapon>(hitscan, 0.15f), army, 8f)) : Damage(Ability<HitscanWeapon>(hitscan, 0.15f), army, 8f);
                 Set(weapon, "_firingRange", 15f);
                 Set(weapon, "_bulletTrailPrefab", trail.GetComponent<BulletTrail>());
                 Set(weapon, "_ricochetPrefab", ricochet.GetComponent<Assets.Scripts.FX.BaseEffect>());
@@ -183,7 +185,12 @@ namespace Host
             Set(crosshair.GetComponent<ArtilleryCrosshair>(), "_distanceText", Child(crosshair, "Distance", typeof(RectTransform), typeof(Text)).GetComponent<Text>());
             Set(cannon, "_artilleryCrosshair", crosshair.GetComponent<ArtilleryCrosshair>());
             // Army support.
-            Ability<StimpackAbility>(AbilityType.Stimpack, 10f);
+            // The stimpack: faster and harder-hitting for its duration.
+            Set(Ability<StimpackAbility>(AbilityType.Stimpack, 10f), "_buffEffects", new[]
+            {
+                new UnitTemporalStatModifier { StatModifierType = TemporalStatModifierType.Speed, Modifier = 1.5f },
+                new UnitTemporalStatModifier { StatModifierType = TemporalStatModifierType.DamageDone, Modifier = 1.5f }
+            });
             Ability<JetpackAbility>(AbilityType.Jetpack, 6f);
             Radius(Ability<PersonalShieldAreaAbility>(AbilityType.PersonalShieldArea, 12f), 6f);
             Damage(Ability<DashAbility>(AbilityType.Dash, 5f), army, 10f);
@@ -221,9 +228,11 @@ namespace Host
 
             GameObject turret = NetworkPrefab("Spawnables/AutoTurret", typeof(AutoTurret), typeof(SphereCollider));
             Set(turret.GetComponent<AutoTurret>(), "_type", SpawnableType.AutoTurret);
-            Set(turret.GetComponent<AutoTurret>(), "_model", Child(turret, "Model").transform);
+            GameObject turretModel = Child(turret, "Model");
+            Set(turret.GetComponent<AutoTurret>(), "_model", turretModel.transform);
             Set(turret.GetComponent<AutoTurret>(), "_detectionRadius", 10f);
-            GameObject turretGun = Child(turret, "Gun", typeof(HitscanWeapon));
+            // The gun (its firing point) sits on the model, which turns toward the target.
+            GameObject turretGun = Child(turretModel, "Gun", typeof(HitscanWeapon));
             Set(turretGun.GetComponent<HitscanWeapon>(), "_type", AbilityType.AutoTurret);
             Set(turretGun.GetComponent<HitscanWeapon>(), "_dynamicDamageAmount", new DynamicDamageAmount(UnitMetaType.Army, 5f));
             Set(turretGun.GetComponent<HitscanWeapon>(), "_firingRange", 10f);
@@ -258,6 +267,10 @@ namespace Host
         {
             GameObject go = NetworkPrefab("Units/" + type, typeof(UnitScoreManager), typeof(CapsuleCollider), typeof(Animator), typeof(T));
             go.layer = layer;
+            // A kinematic body: the unit's triggers (the mount detector) meet the world's colliders.
+            var body = go.AddComponent<Rigidbody>();
+            body.isKinematic = true;
+            body.useGravity = false;
             var unit = go.GetComponent<T>();
             Set(unit, "_type", type);
             Set(unit, "_abilities", new System.Collections.Generic.List<BaseAbility>());

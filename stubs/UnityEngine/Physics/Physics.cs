@@ -80,7 +80,8 @@ namespace UnityEngine
                         ? bodies[i] != null || bodies[j] != null || a is CharacterController || b is CharacterController
                         : bodies[i] != null && !bodies[i].isKinematic || bodies[j] != null && !bodies[j].isKinematic;
                     bool sameBody = bodies[i] != null && bodies[i] == bodies[j];
-                    if (moving && !sameBody && bounds[i].Intersects(bounds[j])) now.Add((a, b));
+                    bool ignored = GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer);
+                    if (moving && !sameBody && !ignored && bounds[i].Intersects(bounds[j])) now.Add((a, b));
                 }
             foreach ((Collider a, Collider b) in now) Send(a, b, Touching.Contains((a, b)) ? "Stay" : "Enter");
             foreach ((Collider a, Collider b) in Touching.Where(p => !now.Contains(p)).ToArray())
