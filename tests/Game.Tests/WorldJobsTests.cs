@@ -97,5 +97,70 @@ namespace Game.Tests
             Assert.Empty(PortalsManager.Instance.AvailablePortals);
             Assert.False(building.Damageable.IsAlive);
         }
+
+        [Fact]
+        public void InARunningRoundTheHudShowsTheRoundTimerTheSegmentsMiniMapAndAFallenMonstersAnnouncement()
+        {
+            MatchJoinTests.NewPlayer(_server);
+            MatchJoinTests.HostWithMetaLogin();
+            MatchJoinTests.RunUntil(() => HostCommands.Execute("screen").Contains("[SharedElements] Armory"), 20);
+            GlobalConfigManager.instance.InitialUnitSelectionTime = 2;
+            Assert.Equal("", HostCommands.Execute("click Select"));
+            BaseUnit[] monsters = null;
+            MatchJoinTests.RunUntil(() => CobraStateMachine.Instance.GameState == GameStateType.Running
+                && (monsters = UnitManager.MonsterUnits.Where(unit => unit.Damageable.IsAlive).ToArray()).Length == 2, 20);
+
+            // The round's clock, and the first segment's map with the city's objectives marked on it.
+            HostCommands.Execute("wait 1");
+            Assert.Matches("RoundTimer \"00:5[0-9]\"", HostCommands.Execute("screen"));
+            var miniMap = UnityEngine.Object.FindObjectOfType<Assets.Scripts.UI.MiniMap.MiniMapUi>();
+            Assert.Equal("Segment_1", miniMap.transform.Find("SegmentMap").GetComponent<UnityEngine.UI.Image>().sprite.name);
+            Assert.Contains(miniMap.GetComponentsInChildren<UI.MiniMap.MiniMapCapturePointIndicator>(), indicator => indicator.gameObject.activeSelf);
+
+            // A monster falls: the banner tells every player.
+            monsters[0].Damageable.Kill();
+            HostCommands.Execute("wait 1.5");
+            Assert.Contains("Announcement \"" + monsters[0].Type.ToString().ToUpper() + " MONSTER\\n<size=65>DEFEATED</size>\"", HostCommands.Execute("screen"));
+        }
+
+        [Fact]
+        public void TheCitySegmentTheDedicatedServerProgramSpawnsIsBuiltOnAClientThatJoinsIt()
+        {
+            // The dedicated server as its own program, beside this one (the client), at the shipped meta server.
+            var start = new System.Diagnostics.ProcessStartInfo("dotnet", "Host.dll -t server")
+            {
+                WorkingDirectory = AppContext.BaseDirectory, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
+            };
+            using (System.Diagnostics.Process server = System.Diagnostics.Process.Start(start))
+            {
+                var listening = new System.Threading.ManualResetEventSlim();
+                server.OutputDataReceived += (sender, line) => { if (line.Data != null && line.Data.Contains("Segment_1")) listening.Set(); };
+                server.BeginOutputReadLine();
+                server.BeginErrorReadLine();
+                try
+                {
+                    Assert.True(listening.Wait(30000));
+                    MatchJoinTests.NewPlayer(_server);
+                    Program.Boot(new string[0]);
+                    HostCommands.Execute("wait 4");
+                    Assert.Equal("", HostCommands.Execute("click Play"));
+                    MatchJoinTests.RunUntil(() => Assets.Scripts.Managers.SegmentManager.CurrentSegmentName == "Segment_1"
+                        && UnityEngine.Object.FindObjectOfType<CapturePoint>() != null, 30);
+
+                    // The client, no server, holds the segment's city: its own buildings and the server's objectives.
+                    Assert.False(WelrenexNetworkManager.IsServer);
+                    Assert.Contains(UnityEngine.Object.FindObjectsOfType<Building>(), building => building.name.StartsWith("Building1"));
+                    Assert.NotNull(DefensePoint.Instance);
+                    HostCommands.Execute("wait 1");
+                    var miniMap = UnityEngine.Object.FindObjectOfType<Assets.Scripts.UI.MiniMap.MiniMapUi>();
+                    Assert.Equal("Segment_1", miniMap.transform.Find("SegmentMap").GetComponent<UnityEngine.UI.Image>().sprite?.name);
+                }
+                finally
+                {
+                    server.Kill(true);
+                    server.WaitForExit();
+                }
+            }
+        }
     }
 }
