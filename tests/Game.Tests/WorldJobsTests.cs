@@ -62,9 +62,11 @@ namespace Game.Tests
         [Fact]
         public void AMonsterAloneOnACapturePointCapturesItWhileAnArmyUnitThereStallsItAndTheCitysPortalAndBuildingsFall()
         {
-            // A dedicated server in the game scene with its bots and the city of the first segment.
+            // A dedicated server in the game scene with its bots and the city of the first segment; the army bots
+            // play soldiers (air units fly over a capture point and never stall it).
             MatchJoinTests.LoadGameScene();
             GlobalConfigManager.instance.InitialUnitSelectionTime = 1;
+            typeof(GameDirector).GetField("_randomizeBots", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(GameDirector.Instance, false);
             WelrenexNetworkManager.Instance.SimpleServer();
             Func<BaseUnit[]> units = () => ServerPlayerManager.AllBotPlayers.Select(bot => bot.Unit).Where(unit => unit != null).ToArray();
             MatchJoinTests.RunUntil(() => CobraStateMachine.Instance.GameState == GameStateType.Running && units().Length == 4, 20, 0.1f);
@@ -76,7 +78,10 @@ namespace Game.Tests
 
             // A monster and an army unit on the point: contested, no progress.
             monster.transform.position = army.transform.position = point.transform.position;
-            MatchJoinTests.RunUntil(() => false, 0.5f, 0.1f);
+            for (var frame = 0; frame < 5; frame++)
+            {
+                PlayerLoop.RunFrame(0.1f);
+            }
             Assert.True(point.Network_isContestedSyncVar);
             Assert.Equal(0f, point.Network_currentCaptureTimeSyncVar);
 
@@ -144,12 +149,12 @@ namespace Game.Tests
                     Program.Boot(new string[0]);
                     HostCommands.Execute("wait 4");
                     Assert.Equal("", HostCommands.Execute("click Play"));
-                    MatchJoinTests.RunUntil(() => Assets.Scripts.Managers.SegmentManager.CurrentSegmentName == "Segment_1"
+                    MatchJoinTests.RunUntil(() => UnityEngine.Object.FindObjectsOfType<Building>().Any(building => building.name.StartsWith("Building1"))
                         && UnityEngine.Object.FindObjectOfType<CapturePoint>() != null, 30);
 
                     // The client, no server, holds the segment's city: its own buildings and the server's objectives.
                     Assert.False(WelrenexNetworkManager.IsServer);
-                    Assert.Contains(UnityEngine.Object.FindObjectsOfType<Building>(), building => building.name.StartsWith("Building1"));
+                    Assert.Equal("Segment_1", Assets.Scripts.Managers.SegmentManager.CurrentSegmentName);
                     Assert.NotNull(DefensePoint.Instance);
                     HostCommands.Execute("wait 1");
                     var miniMap = UnityEngine.Object.FindObjectOfType<Assets.Scripts.UI.MiniMap.MiniMapUi>();
