@@ -167,5 +167,39 @@ namespace Game.Tests
                 }
             }
         }
+
+        [Fact]
+        public void WithAnalyticsOnTheServerSendsTheRoundsStartAndEndAndThePlayersUnitResultWhenTheRoundEnds()
+        {
+            var config = StaticConfigurationManager.SharedConfiguration;
+            bool analytics = config.AnalyticsEnabled;
+            var events = new System.Collections.Generic.List<string>();
+            Application.LogCallback onLog = (condition, stackTrace, type) => { if (condition.StartsWith("Analytics event Server_") || condition.StartsWith("Analytics event Unit_")) events.Add(condition); };
+            config.AnalyticsEnabled = true;
+            Application.logMessageReceived += onLog;
+            try
+            {
+                MetaServer.Player player = MatchJoinTests.NewPlayer(_server);
+                MatchJoinTests.HostWithMetaLogin();
+                MatchJoinTests.RunUntil(() => HostCommands.Execute("screen").Contains("[SharedElements] Armory"), 20);
+                GlobalConfigManager.instance.InitialUnitSelectionTime = 2;
+                GlobalConfigManager.instance.RoundTime = 3;
+                Assert.Equal("", HostCommands.Execute("click Select"));
+                MatchJoinTests.RunUntil(() => events.Count >= 3, 30);
+
+                Assert.StartsWith("Analytics event Server_Round_Start: ", events[0]);
+                Assert.Contains("\"PlayersInRound\":1,\"BotsInRound\":4", events[0]);
+                Assert.StartsWith("Analytics event Server_Round_End: ", events[1]);
+                Assert.Contains("\"WinningTeam\":\"Army\"", events[1]);
+                Assert.StartsWith("Analytics event Unit_Round_End: ", events[2]);
+                Assert.Contains("\"UnitType\":\"Soldier\"", events[2]);
+                Assert.Contains("\"PlayerId\":\"" + player.PublicId + "\"", events[2]);
+            }
+            finally
+            {
+                Application.logMessageReceived -= onLog;
+                config.AnalyticsEnabled = analytics;
+            }
+        }
     }
 }
