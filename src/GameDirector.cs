@@ -433,6 +433,14 @@ public class GameDirector : NetworkBehaviour
     /// </summary>
     public void SpawnBots(bool delay = true)
     {
+        // Delayed to the end of the frame: enough players start the round at once, which must not happen
+        // inside the state entry that asks for the bots (its client side would run after it has been left).
+        if (delay)
+        {
+            PromiseUtils.WaitForEndOfFrame().Done(() => SpawnBots(false));
+            return;
+        }
+
         int botsToSpawn = BotAmount - ServerPlayerManager.PlayerCount;
 
         Debug.LogFormat("Spawning {0} bots", botsToSpawn);
