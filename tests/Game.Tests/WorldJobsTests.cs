@@ -62,9 +62,11 @@ namespace Game.Tests
         [Fact]
         public void AMonsterAloneOnACapturePointCapturesItWhileAnArmyUnitThereStallsItAndTheCitysPortalAndBuildingsFall()
         {
-            // A dedicated server in the game scene with its bots and the city of the first segment.
+            // A dedicated server in the game scene with its bots and the city of the first segment; the army bots
+            // play soldiers (air units fly over a capture point and never stall it).
             MatchJoinTests.LoadGameScene();
             GlobalConfigManager.instance.InitialUnitSelectionTime = 1;
+            typeof(GameDirector).GetField("_randomizeBots", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(GameDirector.Instance, false);
             WelrenexNetworkManager.Instance.SimpleServer();
             Func<BaseUnit[]> units = () => ServerPlayerManager.AllBotPlayers.Select(bot => bot.Unit).Where(unit => unit != null).ToArray();
             MatchJoinTests.RunUntil(() => CobraStateMachine.Instance.GameState == GameStateType.Running && units().Length == 4, 20, 0.1f);
@@ -76,7 +78,10 @@ namespace Game.Tests
 
             // A monster and an army unit on the point: contested, no progress.
             monster.transform.position = army.transform.position = point.transform.position;
-            MatchJoinTests.RunUntil(() => false, 0.5f, 0.1f);
+            for (var frame = 0; frame < 5; frame++)
+            {
+                PlayerLoop.RunFrame(0.1f);
+            }
             Assert.True(point.Network_isContestedSyncVar);
             Assert.Equal(0f, point.Network_currentCaptureTimeSyncVar);
 
@@ -96,6 +101,105 @@ namespace Game.Tests
             PlayerLoop.RunFrame(0.1f);
             Assert.Empty(PortalsManager.Instance.AvailablePortals);
             Assert.False(building.Damageable.IsAlive);
+        }
+
+        [Fact]
+        public void InARunningRoundTheHudShowsTheRoundTimerTheSegmentsMiniMapAndAFallenMonstersAnnouncement()
+        {
+            MatchJoinTests.NewPlayer(_server);
+            MatchJoinTests.HostWithMetaLogin();
+            MatchJoinTests.RunUntil(() => HostCommands.Execute("screen").Contains("[SharedElements] Armory"), 20);
+            GlobalConfigManager.instance.InitialUnitSelectionTime = 2;
+            Assert.Equal("", HostCommands.Execute("click Select"));
+            BaseUnit[] monsters = null;
+            MatchJoinTests.RunUntil(() => CobraStateMachine.Instance.GameState == GameStateType.Running
+                && (monsters = UnitManager.MonsterUnits.Where(unit => unit.Damageable.IsAlive).ToArray()).Length == 2, 20);
+
+            // The round's clock, and the first segment's map with the city's objectives marked on it.
+            HostCommands.Execute("wait 1");
+            Assert.Matches("RoundTimer \"00:5[0-9]\"", HostCommands.Execute("screen"));
+            var miniMap = UnityEngine.Object.FindObjectOfType<Assets.Scripts.UI.MiniMap.MiniMapUi>();
+            Assert.Equal("Segment_1", miniMap.transform.Find("SegmentMap").GetComponent<UnityEngine.UI.Image>().sprite.name);
+            Assert.Contains(miniMap.GetComponentsInChildren<UI.MiniMap.MiniMapCapturePointIndicator>(), indicator => indicator.gameObject.activeSelf);
+
+            // A monster falls: the banner tells every player.
+            monsters[0].Damageable.Kill();
+            HostCommands.Execute("wait 1.5");
+            Assert.Contains("Announcement \"" + monsters[0].Type.ToString().ToUpper() + " MONSTER\\n<size=65>DEFEATED</size>\"", HostCommands.Execute("screen"));
+        }
+
+        [Fact]
+        public void TheCitySegmentTheDedicatedServerProgramSpawnsIsBuiltOnAClientThatJoinsIt()
+        {
+            // The dedicated server as its own program, beside this one (the client), at the shipped meta server.
+            var start = new System.Diagnostics.ProcessStartInfo("dotnet", "Host.dll -t server")
+            {
+                WorkingDirectory = AppContext.BaseDirectory, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
+            };
+            using (System.Diagnostics.Process server = System.Diagnostics.Process.Start(start))
+            {
+                var listening = new System.Threading.ManualResetEventSlim();
+                server.OutputDataReceived += (sender, line) => { if (line.Data != null && line.Data.Contains("Segment_1")) listening.Set(); };
+                server.BeginOutputReadLine();
+                server.BeginErrorReadLine();
+                try
+                {
+                    Assert.True(listening.Wait(30000));
+                    MatchJoinTests.NewPlayer(_server);
+                    Program.Boot(new string[0]);
+                    HostCommands.Execute("wait 4");
+                    Assert.Equal("", HostCommands.Execute("click Play"));
+                    MatchJoinTests.RunUntil(() => UnityEngine.Object.FindObjectsOfType<Building>().Any(building => building.name.StartsWith("Building1"))
+                        && UnityEngine.Object.FindObjectOfType<CapturePoint>() != null, 30);
+
+                    // The client, no server, holds the segment's city: its own buildings and the server's objectives.
+                    Assert.False(WelrenexNetworkManager.IsServer);
+                    Assert.Equal("Segment_1", Assets.Scripts.Managers.SegmentManager.CurrentSegmentName);
+                    Assert.NotNull(DefensePoint.Instance);
+                    HostCommands.Execute("wait 1");
+                    var miniMap = UnityEngine.Object.FindObjectOfType<Assets.Scripts.UI.MiniMap.MiniMapUi>();
+                    Assert.Equal("Segment_1", miniMap.transform.Find("SegmentMap").GetComponent<UnityEngine.UI.Image>().sprite?.name);
+                }
+                finally
+                {
+                    server.Kill(true);
+                    server.WaitForExit();
+                }
+            }
+        }
+
+        [Fact]
+        public void WithAnalyticsOnTheServerSendsTheRoundsStartAndEndAndThePlayersUnitResultWhenTheRoundEnds()
+        {
+            var config = StaticConfigurationManager.SharedConfiguration;
+            bool analytics = config.AnalyticsEnabled;
+            var events = new System.Collections.Generic.List<string>();
+            Application.LogCallback onLog = (condition, stackTrace, type) => { if (condition.StartsWith("Analytics event Server_") || condition.StartsWith("Analytics event Unit_")) events.Add(condition); };
+            config.AnalyticsEnabled = true;
+            Application.logMessageReceived += onLog;
+            try
+            {
+                MetaServer.Player player = MatchJoinTests.NewPlayer(_server);
+                MatchJoinTests.HostWithMetaLogin();
+                MatchJoinTests.RunUntil(() => HostCommands.Execute("screen").Contains("[SharedElements] Armory"), 20);
+                GlobalConfigManager.instance.InitialUnitSelectionTime = 2;
+                GlobalConfigManager.instance.RoundTime = 3;
+                Assert.Equal("", HostCommands.Execute("click Select"));
+                MatchJoinTests.RunUntil(() => events.Count >= 3, 30);
+
+                Assert.StartsWith("Analytics event Server_Round_Start: ", events[0]);
+                Assert.Contains("\"PlayersInRound\":1,\"BotsInRound\":4", events[0]);
+                Assert.StartsWith("Analytics event Server_Round_End: ", events[1]);
+                Assert.Contains("\"WinningTeam\":\"Army\"", events[1]);
+                Assert.StartsWith("Analytics event Unit_Round_End: ", events[2]);
+                Assert.Contains("\"UnitType\":\"Soldier\"", events[2]);
+                Assert.Contains("\"PlayerId\":\"" + player.PublicId + "\"", events[2]);
+            }
+            finally
+            {
+                Application.logMessageReceived -= onLog;
+                config.AnalyticsEnabled = analytics;
+            }
         }
     }
 }
