@@ -260,9 +260,9 @@ namespace Host
             Set(script, "_monsterWonBackground", Blank("MonsterWon"));
             Set(script, "_armyWonBackground", Blank("ArmyWon"));
             Set(script, "_roundEndScreenBackground", Ui<Image>(root, "Background"));
-            Set(script, "_scoreScreenAnimator", root.GetComponent<Animator>());
-            Set(script, "_armyWonLogoObject", Ui(first, "ArmyWon"));
-            Set(script, "_monstersWonLogoObject", Ui(first, "MonstersWon"));
+            Set(script, "_scoreScreenAnimator", RoundEndAnimator(root.GetComponent<Animator>()));
+            Set(script, "_armyWonLogoObject", Label(first, "ArmyWon", "ARMY WINS").gameObject);
+            Set(script, "_monstersWonLogoObject", Label(first, "MonstersWon", "MONSTERS WIN").gameObject);
             var army = new TopArmyListItem[4];
             for (var i = 0; i < army.Length; i++)
             {
@@ -294,6 +294,20 @@ namespace Host
             Set(page, "_uiElementTrajectoryAnimators", Ui<Cobra.Script.UI.Animation.UiElementTrajectoryAnimator>(second, "Trajectory"));
             Set(script, "_roundEndSecondPageController", page);
             root.SetActive(false);
+        }
+
+        /// <summary>The score lists slide in, then the winner's logo bumps; the screen's reset hides them.</summary>
+        private static Animator RoundEndAnimator(Animator animator)
+        {
+            var controller = new RuntimeAnimatorController { name = "RoundEndScreen" };
+            controller.AddState("Hidden");
+            controller.AddState("slide_in_list_items", ClientUi.Set(ScriptableObject.CreateInstance<OnExitStateMachineBehaviour>(), "_eventName", "slide_in_list_items"));
+            controller.AddState("Shown");
+            controller.AddTransition(null, "SlideInScoreTopLists", "slide_in_list_items");
+            controller.AddTransition("slide_in_list_items", null, "Shown", 0.5f);
+            controller.AddTransition(null, "ResetRoundEndScreen", "Hidden");
+            animator.runtimeAnimatorController = controller;
+            return animator;
         }
 
         private static T ListItem<T>(GameObject parent, string name) where T : RoundEndListItem

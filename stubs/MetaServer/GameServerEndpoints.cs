@@ -156,8 +156,8 @@ namespace MetaServer
                     RankPoints = player.LastRoundRankPoints,
                     TotalRankPoints = player.Rank,
                     Arena = _state.Arena(player),
-                    Gems = 0,
-                    Cash = cash,
+                    Gems = player.Gems,
+                    Cash = player.Cash,
                     MaxRankPoints = _state.MaxRankPoints(player),
                     NextCrownChest = 0,
                     NextMonsterChest = 0

@@ -406,9 +406,10 @@ namespace Assets.Scripts.Managers
                 return;
             }
 
-            // The host spawned this segment through the server coroutine.
+            // The host spawned this segment through the server coroutine: its client has it loaded.
             if (isServer)
 			{
+				OnCompletedLoadingSegment();
 				return;
 			}
 
@@ -502,9 +503,10 @@ namespace Assets.Scripts.Managers
 		[TargetRpc(channel = 4)]
 		private void TargetPlayerLoggedIn(NetworkConnection connectionToClient, string[] activeSegmentNames, ushort[] deadBuildingsIndexArray, byte firstBlockIndex, ushort buildingIndexOffset, string roundId)
 		{
-			//Server Enters too , just return
+			//Server Enters too: the host's client shares the server's segments, loaded already
             if (isServer)
             {
+                OnCompletedLoadingAllSegments(deadBuildingsIndexArray);
                 return;
             }
 

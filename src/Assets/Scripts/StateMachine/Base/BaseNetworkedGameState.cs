@@ -18,7 +18,8 @@ namespace Assets.Scripts.StateMachine.Base
                 OnServerEnter();
             }
 
-            if (NetworkClient.active)
+            // On a host the server side may already have moved the machine on to the next state.
+            if (NetworkClient.active && CobraStateMachine.Instance.CurrentGameState == this)
             {
                 OnClientEnter();
             }

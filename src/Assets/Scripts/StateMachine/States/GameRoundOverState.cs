@@ -57,9 +57,10 @@ namespace Assets.Scripts.StateMachine.States
                 OnArmyWon();
             }
 
-            SendRoundOverData(didMonstersWin, armyScores, monsterScores);
+            float delayScoreScreen = didMonstersWin ? GlobalConfigManager.instance.RoundOverDelayMonstersWon : GlobalConfigManager.instance.RoundOverDelayArmyWon;
+            SendRoundOverData(didMonstersWin, armyScores, monsterScores, delayScoreScreen);
             InternalMetaServerWrapper.RoundOver(winningTeam, roundEndPlayersData, response => OnRoundOverResponse(winningTeam, roundEndPlayersData, response));
-            StartCoroutine(RestartRoundAfterDelay());
+            StartCoroutine(RestartRoundAfterDelay(delayScoreScreen));
         }
 
         /// <summary>
@@ -72,9 +73,8 @@ namespace Assets.Scripts.StateMachine.States
         }
 
         [Server]
-        private void SendRoundOverData(bool didMonstersWin, List<PlayerControllerScoreData> armyScores, PlayerControllerScoreData[] monsterScores)
+        private void SendRoundOverData(bool didMonstersWin, List<PlayerControllerScoreData> armyScores, PlayerControllerScoreData[] monsterScores, float delayScoreScreen)
         {
-            float delayScoreScreen = didMonstersWin ? GlobalConfigManager.instance.RoundOverDelayMonstersWon : GlobalConfigManager.instance.RoundOverDelayArmyWon;
             foreach (PlayerControllerServer player in ServerPlayerManager.AllHumanPlayers)
             {
                 if (player.connectionToClient == null || !player.connectionToClient.isReady)
@@ -135,10 +135,13 @@ namespace Assets.Scripts.StateMachine.States
             }
         }
 
+        /// <summary>
+        /// The score screen's delay holds back the next round too; the round-over time runs after it.
+        /// </summary>
         [Server]
-        private IEnumerator RestartRoundAfterDelay()
+        private IEnumerator RestartRoundAfterDelay(float delayScoreScreen)
         {
-            yield return new WaitForSeconds(GlobalConfigManager.instance.RoundOverTime);
+            yield return new WaitForSeconds(delayScoreScreen + GlobalConfigManager.instance.RoundOverTime);
             CobraStateMachine.Instance.SetGlobalState(GameStateType.RestartRound);
         }
 
