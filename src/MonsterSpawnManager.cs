@@ -427,7 +427,8 @@ public class MonsterSpawnManager : NetworkBehaviour
             return default(bool);
         }
 
-        var deadMonsters = GetDeadOrAliveMonsters(false);
+        // A dead monster has left UnitManager's monsters, but its player keeps the body as its unit.
+        var deadMonsters = _allMonsterPlayerControllersServer.Select(player => player.Unit as BaseMonster).Where(monster => monster != null && !monster.Damageable.IsAlive).ToList();
         var aliveMonsters = GetDeadOrAliveMonsters(true);
 
         if (deadMonsters.Count == 0 || aliveMonsters.Count == 0)

@@ -57,7 +57,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheDefensePointFallingWithAMonsterDeadAndOneAliveLeadsThroughIntermissionBackToRunning()
+        public void TheDefensePointFallingWithAMonsterDeadAndOneAliveRevivesItThroughIntermissionBackToRunning()
         {
             var states = new List<GameStateType>();
             Action<GameStateType> onState = states.Add;
@@ -80,7 +80,7 @@ namespace Game.Tests
 
                 Assert.Equal(new[] { GameStateType.Running, GameStateType.Intermission, GameStateType.Running }, states.SkipWhile(state => state != GameStateType.Running));
                 Assert.Equal(2, RoundData.CurrentSegmentDifficulty);
-                Assert.True(monsters().Single(unit => unit.Damageable.IsAlive) != null);
+                Assert.Equal(2, monsters().Count(unit => unit.Damageable.IsAlive));
             }
             finally
             {
