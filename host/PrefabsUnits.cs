@@ -248,6 +248,7 @@ namespace Host
             Set(unit, "_modelPosition", Child(go, "Model Position").transform);
             Set(unit, "_topPivot", Child(go, "Top Pivot").transform);
             Set(unit, "CameraFollowTransform", go.transform);
+            Set(unit, "_networkViewArea", Child(go, "Network View Area", typeof(Assets.Scripts.Networking.PlayerNetworkViewArea)).GetComponent<Assets.Scripts.Networking.PlayerNetworkViewArea>());
             Set(unit, "_localNetworkedUnitPrefab", Get("Units/Network/LocalNetworkedUnit").GetComponent<LocalNetworkedUnit>());
             Set(unit, "_remoteNetworkedUnitPrefab", Get("Units/Network/RemoteNetworkedUnit").GetComponent<RemoteNetworkedUnit>());
             Set(unit, "_rotationTurnSpeed", 10f);

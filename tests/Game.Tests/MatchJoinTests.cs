@@ -131,6 +131,33 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void AHumanWhoseUnitDiesSpectatesAMonster()
+        {
+            using (var server = MetaServer.MetaServerApp.Start())
+            {
+                NewPlayer(server);
+                var spawned = false;
+                Action onSpawned = () => spawned = true;
+
+                HostWithMetaLogin();
+                RunUntil(() => HostCommands.Execute("screen").Contains("[SharedElements] Armory"), 20);
+                PlayerControllerClient.LocalUnitSpawned += onSpawned;
+                HostCommands.Execute("click Select");
+                RunUntil(() => spawned, 30);
+                PlayerControllerClient.LocalUnitSpawned -= onSpawned;
+                BaseUnit dead = PlayerControllerClient.Me.Unit;
+                dead.Damageable.Kill();
+                Func<BaseUnit> followed = () => CameraManager.instance.CurrentFollowTarget.GetComponentInParent<BaseUnit>();
+                RunUntil(() => followed().IsMonster, 5);
+                PlayerLoop.RunFrame(1f / 30f);
+
+                BaseUnit spectated = followed();
+                Assert.True(spectated.IsMonster && spectated.Damageable.IsAlive);
+                Assert.Equal(spectated.transform.position, dead.NetworkViewArea.transform.position);
+            }
+        }
+
         /// <summary>This device's player at the meta server stand-in, past the tutorial.</summary>
         private static MetaServer.Player NewPlayer(MetaServer.MetaServerApp server)
         {
