@@ -119,6 +119,13 @@ namespace UnityEngine.Networking
                 Debug.LogError("AddPlayer: playerGameObject has no NetworkIdentity.");
                 return false;
             }
+            // A player object handed to another connection (a returning player's) is no longer the old one's.
+            NetworkConnection previous = identity.ConnectionToClient;
+            if (previous != null && previous != conn)
+            {
+                previous.playerControllers.RemoveAll(controller => controller.gameObject == player);
+                previous.clientOwnedObjects?.Remove(identity.netId);
+            }
             identity.SetOwner(conn, playerControllerId);
             conn.playerControllers.Add(new PlayerController(player));
             if (identity.netId.IsEmpty()) Spawn(player);

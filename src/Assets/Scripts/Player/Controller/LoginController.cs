@@ -226,6 +226,8 @@ namespace Assets.Scripts.Player.Controller
             // The flag is set before binding so the existing controller knows it is being handed
             // to the new connection.
             existingPlayerController.FlagControllerForReconnection();
+            // The connection the controller had (if it is still open) stops handling game messages.
+            existingPlayerController.ClientController.CallTargetReconnecting(existingPlayerController.connectionToClient);
             _playerProxy.BindControllers(existingPlayerController.ClientController, existingPlayerController);
         }
 
