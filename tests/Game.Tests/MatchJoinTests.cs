@@ -57,7 +57,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheDefensePointFallingWithAMonsterDeadAndOneAliveLeadsThroughIntermissionBackToRunning()
+        public void TheDefensePointFallingWithAMonsterDeadAndOneAliveRevivesItThroughIntermissionBackToRunning()
         {
             var states = new List<GameStateType>();
             Action<GameStateType> onState = states.Add;
@@ -80,7 +80,7 @@ namespace Game.Tests
 
                 Assert.Equal(new[] { GameStateType.Running, GameStateType.Intermission, GameStateType.Running }, states.SkipWhile(state => state != GameStateType.Running));
                 Assert.Equal(2, RoundData.CurrentSegmentDifficulty);
-                Assert.True(monsters().Single(unit => unit.Damageable.IsAlive) != null);
+                Assert.Equal(2, monsters().Count(unit => unit.Damageable.IsAlive));
             }
             finally
             {
@@ -128,6 +128,33 @@ namespace Game.Tests
                 Assert.NotNull(received);
                 Assert.Equal(player.PlayerId, received.Value.Id);
                 Assert.Equal(player.Rank, received.Value.TotalRankPoints);
+            }
+        }
+
+        [Fact]
+        public void AHumanWhoseUnitDiesSpectatesAMonster()
+        {
+            using (var server = MetaServer.MetaServerApp.Start())
+            {
+                NewPlayer(server);
+                var spawned = false;
+                Action onSpawned = () => spawned = true;
+
+                HostWithMetaLogin();
+                RunUntil(() => HostCommands.Execute("screen").Contains("[SharedElements] Armory"), 20);
+                PlayerControllerClient.LocalUnitSpawned += onSpawned;
+                HostCommands.Execute("click Select");
+                RunUntil(() => spawned, 30);
+                PlayerControllerClient.LocalUnitSpawned -= onSpawned;
+                BaseUnit dead = PlayerControllerClient.Me.Unit;
+                dead.Damageable.Kill();
+                Func<BaseUnit> followed = () => CameraManager.instance.CurrentFollowTarget.GetComponentInParent<BaseUnit>();
+                RunUntil(() => followed().IsMonster, 5);
+                PlayerLoop.RunFrame(1f / 30f);
+
+                BaseUnit spectated = followed();
+                Assert.True(spectated.IsMonster && spectated.Damageable.IsAlive);
+                Assert.Equal(spectated.transform.position, dead.NetworkViewArea.transform.position);
             }
         }
 
