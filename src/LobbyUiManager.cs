@@ -145,8 +145,6 @@ public class LobbyUiManager : MonoSingleton<LobbyUiManager>
     /// </summary>
     protected override void InternalInit()
     {
-        StoreManager.IapPackageRedeemed += OnIapPackageRedeemed;
-        StoreManager.InnerStorePackageRedeemed += OnInnerStorePackageRedeemed;
         if (MetaServerWrapper.LoginResponse == null)
         {
             SceneManager.LoadScene(0);
