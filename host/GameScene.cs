@@ -69,6 +69,12 @@ namespace Host
                 UnitType.Humvee, UnitType.HumveeGunner, UnitType.GatlingTurretGunner, UnitType.DummyHelicopter }
                 .Select(type => new UnitTypeScale { UnitType = type, Scale = type == UnitType.Mech || type == UnitType.Humvee ? 6f : 5f }).ToList());
 
+            // The ground under the level, which the player's taps on the screen meet (the tap abilities' targets).
+            GameObject ground = Object("Ground", typeof(BoxCollider));
+            ground.layer = Layers.Ground;
+            ground.GetComponent<BoxCollider>().size = new Vector3(10000f, 1f, 10000f);
+            ground.transform.position = new Vector3(0f, -0.5f, 0f);
+
             BuildCamera();
             BuildUi();
             GameObject offScreen = Object("OutOfScreenIndicators", typeof(RectTransform), typeof(Canvas), typeof(Assets.Scripts.UI.OutOfScreenIndicatorManager));

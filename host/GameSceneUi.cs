@@ -67,6 +67,7 @@ namespace Host
             {
                 var data = new CameraData();
                 Set(data, "_unitType", type);
+                Set(data, "_cameraFollowSpeed", 5f);
                 Set(data, "_maximumCameraDistance", type.IsUnitTypeMonster() ? 30f : 22f);
                 Set(data, "_monstersInRangeCameraDistance", 26f);
                 Set(data, "_maxForwardOffset", 3f);

@@ -184,6 +184,20 @@ namespace Host
             Set(crosshair.GetComponent<ArtilleryCrosshair>(), "_markerObject", Child(crosshair, "Marker"));
             Set(crosshair.GetComponent<ArtilleryCrosshair>(), "_distanceText", Child(crosshair, "Distance", typeof(RectTransform), typeof(Text)).GetComponent<Text>());
             Set(cannon, "_artilleryCrosshair", crosshair.GetComponent<ArtilleryCrosshair>());
+            // The soldier's grenade: armed by its button, thrown where the player then taps the ground.
+            ActivatedTapArtilleryProjectileWeapon grenade = Damage(Ability<ActivatedTapArtilleryProjectileWeapon>(AbilityType.Grenade, 6f), army, 150f);
+            GrenadeProjectile grenadeShell = Projectile<GrenadeProjectile>("Grenade");
+            Set(grenadeShell, "_modelTransform", Child(grenadeShell.gameObject, "Model").transform);
+            Set(grenade, "_projectilePrefab", grenadeShell);
+            Set(grenade, "_maxDistance", 15f);
+            Set(grenade, "_fireSpeed", 20f);
+            Set(grenade, "_blastRadius", 3f);
+            Set(grenade, "_damageLayerMask", (LayerMask)(Masks.Monster | Masks.Minion | Masks.RollingMonster));
+            Set(grenade, "_outOfRangeTapHandling", OutOfRangeTapResolveType.SelectedNearestTarget);
+            GameObject grenadeCrosshair = Child(grenade.gameObject, "Crosshair", typeof(ArtilleryCrosshair));
+            Set(grenadeCrosshair.GetComponent<ArtilleryCrosshair>(), "_markerObject", Child(grenadeCrosshair, "Marker"));
+            Set(grenadeCrosshair.GetComponent<ArtilleryCrosshair>(), "_distanceText", Child(grenadeCrosshair, "Distance", typeof(RectTransform), typeof(Text)).GetComponent<Text>());
+            Set(grenade, "_artilleryCrosshair", grenadeCrosshair.GetComponent<ArtilleryCrosshair>());
             // Army support.
             // The stimpack: faster and harder-hitting for its duration.
             Set(Ability<StimpackAbility>(AbilityType.Stimpack, 10f), "_buffEffects", new[]

@@ -60,6 +60,8 @@ namespace Host
             handpointerAnimator.runtimeAnimatorController = TutorialController.BuildHandpointer();
             var handpointer = TutorialUiChild(handpointerContainer, "Handpointer");
             handpointer.AddComponent<Text>().text = "(hand pointer)";
+            // A tap where the hand points (on the ground under it when it follows a unit).
+            handpointer.AddComponent<Button>().onClick.AddListener(handpointer.AddComponent<TutorialController.ScreenTouch>().Touch);
             handpointer.SetActive(false);
             SetTutorialField(handpointerContainer.AddComponent<TutorialController.PopupAnimation>(), "_content", handpointer);
             SetTutorialField(pointers, "_container", pointerRoot.transform);

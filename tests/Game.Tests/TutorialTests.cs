@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Tutorial;
 using Assets.Scripts.Tutorial.Phases.Game_Phase_1;
@@ -19,9 +20,9 @@ namespace Game.Tests
     public class TutorialTests : FreshProcess
     {
         [Fact]
-        public void ANewPlayerIsTakenIntoTheFirstGamePhaseAndPlaysItsStepsByTheSticksAndButtons()
+        public void ANewPlayerIsTakenIntoTheFirstGamePhaseAndPlaysItByTheSticksAndButtonsToItsCompletion()
         {
-            using (MetaServer.MetaServerApp.Start())
+            using (var server = MetaServer.MetaServerApp.Start())
             {
                 Program.Boot(new string[0]);
                 HostCommands.Execute("wait 4");
@@ -58,6 +59,23 @@ namespace Game.Tests
 
                 Assert.IsType<GamePhaseIntroduceSecondaryAbilityAndKillMonsterStep>(TutorialStepBehaviour.Instance);
                 Assert.True(UnitManager.MonsterUnits[0].Damageable.LifeRatio <= 0.5f);
+
+                // The main gun no longer hurts: the grenade, armed by its button, lands where the hand points at the monster.
+                for (int i = 0; i < 6 && TutorialStepBehaviour.Instance is GamePhaseIntroduceSecondaryAbilityAndKillMonsterStep; i++)
+                {
+                    HostCommands.Execute("press Ability2");
+                    HostCommands.Execute("wait 0.1");
+                    HostCommands.Execute("release Ability2");
+                    HostCommands.Execute("wait 0.1");
+                    HostCommands.Execute("click Handpointer");
+                    HostCommands.Execute("wait 3");
+                }
+                Assert.IsType<GamePhaseCompletedFirstPhasePopupStep>(TutorialStepBehaviour.Instance);
+                HostCommands.Execute("click Narrator");
+                HostCommands.Execute("wait 3");
+
+                // The phase's completion is recorded on the meta server.
+                Assert.Equal((int)GameTutorialPhase.PlaySoldier, server.State.PlayersById.Values.Single(player => player.FixedStatus == null).TutorialGamePhase);
             }
         }
 

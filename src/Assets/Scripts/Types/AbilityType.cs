@@ -37,6 +37,7 @@ namespace Assets.Scripts.Types
         MonsterBurrow,
         Crawlball,
         GatlingGun,
-        HumveeGun
+        HumveeGun,
+        Grenade
     }
 }
