@@ -94,16 +94,14 @@ namespace Host
                 NewStep<LobbyPhaseMetaArmoryPointerStep>("Meta Armory Pointer"),
                 NewStep<LobbyPhaseUpgradeAbilityPopupStep>("Upgrade Ability Popup"));
 
-            // The last lobby phase names the player (the lobby asks for no name while the tutorial is on); the
-            // one that waits for the game phases first closes the armory part, then does the same.
+            // Lobby phase 1.3 names the player (the lobby asks for no name while the tutorial is on); the one
+            // that waits for the game phases closes the lobby part with its popup.
             AddPhase(controller, "Lobby Phase 1.3",
                 NewStep<LobbyPhaseReturnToLobbyScreen>("Return To Lobby Screen"),
                 NewStep<LobbyPhaseSetName>("Set Name"));
 
             AddPhase(controller, "Lobby Phase 1.4",
-                NewStep<LobbyPhaseCompletedArmoryTutorialPopupStep>("Completed Armory Tutorial Popup"),
-                NewStep<LobbyPhaseReturnToLobbyScreen>("Waiting Return To Lobby Screen"),
-                NewStep<LobbyPhaseSetName>("Waiting Set Name"));
+                NewStep<LobbyPhaseCompletedArmoryTutorialPopupStep>("Completed Armory Tutorial Popup"));
 
             controller.AddTransition(null, StopTrigger, IdleState);
             return controller;
@@ -211,9 +209,9 @@ namespace Host
         }
 
         /// <summary>
-        /// A tap on this element: the finger touches the screen (the first mouse button reads as pressed down
-        /// for the next frame, what the tutorial's "touch to continue" waits for), and lifting it at that
-        /// frame's end releases the element (its own click).
+        /// A tap on this element: the finger touches the screen where the element is (the first mouse button
+        /// reads as pressed down there for the next frame, what the tutorial's "touch to continue" and a tap
+        /// ability's ground tap wait for), and lifting it at that frame's end releases the element (its own click).
         /// </summary>
         public class ScreenTouch : MonoBehaviour
         {
@@ -226,6 +224,7 @@ namespace Host
 
             private System.Collections.IEnumerator TouchForAFrame()
             {
+                Input.mousePosition = transform.position;
                 Input.MouseButtonsDown.Add(0);
                 yield return new WaitForEndOfFrame();
                 Input.MouseButtonsDown.Remove(0);

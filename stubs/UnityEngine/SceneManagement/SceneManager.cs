@@ -180,6 +180,13 @@ namespace UnityEngine.SceneManagement
             Loaded.Remove(data);
         }
 
+        private static void CollectActive(GameObject go, List<GameObject> found)
+        {
+            found.Add(go);
+            foreach (Transform child in go.transform.Children)
+                if (child.gameObject.activeSelf) CollectActive(child.gameObject, found);
+        }
+
         private static void Load(int buildIndex, LoadSceneMode mode)
         {
             Loader loader = Loaders[buildIndex];
@@ -204,8 +211,14 @@ namespace UnityEngine.SceneManagement
                 Cloner.Building = wasBuilding;
                 TargetHandle = _active.Handle;
             }
+            // Every object active when the scene loads wakes, even one an earlier Awake has hidden (its OnEnable
+            // then waits until it is shown again).
+            var activeAtLoad = new List<GameObject>();
             foreach (GameObject root in new Scene(data.Handle).GetRootGameObjects())
-                if (root.activeInHierarchy) root.PropagateActive(true);
+                if (root.activeInHierarchy) CollectActive(root, activeAtLoad);
+            foreach (GameObject go in activeAtLoad)
+                foreach (Component c in go.GetComponents<Component>())
+                    if (go.activeInHierarchy || c is MonoBehaviour) c.OnActivated();
             if (mode == LoadSceneMode.Single)
             {
                 _active = previous;
