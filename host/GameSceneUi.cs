@@ -3,6 +3,7 @@
 // round timer, announcements), the squad invite popup and the debug panel; buttons call their scripts' click
 // methods. Art is blank: images without sprites.
 using System.Collections.Generic;
+using System.Linq;
 using Assets.Scripts.AnimatorScripts;
 using Assets.Scripts.Managers;
 using Assets.Scripts.UI;
@@ -185,6 +186,15 @@ namespace Host
             Set(miniMap.GetComponent<MiniMapUi>(), "_unitIndicatorsContainer", Ui(miniMap, "Indicators").GetComponent<RectTransform>());
             Set(miniMap.GetComponent<MiniMapUi>(), "_segmentMapImage", Ui<Image>(miniMap, "SegmentMap"));
             Ui(hud, "RoundTimer", typeof(RoundTimer));
+            // Arrows at the screen's edge toward the monsters and the defense point.
+            GameObject indicator = GamePrefabs.Prefab("UI/OutOfScreenIndicator", typeof(RectTransform), typeof(OutOfScreenIndicator));
+            Set(indicator.GetComponent<OutOfScreenIndicator>(), "_arrowTransform", Ui(indicator, "Arrow").transform);
+            Set(indicator.GetComponent<OutOfScreenIndicator>(), "_monsterArrow", Ui(indicator, "MonsterArrow"));
+            Set(indicator.GetComponent<OutOfScreenIndicator>(), "_defensePointArrow", Ui(indicator, "DefensePointArrow"));
+            Set(indicator.GetComponent<OutOfScreenIndicator>(), "_defensePointIcon", Ui<Image>(indicator, "DefensePointIcon").gameObject);
+            Set(indicator.GetComponent<OutOfScreenIndicator>(), "_monsterIcons", new[] { UnitType.Bruiser, UnitType.Crawler }
+                .Select(type => new OutOfScreenIndicator.MonsterTypeImage { MonsterType = type, MonsterImage = Ui<Image>(indicator, type + "Icon").gameObject }).ToArray());
+            Set(Ui<OutOfScreenIndicatorManager>(hud, "OutOfScreenIndicators"), "_outOfScreenIndicatorPrefab", indicator.GetComponent<OutOfScreenIndicator>());
             GameObject profiles = Ui(hud, "Profiles", typeof(ProfileUIManager));
             Set(profiles.GetComponent<ProfileUIManager>(), "_localPlayerProfile", Profile(profiles, "LocalPlayerProfile"));
             Set(profiles.GetComponent<ProfileUIManager>(), "_squadMateProfile", Profile(profiles, "SquadMateProfile"));

@@ -2,6 +2,7 @@
 // and the unit canvases, as the game's prefab files held them. Abilities are keyed by AbilityType (Data/abilities
 // says which unit carries which), units and models by UnitType.
 using System;
+using System.Linq;
 using Assets.Abilities;
 using Assets.Scripts.Abilities;
 using Assets.Scripts.AI.Behaviors;
@@ -208,7 +209,8 @@ namespace Host
             Radius(Damage(Ability<MonsterSwipeAbility>(AbilityType.Bite, 0.8f), monster, 18f), 2.5f);
             MonsterSmashAbility smash = Radius(Damage(Ability<MonsterSmashAbility>(AbilityType.MonsterSmash, 8f), monster, 40f), 4f);
             Set(smash, "_crackAnimator", Child(smash.gameObject, "Crack", typeof(Animator)).GetComponent<Animator>());
-            Set(smash, "_rockFormationAnimators", new[] { Child(smash.gameObject, "Rocks", typeof(Animator)).GetComponent<Animator>() });
+            // A rock formation for each of its three smashes.
+            Set(smash, "_rockFormationAnimators", new[] { 1, 2, 3 }.Select(i => Child(smash.gameObject, "Rocks " + i, typeof(Animator)).GetComponent<Animator>()).ToArray());
             Set(Radius(Ability<MonsterBlastWaveAbility>(AbilityType.MonsterBlastWave, 10f), 6f), "_affectedLayers", (LayerMask)Masks.AllArmy);
             Ability<MonsterBurrowAbility>(AbilityType.MonsterBurrow, 8f);
             // The crawl ball runs nested under a composite that lasts its duration.
@@ -331,6 +333,11 @@ namespace Host
             if (model is MonsterModel)
             {
                 Set(model, "_meshesContainer", Child(go, "Meshes"));
+            }
+            if (model is BruiserModel)
+            {
+                Set(model, "_swipeEffectRightGameobject", Child(go, "Swipe Effect Right"));
+                Set(model, "_swipeEffectLeftGameobject", Child(go, "Swipe Effect Left"));
             }
             Set(model, "_type", type);
             Set(model, "_abilityContainers", new[] { Child(go, "Ability 0").transform, Child(go, "Ability 1").transform, Child(go, "Ability 2").transform });

@@ -23,7 +23,7 @@ namespace Game.Tests
     /// </summary>
     public class MatchJoinTests : FreshProcess
     {
-        private static void RunUntil(Func<bool> done, float seconds, float frameSeconds = 1f / 30f)
+        internal static void RunUntil(Func<bool> done, float seconds, float frameSeconds = 1f / 30f)
         {
             var watch = System.Diagnostics.Stopwatch.StartNew();
             while (!done() && watch.Elapsed.TotalSeconds < seconds)
@@ -34,7 +34,7 @@ namespace Game.Tests
         }
 
         /// <summary>The game scene as the program loads it, its network manager awake and started.</summary>
-        private static void LoadGameScene()
+        internal static void LoadGameScene()
         {
             HostScenes.RegisterAll();
             NetworkClient.ShutdownAll();
@@ -48,7 +48,7 @@ namespace Game.Tests
         /// -t host's start: the game scene hosts at once and the preloader's meta login comes in before the
         /// player's proxy logs in to the game server.
         /// </summary>
-        private static void HostWithMetaLogin()
+        internal static void HostWithMetaLogin()
         {
             LoadGameScene();
             MetaServerWrapper.Login(null, response => { });
@@ -132,7 +132,7 @@ namespace Game.Tests
         }
 
         /// <summary>This device's player at the meta server stand-in, past the tutorial.</summary>
-        private static MetaServer.Player NewPlayer(MetaServer.MetaServerApp server)
+        internal static MetaServer.Player NewPlayer(MetaServer.MetaServerApp server)
         {
             var player = server.State.NewPlayer(null, null, "0:" + SystemInfo.deviceUniqueIdentifier);
             player.Name = "Tester";

@@ -25,6 +25,8 @@ namespace UnityEngine
             bool found = false;
             foreach (Collider c in Colliders(layerMask))
             {
+                // As the engine does, a ray takes no collider that holds its origin.
+                if (c.ClosestPoint(ray.origin) == ray.origin) continue;
                 if (!c.Raycast(ray, maxDistance, out float distance, out Vector3 normal) || found && distance >= hitInfo.distance) continue;
                 found = true;
                 hitInfo = new RaycastHit(c, ray.GetPoint(distance), normal, distance);

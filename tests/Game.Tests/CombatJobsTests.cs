@@ -1,0 +1,257 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Scripts.Data;
+using Assets.Scripts.Managers;
+using Assets.Scripts.Networking;
+using Assets.Scripts.Player.Controller;
+using Assets.Scripts.StateMachine;
+using Assets.Scripts.Types;
+using Assets.Scripts.Units;
+using Assets.Scripts.Units.Network;
+using Assets.Scripts.Utils;
+using Assets.Scripts.Weapons;
+using Host;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The match's fighting jobs from the program's start: a human in a host (-t host) against the scene's bots, the
+    /// meta server stand-in in the test process, the player's input as console commands.
+    /// </summary>
+    public class CombatJobsTests : FreshProcess
+    {
+        private readonly MetaServer.MetaServerApp _server = MetaServer.MetaServerApp.Start();
+
+        public override void Dispose()
+        {
+            _server.Dispose();
+            base.Dispose();
+        }
+
+        /// <summary>Game time, frame by frame.</summary>
+        private static void Run(float seconds)
+        {
+            for (float t = 0f; t < seconds; t += 1f / 30f)
+            {
+                PlayerLoop.RunFrame(1f / 30f);
+            }
+        }
+
+        private static string Do(string command) => HostCommands.Execute(command);
+
+        /// <summary>A returning player hosts, selects the armory's unit and plays it once its spawn lock is over.</summary>
+        private BaseUnit Play(string unitButton = null)
+        {
+            MatchJoinTests.NewPlayer(_server);
+            MatchJoinTests.HostWithMetaLogin();
+            MatchJoinTests.RunUntil(() => Do("screen").Contains("[SharedElements] Armory"), 20);
+            GlobalConfigManager.instance.RoundTime = 120;
+            if (unitButton != null)
+            {
+                Assert.Equal("", Do("click " + unitButton));
+            }
+            Assert.Equal("", Do("click Select"));
+            MatchJoinTests.RunUntil(() => PlayerControllerClient.Me.Unit != null && CobraStateMachine.Instance.GameState == GameStateType.Running, 30);
+            Run(3f);
+            return PlayerControllerClient.Me.Unit;
+        }
+
+        private static BaseUnit Monster(UnitType type) => UnitManager.MonsterUnits.First(unit => unit.Type == type && unit.Damageable.IsAlive);
+
+        private static void Stick(string stick, Vector3 direction)
+        {
+            var flat = new Vector2(direction.x, direction.z).normalized;
+            Assert.Equal("", Do(FormattableString.Invariant($"stick {stick} {flat.x:0.00} {flat.y:0.00}")));
+        }
+
+        [Fact]
+        public void ThePlayersWhoWaitedLongestBecomeMonstersAndThisRoundsMonstersWaitTheNext()
+        {
+            // A server with its bots: each round's two monsters are chosen by mutation points (the meta server
+            // resets a monster's and raises the others'), then by who logged in first.
+            var rounds = new List<string[]>();
+            MatchJoinTests.LoadGameScene();
+            GlobalConfigManager.instance.InitialUnitSelectionTime = 1;
+            GlobalConfigManager.instance.RoundTime = 2;
+            Action<GameStateType> onState = state =>
+            {
+                if (state == GameStateType.UnitSelection)
+                {
+                    rounds.Add(MonsterSpawnManager.Instance.AllMonsterPlayerControllersServer.Select(player => player.PlayerName).ToArray());
+                }
+            };
+            CobraStateMachine.GameStateChanged += onState;
+            try
+            {
+                WelrenexNetworkManager.Instance.SimpleServer();
+                MatchJoinTests.RunUntil(() => rounds.Count == 2, 30, 0.1f);
+            }
+            finally
+            {
+                CobraStateMachine.GameStateChanged -= onState;
+            }
+
+            string[] byLogin = ServerPlayerManager.AllBotPlayers.OrderBy(bot => bot.LoginTime).Select(bot => bot.PlayerName).ToArray();
+            Assert.Equal(byLogin.Take(2), rounds[0]);
+            Assert.Equal(byLogin.Skip(2), rounds[1]);
+            Assert.All(ServerPlayerManager.AllBotPlayers, bot => Assert.Equal(rounds[1].Contains(bot.PlayerName), bot.UnitSelectionControllerServer.IsSelectingMonster));
+        }
+
+        [Fact]
+        public void AChosenUnitSpawnsDiesShowsTheRespawnScreenAndComesBack()
+        {
+            BaseUnit mech = Play("UnitButton#4");
+            Assert.Equal(UnitType.Mech, mech.Type);
+            Assert.Equal(new[] { AbilityType.FlakCannon, AbilityType.PersonalShield, AbilityType.Jump }, Enumerable.Range(0, 3).Select(i => mech.GetAbilityByIndex(i).Type));
+
+            mech.Damageable.Kill();
+            Run(1f);
+            string screen = Do("screen");
+            Assert.Contains("RespawnTimer", screen);
+            Assert.Contains("ChangeUnit [click]", screen);
+            MatchJoinTests.RunUntil(() => PlayerControllerClient.Me.Unit != mech && PlayerControllerClient.Me.Unit != null && PlayerControllerClient.Me.Unit.Damageable.IsAlive, 15, 1f / 30f);
+            Assert.Equal(UnitType.Mech, PlayerControllerClient.Me.Unit.Type);
+            Assert.DoesNotContain("RespawnTimer", Do("screen"));
+        }
+
+        [Fact]
+        public void TheSoldierMovesWithTheStickAndItsMinigunAimsAtAMonsterInRangeAndHitsItRaisingItsRank()
+        {
+            BaseUnit soldier = Play();
+            Vector3 start = soldier.transform.position;
+            Stick("MovementJoystick", Vector3.left);
+            Run(1f);
+            Assert.Equal("", Do("stick MovementJoystick 0 0"));
+            Assert.InRange(start.x - soldier.transform.position.x, 3f, 10f);
+            Assert.Equal(start.z, soldier.transform.position.z, 1);
+
+            // A monster 8 m behind: the minigun turns the soldier to it and hits it while the button is held.
+            BaseUnit crawler = Monster(UnitType.Crawler);
+            crawler.transform.position = soldier.transform.position + new Vector3(8f, 0f, 0f);
+            float life = crawler.Damageable.CurrentLife;
+            Assert.Equal("", Do("press Ability1"));
+            Run(3f);
+            Assert.Equal("", Do("release Ability1"));
+            Assert.True(crawler.Damageable.CurrentLife < life - 50f);
+            Assert.True(Vector3.Dot(soldier.transform.forward, Vector3.right) > 0.9f);
+
+            // Out of range nothing is hit.
+            crawler.transform.position = soldier.transform.position + new Vector3(40f, 0f, 0f);
+            life = crawler.Damageable.CurrentLife;
+            Assert.Equal("", Do("press Ability1"));
+            Run(1f);
+            Assert.Equal("", Do("release Ability1"));
+            Assert.Equal(life, crawler.Damageable.CurrentLife);
+
+            // The damage scored, and the HUD shows the player first of the army's three.
+            Assert.True(soldier.GetComponent<Assets.Scripts.Score.UnitScoreManager>().RoundScore > 50f);
+            Run(3f);
+            string screen = Do("screen");
+            Assert.Contains("Rank \"1\"", screen);
+            Assert.Contains("Of \"3\"", screen);
+        }
+
+        [Fact]
+        public void TheStimpackBuffsOnceACooldownAndTheAutoTurretIsPlacedAndShootsAMonster()
+        {
+            BaseUnit soldier = Play();
+            BaseUnit crawler = Monster(UnitType.Crawler);
+            crawler.transform.position = soldier.transform.position + new Vector3(-6f, 0f, 0f);
+            float life = crawler.Damageable.CurrentLife;
+
+            Assert.Equal("", Do("press Ability2"));
+            Run(0.3f);
+            Assert.Equal("", Do("release Ability2"));
+            Run(0.3f);
+            Assert.Equal(1.5f, soldier.TemporalStatModifiers.GetTemporalStatModifierCurrentValue(TemporalStatModifierType.Speed));
+            Assert.Equal(1.5f, soldier.TemporalStatModifiers.GetTemporalStatModifierCurrentValue(TemporalStatModifierType.DamageDone));
+            // Pressed again during its cooldown, the button takes no press.
+            Assert.Equal("", Do("press Ability2"));
+            Assert.False(ControlManager.instance.AbilityButtons[1].IsClicked);
+            Assert.Equal("", Do("release Ability2"));
+
+            Assert.Equal("", Do("press Ability3"));
+            Run(0.3f);
+            Assert.Equal("", Do("release Ability3"));
+            Run(3f);
+            AutoTurret turret = UnityEngine.Object.FindObjectsOfType<AutoTurret>().Single();
+            Assert.True(Vector3.Distance(turret.transform.position, soldier.transform.position) < 5f);
+            Assert.True(crawler.Damageable.CurrentLife < life);
+        }
+
+        [Fact]
+        public void TheMonsterPlayersAbilitiesEachActAndEnd()
+        {
+            // The player asks to be a monster (as the selection screen's monster toggle does): the next round makes it one.
+            MatchJoinTests.NewPlayer(_server);
+            MatchJoinTests.HostWithMetaLogin();
+            MatchJoinTests.RunUntil(() => Do("screen").Contains("[SharedElements] Armory"), 20);
+            GlobalConfigManager.instance.RoundTime = 3;
+            PlayerControllerClient.Me.UnitSelectionControllerClient.SetMonsterOverride();
+            Assert.Equal("", Do("click Select"));
+            MatchJoinTests.RunUntil(() => ServerPlayerManager.AllHumanPlayers.Single().UnitSelectionControllerServer.IsSelectingMonster, 30);
+            GlobalConfigManager.instance.RoundTime = 120;
+            MatchJoinTests.RunUntil(() => Do("screen").Contains("Title \"Monsters\""), 30);
+            Assert.Equal("", Do("click UnitButton"));
+            Assert.Equal("", Do("click Select"));
+            MatchJoinTests.RunUntil(() => PlayerControllerClient.Me.Unit != null && PlayerControllerClient.Me.Unit.IsMonster && CobraStateMachine.Instance.GameState == GameStateType.Running, 30);
+            Run(3f);
+            BaseUnit bruiser = PlayerControllerClient.Me.Unit;
+            Assert.Equal(UnitType.Bruiser, bruiser.Type);
+
+            for (int slot = 0; slot < 3; slot++)
+            {
+                var ability = bruiser.GetAbilityByIndex(slot);
+                Assert.Equal("", Do("press Ability" + (slot + 1)));
+                Run(0.3f);
+                Assert.Equal("", Do("release Ability" + (slot + 1)));
+                Assert.False(ability.Cooldown.IsReady);
+                Run(12f);
+                Assert.True(ability.Cooldown.IsReady);
+                Assert.False(ability.IsCurrentlyActive);
+            }
+            Assert.True(bruiser.Damageable.IsAlive);
+        }
+
+        [Fact]
+        public void ASoldierMountsTheTurretOnlyWhenNearFiresItAndDismounts()
+        {
+            BaseUnit soldier = Play();
+            Assert.Equal("no active object named 'MountButton'", Do("click MountButton"));
+
+            var turret = UnityEngine.Object.FindObjectsOfType<BaseNetworkedMountableUnit>().OrderBy(mountable => Vector3.Distance(mountable.transform.position, soldier.transform.position)).First();
+            for (int step = 0; step < 40 && Vector3.Distance(soldier.transform.position, turret.transform.position) > 2.5f; step++)
+            {
+                Stick("MovementJoystick", turret.transform.position - soldier.transform.position);
+                Run(0.2f);
+            }
+            Assert.Equal("", Do("stick MovementJoystick 0 0"));
+            Run(0.5f);
+            Assert.Equal("", Do("click MountButton"));
+            Run(2f);
+            BaseUnit gunner = PlayerControllerClient.Me.Unit;
+            Assert.Equal(UnitType.GatlingTurretGunner, gunner.Type);
+            Assert.False(turret.IsFree);
+
+            // The turret turns with the stick and its gun hits a monster that way.
+            BaseUnit crawler = Monster(UnitType.Crawler);
+            crawler.transform.position = gunner.transform.position + new Vector3(-6f, 0f, -6f);
+            float life = crawler.Damageable.CurrentLife;
+            Stick("MovementJoystick", crawler.transform.position - gunner.transform.position);
+            Assert.Equal("", Do("press Ability1"));
+            Run(3f);
+            Assert.Equal("", Do("release Ability1"));
+            Assert.Equal("", Do("stick MovementJoystick 0 0"));
+            Assert.True(crawler.Damageable.CurrentLife < life);
+
+            Assert.Equal("", Do("click MountButton"));
+            Run(3f);
+            Assert.Equal(UnitType.Soldier, PlayerControllerClient.Me.Unit.Type);
+            Assert.True(PlayerControllerClient.Me.Unit.Damageable.IsAlive);
+            Assert.True(turret.IsFree);
+        }
+    }
+}
