@@ -168,6 +168,12 @@ namespace Host
                 // The soldier's minigun aims itself; the laser and the gunners' guns fire where their unit faces.
                 HitscanWeapon weapon = hitscan == AbilityType.LaserBeam ? Damage(Ability<LaserWeapon>(hitscan, 0.1f), army, 6f)
                     : hitscan == AbilityType.Minigun ? AutoAim(Damage(Ability<AutoAimHitscanWeapon>(hitscan, 0.15f), army, 8f)) : Damage(Ability<HitscanWeapon>(hitscan, 0.15f), army, 8f);
+                if (weapon is LaserWeapon)
+                {
+                    GameObject beam = Child(weapon.gameObject, "Laser Beam");
+                    beam.SetActive(false);
+                    Set(weapon, "_laserBeam", beam);
+                }
                 Set(weapon, "_firingRange", 15f);
                 Set(weapon, "_bulletTrailPrefab", trail.GetComponent<BulletTrail>());
                 Set(weapon, "_ricochetPrefab", ricochet.GetComponent<Assets.Scripts.FX.BaseEffect>());
