@@ -46,13 +46,14 @@ namespace Game.Tests
 
         /// <summary>
         /// -t host's start: the game scene hosts at once and the preloader's meta login comes in before the
-        /// player's proxy logs in to the game server.
+        /// player's proxy logs in to the game server (with the given session token in place of the login's).
         /// </summary>
-        private static void HostWithMetaLogin()
+        private static void HostWithMetaLogin(string sessionToken = null)
         {
             LoadGameScene();
             MetaServerWrapper.Login(null, response => { });
             RunUntil(() => MetaServerWrapper.LoginResponse != null, 5);
+            MetaServerWrapper.LoginResponse.SessionToken = sessionToken ?? MetaServerWrapper.LoginResponse.SessionToken;
             WelrenexNetworkManager.Instance.Host();
         }
 
@@ -155,6 +156,20 @@ namespace Game.Tests
                 BaseUnit spectated = followed();
                 Assert.True(spectated.IsMonster && spectated.Damageable.IsAlive);
                 Assert.Equal(spectated.transform.position, dead.NetworkViewArea.transform.position);
+            }
+        }
+
+        [Fact]
+        public void APlayerWithASessionTokenTheMetaServerDoesNotKnowIsKicked()
+        {
+            using (var server = MetaServer.MetaServerApp.Start())
+            {
+                NewPlayer(server);
+                HostWithMetaLogin("not-a-session");
+                RunUntil(() => !WelrenexNetworkManager.Instance.client.isConnected, 20);
+
+                Assert.False(WelrenexNetworkManager.Instance.client.isConnected);
+                Assert.Empty(ServerPlayerManager.AllHumanPlayers);
             }
         }
 
