@@ -69,6 +69,8 @@ namespace Host
                 UnitType.Humvee, UnitType.HumveeGunner, UnitType.GatlingTurretGunner, UnitType.DummyHelicopter }
                 .Select(type => new UnitTypeScale { UnitType = type, Scale = type == UnitType.Mech || type == UnitType.Humvee ? 6f : 5f }).ToList());
 
+            // The pathfinding graphs' holder the bots' influence maps lay their grids in.
+            Object("A*", typeof(AstarPath));
             BuildCamera();
             BuildUi();
             GameObject offScreen = Object("OutOfScreenIndicators", typeof(RectTransform), typeof(Canvas), typeof(Assets.Scripts.UI.OutOfScreenIndicatorManager));
