@@ -54,6 +54,7 @@ namespace Host
             GameObject rotation = Ui(position, "RotationPivot");
             GameObject distance = Ui(rotation, "DistancePivot");
             GameObject shake = Ui(distance, "ShakePivot", typeof(Animator));
+            shake.GetComponent<Animator>().runtimeAnimatorController = TutorialController.BuildCameraCinematics();
             Ui(shake, "MainCamera", typeof(Camera), typeof(AudioListener));
             var manager = camera.GetComponent<CameraManager>();
             Set(manager, "_positionPivot", position.transform);
@@ -185,10 +186,29 @@ namespace Host
             Set(miniMap.GetComponent<MiniMapUi>(), "_unitIndicatorsContainer", Ui(miniMap, "Indicators").GetComponent<RectTransform>());
             Set(miniMap.GetComponent<MiniMapUi>(), "_segmentMapImage", Ui<Image>(miniMap, "SegmentMap"));
             Ui(hud, "RoundTimer", typeof(RoundTimer));
+            GameObject profiles = Ui(hud, "Profiles", typeof(ProfileUIManager));
+            Set(profiles.GetComponent<ProfileUIManager>(), "_localPlayerProfile", Profile(profiles, "LocalPlayerProfile"));
+            Set(profiles.GetComponent<ProfileUIManager>(), "_squadMateProfile", Profile(profiles, "SquadMateProfile"));
+            profiles.transform.Find("SquadMateProfile").gameObject.SetActive(false);
+            Set(profiles.GetComponent<ProfileUIManager>(), "_buttons", Ui(profiles, "Buttons").GetComponent<RectTransform>());
             GameObject announcements = Ui(hud, "Announcements", typeof(AnnouncementsUi));
             Set(announcements.GetComponent<AnnouncementsUi>(), "_victoryVisualsContainer", Ui(announcements, "Victory"));
             Set(announcements.GetComponent<AnnouncementsUi>(), "_defeatVisualsContainer", Ui(announcements, "Defeat"));
             return miniMap.GetComponent<MiniMapUi>();
+        }
+
+        /// <summary>A player's portrait with the in-round rank among the army ("rank" of "total").</summary>
+        private static ProfileUI Profile(GameObject parent, string name)
+        {
+            var profile = Ui<ProfileUI>(parent, name);
+            Set(profile, "_portraitSprite", Ui<Image>(profile.gameObject, "Portrait"));
+            Set(profile, "_backgroundImage", Ui<Image>(profile.gameObject, "Background"));
+            Set(profile, "_edgeImage", Ui<Image>(profile.gameObject, "Edge"));
+            GameObject score = Ui(profile.gameObject, "InRoundScore");
+            Set(profile, "_inRoundScoreContainer", score);
+            Set(profile, "_playerRelativeRankText", Label(score, "Rank"));
+            Set(profile, "_totalArmyUnitsText", Label(score, "Of"));
+            return profile;
         }
 
         private static InGameAnnouncement BuildAnnouncement(GameObject canvas)
@@ -260,9 +280,9 @@ namespace Host
             Set(script, "_monsterWonBackground", Blank("MonsterWon"));
             Set(script, "_armyWonBackground", Blank("ArmyWon"));
             Set(script, "_roundEndScreenBackground", Ui<Image>(root, "Background"));
-            Set(script, "_scoreScreenAnimator", root.GetComponent<Animator>());
-            Set(script, "_armyWonLogoObject", Ui(first, "ArmyWon"));
-            Set(script, "_monstersWonLogoObject", Ui(first, "MonstersWon"));
+            Set(script, "_scoreScreenAnimator", RoundEndAnimator(root.GetComponent<Animator>()));
+            Set(script, "_armyWonLogoObject", Label(first, "ArmyWon", "ARMY WINS").gameObject);
+            Set(script, "_monstersWonLogoObject", Label(first, "MonstersWon", "MONSTERS WIN").gameObject);
             var army = new TopArmyListItem[4];
             for (var i = 0; i < army.Length; i++)
             {
@@ -294,6 +314,20 @@ namespace Host
             Set(page, "_uiElementTrajectoryAnimators", Ui<Cobra.Script.UI.Animation.UiElementTrajectoryAnimator>(second, "Trajectory"));
             Set(script, "_roundEndSecondPageController", page);
             root.SetActive(false);
+        }
+
+        /// <summary>The score lists slide in, then the winner's logo bumps; the screen's reset hides them.</summary>
+        private static Animator RoundEndAnimator(Animator animator)
+        {
+            var controller = new RuntimeAnimatorController { name = "RoundEndScreen" };
+            controller.AddState("Hidden");
+            controller.AddState("slide_in_list_items", ClientUi.Set(ScriptableObject.CreateInstance<OnExitStateMachineBehaviour>(), "_eventName", "slide_in_list_items"));
+            controller.AddState("Shown");
+            controller.AddTransition(null, "SlideInScoreTopLists", "slide_in_list_items");
+            controller.AddTransition("slide_in_list_items", null, "Shown", 0.5f);
+            controller.AddTransition(null, "ResetRoundEndScreen", "Hidden");
+            animator.runtimeAnimatorController = controller;
+            return animator;
         }
 
         private static T ListItem<T>(GameObject parent, string name) where T : RoundEndListItem

@@ -80,6 +80,11 @@ namespace UnityEngine.Networking
                 if (identity != null) identity.SendDirtyVars();
         }
 
+        internal static void ReceiveNow(NetworkConnection conn)
+        {
+            if (Connections.Contains(conn) && !conn.Receive(Dispatch)) Closed(conn);
+        }
+
         private static void Dispatch(NetworkConnection conn, short msgType, NetworkReader reader)
         {
             if (msgType == MsgType.Command) NetworkIdentity.Invoke(reader, Objects, conn);
@@ -118,6 +123,13 @@ namespace UnityEngine.Networking
             {
                 Debug.LogError("AddPlayer: playerGameObject has no NetworkIdentity.");
                 return false;
+            }
+            // A player object handed to another connection (a returning player's) is no longer the old one's.
+            NetworkConnection previous = identity.ConnectionToClient;
+            if (previous != null && previous != conn)
+            {
+                previous.playerControllers.RemoveAll(controller => controller.gameObject == player);
+                previous.clientOwnedObjects?.Remove(identity.netId);
             }
             identity.SetOwner(conn, playerControllerId);
             conn.playerControllers.Add(new PlayerController(player));
