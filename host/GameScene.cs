@@ -69,8 +69,12 @@ namespace Host
                 UnitType.Humvee, UnitType.HumveeGunner, UnitType.GatlingTurretGunner, UnitType.DummyHelicopter }
                 .Select(type => new UnitTypeScale { UnitType = type, Scale = type == UnitType.Mech || type == UnitType.Humvee ? 6f : 5f }).ToList());
 
+            // The pathfinding graphs' holder the bots' influence maps lay their grids in.
+            Object("A*", typeof(AstarPath));
             BuildCamera();
             BuildUi();
+            GameObject offScreen = Object("OutOfScreenIndicators", typeof(RectTransform), typeof(Canvas), typeof(Assets.Scripts.UI.OutOfScreenIndicatorManager));
+            Set(offScreen.GetComponent<Assets.Scripts.UI.OutOfScreenIndicatorManager>(), "_outOfScreenIndicatorPrefab", GamePrefabs.Get("UI/OutOfScreenIndicator").GetComponent<Assets.Scripts.UI.OutOfScreenIndicator>());
 
             // The shared elements scene (top bar, armory, art tables) joins the game scene; where the game
             // scene comes first (-t), its scripts wake once the shared elements are there, so they find its singletons.
