@@ -114,6 +114,7 @@ namespace Game.Tests
             Assert.Contains("ChangeUnit [click]", screen);
             MatchJoinTests.RunUntil(() => PlayerControllerClient.Me.Unit != mech && PlayerControllerClient.Me.Unit != null && PlayerControllerClient.Me.Unit.Damageable.IsAlive, 15, 1f / 30f);
             Assert.Equal(UnitType.Mech, PlayerControllerClient.Me.Unit.Type);
+            Run(1f);
             Assert.DoesNotContain("RespawnTimer", Do("screen"));
         }
 
