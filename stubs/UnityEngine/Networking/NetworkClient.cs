@@ -131,7 +131,7 @@ namespace UnityEngine.Networking
         internal NetworkIdentity Find(NetworkInstanceId netId) => Objects.TryGetValue(netId, out NetworkIdentity identity) && identity != null ? identity : null;
 
         /// <summary>A host's client takes the server's own object, any client a scene object its copy with the same scene id
-        /// (in one process, the server's); others make it from the prefab.</summary>
+        /// (in one process, the server's; a copy left inactive by a stopped client is activated again); others make it from the prefab.</summary>
         private void Spawn(NetworkReader reader)
         {
             NetworkInstanceId netId = reader.ReadNetworkId();
@@ -141,6 +141,7 @@ namespace UnityEngine.Networking
             Quaternion rotation = reader.ReadQuaternion();
             GameObject go = _local ? NetworkServer.FindLocalObject(netId) : null;
             if (go == null && sceneId != 0) go = NetworkIdentity.FindSceneObject(sceneId)?.gameObject;
+            if (go != null && sceneId != 0) go.SetActive(true);
             if (go == null && assetId == "") go = NetworkServer.FindLocalObject(netId);
             if (go == null)
             {
@@ -195,12 +196,14 @@ namespace UnityEngine.Networking
 
         public static void ClearSpawners() => Prefabs.Clear();
 
+        /// <summary>Destroys the client objects made from prefabs; scene objects are deactivated and reset, for the next connect.</summary>
         public static void DestroyAllClientObjects()
         {
             foreach (NetworkClient client in NetworkClient.All)
             {
-                foreach (NetworkIdentity identity in client.Objects.Values)
-                    if (identity != null && !identity.isServer) Object.Destroy(identity.gameObject);
+                foreach (NetworkIdentity identity in client.Objects.Values.Where(i => i != null && !i.isServer))
+                    if (identity.SceneId != 0) identity.ResetSceneObject();
+                    else Object.Destroy(identity.gameObject);
                 client.Objects.Clear();
             }
         }

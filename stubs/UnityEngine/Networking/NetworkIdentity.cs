@@ -37,8 +37,8 @@ namespace UnityEngine.Networking
 
         internal NetworkBehaviour[] Behaviours => GetComponents<NetworkBehaviour>();
 
-        /// <summary>On a client, the behaviours the object had when it spawned, kept as the engine keeps them: one that destroys
-        /// itself there still reads its part of the server's updates.</summary>
+        /// <summary>On a client, the behaviours the object had when it first spawned, kept as the engine keeps them: one that destroys
+        /// itself there still reads its part of the server's updates (also after a scene object is spawned again).</summary>
         [field: NonSerialized]
         internal NetworkBehaviour[] SpawnedBehaviours { get; private set; }
 
@@ -154,19 +154,22 @@ namespace UnityEngine.Networking
             _isServer = false;
         }
 
-        /// <summary>Client side of a spawn: a shared (host or scene) object keeps the server's state, any other reads it.</summary>
+        /// <summary>Client side of a spawn: a shared (host or scene) object keeps the server's state, any other reads it. A behaviour's
+        /// exception in OnStartClient is logged and the others still start.</summary>
         internal void StartClient(NetworkInstanceId id, NetworkReader reader)
         {
             netId = id;
             IsClient = true;
-            SpawnedBehaviours = Behaviours;
+            SpawnedBehaviours = SpawnedBehaviours ?? Behaviours;
             if (!_isServer)
                 foreach (NetworkBehaviour b in SpawnedBehaviours)
                 {
                     b.OnDeserialize(reader, true);
                     foreach (ISyncList list in b.SyncLists) list.ReadAll(reader);
                 }
-            foreach (NetworkBehaviour b in Behaviours) b.OnStartClient();
+            foreach (NetworkBehaviour b in Behaviours)
+                try { b.OnStartClient(); }
+                catch (Exception e) { Debug.LogException(e); }
         }
 
         internal void ReadVars(NetworkReader reader)
@@ -191,6 +194,16 @@ namespace UnityEngine.Networking
             if (_isServer) return;
             foreach (NetworkBehaviour b in Behaviours) b.OnNetworkDestroy();
             Destroy(gameObject);
+        }
+
+        /// <summary>A stopped client's scene object: inactive, with no client state, until the server spawns it again.</summary>
+        internal void ResetSceneObject()
+        {
+            gameObject.SetActive(false);
+            netId = default;
+            IsClient = IsLocalPlayer = HasAuthority = false;
+            PlayerControllerId = -1;
+            ConnectionToServer = null;
         }
 
         private static readonly Dictionary<int, KeyValuePair<Type, NetworkBehaviour.CmdDelegate>> Invokers = new Dictionary<int, KeyValuePair<Type, NetworkBehaviour.CmdDelegate>>();
