@@ -75,6 +75,8 @@ namespace Host
             ground.GetComponent<BoxCollider>().size = new Vector3(10000f, 1f, 10000f);
             ground.transform.position = new Vector3(0f, -0.5f, 0f);
 
+            // The pathfinding graphs' holder the bots' influence maps lay their grids in.
+            Object("A*", typeof(AstarPath));
             BuildCamera();
             BuildUi();
             GameObject offScreen = Object("OutOfScreenIndicators", typeof(RectTransform), typeof(Canvas), typeof(Assets.Scripts.UI.OutOfScreenIndicatorManager));
