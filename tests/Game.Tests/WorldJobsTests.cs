@@ -150,7 +150,7 @@ namespace Game.Tests
                     HostCommands.Execute("wait 4");
                     Assert.Equal("", HostCommands.Execute("click Play"));
                     MatchJoinTests.RunUntil(() => UnityEngine.Object.FindObjectsOfType<Building>().Any(building => building.name.StartsWith("Building1"))
-                        && UnityEngine.Object.FindObjectOfType<CapturePoint>() != null, 30);
+                        && UnityEngine.Object.FindObjectOfType<CapturePoint>() != null && DefensePoint.Instance != null, 30);
 
                     // The client, no server, holds the segment's city: its own buildings and the server's objectives.
                     Assert.False(WelrenexNetworkManager.IsServer);
