@@ -128,23 +128,32 @@ namespace Game.Tests
             Assert.Contains("Announcement \"" + monsters[0].Type.ToString().ToUpper() + " MONSTER\\n<size=65>DEFEATED</size>\"", HostCommands.Execute("screen"));
         }
 
+        /// <summary>The dedicated server as its own program (Host.dll -t server in <paramref name="directory"/>), once it has built its segment.</summary>
+        internal static System.Diagnostics.Process StartServerProgram(string directory)
+        {
+            var start = new System.Diagnostics.ProcessStartInfo("dotnet", "Host.dll -t server")
+            {
+                WorkingDirectory = directory, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
+            };
+            System.Diagnostics.Process server = System.Diagnostics.Process.Start(start);
+            var listening = new System.Threading.ManualResetEventSlim();
+            server.OutputDataReceived += (sender, line) => { if (line.Data != null && line.Data.Contains("Segment_1")) listening.Set(); };
+            server.BeginOutputReadLine();
+            server.BeginErrorReadLine();
+            bool started = listening.Wait(30000);
+            if (!started) server.Kill(true);
+            Assert.True(started);
+            return server;
+        }
+
         [Fact]
         public void TheCitySegmentTheDedicatedServerProgramSpawnsIsBuiltOnAClientThatJoinsIt()
         {
             // The dedicated server as its own program, beside this one (the client), at the shipped meta server.
-            var start = new System.Diagnostics.ProcessStartInfo("dotnet", "Host.dll -t server")
+            using (System.Diagnostics.Process server = StartServerProgram(AppContext.BaseDirectory))
             {
-                WorkingDirectory = AppContext.BaseDirectory, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
-            };
-            using (System.Diagnostics.Process server = System.Diagnostics.Process.Start(start))
-            {
-                var listening = new System.Threading.ManualResetEventSlim();
-                server.OutputDataReceived += (sender, line) => { if (line.Data != null && line.Data.Contains("Segment_1")) listening.Set(); };
-                server.BeginOutputReadLine();
-                server.BeginErrorReadLine();
                 try
                 {
-                    Assert.True(listening.Wait(30000));
                     MatchJoinTests.NewPlayer(_server);
                     Program.Boot(new string[0]);
                     HostCommands.Execute("wait 4");
