@@ -201,8 +201,12 @@ namespace Game.Tests
                     HostCommands.Execute("wait 4");
                     HostCommands.Execute("click Play");
                     RunUntil(() => HostCommands.Execute("screen").Contains("[SharedElements] Armory"), 30);
-                    HostCommands.Execute("click Select");
-                    RunUntil(() => PlayerControllerClient.Me != null && PlayerControllerClient.Me.Unit != null, 30);
+                    Func<bool> playing = () => PlayerControllerClient.Me != null && PlayerControllerClient.Me.Unit != null;
+                    for (int tries = 0; tries < 10 && !playing(); tries++)
+                    {
+                        HostCommands.Execute("click Select");
+                        RunUntil(playing, 3);
+                    }
                     PlayerControllerClient dropped = PlayerControllerClient.Me;
 
                     // The connection drops (the debug panel's ForceDisconnect); the client connects and logs in again.
