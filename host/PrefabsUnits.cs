@@ -5,6 +5,7 @@ using System;
 using Assets.Abilities;
 using Assets.Scripts.Abilities;
 using Assets.Scripts.AI.Behaviors;
+using Assets.Scripts.AI.Influence_Maps;
 using Assets.Scripts.Data;
 using Assets.Scripts.FX;
 using Assets.Scripts.LevelDesign.Terrain;
@@ -19,6 +20,7 @@ using Assets.Scripts.Abilities.Simple_Attributes;
 using Assets.Scripts.Weapons;
 using Assets.Scripts.UI.MiniMap;
 using BehaviorDesigner.Runtime;
+using BehaviorDesigner.Runtime.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -285,6 +287,12 @@ namespace Host
             Set(unit, "_rotationTurnSpeed", type == UnitType.Mech || type == UnitType.Humvee ? 180f : 0f);
             Life(go.GetComponent<Damageable>(), type.IsUnitTypeMonster() ? UnitMetaType.Monster : UnitMetaType.Army, life);
             go.AddComponent<BehaviorTree>().RootTask = BotTree(type);
+            if (type != UnitType.BugMinion)
+            {
+                // A bot's controller starts the tree of the unit it gets.
+                go.GetComponent<BehaviorTree>().StartWhenEnabled = false;
+                BotSenses(go, type);
+            }
             // What the unit earns score for: the army for damage, absorbing, stunning, slowing and buffing; monsters
             // for destruction, ground gained toward the army's side and the defense point.
             if (type.IsUnitTypeMonster())
@@ -395,14 +403,65 @@ namespace Host
             Set(unit.GetComponent<BaseHumanoidUnit>(), "_freeMountableUnitDetector", detector.GetComponent<FreeMountableUnitDetector>());
         }
 
-        /// <summary>The bot AI: monsters go for the defense point, army units to where the influence is highest.</summary>
-        private static BehaviorDesigner.Runtime.Tasks.Task BotTree(UnitType type)
+        /// <summary>
+        /// What the bot's tasks read on its unit: the influence map (army bots keep their main weapon's range from the
+        /// monsters) with its pathfinding seeker, and the counter of its reaction delays.
+        /// </summary>
+        private static void BotSenses(GameObject go, UnitType type)
         {
+            var directives = go.AddComponent<InfluenceMapDirectives>();
+            go.AddComponent<Pathfinding.Seeker>();
+            go.AddComponent<ConditionalCounter>();
             if (type.IsUnitTypeMonster())
             {
-                return new GoToDefensePoint();
+                Set(directives, "_influenceMaskDirectives", new InfluenceMaskDirective[0]);
+                return;
             }
-            return new GoToHighestInfluenceAction();
+            var range = new InfluenceMaskDirective();
+            Set(range, "_maskType", MaskType.Range);
+            Set(range, "_applicationType", MaskApplicationType.Min);
+            Set(directives, "_influenceMaskDirectives", new[] { range });
+        }
+
+        /// <summary>
+        /// The bot AI, run whole on each frame: army bots look for monsters, go where the influence is highest and fire
+        /// their main weapon at the nearest monster in range; monsters go for the defense point. Each frame ends with
+        /// the unit's input built from the shared movement, rotation and fire values.
+        /// </summary>
+        private static BehaviorDesigner.Runtime.Tasks.Task BotTree(UnitType type)
+        {
+            var movement = new SharedVector2 { Name = "MovementDirection" };
+            var rotation = new SharedShort { Name = "Rotation", Value = short.MaxValue };
+            var firing = new SharedBoolArray { Name = "IsFiring" };
+            var target = new SharedVector2 { Name = "Target" };
+            var units = new SharedUnitData { Name = "UnitData", Value = new System.Collections.Generic.List<UnitData>() };
+            var input = new InputAction { MovementDirection = movement, Rotation = rotation, IsFiring = firing, Target = target };
+            var reset = new ResetFireAction { IsFiring = firing };
+            if (type.IsUnitTypeMonster())
+            {
+                return new Parallel { Children = { reset, new Repeater { Child = new GoToDefensePoint { MovementDirection = movement, Rotation = rotation } }, input } };
+            }
+            return new Parallel
+            {
+                Children =
+                {
+                    new MonsterDetectorAction { UnitData = units, HiddenUnitData = new SharedUnitData(), LastNearestEnemyDistance = new SharedFloat { Value = -1f }, CheckInterval = 0.25f },
+                    new Repeater { Child = new GoToHighestInfluenceAction { MovementDirection = movement, Rotation = rotation } },
+                    new Repeater
+                    {
+                        Child = new Sequence
+                        {
+                            Children =
+                            {
+                                reset,
+                                new CanFireConditional { UnitData = units },
+                                new FireAction { UnitData = units, IsFiring = firing, Rotation = rotation, FireOnce = true, Target = target, MovementDirection = movement }
+                            }
+                        }
+                    },
+                    input
+                }
+            };
         }
     }
 }

@@ -92,6 +92,9 @@ public class InfluenceMapDirectives : MonoBehaviour {
         if (_unit.PlayerController == null) {
             _unit.PlayerControllerAssigned += OnPlayerControllerAssigned;
         }
+        else if (_unit.AreAbilitiesSynced()) {
+            Init();
+        }
         else {
             _unit.AllAbilitiesRegistered += UnitOnAllAbilitiesRegistered;
         }

@@ -12,6 +12,8 @@ namespace BehaviorDesigner.Runtime
         public string Name { get; set; }
 
         public abstract void SetValue(object value);
+
+        public abstract object GetValue();
     }
 
     public class SharedVariable<T> : SharedVariable
@@ -27,6 +29,11 @@ namespace BehaviorDesigner.Runtime
         public override void SetValue(object value)
         {
             mValue = (T)value;
+        }
+
+        public override object GetValue()
+        {
+            return mValue;
         }
     }
 

@@ -1,6 +1,8 @@
 // Stand-in for Behavior Designer's task classes, written from this project's callers: the task
-// bases the game's actions, conditionals and decorator derive from, and the attributes they carry.
+// bases the game's actions, conditionals and decorator derive from, the composites and repeater a tree is built
+// of, and the attributes they carry.
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace BehaviorDesigner.Runtime.Tasks
@@ -72,7 +74,8 @@ namespace BehaviorDesigner.Runtime.Tasks
     }
 
     /// <summary>
-    /// Runs its child while <see cref="CanExecute"/> allows it, and fails otherwise.
+    /// Runs its child while <see cref="CanExecute"/> allows it, and fails otherwise; the child's result passes
+    /// through <see cref="Decorate"/>.
     /// </summary>
     public abstract class Decorator : Task
     {
@@ -81,6 +84,118 @@ namespace BehaviorDesigner.Runtime.Tasks
         public virtual bool CanExecute()
         {
             return true;
+        }
+
+        public virtual TaskStatus Decorate(TaskStatus status)
+        {
+            return status;
+        }
+    }
+
+    /// <summary>
+    /// Runs its child again each time it ends, for ever.
+    /// </summary>
+    public class Repeater : Decorator
+    {
+        public override TaskStatus Decorate(TaskStatus status)
+        {
+            return TaskStatus.Running;
+        }
+    }
+
+    /// <summary>
+    /// A task with children, which it runs through the tree's tick it is given.
+    /// </summary>
+    public abstract class Composite : Task
+    {
+        public List<Task> Children { get; set; } = new List<Task>();
+
+        internal abstract TaskStatus Run(Func<Task, TaskStatus> tick);
+    }
+
+    /// <summary>
+    /// Runs its children in order until one fails (and fails) or all succeed (and succeeds).
+    /// </summary>
+    public class Sequence : Composite
+    {
+        private int _index;
+
+        public override void OnStart()
+        {
+            _index = 0;
+        }
+
+        internal override TaskStatus Run(Func<Task, TaskStatus> tick)
+        {
+            for (; _index < Children.Count; _index++)
+            {
+                TaskStatus status = tick(Children[_index]);
+                if (status != TaskStatus.Success)
+                {
+                    return status;
+                }
+            }
+            return TaskStatus.Success;
+        }
+    }
+
+    /// <summary>
+    /// Runs its children in order until one succeeds (and succeeds) or all fail (and fails).
+    /// </summary>
+    public class Selector : Composite
+    {
+        private int _index;
+
+        public override void OnStart()
+        {
+            _index = 0;
+        }
+
+        internal override TaskStatus Run(Func<Task, TaskStatus> tick)
+        {
+            for (; _index < Children.Count; _index++)
+            {
+                TaskStatus status = tick(Children[_index]);
+                if (status != TaskStatus.Failure)
+                {
+                    return status;
+                }
+            }
+            return TaskStatus.Failure;
+        }
+    }
+
+    /// <summary>
+    /// Runs all its children on each tick: fails as soon as one fails, succeeds once all have succeeded.
+    /// </summary>
+    public class Parallel : Composite
+    {
+        private readonly HashSet<Task> _succeeded = new HashSet<Task>();
+
+        public override void OnStart()
+        {
+            _succeeded.Clear();
+        }
+
+        internal override TaskStatus Run(Func<Task, TaskStatus> tick)
+        {
+            foreach (Task child in Children)
+            {
+                if (_succeeded.Contains(child))
+                {
+                    continue;
+                }
+                TaskStatus status = tick(child);
+                if (status == TaskStatus.Failure)
+                {
+                    return status;
+                }
+                if (status == TaskStatus.Success)
+                {
+                    _succeeded.Add(child);
+                }
+            }
+            return _succeeded.Count == Children.Count ? TaskStatus.Success : TaskStatus.Running;
         }
     }
 

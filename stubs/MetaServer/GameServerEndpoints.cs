@@ -12,13 +12,13 @@ namespace MetaServer
     {
         private const string BotPrefix = "b_";
 
-        /// <summary>No server parameters (the game keeps its own timings); the meta server's clock; the content version.</summary>
+        /// <summary>The server parameters of the data file; the meta server's clock; the content version.</summary>
         private JObject ServerStarted(JObject request)
         {
             _state.Session((string)request["internalSessionId"]);
             return new JObject
             {
-                ["ServerParams"] = null,
+                ["ServerParams"] = _state.Data.ServerParams,
                 ["Timestamp"] = new DateTimeOffset(_state.Now()).ToUnixTimeSeconds(),
                 ["Version"] = _state.Data.ContentVersion
             };

@@ -20,6 +20,8 @@ namespace MetaServer
         /// <summary>Content version told to a game server that starts; null: the game keeps its own data.</summary>
         public string ContentVersion { get; set; }
         public DedicatedServerData DedicatedServer { get; set; }
+        /// <summary>The game rules told to a game server that starts, with its bots' parameters by unit type and arena.</summary>
+        public Newtonsoft.Json.Linq.JObject ServerParams { get; set; }
         /// <summary>Seconds between a matchmake request and the Matchmake message on the player's channel.</summary>
         public float MatchmakeDelaySeconds { get; set; }
         public int SquadInviteTimeout { get; set; }
