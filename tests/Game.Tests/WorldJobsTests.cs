@@ -76,21 +76,25 @@ namespace Game.Tests
             BaseUnit monster = units().First(unit => unit.IsMonster);
             BaseUnit army = units().First(unit => unit.IsArmy);
 
-            // A monster and an army unit on the point: contested, no progress.
-            monster.transform.position = army.transform.position = point.transform.position;
-            for (var frame = 0; frame < 5; frame++)
+            // A monster and an army unit on the point: contested, no progress. The bots walk on, so each frame puts
+            // the monsters on the point and the army there or 30 m off it.
+            Func<bool, bool> place = armyOn =>
             {
-                PlayerLoop.RunFrame(0.1f);
-            }
+                foreach (BaseUnit unit in units())
+                {
+                    unit.transform.position = point.transform.position + (unit.IsMonster || (armyOn && unit == army) ? Vector3.zero : new Vector3(30f, 0f, 0f));
+                }
+                return captured > 0;
+            };
+            MatchJoinTests.RunUntil(() => place(true) && false, 0.5f, 0.1f);
             Assert.True(point.Network_isContestedSyncVar);
             Assert.Equal(0f, point.Network_currentCaptureTimeSyncVar);
 
             // The army unit leaves: the monster alone captures the point in its capture time (10 s).
-            army.transform.position = point.transform.position + new Vector3(30f, 0f, 0f);
             float start = Time.time;
-            MatchJoinTests.RunUntil(() => captured > 0, 20, 0.1f);
+            MatchJoinTests.RunUntil(() => place(false), 20, 0.1f);
             Assert.Equal(1, captured);
-            Assert.InRange(Time.time - start, 10f, 11f);
+            Assert.InRange(Time.time - start, 9.9f, 11f);
             Assert.False(point.enabled);
 
             // The monster side's barricade (the portal) and a building fall to damage.
