@@ -165,8 +165,8 @@ namespace Host
             Set(ricochet.GetComponent<Assets.Scripts.FX.BaseEffect>(), "_maxDuration", 0.2f);
             foreach (AbilityType hitscan in new[] { AbilityType.Minigun, AbilityType.GatlingGun, AbilityType.HumveeGun, AbilityType.LaserBeam })
             {
-                // The soldier's minigun aims itself; the laser and the gunners' guns fire where their unit faces.
-                HitscanWeapon weapon = hitscan == AbilityType.LaserBeam ? Damage(Ability<LaserWeapon>(hitscan, 0.1f), army, 6f)
+                // The soldier's minigun and the helicopter's laser aim themselves; the gunners' guns fire where their unit faces.
+                HitscanWeapon weapon = hitscan == AbilityType.LaserBeam ? AutoAim(Damage(Ability<LaserWeapon>(hitscan, 0.1f), army, 6f))
                     : hitscan == AbilityType.Minigun ? AutoAim(Damage(Ability<AutoAimHitscanWeapon>(hitscan, 0.15f), army, 8f)) : Damage(Ability<HitscanWeapon>(hitscan, 0.15f), army, 8f);
                 if (weapon is LaserWeapon)
                 {
@@ -398,6 +398,11 @@ namespace Host
             foreach (UnitType monsterType in new[] { UnitType.Bruiser, UnitType.DummyMonster })
             {
                 Unit<Bruiser>(monsterType, 1000f, Layers.Monster).AddComponent<MonsterDynamicLife>().gameObject.AddComponent<UnitCollisionHandler>();
+            }
+            // The tutorial's scripted units: a phase sets their state, their tree acts it out.
+            foreach (UnitType scripted in new[] { UnitType.DummyMonster, UnitType.DummySoldier, UnitType.DummyHelicopter })
+            {
+                Get("Units/" + scripted).AddComponent<TutorialAI>();
             }
             GameObject crawler = Unit<Crawler>(UnitType.Crawler, 800f, Layers.Monster);
             crawler.AddComponent<MonsterDynamicLife>();
