@@ -97,7 +97,9 @@ namespace Game.Tests
             string[] byLogin = ServerPlayerManager.AllBotPlayers.OrderBy(bot => bot.LoginTime).Select(bot => bot.PlayerName).ToArray();
             Assert.Equal(byLogin.Take(2), rounds[0]);
             Assert.Equal(byLogin.Skip(2), rounds[1]);
-            Assert.All(ServerPlayerManager.AllBotPlayers, bot => Assert.Equal(rounds[1].Contains(bot.PlayerName), bot.UnitSelectionControllerServer.IsSelectingMonster));
+            Func<PlayerControllerServer, bool> told = bot => rounds[1].Contains(bot.PlayerName) == bot.UnitSelectionControllerServer.IsSelectingMonster;
+            MatchJoinTests.RunUntil(() => ServerPlayerManager.AllBotPlayers.All(told), 2, 0.1f);
+            Assert.All(ServerPlayerManager.AllBotPlayers, bot => Assert.True(told(bot)));
         }
 
         [Fact]
