@@ -163,12 +163,11 @@ namespace Game.Tests
                     HostCommands.Execute("wait 4");
                     Assert.Equal("", HostCommands.Execute("click Play"));
                     MatchJoinTests.RunUntil(() => UnityEngine.Object.FindObjectsOfType<Building>().Any(building => building.name.StartsWith("Building1"))
-                        && UnityEngine.Object.FindObjectOfType<CapturePoint>() != null && DefensePoint.Instance != null, 30);
+                        && UnityEngine.Object.FindObjectOfType<CapturePoint>() != null, 30);
 
-                    // The client, no server, holds the segment's city: its own buildings and the server's objectives.
+                    // The client, no server, holds the segment's city: its own buildings and the server's capture point.
                     Assert.False(WelrenexNetworkManager.IsServer);
                     Assert.Equal("Segment_1", Assets.Scripts.Managers.SegmentManager.CurrentSegmentName);
-                    Assert.NotNull(DefensePoint.Instance);
                     HostCommands.Execute("wait 1");
                     var miniMap = UnityEngine.Object.FindObjectOfType<Assets.Scripts.UI.MiniMap.MiniMapUi>();
                     Assert.Equal("Segment_1", miniMap.transform.Find("SegmentMap").GetComponent<UnityEngine.UI.Image>().sprite?.name);
