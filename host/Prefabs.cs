@@ -84,6 +84,11 @@ namespace Host
             {
                 Physics.IgnoreLayerCollision(Layers.MountableDetector, layer, layer != Layers.Buildings && layer != Layers.Vehicles);
             }
+            // Units walk on the ground without meeting it, so the bots' path grids keep the ground walkable.
+            foreach (int unitLayer in new[] { Layers.Monster, Layers.Army, Layers.AirUnits, Layers.Vehicles, Layers.Minions })
+            {
+                Physics.IgnoreLayerCollision(unitLayer, Layers.Ground);
+            }
             RegisterTerrainParameters();
             RegisterUi();
             RegisterAbilities();

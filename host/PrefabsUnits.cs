@@ -416,6 +416,14 @@ namespace Host
             crawler.AddComponent<MonsterDynamicLife>();
             crawler.AddComponent<UnitCollisionHandler>();
             crawler.AddComponent<MonsterPassiveSpawnBugMinionAbility>();
+            // The map its bug minions find their paths on.
+            GameObject minionAi = Child(crawler, "Minion AI", typeof(InfluenceMapDirectives));
+            minionAi.layer = Layers.Minions;
+            var minionDirectives = minionAi.GetComponent<InfluenceMapDirectives>();
+            Set(minionDirectives, "_unit", crawler.GetComponent<Crawler>());
+            Set(minionDirectives, "_isAiPlayer", false);
+            Set(minionDirectives, "_influenceMaskDirectives", new InfluenceMaskDirective[0]);
+            Set(crawler.GetComponent<Crawler>(), "_minionInfluenceDirectives", minionDirectives);
 
             GameObject minion = Unit<BugMinion>(UnitType.BugMinion, 20f, Layers.Minions);
             GameObject bite = Child(minion, "Bite", typeof(MonsterSwipeAbility));
@@ -456,9 +464,9 @@ namespace Host
         }
 
         /// <summary>
-        /// The bot AI, run whole on each frame: army bots look for monsters, go where the influence is highest and fire
-        /// their main weapon at the nearest monster in range; monsters go for the defense point. Each frame ends with
-        /// the unit's input built from the shared movement, rotation and fire values.
+        /// The bot AI, run whole on each frame: army bots look for monsters and go where the influence is highest,
+        /// monsters look for the army and go for the defense point; both fire their main weapon at the nearest enemy in
+        /// range. Each frame ends with the unit's input built from the shared movement, rotation and fire values.
         /// </summary>
         private static BehaviorDesigner.Runtime.Tasks.Task BotTree(UnitType type)
         {
@@ -469,16 +477,23 @@ namespace Host
             var units = new SharedUnitData { Name = "UnitData", Value = new System.Collections.Generic.List<UnitData>() };
             var input = new InputAction { MovementDirection = movement, Rotation = rotation, IsFiring = firing, Target = target };
             var reset = new ResetFireAction { IsFiring = firing };
-            if (type.IsUnitTypeMonster())
-            {
-                return new Parallel { Children = { reset, new Repeater { Child = new GoToDefensePoint { MovementDirection = movement, Rotation = rotation } }, input } };
-            }
-            return new Parallel
+            bool minion = type == UnitType.BugMinion;
+            bool monster = type.IsUnitTypeMonster() || minion;
+            // A bug minion walks to spots near its parent monster and bites at once (it has no player's reaction time).
+            var spot = new SharedVector3();
+            var reached = new SharedBool { Value = true };
+            GoToTarget move = minion ? new GoToSetTarget { Target = spot, ReachedTargetTrigger = reached }
+                : monster ? new GoToDefensePoint() : new GoToHighestInfluenceAction();
+            // The path's next node is the first one more than a metre away (a unit standing on a node steps on).
+            move.MovementDirection = movement;
+            move.Rotation = rotation;
+            move.PathTileLock = 1f;
+            var tree = new Parallel
             {
                 Children =
                 {
-                    new MonsterDetectorAction { UnitData = units, HiddenUnitData = new SharedUnitData(), LastNearestEnemyDistance = new SharedFloat { Value = -1f }, CheckInterval = 0.25f },
-                    new Repeater { Child = new GoToHighestInfluenceAction { MovementDirection = movement, Rotation = rotation } },
+                    monster ? new ArmyDetectorAction { UnitData = units, CheckInterval = 0.25f } : new MonsterDetectorAction { UnitData = units, HiddenUnitData = new SharedUnitData(), LastNearestEnemyDistance = new SharedFloat { Value = -1f }, CheckInterval = 0.25f },
+                    new Repeater { Child = move },
                     new Repeater
                     {
                         Child = new Sequence
@@ -486,7 +501,7 @@ namespace Host
                             Children =
                             {
                                 reset,
-                                new CanFireConditional { UnitData = units },
+                                new CanFireConditional { UnitData = units, disableReactionDelay = minion },
                                 new FireAction { UnitData = units, IsFiring = firing, Rotation = rotation, FireOnce = true, Target = target, MovementDirection = movement }
                             }
                         }
@@ -494,6 +509,11 @@ namespace Host
                     input
                 }
             };
+            if (minion)
+            {
+                tree.Children.Insert(1, new Assets.Scripts.AI.Behaviors.Bug_Minion.BugMinionFollowParentAction { Target = spot, ReachedTargetTrigger = reached, DelayBetweenPathfinding = 1f, DistanceFromParentToTeleport = 30f, MaximumDistanceFromParent = 5f });
+            }
+            return tree;
         }
     }
 }

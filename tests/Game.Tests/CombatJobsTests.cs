@@ -31,11 +31,12 @@ namespace Game.Tests
             base.Dispose();
         }
 
-        /// <summary>Game time, frame by frame.</summary>
-        private static void Run(float seconds)
+        /// <summary>Game time, frame by frame; each frame first does what it is given (pins a unit the bots would move).</summary>
+        private static void Run(float seconds, Action each = null)
         {
             for (float t = 0f; t < seconds; t += 1f / 30f)
             {
+                each?.Invoke();
                 PlayerLoop.RunFrame(1f / 30f);
             }
         }
@@ -132,20 +133,23 @@ namespace Game.Tests
             Assert.Equal(start.z, soldier.transform.position.z, 1);
 
             // A monster 8 m behind: the minigun turns the soldier to it and hits it while the button is held.
+            // The bots walk on, so each frame puts the crawler there and the other monsters and minions far off.
             BaseUnit crawler = Monster(UnitType.Crawler);
-            crawler.transform.position = soldier.transform.position + new Vector3(8f, 0f, 0f);
+            var offset = new Vector3(8f, 0f, 0f);
+            Action place = () => UnitManager.MonsterUnits.Concat(UnitManager.MinionUnits).ToList()
+                .ForEach(unit => unit.transform.position = soldier.transform.position + (unit == crawler ? offset : new Vector3(0f, 0f, 60f)));
             float life = crawler.Damageable.CurrentLife;
             Assert.Equal("", Do("press Ability1"));
-            Run(3f);
+            Run(3f, place);
             Assert.Equal("", Do("release Ability1"));
             Assert.True(crawler.Damageable.CurrentLife < life - 50f);
             Assert.True(Vector3.Dot(soldier.transform.forward, Vector3.right) > 0.9f);
 
             // Out of range nothing is hit.
-            crawler.transform.position = soldier.transform.position + new Vector3(40f, 0f, 0f);
+            offset = new Vector3(40f, 0f, 0f);
             life = crawler.Damageable.CurrentLife;
             Assert.Equal("", Do("press Ability1"));
-            Run(1f);
+            Run(1f, place);
             Assert.Equal("", Do("release Ability1"));
             Assert.Equal(life, crawler.Damageable.CurrentLife);
 
@@ -205,11 +209,14 @@ namespace Game.Tests
             BaseUnit bruiser = PlayerControllerClient.Me.Unit;
             Assert.Equal(UnitType.Bruiser, bruiser.Type);
 
+            // An army unit in front of the bruiser: the swipe hurts it.
+            BaseUnit army = UnitManager.ArmyUnits.First(unit => unit.Damageable.IsAlive);
+            float life = army.Damageable.CurrentLife;
             for (int slot = 0; slot < 3; slot++)
             {
                 var ability = bruiser.GetAbilityByIndex(slot);
                 Assert.Equal("", Do("press Ability" + (slot + 1)));
-                Run(0.3f);
+                Run(0.3f, () => army.transform.position = bruiser.transform.position + bruiser.transform.forward * 2f);
                 Assert.Equal("", Do("release Ability" + (slot + 1)));
                 Assert.False(ability.Cooldown.IsReady);
                 Run(12f);
@@ -217,6 +224,18 @@ namespace Game.Tests
                 Assert.False(ability.IsCurrentlyActive);
             }
             Assert.True(bruiser.Damageable.IsAlive);
+            Assert.True(army.Damageable.CurrentLife < life);
+        }
+
+        [Fact]
+        public void TheBotMonstersAttackTheArmy()
+        {
+            // The soldier stands beside a bot monster (it walks on, so each frame): the monster's bot hits it.
+            BaseUnit soldier = Play();
+            BaseUnit monster = UnitManager.MonsterUnits.First(unit => unit.Damageable.IsAlive);
+            float life = soldier.Damageable.CurrentLife;
+            Run(5f, () => soldier.transform.position = monster.transform.position + new Vector3(1.5f, 0f, 0f));
+            Assert.True(soldier.Damageable.CurrentLife < life);
         }
 
         [Fact]
@@ -245,7 +264,7 @@ namespace Game.Tests
             float life = crawler.Damageable.CurrentLife;
             Stick("MovementJoystick", crawler.transform.position - gunner.transform.position);
             Assert.Equal("", Do("press Ability1"));
-            Run(3f);
+            Run(3f, () => crawler.transform.position = gunner.transform.position + new Vector3(-6f, 0f, -6f));
             Assert.Equal("", Do("release Ability1"));
             Assert.Equal("", Do("stick MovementJoystick 0 0"));
             Assert.True(crawler.Damageable.CurrentLife < life);

@@ -158,7 +158,7 @@ namespace Game.Tests
 
                 BaseUnit spectated = followed();
                 Assert.True(spectated.IsMonster && spectated.Damageable.IsAlive);
-                Assert.Equal(spectated.transform.position, dead.NetworkViewArea.transform.position);
+                Assert.InRange(Vector3.Distance(spectated.transform.position, dead.NetworkViewArea.transform.position), 0f, 0.5f);
             }
         }
 

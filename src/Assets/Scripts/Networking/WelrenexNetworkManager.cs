@@ -805,6 +805,12 @@ namespace Assets.Scripts.Networking
                 {
                     CleanupPlayerController(playerController.ServerController);
                 }
+                else if (playerController.ServerController != null)
+                {
+                    // A bot took the controller over: it is no longer this connection's to destroy.
+                    conn.playerControllers.RemoveAll(player => player.gameObject == playerController.ServerController.gameObject);
+                    conn.clientOwnedObjects.Remove(playerController.ServerController.netId);
+                }
                 CleanupGameliftSession(playerController.ServerController);
             }
 
