@@ -32,10 +32,11 @@ namespace Game.Tests
         }
 
         /// <summary>Game time, frame by frame.</summary>
-        private static void Run(float seconds)
+        private void Run(float seconds)
         {
             for (float t = 0f; t < seconds; t += 1f / 30f)
             {
+                if (_held != null) _held.transform.position = _heldAt;
                 PlayerLoop.RunFrame(1f / 30f);
             }
         }
@@ -55,11 +56,23 @@ namespace Game.Tests
             }
             Assert.Equal("", Do("click Select"));
             MatchJoinTests.RunUntil(() => PlayerControllerClient.Me.Unit != null && CobraStateMachine.Instance.GameState == GameStateType.Running, 30);
+            MatchJoinTests.RunUntil(() => UnitManager.MonsterUnits.Any(unit => unit.Type == UnitType.Crawler && unit.Damageable.IsAlive), 20);
             Run(3f);
             return PlayerControllerClient.Me.Unit;
         }
 
         private static BaseUnit Monster(UnitType type) => UnitManager.MonsterUnits.First(unit => unit.Type == type && unit.Damageable.IsAlive);
+
+        private BaseUnit _held;
+        private Vector3 _heldAt;
+
+        /// <summary>Keeps a bot's unit at the position while the test runs the loop, its behaviour tree stopped.</summary>
+        private void Hold(BaseUnit unit, Vector3 position)
+        {
+            unit.GetComponent<BehaviorDesigner.Runtime.BehaviorTree>().DisableBehavior(false);
+            _held = unit;
+            _heldAt = unit.transform.position = position;
+        }
 
         private static void Stick(string stick, Vector3 direction)
         {
@@ -133,7 +146,7 @@ namespace Game.Tests
 
             // A monster 8 m behind: the minigun turns the soldier to it and hits it while the button is held.
             BaseUnit crawler = Monster(UnitType.Crawler);
-            crawler.transform.position = soldier.transform.position + new Vector3(8f, 0f, 0f);
+            Hold(crawler, soldier.transform.position + new Vector3(8f, 0f, 0f));
             float life = crawler.Damageable.CurrentLife;
             Assert.Equal("", Do("press Ability1"));
             Run(3f);
@@ -142,7 +155,7 @@ namespace Game.Tests
             Assert.True(Vector3.Dot(soldier.transform.forward, Vector3.right) > 0.9f);
 
             // Out of range nothing is hit.
-            crawler.transform.position = soldier.transform.position + new Vector3(40f, 0f, 0f);
+            Hold(crawler, soldier.transform.position + new Vector3(40f, 0f, 0f));
             life = crawler.Damageable.CurrentLife;
             Assert.Equal("", Do("press Ability1"));
             Run(1f);
@@ -162,7 +175,7 @@ namespace Game.Tests
         {
             BaseUnit soldier = Play();
             BaseUnit crawler = Monster(UnitType.Crawler);
-            crawler.transform.position = soldier.transform.position + new Vector3(-6f, 0f, 0f);
+            Hold(crawler, soldier.transform.position + new Vector3(-6f, 0f, 0f));
             float life = crawler.Damageable.CurrentLife;
 
             Assert.Equal("", Do("press Ability2"));
@@ -225,7 +238,7 @@ namespace Game.Tests
             BaseUnit soldier = Play();
             Assert.Equal("no active object named 'MountButton'", Do("click MountButton"));
 
-            var turret = UnityEngine.Object.FindObjectsOfType<BaseNetworkedMountableUnit>().OrderBy(mountable => Vector3.Distance(mountable.transform.position, soldier.transform.position)).First();
+            var turret = UnityEngine.Object.FindObjectsOfType<BaseNetworkedMountableUnit>().Where(mountable => mountable.IsFree).OrderBy(mountable => Vector3.Distance(mountable.transform.position, soldier.transform.position)).First();
             for (int step = 0; step < 40 && Vector3.Distance(soldier.transform.position, turret.transform.position) > 2.5f; step++)
             {
                 Stick("MovementJoystick", turret.transform.position - soldier.transform.position);
@@ -241,7 +254,7 @@ namespace Game.Tests
 
             // The turret turns with the stick and its gun hits a monster that way.
             BaseUnit crawler = Monster(UnitType.Crawler);
-            crawler.transform.position = gunner.transform.position + new Vector3(-6f, 0f, -6f);
+            Hold(crawler, gunner.transform.position + new Vector3(-6f, 0f, -6f));
             float life = crawler.Damageable.CurrentLife;
             Stick("MovementJoystick", crawler.transform.position - gunner.transform.position);
             Assert.Equal("", Do("press Ability1"));

@@ -133,7 +133,7 @@ namespace Game.Tests
         }
 
         /// <summary>The dedicated server as its own program (Host.dll -t server in <paramref name="directory"/>), once it has built its segment.</summary>
-        internal static System.Diagnostics.Process StartServerProgram(string directory)
+        internal static System.Diagnostics.Process StartServerProgram(string directory, System.Collections.Generic.List<string> output = null)
         {
             var start = new System.Diagnostics.ProcessStartInfo("dotnet", "Host.dll -t server")
             {
@@ -141,7 +141,7 @@ namespace Game.Tests
             };
             System.Diagnostics.Process server = System.Diagnostics.Process.Start(start);
             var listening = new System.Threading.ManualResetEventSlim();
-            server.OutputDataReceived += (sender, line) => { if (line.Data != null && line.Data.Contains("Segment_1")) listening.Set(); };
+            server.OutputDataReceived += (sender, line) => { if (line.Data != null && line.Data.Contains("Segment_1")) listening.Set(); if (output != null) lock (output) output.Add("server: " + line.Data); };
             server.BeginOutputReadLine();
             server.BeginErrorReadLine();
             bool started = listening.Wait(30000);
@@ -154,7 +154,10 @@ namespace Game.Tests
         public void TheCitySegmentTheDedicatedServerProgramSpawnsIsBuiltOnAClientThatJoinsIt()
         {
             // The dedicated server as its own program, beside this one (the client), at the shipped meta server.
-            using (System.Diagnostics.Process server = StartServerProgram(AppContext.BaseDirectory))
+            var log = new System.Collections.Generic.List<string>();
+            Application.LogCallback onLog = (condition, stackTrace, type) => { lock (log) log.Add("client: " + condition); };
+            Application.logMessageReceived += onLog;
+            using (System.Diagnostics.Process server = StartServerProgram(AppContext.BaseDirectory, log))
             {
                 try
                 {
@@ -164,6 +167,7 @@ namespace Game.Tests
                     Assert.Equal("", HostCommands.Execute("click Play"));
                     MatchJoinTests.RunUntil(() => UnityEngine.Object.FindObjectsOfType<Building>().Any(building => building.name.StartsWith("Building1"))
                         && UnityEngine.Object.FindObjectOfType<CapturePoint>() != null, 30);
+                    lock (log) Assert.True(SegmentManager.CurrentSegmentName != null, string.Join("\n", log.TakeLast(60)) + "\n" + HostCommands.Execute("screen"));
 
                     // The client, no server, holds the segment's city: its own buildings and the server's capture point.
                     Assert.False(WelrenexNetworkManager.IsServer);
@@ -174,6 +178,7 @@ namespace Game.Tests
                 }
                 finally
                 {
+                    Application.logMessageReceived -= onLog;
                     server.Kill(true);
                     server.WaitForExit();
                 }
