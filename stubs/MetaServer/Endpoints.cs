@@ -27,7 +27,6 @@ namespace MetaServer
     public partial class Endpoints
     {
         private const int LastTutorialPhase = 4;
-        private const int UpgradeAbilityPhase = 2;
         private const int TutorialCompleted = 5;
         private const int LeaderboardSize = 10;
         private const int RelativePlayers = 2;
@@ -290,15 +289,16 @@ namespace MetaServer
             }
             if (gamePhase != null)
             {
+                if (gamePhase >= LastTutorialPhase && player.TutorialLobbyPhase < TutorialCompleted)
+                {
+                    // The last game phase is a win as the monster: the lobby tutorial's monster-chest phase (chosen
+                    // by the chest the login reports) finds its chest ready.
+                    player.MonsterWins = Math.Max(1, player.MonsterWins);
+                }
                 player.TutorialGamePhase = gamePhase >= LastTutorialPhase ? TutorialCompleted : gamePhase.Value;
             }
             if (lobbyPhase != null)
             {
-                if (lobbyPhase == UpgradeAbilityPhase && player.TutorialLobbyPhase < TutorialCompleted)
-                {
-                    // The lobby tutorial's next phase has the player open a monster chest: one is ready.
-                    player.MonsterWins = Math.Max(1, player.MonsterWins);
-                }
                 player.TutorialLobbyPhase = lobbyPhase >= LastTutorialPhase ? TutorialCompleted : lobbyPhase.Value;
             }
             return Ok();

@@ -6,6 +6,7 @@ using Assets.Scripts.Tutorial.Phases.Game_Phase_1;
 using Assets.Scripts.Tutorial.Phases.Lobby_Phase_1;
 using Assets.Scripts.Tutorial.Types;
 using Host;
+using Tutorial.Phases.Lobby_Phase_2;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -80,7 +81,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ALobbyPhaseLeftToPlayStartsWhenTheLobbyOpensAndItsStepAdvancesWhenThePlayerOpensTheArmory()
+        public void ALobbyPhaseLeftToPlayStartsWhenTheLobbyOpensAndTheStepsAdvanceOnThePlayersActionsToTheNameAndTheTutorialsEnd()
         {
             using (var server = MetaServer.MetaServerApp.Start())
             {
@@ -88,6 +89,8 @@ namespace Game.Tests
                 var player = server.State.NewPlayer(null, null, "0:" + SystemInfo.deviceUniqueIdentifier);
                 player.TutorialGamePhase = (int)GameTutorialPhase.Completed;
                 player.TutorialLobbyPhase = (int)LobbyTutorialPhase.UnlockTutorialChest;
+                server.State.AddItem(player, "Minigun", 3); // the tutorial chest's cards
+                player.MonsterWins = 1; // the last game phase's win as the monster
 
                 Program.Boot(new string[0]);
                 HostCommands.Execute("wait 4");
@@ -106,6 +109,21 @@ namespace Game.Tests
                 HostCommands.Execute("click Armory");
                 HostCommands.Execute("wait 0.2");
                 Assert.IsType<LobbyPhaseUpgradeAbilityPopupStep>(TutorialStepBehaviour.Instance);
+
+                // The upgrade leads to the monster-chest phase: back to the lobby, where the player names himself.
+                HostCommands.Execute("click Change");
+                HostCommands.Execute("click Upgrade");
+                HostCommands.Execute("click ConfirmUpgrade");
+                HostCommands.Execute("wait 1");
+                Assert.IsType<LobbyPhaseReturnToLobbyScreen>(TutorialStepBehaviour.Instance);
+                HostCommands.Execute("click Lobby");
+                HostCommands.Execute("wait 0.2");
+                HostCommands.Execute("type Name Rookie");
+                HostCommands.Execute("click SaveName");
+                HostCommands.Execute("wait 1");
+                Assert.Equal("Rookie", player.Name);
+                Assert.Equal((int)LobbyTutorialPhase.Completed, player.TutorialLobbyPhase);
+                Assert.False(TutorialFlowManager.IsTutorialActive);
             }
         }
     }
