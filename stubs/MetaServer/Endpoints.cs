@@ -289,10 +289,10 @@ namespace MetaServer
             }
             if (gamePhase != null)
             {
-                if (gamePhase >= LastTutorialPhase && player.TutorialLobbyPhase < TutorialCompleted)
+                if (gamePhase >= LastTutorialPhase)
                 {
-                    // The last game phase is a win as the monster: the lobby tutorial's monster-chest phase (chosen
-                    // by the chest the login reports) finds its chest ready.
+                    // The last game phase is a win as the monster (reported twice, as it and as completed): the
+                    // lobby tutorial's monster-chest phase (chosen by the chest the login reports) finds its chest.
                     player.MonsterWins = Math.Max(1, player.MonsterWins);
                 }
                 player.TutorialGamePhase = gamePhase >= LastTutorialPhase ? TutorialCompleted : gamePhase.Value;
