@@ -222,8 +222,7 @@ namespace Game.Tests
             Assert.Equal("", HostCommands.Execute("click Reject"));
             WaitFor(screen => requests(screen) == 1 && !screen.Contains("Name \"Finn\""));
             Assert.Equal("", HostCommands.Execute("click Block"));
-            WaitFor(screen => requests(screen) == 0 && !screen.Contains("Name \"Gia\""));
-            Assert.Contains("Name \"Dmitri\"", HostCommands.Execute("screen"));
+            WaitFor(screen => requests(screen) == 0 && !screen.Contains("Name \"Gia\"") && screen.Contains("Name \"Dmitri\""));
             Assert.Contains("F0006", Me.Dismissed);
             Assert.Contains("G0007", Me.Dismissed);
             Assert.Empty(_metaServer.State.FriendRequests(Me));
