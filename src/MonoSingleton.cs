@@ -61,6 +61,16 @@ public abstract class MonoSingleton<T> : MonoBehaviour where T : MonoSingleton<T
         }
         InternalOnDestroy();
         _instance = null;
+        // A copy in another loaded scene (the next scene's, loaded before this one's went) is now the one.
+        foreach (T other in FindObjectsOfType<T>())
+        {
+            if (other != this)
+            {
+                _instance = other;
+                other.Init();
+                break;
+            }
+        }
     }
 
     /// <summary>
