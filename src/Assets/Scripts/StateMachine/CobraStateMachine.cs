@@ -88,15 +88,15 @@ namespace Assets.Scripts.StateMachine
             CobraStateMachine.GameStateChanged = null;
         }
         /// <summary>
-        /// Returns null once the list is already filled, and AddRange throws on null, so a second
-        /// fill attempt fails loudly rather than doubling the list.
+        /// Returns no states once the list is already filled (a reconnecting client starts again),
+        /// so a second fill does not double the list.
         /// </summary>
         private BaseNetworkedGameState[] GetStates(bool isTutorial)
         {
             //should not be set twice
             if (!_globalNetworkedStates.IsNullOrEmpty())
             {
-                return null;
+                return new BaseNetworkedGameState[0];
             }
 
             var holder = !isTutorial ? _gameStatesHolder : _tutorialStatesHolder;

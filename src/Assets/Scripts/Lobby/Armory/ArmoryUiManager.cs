@@ -206,6 +206,9 @@ namespace Assets.Scripts.Lobby.Armory
             MonoSingleton<MetaTopBarUIManager>.instance.ChangeInMetaScreen += OnChangeInMetaScreen;
 
             SceneManager.activeSceneChanged += SceneManagerOnActiveSceneChanged;
+            // Loaded after the gameplay scene became active (a host started with -t), the armory
+            // takes that scene's events at once.
+            SceneManagerOnActiveSceneChanged(default(Scene), SceneManager.GetActiveScene());
         }
 
         private void OnPlayerMetaStateClientManagerInitialized()

@@ -213,6 +213,8 @@ namespace Assets.Scripts.UI.RoundEnd
 			yield return new WaitForSecondsRealTime(displayDelay);
 
 			MetaTopBarUIManager.instance.DisplayNextRoundTimer(data.TimeToNextRound);
+			// Its seconds reach OnNextRoundTimerTick, which hides the timer as the next round comes.
+			new Timer(Mathf.CeilToInt(data.TimeToNextRound), OnNextRoundTimerTick);
 
 			_roundEndCamera.gameObject.SetActive(true);
 			_roundEndUiRoot.gameObject.SetActive(true);

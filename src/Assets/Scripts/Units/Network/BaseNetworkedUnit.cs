@@ -50,18 +50,23 @@ namespace Assets.Scripts.Units.Network
             _isInitialized = Init();
         }
 
+        /// <summary>
+        /// The unit is spawned before its handler, so a client finds it here, before the handler's
+        /// Rpcs and states arrive.
+        /// </summary>
+        public override void OnStartClient()
+        {
+            base.OnStartClient();
+            TryInitialize();
+        }
+
         private void FixedUpdate()
         {
             // A client's handler may arrive before its unit; it keeps looking until the unit is
             // there.
-            if (!_isInitialized)
+            if (!TryInitialize())
             {
-                _isInitialized = Init();
-                if (!_isInitialized)
-                {
-                    return;
-                }
-                InitSyncVars();
+                return;
             }
 
             // The handler's own simulation is a client's; the server runs the unit itself.
@@ -69,6 +74,16 @@ namespace Assets.Scripts.Units.Network
             {
                 InternalUpdate();
             }
+        }
+
+        private bool TryInitialize()
+        {
+            if (!_isInitialized && (_isInitialized = Init()))
+            {
+                InitSyncVars();
+            }
+
+            return _isInitialized;
         }
 
         /// <summary>
