@@ -59,6 +59,20 @@ namespace Game.Tests
             return PlayerControllerClient.Me.Unit;
         }
 
+        /// <summary>The player asks to be a monster (as the selection screen's monster toggle does): the next round makes it one.</summary>
+        private void PlayUntilMonsterSelection()
+        {
+            MatchJoinTests.NewPlayer(_server);
+            MatchJoinTests.HostWithMetaLogin();
+            MatchJoinTests.RunUntil(() => Do("screen").Contains("[SharedElements] Armory"), 20);
+            GlobalConfigManager.instance.RoundTime = 3;
+            PlayerControllerClient.Me.UnitSelectionControllerClient.SetMonsterOverride();
+            Assert.Equal("", Do("click Select"));
+            MatchJoinTests.RunUntil(() => ServerPlayerManager.AllHumanPlayers.Single().UnitSelectionControllerServer.IsSelectingMonster, 30);
+            GlobalConfigManager.instance.RoundTime = 120;
+            MatchJoinTests.RunUntil(() => Do("screen").Contains("Title \"Monsters\""), 30);
+        }
+
         private static BaseUnit Monster(UnitType type) => UnitManager.MonsterUnits.First(unit => unit.Type == type && unit.Damageable.IsAlive);
 
         private static void Stick(string stick, Vector3 direction)
@@ -188,16 +202,7 @@ namespace Game.Tests
         [Fact]
         public void TheMonsterPlayersAbilitiesEachActAndEnd()
         {
-            // The player asks to be a monster (as the selection screen's monster toggle does): the next round makes it one.
-            MatchJoinTests.NewPlayer(_server);
-            MatchJoinTests.HostWithMetaLogin();
-            MatchJoinTests.RunUntil(() => Do("screen").Contains("[SharedElements] Armory"), 20);
-            GlobalConfigManager.instance.RoundTime = 3;
-            PlayerControllerClient.Me.UnitSelectionControllerClient.SetMonsterOverride();
-            Assert.Equal("", Do("click Select"));
-            MatchJoinTests.RunUntil(() => ServerPlayerManager.AllHumanPlayers.Single().UnitSelectionControllerServer.IsSelectingMonster, 30);
-            GlobalConfigManager.instance.RoundTime = 120;
-            MatchJoinTests.RunUntil(() => Do("screen").Contains("Title \"Monsters\""), 30);
+            PlayUntilMonsterSelection();
             Assert.Equal("", Do("click UnitButton"));
             Assert.Equal("", Do("click Select"));
             MatchJoinTests.RunUntil(() => PlayerControllerClient.Me.Unit != null && PlayerControllerClient.Me.Unit.IsMonster && CobraStateMachine.Instance.GameState == GameStateType.Running, 30);
@@ -217,6 +222,15 @@ namespace Game.Tests
                 Assert.False(ability.IsCurrentlyActive);
             }
             Assert.True(bruiser.Damageable.IsAlive);
+        }
+
+        [Fact]
+        public void AMonsterPlayerWhoDoesNotChooseGetsAMonsterAndItsSelectionCloses()
+        {
+            PlayUntilMonsterSelection();
+            MatchJoinTests.RunUntil(() => PlayerControllerClient.Me.Unit != null && PlayerControllerClient.Me.Unit.IsMonster, 30);
+            Run(1f);
+            Assert.DoesNotContain("[SharedElements] Armory", Do("screen"));
         }
 
         [Fact]
