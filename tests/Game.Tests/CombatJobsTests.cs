@@ -31,12 +31,12 @@ namespace Game.Tests
             base.Dispose();
         }
 
-        /// <summary>Game time, frame by frame; each frame first does what it is given (pins a unit the bots would move).</summary>
-        private static void Run(float seconds, Action each = null)
+        /// <summary>Game time, frame by frame.</summary>
+        private void Run(float seconds)
         {
             for (float t = 0f; t < seconds; t += 1f / 30f)
             {
-                each?.Invoke();
+                if (_held != null) _held.transform.position = _heldAt;
                 PlayerLoop.RunFrame(1f / 30f);
             }
         }
@@ -56,11 +56,37 @@ namespace Game.Tests
             }
             Assert.Equal("", Do("click Select"));
             MatchJoinTests.RunUntil(() => PlayerControllerClient.Me.Unit != null && CobraStateMachine.Instance.GameState == GameStateType.Running, 30);
+            MatchJoinTests.RunUntil(() => UnitManager.MonsterUnits.Any(unit => unit.Type == UnitType.Crawler && unit.Damageable.IsAlive), 20);
             Run(3f);
             return PlayerControllerClient.Me.Unit;
         }
 
+        /// <summary>The player asks to be a monster (as the selection screen's monster toggle does): the next round makes it one.</summary>
+        private void PlayUntilMonsterSelection()
+        {
+            MatchJoinTests.NewPlayer(_server);
+            MatchJoinTests.HostWithMetaLogin();
+            MatchJoinTests.RunUntil(() => Do("screen").Contains("[SharedElements] Armory"), 20);
+            GlobalConfigManager.instance.RoundTime = 3;
+            PlayerControllerClient.Me.UnitSelectionControllerClient.SetMonsterOverride();
+            Assert.Equal("", Do("click Select"));
+            MatchJoinTests.RunUntil(() => ServerPlayerManager.AllHumanPlayers.Single().UnitSelectionControllerServer.IsSelectingMonster, 30);
+            GlobalConfigManager.instance.RoundTime = 120;
+            MatchJoinTests.RunUntil(() => Do("screen").Contains("Title \"Monsters\""), 30);
+        }
+
         private static BaseUnit Monster(UnitType type) => UnitManager.MonsterUnits.First(unit => unit.Type == type && unit.Damageable.IsAlive);
+
+        private BaseUnit _held;
+        private Vector3 _heldAt;
+
+        /// <summary>Keeps a bot's unit at the position while the test runs the loop, its behaviour tree stopped.</summary>
+        private void Hold(BaseUnit unit, Vector3 position)
+        {
+            unit.GetComponent<BehaviorDesigner.Runtime.BehaviorTree>().DisableBehavior(false);
+            _held = unit;
+            _heldAt = unit.transform.position = position;
+        }
 
         private static void Stick(string stick, Vector3 direction)
         {
@@ -133,23 +159,20 @@ namespace Game.Tests
             Assert.Equal(start.z, soldier.transform.position.z, 1);
 
             // A monster 8 m behind: the minigun turns the soldier to it and hits it while the button is held.
-            // The bots walk on, so each frame puts the crawler there and the other monsters and minions far off.
             BaseUnit crawler = Monster(UnitType.Crawler);
-            var offset = new Vector3(8f, 0f, 0f);
-            Action place = () => UnitManager.MonsterUnits.Concat(UnitManager.MinionUnits).ToList()
-                .ForEach(unit => unit.transform.position = soldier.transform.position + (unit == crawler ? offset : new Vector3(0f, 0f, 60f)));
+            Hold(crawler, soldier.transform.position + new Vector3(8f, 0f, 0f));
             float life = crawler.Damageable.CurrentLife;
             Assert.Equal("", Do("press Ability1"));
-            Run(3f, place);
+            Run(3f);
             Assert.Equal("", Do("release Ability1"));
             Assert.True(crawler.Damageable.CurrentLife < life - 50f);
             Assert.True(Vector3.Dot(soldier.transform.forward, Vector3.right) > 0.9f);
 
             // Out of range nothing is hit.
-            offset = new Vector3(40f, 0f, 0f);
+            Hold(crawler, soldier.transform.position + new Vector3(40f, 0f, 0f));
             life = crawler.Damageable.CurrentLife;
             Assert.Equal("", Do("press Ability1"));
-            Run(1f, place);
+            Run(1f);
             Assert.Equal("", Do("release Ability1"));
             Assert.Equal(life, crawler.Damageable.CurrentLife);
 
@@ -166,7 +189,7 @@ namespace Game.Tests
         {
             BaseUnit soldier = Play();
             BaseUnit crawler = Monster(UnitType.Crawler);
-            crawler.transform.position = soldier.transform.position + new Vector3(-6f, 0f, 0f);
+            Hold(crawler, soldier.transform.position + new Vector3(-6f, 0f, 0f));
             float life = crawler.Damageable.CurrentLife;
 
             Assert.Equal("", Do("press Ability2"));
@@ -192,16 +215,7 @@ namespace Game.Tests
         [Fact]
         public void TheMonsterPlayersAbilitiesEachActAndEnd()
         {
-            // The player asks to be a monster (as the selection screen's monster toggle does): the next round makes it one.
-            MatchJoinTests.NewPlayer(_server);
-            MatchJoinTests.HostWithMetaLogin();
-            MatchJoinTests.RunUntil(() => Do("screen").Contains("[SharedElements] Armory"), 20);
-            GlobalConfigManager.instance.RoundTime = 3;
-            PlayerControllerClient.Me.UnitSelectionControllerClient.SetMonsterOverride();
-            Assert.Equal("", Do("click Select"));
-            MatchJoinTests.RunUntil(() => ServerPlayerManager.AllHumanPlayers.Single().UnitSelectionControllerServer.IsSelectingMonster, 30);
-            GlobalConfigManager.instance.RoundTime = 120;
-            MatchJoinTests.RunUntil(() => Do("screen").Contains("Title \"Monsters\""), 30);
+            PlayUntilMonsterSelection();
             Assert.Equal("", Do("click UnitButton"));
             Assert.Equal("", Do("click Select"));
             MatchJoinTests.RunUntil(() => PlayerControllerClient.Me.Unit != null && PlayerControllerClient.Me.Unit.IsMonster && CobraStateMachine.Instance.GameState == GameStateType.Running, 30);
@@ -214,9 +228,10 @@ namespace Game.Tests
             float life = army.Damageable.CurrentLife;
             for (int slot = 0; slot < 3; slot++)
             {
+                Hold(army, bruiser.transform.position + bruiser.transform.forward * 2f);
                 var ability = bruiser.GetAbilityByIndex(slot);
                 Assert.Equal("", Do("press Ability" + (slot + 1)));
-                Run(0.3f, () => army.transform.position = bruiser.transform.position + bruiser.transform.forward * 2f);
+                Run(0.3f);
                 Assert.Equal("", Do("release Ability" + (slot + 1)));
                 Assert.False(ability.Cooldown.IsReady);
                 Run(12f);
@@ -234,8 +249,21 @@ namespace Game.Tests
             BaseUnit soldier = Play();
             BaseUnit monster = UnitManager.MonsterUnits.First(unit => unit.Damageable.IsAlive);
             float life = soldier.Damageable.CurrentLife;
-            Run(5f, () => soldier.transform.position = monster.transform.position + new Vector3(1.5f, 0f, 0f));
+            for (int frame = 0; frame < 150 && soldier.Damageable.CurrentLife == life; frame++)
+            {
+                soldier.transform.position = monster.transform.position + new Vector3(1.5f, 0f, 0f);
+                PlayerLoop.RunFrame(1f / 30f);
+            }
             Assert.True(soldier.Damageable.CurrentLife < life);
+        }
+
+        [Fact]
+        public void AMonsterPlayerWhoDoesNotChooseGetsAMonsterAndItsSelectionCloses()
+        {
+            PlayUntilMonsterSelection();
+            MatchJoinTests.RunUntil(() => PlayerControllerClient.Me.Unit != null && PlayerControllerClient.Me.Unit.IsMonster, 30);
+            Run(1f);
+            Assert.DoesNotContain("[SharedElements] Armory", Do("screen"));
         }
 
         [Fact]
@@ -244,7 +272,7 @@ namespace Game.Tests
             BaseUnit soldier = Play();
             Assert.Equal("no active object named 'MountButton'", Do("click MountButton"));
 
-            var turret = UnityEngine.Object.FindObjectsOfType<BaseNetworkedMountableUnit>().OrderBy(mountable => Vector3.Distance(mountable.transform.position, soldier.transform.position)).First();
+            var turret = UnityEngine.Object.FindObjectsOfType<BaseNetworkedMountableUnit>().Where(mountable => mountable.IsFree).OrderBy(mountable => Vector3.Distance(mountable.transform.position, soldier.transform.position)).First();
             for (int step = 0; step < 40 && Vector3.Distance(soldier.transform.position, turret.transform.position) > 2.5f; step++)
             {
                 Stick("MovementJoystick", turret.transform.position - soldier.transform.position);
@@ -260,11 +288,11 @@ namespace Game.Tests
 
             // The turret turns with the stick and its gun hits a monster that way.
             BaseUnit crawler = Monster(UnitType.Crawler);
-            crawler.transform.position = gunner.transform.position + new Vector3(-6f, 0f, -6f);
+            Hold(crawler, gunner.transform.position + new Vector3(-6f, 0f, -6f));
             float life = crawler.Damageable.CurrentLife;
             Stick("MovementJoystick", crawler.transform.position - gunner.transform.position);
             Assert.Equal("", Do("press Ability1"));
-            Run(3f, () => crawler.transform.position = gunner.transform.position + new Vector3(-6f, 0f, -6f));
+            Run(3f);
             Assert.Equal("", Do("release Ability1"));
             Assert.Equal("", Do("stick MovementJoystick 0 0"));
             Assert.True(crawler.Damageable.CurrentLife < life);
