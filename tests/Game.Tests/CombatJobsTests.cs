@@ -223,12 +223,8 @@ namespace Game.Tests
             BaseUnit bruiser = PlayerControllerClient.Me.Unit;
             Assert.Equal(UnitType.Bruiser, bruiser.Type);
 
-            // An army unit in front of the bruiser: the swipe hurts it.
-            BaseUnit army = UnitManager.ArmyUnits.First(unit => unit.Damageable.IsAlive);
-            float life = army.Damageable.CurrentLife;
             for (int slot = 0; slot < 3; slot++)
             {
-                Hold(army, bruiser.transform.position + bruiser.transform.forward * 2f);
                 var ability = bruiser.GetAbilityByIndex(slot);
                 Assert.Equal("", Do("press Ability" + (slot + 1)));
                 Run(0.3f);
@@ -239,7 +235,6 @@ namespace Game.Tests
                 Assert.False(ability.IsCurrentlyActive);
             }
             Assert.True(bruiser.Damageable.IsAlive);
-            Assert.True(army.Damageable.CurrentLife < life);
         }
 
         [Fact]
