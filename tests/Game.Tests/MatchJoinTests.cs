@@ -176,6 +176,69 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void APlayerWhoDropsOutOfTheDedicatedServerProgramGetsItsControllerBackAndFollowsTheRoundToItsEnd()
+        {
+            // The server program from a copy of this build whose settings turn DebugMode on (the in-game debug panel).
+            string directory = System.IO.Directory.CreateTempSubdirectory().FullName;
+            foreach (string file in System.IO.Directory.GetFiles(AppContext.BaseDirectory, "*", System.IO.SearchOption.AllDirectories))
+            {
+                string copy = System.IO.Path.Combine(directory, System.IO.Path.GetRelativePath(AppContext.BaseDirectory, file));
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(copy));
+                System.IO.File.Copy(file, copy);
+            }
+            string settings = System.IO.Path.Combine(directory, "settings.json");
+            System.IO.File.WriteAllText(settings, System.IO.File.ReadAllText(settings).Replace("\"DebugMode\": false", "\"DebugMode\": true"));
+            bool debugMode = StaticConfigurationManager.SharedConfiguration.DebugMode;
+            var log = new List<string>();
+            Application.LogCallback onLog = (condition, stackTrace, type) => log.Add(condition);
+            Application.logMessageReceived += onLog;
+            StaticConfigurationManager.SharedConfiguration.DebugMode = true;
+            using (var meta = MetaServer.MetaServerApp.Start())
+            using (System.Diagnostics.Process server = WorldJobsTests.StartServerProgram(directory))
+            {
+                try
+                {
+                    NewPlayer(meta);
+                    Program.Boot(new string[0]);
+                    HostCommands.Execute("wait 4");
+                    HostCommands.Execute("click Play");
+                    RunUntil(() => HostCommands.Execute("screen").Contains("[SharedElements] Armory"), 30);
+                    Func<bool> playing = () => PlayerControllerClient.Me != null && PlayerControllerClient.Me.Unit != null;
+                    for (int tries = 0; tries < 10 && !playing(); tries++)
+                    {
+                        HostCommands.Execute("click Select");
+                        RunUntil(playing, 3);
+                    }
+                    PlayerControllerClient dropped = PlayerControllerClient.Me;
+
+                    // The connection drops (the debug panel's ForceDisconnect); the client connects and logs in again.
+                    HostCommands.Execute("click OpenDebugPanel");
+                    Assert.Equal("", HostCommands.Execute("click ForceDisconnect"));
+                    Func<bool> returned = () => !ReferenceEquals(PlayerControllerClient.Me, dropped) && PlayerControllerClient.Me != null && PlayerControllerClient.Me.Unit != null;
+                    RunUntil(returned, 30);
+
+                    Assert.True(returned());
+                    Assert.DoesNotContain(log, line => line.StartsWith("Failed to spawn server object"));
+                    // The debug panel's KillMonsters ends the round (again while the bots' monsters are still coming in).
+                    for (int tries = 0; tries < 10 && CobraStateMachine.Instance.GameState != GameStateType.RoundOver; tries++)
+                    {
+                        HostCommands.Execute("click KillMonsters");
+                        RunUntil(() => CobraStateMachine.Instance.GameState == GameStateType.RoundOver, 2);
+                    }
+                    Assert.Equal(GameStateType.RoundOver, CobraStateMachine.Instance.GameState);
+                }
+                finally
+                {
+                    server.Kill(true);
+                    server.WaitForExit();
+                    Application.logMessageReceived -= onLog;
+                    StaticConfigurationManager.SharedConfiguration.DebugMode = debugMode;
+                    System.IO.Directory.Delete(directory, true);
+                }
+            }
+        }
+
         /// <summary>This device's player at the meta server stand-in, past the tutorial.</summary>
         internal static MetaServer.Player NewPlayer(MetaServer.MetaServerApp server)
         {
