@@ -1,10 +1,14 @@
 // The host's part of the engine for the tutorial: scene 5 (tutorial elements) as the engine's scene file held
 // it, the tutorial segments with their objective points, and the tutorial flow's animator controller
-// (TutorialController.cs). Art is left blank.
+// (TutorialController.cs), and the dummy monster's behaviour tree. Art is left blank.
+using AI.Tutorial;
+using Assets.Scripts.AI.Behaviors;
 using Assets.Scripts.AnimatorScripts;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Tutorial;
 using Assets.Scripts.Tutorial.Popups;
+using BehaviorDesigner.Runtime;
+using BehaviorDesigner.Runtime.Tasks;
 using TMPro;
 using Tutorial.Indicators;
 using Tutorial.Progress_Bar;
@@ -31,6 +35,86 @@ namespace Host
 
             SceneManager.RegisterSceneLoader(Scenes.TutorialElements, "TutorialElements", BuildTutorialScene);
             RegisterTutorialSegments();
+
+            // The dummy monster acts out its TutorialAI's states, pathing over the tutorial's graph (no influence map of its own).
+            GameObject dummyMonster = GamePrefabs.Get("Units/" + Assets.Scripts.Units.UnitType.DummyMonster);
+            dummyMonster.GetComponent<BehaviorTree>().RootTask = TutorialAiTree();
+            Object.DestroyImmediate(dummyMonster.GetComponent<InfluenceMapDirectives>());
+        }
+
+        /// <summary>
+        /// The tree TutorialAI drives through the variables it names: while State is GoToTarget it paths to Target,
+        /// while FollowTarget to within MinDistance of FollowTarget, while AttackTarget it closes in on Unit and
+        /// swipes at it in reach; otherwise it stands. Each frame ends with the unit's input.
+        /// </summary>
+        private static Task TutorialAiTree()
+        {
+            var movement = new SharedVector2();
+            var rotation = new SharedShort { Value = short.MaxValue };
+            var firing = new SharedBoolArray();
+            var state = new SharedInt { Name = "State" };
+            var unit = new SharedBaseUnit { Name = "Unit" };
+            var units = new SharedUnitData();
+            // A path is followed on from its node nearest the unit (within a node of the tutorial's graph).
+            var pathTileLock = new SharedFloat { Value = 1f };
+            return new Parallel
+            {
+                Children =
+                {
+                    new ResetFireAction { IsFiring = firing },
+                    new Repeater
+                    {
+                        Child = new Selector
+                        {
+                            Children =
+                            {
+                                WhileTutorialAiState(state, TutorialAiState.GoToTarget, firing, new GoToSetTarget
+                                {
+                                    Target = new SharedVector3 { Name = "Target" }, TargetReset = new SharedBool { Name = "TargetReset" }, MovementDirection = movement, Rotation = rotation, PathTileLock = pathTileLock
+                                }),
+                                WhileTutorialAiState(state, TutorialAiState.FollowTarget, firing, new GoToGameObject
+                                {
+                                    FollowTarget = new SharedGameObject { Name = "FollowTarget" }, MinDistance = new SharedFloat { Name = "MinDistance" }, MovementDirection = movement, Rotation = rotation, PathTileLock = pathTileLock
+                                }),
+                                WhileTutorialAiState(state, TutorialAiState.AttackTarget, firing, new Sequence
+                                {
+                                    Children =
+                                    {
+                                        new ResetFireAction { IsFiring = firing },
+                                        new DetectUnitAction { Unit = unit, UnitData = units },
+                                        new Selector
+                                        {
+                                            Children =
+                                            {
+                                                new Sequence
+                                                {
+                                                    Children =
+                                                    {
+                                                        new IsEnemyInRange { UnitData = units, disableReactionDelay = true },
+                                                        new FireAction { UnitData = units, IsFiring = firing, Rotation = rotation, FireOnce = true, MovementDirection = movement }
+                                                    }
+                                                },
+                                                new GoToUnit { Unit = unit, MovementDirection = movement, Rotation = rotation, PathTileLock = pathTileLock }
+                                            }
+                                        }
+                                    }
+                                }),
+                                new Sequence { Children = { new ResetFireAction { IsFiring = firing }, new ResetMovementAction { MovementDirection = movement, Rotation = rotation } } }
+                            }
+                        }
+                    },
+                    new InputAction { MovementDirection = movement, Rotation = rotation, IsFiring = firing }
+                }
+            };
+        }
+
+        /// <summary>The state's task, repeated (firing stopped first) while the tree's State is the given one.</summary>
+        private static Task WhileTutorialAiState(SharedInt state, int expectedState, SharedBoolArray firing, Task task)
+        {
+            return new Parallel
+            {
+                Children = { new IsTutorialAiState { State = state, ExpectedState = expectedState }, new ResetFireAction { IsFiring = firing }, new Repeater { Child = task } }
+            };
         }
 
         /// <summary>

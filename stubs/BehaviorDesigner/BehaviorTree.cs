@@ -55,8 +55,13 @@ namespace BehaviorDesigner.Runtime
             }
         }
 
+        /// <summary>The tree's variable of that name (its tasks' variables are the tree's before it starts).</summary>
         public SharedVariable GetVariable(string name)
         {
+            foreach (Task task in _awoken ? new Task[0] : Tasks(RootTask))
+            {
+                BindVariables(task);
+            }
             SharedVariable variable;
             _variables.TryGetValue(name, out variable);
             return variable;
