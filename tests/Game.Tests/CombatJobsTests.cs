@@ -223,8 +223,12 @@ namespace Game.Tests
             BaseUnit bruiser = PlayerControllerClient.Me.Unit;
             Assert.Equal(UnitType.Bruiser, bruiser.Type);
 
+            // An army unit in front of the bruiser: the swipe hurts it.
+            BaseUnit army = UnitManager.ArmyUnits.First(unit => unit.Damageable.IsAlive);
+            float life = army.Damageable.CurrentLife;
             for (int slot = 0; slot < 3; slot++)
             {
+                Hold(army, bruiser.transform.position + bruiser.transform.forward * 2f);
                 var ability = bruiser.GetAbilityByIndex(slot);
                 Assert.Equal("", Do("press Ability" + (slot + 1)));
                 Run(0.3f);
@@ -235,6 +239,22 @@ namespace Game.Tests
                 Assert.False(ability.IsCurrentlyActive);
             }
             Assert.True(bruiser.Damageable.IsAlive);
+            Assert.True(army.Damageable.CurrentLife < life);
+        }
+
+        [Fact]
+        public void TheBotMonstersAttackTheArmy()
+        {
+            // The soldier stands beside a bot monster (it walks on, so each frame): the monster's bot hits it.
+            BaseUnit soldier = Play();
+            BaseUnit monster = UnitManager.MonsterUnits.First(unit => unit.Damageable.IsAlive);
+            float life = soldier.Damageable.CurrentLife;
+            for (int frame = 0; frame < 150 && soldier.Damageable.CurrentLife == life; frame++)
+            {
+                soldier.transform.position = monster.transform.position + new Vector3(1.5f, 0f, 0f);
+                PlayerLoop.RunFrame(1f / 30f);
+            }
+            Assert.True(soldier.Damageable.CurrentLife < life);
         }
 
         [Fact]
