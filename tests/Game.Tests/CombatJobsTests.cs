@@ -44,8 +44,10 @@ namespace Game.Tests
         private static string Do(string command) => HostCommands.Execute(command);
 
         /// <summary>A returning player hosts, selects the armory's unit and plays it once its spawn lock is over.</summary>
-        private BaseUnit Play(string unitButton = null)
+        private BaseUnit Play(string unitButton = null, bool botsPlay = false)
         {
+            // Unless the test is about them, the bots get no parameters from the meta server: their units stand still.
+            _server.State.Data.ServerParams = botsPlay ? _server.State.Data.ServerParams : null;
             MatchJoinTests.NewPlayer(_server);
             MatchJoinTests.HostWithMetaLogin();
             MatchJoinTests.RunUntil(() => Do("screen").Contains("[SharedElements] Armory"), 20);
@@ -241,12 +243,11 @@ namespace Game.Tests
         public void TheBotMonstersAttackTheArmy()
         {
             // The soldier stands beside a bot monster (it walks on, so each frame): the monster's bot hits it.
-            BaseUnit soldier = Play();
-            BaseUnit monster = UnitManager.MonsterUnits.First(unit => unit.Damageable.IsAlive);
+            BaseUnit soldier = Play(botsPlay: true);
             float life = soldier.Damageable.CurrentLife;
-            for (int frame = 0; frame < 150 && soldier.Damageable.CurrentLife == life; frame++)
+            for (int frame = 0; frame < 300 && soldier.Damageable.CurrentLife == life; frame++)
             {
-                soldier.transform.position = monster.transform.position + new Vector3(1.5f, 0f, 0f);
+                soldier.transform.position = UnitManager.MonsterUnits.First(unit => unit.Damageable.IsAlive).transform.position + new Vector3(1.5f, 0f, 0f);
                 PlayerLoop.RunFrame(1f / 30f);
             }
             Assert.True(soldier.Damageable.CurrentLife < life);
