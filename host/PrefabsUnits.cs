@@ -115,10 +115,14 @@ namespace Host
             }
             Set(go.GetComponent<SimpleAbilityAttributes>(), "Attributes", new System.Collections.Generic.List<SimpleAbilityAttribute>());
             Set(ability, "_modelContainer", go.transform);
-            // The in-match model and the armory's high-detail one.
+            // The in-match model and the armory's high-detail one; a weapon's fires from the model's own point.
             foreach (string folder in new[] { "AbilityModels/", "HighPolyAbilityModels/" })
             {
-                GameObject model = Prefab(folder + type, typeof(BaseAbilityModel));
+                GameObject model = Prefab(folder + type, typeof(BaseWeapon).IsAssignableFrom(typeof(T)) ? typeof(Assets.Scripts.BaseWeaponModel) : typeof(BaseAbilityModel));
+                if (model.GetComponent<Assets.Scripts.BaseWeaponModel>() != null)
+                {
+                    Set(model.GetComponent<Assets.Scripts.BaseWeaponModel>(), "_firingPoint", model.transform);
+                }
                 Set(model.GetComponent<BaseAbilityModel>(), "_type", type);
                 Set(model.GetComponent<BaseAbilityModel>(), "_whileActiveParticleSystems", new ParticleSystem[0]);
                 Set(model.GetComponent<BaseAbilityModel>(), "_trailParticleSystems", new ParticleSystem[0]);

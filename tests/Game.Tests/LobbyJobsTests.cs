@@ -98,6 +98,7 @@ namespace Game.Tests
 
             Assert.Equal("", HostCommands.Execute("click PromotionButton"));
             WaitFor(screen => !screen.Contains("PromotionButton"));
+            MatchJoinTests.RunUntil(() => _metaServer.State.Transactions.Values.Single().State == "Canceled", 10);
 
             Assert.Equal("Canceled", _metaServer.State.Transactions.Values.Single().State);
             Assert.Equal("gems_small", _metaServer.State.Transactions.Values.Single().InternalCode);
