@@ -97,7 +97,7 @@ public class TutorialAI : MonoBehaviour
     }
 
     /// <summary>
-    /// The attack ends once the target is down to the given health, or dead.
+    /// The attack ends once the target is down to the given health ratio, or dead.
     /// </summary>
     public void SetAttackTarget(BaseUnit target, float targetHealth)
     {
@@ -156,7 +156,7 @@ public class TutorialAI : MonoBehaviour
                 {
                     return AI_State.Kill;
                 }
-                return _attackTarget.Damageable.CurrentLife <= _attackTargetHealth ? AI_State.Damaged : (AI_State?)null;
+                return _attackTarget.Damageable.LifeRatio <= _attackTargetHealth ? AI_State.Damaged : (AI_State?)null;
             default:
                 return null;
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Assets.Scripts.Networking.Meta.Objects;
 using Assets.Scripts.Tutorial;
 using Assets.Scripts.Tutorial.Popups;
@@ -50,6 +51,15 @@ namespace Tutorial
 
             BaseUnit spawnedUnit = UnitSpawnUtil.SpawnUnitPrefab(unitType, null,
                 new UnitEquippedItems(usedUnitType), unitNickname);
+            // No player registers a training unit's abilities: it gets its counterpart's builtin ones.
+            DynamicAbilityMetadata[] abilities = DynamicAbilityMetadataManager.GetUnitDynamicAbilityMetadatas(usedUnitType)
+                .Where(ability => ability.Index == 0).ToArray();
+            foreach (DynamicAbilityMetadata ability in abilities)
+            {
+                spawnedUnit.RegisterAbility(ability.Id, 1);
+            }
+            spawnedUnit.SetAbilityCount(abilities.Length);
+            spawnedUnit.MarkAllAbilitiesRegistered();
             if (shouldAnimateSpawn)
             {
                 // With no spawn animation, a monster's mesh is made visible directly here.
