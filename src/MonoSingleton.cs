@@ -28,19 +28,13 @@ public abstract class MonoSingleton<T> : MonoBehaviour where T : MonoSingleton<T
     }
 
     /// <summary>
-    /// The first instance to wake becomes the instance; a subclass that overrides this without calling it is
-    /// initialised when <see cref="instance"/> is first asked for.
+    /// The last copy to wake becomes the instance (a scene loaded over another that holds one brings its own); a
+    /// subclass that overrides this without calling it is initialised when <see cref="instance"/> is first asked for.
     /// </summary>
     protected virtual void Awake()
     {
-        if (_instance == null)
-        {
-            _instance = (T)this;
-        }
-        if (_instance == this)
-        {
-            Init();
-        }
+        _instance = (T)this;
+        Init();
     }
 
     private void Init()
@@ -55,11 +49,14 @@ public abstract class MonoSingleton<T> : MonoBehaviour where T : MonoSingleton<T
 
     private void OnDestroy()
     {
+        if (_initialized)
+        {
+            InternalOnDestroy();
+        }
         if (_instance != this)
         {
             return;
         }
-        InternalOnDestroy();
         _instance = null;
         // A copy in another loaded scene (the next scene's, loaded before this one's went) is now the one.
         foreach (T other in FindObjectsOfType<T>())
