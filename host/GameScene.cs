@@ -48,7 +48,7 @@ namespace Host
                 typeof(IntermissionState), typeof(StatesHolder));
             Set(states.GetComponent<StatesHolder>(), "_states", states.GetComponents<BaseNetworkedGameState>());
             GameObject tutorialStates = Object("TutorialStates", typeof(NetworkIdentity), typeof(TutorialStartingGameServerState), typeof(TutorialRestartRoundState),
-                typeof(TutorialRoundInitializationState), typeof(TutorialUnitSelectionState), typeof(TutorialRunningState), typeof(StatesHolder));
+                typeof(TutorialRoundInitializationState), typeof(TutorialUnitSelectionState), typeof(TutorialRunningState), typeof(GameRoundOverState), typeof(StatesHolder));
             Set(tutorialStates.GetComponent<StatesHolder>(), "_states", tutorialStates.GetComponents<BaseNetworkedGameState>());
             GameObject machine = Object("StateMachine", typeof(NetworkIdentity), typeof(CobraStateMachine));
             Set(machine.GetComponent<CobraStateMachine>(), "_gameStatesHolder", states.GetComponent<StatesHolder>());
