@@ -24,7 +24,7 @@ namespace Host
             new[] { (true, 2f), (true, -2f) },   // Game Phase 1: the soldier's waypoint, then the one while firing
             new[] { (true, 2f), (false, -4f) },  // Game Phase 2: the helicopter's waypoint, then the dummy monster's
             new[] { (true, 5f), (false, 5f) },   // Game Phase 3: the waypoint by the mini-map, then the monster's walk
-            new[] { (false, -5f), (false, 5f) }  // Game Phase 4: the monster player's waypoint, then the buildings' one
+            new[] { (false, -5f), (false, 62f) }  // Game Phase 4: the monster player's waypoint, then the buildings' one by the turret (past the army's spawn, where the army is fought)
         };
 
         /// <summary>
