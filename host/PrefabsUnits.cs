@@ -171,15 +171,9 @@ namespace Host
             Set(ricochet.GetComponent<Assets.Scripts.FX.BaseEffect>(), "_maxDuration", 0.2f);
             foreach (AbilityType hitscan in new[] { AbilityType.Minigun, AbilityType.GatlingGun, AbilityType.HumveeGun, AbilityType.LaserBeam })
             {
-                // The soldier's minigun and the helicopter's laser aim themselves; the gunners' guns fire where their unit faces.
-                HitscanWeapon weapon = hitscan == AbilityType.LaserBeam ? AutoAim(Damage(Ability<LaserWeapon>(hitscan, 0.1f), army, 6f))
+                // The soldier's minigun and the helicopter's laser aim themselves (auto-aim hitscan weapons, the one hitscan kind AutoAimComponent takes); the gunners' guns fire where their unit faces.
+                HitscanWeapon weapon = hitscan == AbilityType.LaserBeam ? AutoAim(Damage(Ability<AutoAimHitscanWeapon>(hitscan, 0.1f), army, 6f))
                     : hitscan == AbilityType.Minigun ? AutoAim(Damage(Ability<AutoAimHitscanWeapon>(hitscan, 0.15f), army, 8f)) : Damage(Ability<HitscanWeapon>(hitscan, 0.15f), army, 8f);
-                if (weapon is LaserWeapon)
-                {
-                    GameObject beam = Child(weapon.gameObject, "Laser Beam");
-                    beam.SetActive(false);
-                    Set(weapon, "_laserBeam", beam);
-                }
                 Set(weapon, "_firingRange", 15f);
                 Set(weapon, "_bulletTrailPrefab", trail.GetComponent<BulletTrail>());
                 Set(weapon, "_ricochetPrefab", ricochet.GetComponent<Assets.Scripts.FX.BaseEffect>());
@@ -211,6 +205,12 @@ namespace Host
             Set(grenadeCrosshair.GetComponent<ArtilleryCrosshair>(), "_markerObject", Child(grenadeCrosshair, "Marker"));
             Set(grenadeCrosshair.GetComponent<ArtilleryCrosshair>(), "_distanceText", Child(grenadeCrosshair, "Distance", typeof(RectTransform), typeof(Text)).GetComponent<Text>());
             Set(grenade, "_artilleryCrosshair", grenadeCrosshair.GetComponent<ArtilleryCrosshair>());
+            // The helicopter's carpet bomb: it climbs and drops its bombs straight down on what is below it.
+            CarpetBombProjectileWeapon carpetBomb = Damage(Ability<CarpetBombProjectileWeapon>(AbilityType.CarpetBomb, 8f), army, 5f);
+            Set(carpetBomb, "_projectilePrefab", Projectile<CarpetBombProjectile>("CarpetBomb"));
+            Set(carpetBomb, "_maximumProjectileLifetime", 1f);
+            Set(carpetBomb, "_blastRadius", 3f);
+            Set(carpetBomb, "_damageLayerMask", (LayerMask)(Masks.Monster | Masks.Minion | Masks.RollingMonster));
             // Army support.
             // The stimpack: faster and harder-hitting for its duration.
             Set(Ability<StimpackAbility>(AbilityType.Stimpack, 10f), "_buffEffects", new[]

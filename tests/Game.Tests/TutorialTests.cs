@@ -6,6 +6,7 @@ using Assets.Scripts.Tutorial.Phases.Game_Phase_1;
 using Assets.Scripts.Tutorial.Phases.Lobby_Phase_1;
 using Assets.Scripts.Tutorial.Types;
 using Host;
+using Tutorial.Phases.Game_Phase_2;
 using Tutorial.Phases.Lobby_Phase_2;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -77,6 +78,57 @@ namespace Game.Tests
 
                 // The phase's completion is recorded on the meta server.
                 Assert.Equal((int)GameTutorialPhase.PlaySoldier, server.State.PlayersById.Values.Single(player => player.FixedStatus == null).TutorialGamePhase);
+            }
+        }
+
+        [Fact]
+        public void APlayerPastTheFirstGamePhaseFliesTheHelicopterThroughTheSecondByTheSticksAndButtonsToItsCompletion()
+        {
+            using (var server = MetaServer.MetaServerApp.Start())
+            {
+                var player = server.State.NewPlayer(null, null, "0:" + SystemInfo.deviceUniqueIdentifier);
+                player.TutorialGamePhase = (int)GameTutorialPhase.PlaySoldier;
+                Program.Boot(new string[0]);
+                HostCommands.Execute("wait 4");
+                HostCommands.Execute("click Play");
+                HostCommands.Execute("wait 8");
+                Assert.IsType<GamePhaseHelicopterPromptUnitSelectionAndSelectHelicopter>(TutorialStepBehaviour.Instance);
+                HostCommands.Execute("click UnitButton#2");
+                HostCommands.Execute("wait 0.5");
+                HostCommands.Execute("click Select");
+                HostCommands.Execute("wait 6");
+                Assert.IsType<GamePhaseHelicopterMoveToWaypoint>(TutorialStepBehaviour.Instance);
+
+                // Past the waypoint the laser aims itself at the monster; then the main gun no longer hurts and the bombs do.
+                HostCommands.Execute("stick MovementJoystick -1 0");
+                HostCommands.Execute("wait 0.5");
+                HostCommands.Execute("stick MovementJoystick 0 0");
+                Assert.IsType<GamePhaseHelicopterMonsterMoveToWaypointAndUseMainAbility>(TutorialStepBehaviour.Instance);
+                HostCommands.Execute("press Ability1");
+                HostCommands.Execute("wait 2");
+                HostCommands.Execute("release Ability1");
+                Assert.IsType<GamePhaseHelicopterUseSecondaryAbilityAndHitMonster>(TutorialStepBehaviour.Instance);
+                HostCommands.Execute("wait 8");
+                BaseUnit monster = UnitManager.MonsterUnits[0];
+                float life = monster.Damageable.LifeRatio;
+                HostCommands.Execute("press Ability2");
+                HostCommands.Execute("wait 0.1");
+                HostCommands.Execute("release Ability2");
+                HostCommands.Execute("wait 5");
+                Assert.True(monster.Damageable.IsAlive && monster.Damageable.LifeRatio < life);
+                Assert.IsType<GamePhaseHelicopterMonsterHitHelicopter>(TutorialStepBehaviour.Instance);
+
+                // The monster hits back, then the laser, whole again, kills it where it stands under the helicopter.
+                for (int i = 0; i < 15 && TutorialStepBehaviour.Instance is GamePhaseHelicopterMonsterHitHelicopter; i++)
+                {
+                    HostCommands.Execute("wait 1");
+                }
+                Assert.IsType<GamePhaseHelicopterKillMonster>(TutorialStepBehaviour.Instance);
+                HostCommands.Execute("press Ability1");
+                HostCommands.Execute("wait 8");
+                HostCommands.Execute("release Ability1");
+                Assert.False(monster.Damageable.IsAlive);
+                Assert.Equal((int)GameTutorialPhase.PlayHelicopter, player.TutorialGamePhase);
             }
         }
 

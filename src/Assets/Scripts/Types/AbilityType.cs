@@ -38,6 +38,7 @@ namespace Assets.Scripts.Types
         Crawlball,
         GatlingGun,
         HumveeGun,
-        Grenade
+        Grenade,
+        CarpetBomb
     }
 }

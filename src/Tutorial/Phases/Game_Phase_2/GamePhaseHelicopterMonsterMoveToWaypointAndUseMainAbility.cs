@@ -106,9 +106,7 @@ namespace Tutorial.Phases.Game_Phase_2
             if (_dummyMonster != null && _dummyMonster.Damageable != null)
                 _dummyMonster.Damageable.HealthChanged -= OnDummyMonsterHealthChanged;
 
-            // PlayerControllerClient.Me itself is not null-checked here; only its Unit and the aim
-            // component are.
-            if (PlayerControllerClient.Me.Unit != null && PlayerControllerClient.Me.Unit.AutoAimComponent != null)
+            if (PlayerControllerClient.Me != null && PlayerControllerClient.Me.Unit != null && PlayerControllerClient.Me.Unit.AutoAimComponent != null)
                 PlayerControllerClient.Me.Unit.AutoAimComponent.TargetAcquired -= AutoAimComponentOnTargetAcquired;
         }
     }
