@@ -312,6 +312,8 @@ namespace Host
             Set(unit, "_baseMovementSpeedMultiplier", type.IsUnitTypeMonster() ? 5f : 7f);
             Set(unit, "_rotationTurnSpeed", type == UnitType.Mech || type == UnitType.Humvee ? 180f : 0f);
             Life(go.GetComponent<Damageable>(), type.IsUnitTypeMonster() ? UnitMetaType.Monster : UnitMetaType.Army, life);
+            // Health comes back slowly once the unit has gone unhurt for a while (the tutorial forces it at once).
+            Set(go.AddComponent<PassiveHealthRegeneration>(), "_damageFreeActivationSlidingWindow", 5f);
             go.AddComponent<BehaviorTree>().RootTask = BotTree(type);
             if (type != UnitType.BugMinion)
             {
