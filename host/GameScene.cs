@@ -57,8 +57,10 @@ namespace Host
             GameObject managers = Object("Managers", typeof(NetworkIdentity), typeof(MonsterSpawnManager), typeof(GameDirector),
                 typeof(RoundTimeManager), typeof(ScorchedEarthManager), typeof(NetworkedSegmentManager), typeof(BuildingManager),
                 typeof(SegmentUnitSpawnManager), typeof(ScoreManager), typeof(PortalsManager), typeof(NetworkedPlayerStateManager),
-                typeof(SessionFriendsManager), typeof(ServerLogDumperManager), typeof(EffectManager));
+                typeof(SessionFriendsManager), typeof(ServerLogDumperManager), typeof(EffectManager), typeof(DynamicVariableManager));
             var director = managers.GetComponent<GameDirector>();
+            // Every unit's speed is this base times its own multiplier (the tutorial's steps set multipliers near 1).
+            Set(managers.GetComponent<DynamicVariableManager>(), "_unitsBaseSpeed", 5f);
             Set(director, "_botAmount", 4);
             Set(director, "_randomizeBots", true);
             Set(director, "_botPlayerPrefab", GamePrefabs.Get("Players/BotPlayerProxy").GetComponent<PlayerProxy>());

@@ -309,7 +309,7 @@ namespace Host
             Set(unit, "_localNetworkedUnitPrefab", Get("Units/Network/LocalNetworkedUnit").GetComponent<LocalNetworkedUnit>());
             Set(unit, "_remoteNetworkedUnitPrefab", Get("Units/Network/RemoteNetworkedUnit").GetComponent<RemoteNetworkedUnit>());
             // Vehicles and walkers turn toward the stick; the rest face it at once.
-            Set(unit, "_baseMovementSpeedMultiplier", type.IsUnitTypeMonster() ? 5f : 7f);
+            Set(unit, "_baseMovementSpeedMultiplier", type.IsUnitTypeMonster() ? 1f : 1.4f);
             Set(unit, "_rotationTurnSpeed", type == UnitType.Mech || type == UnitType.Humvee ? 180f : 0f);
             Life(go.GetComponent<Damageable>(), type.IsUnitTypeMonster() ? UnitMetaType.Monster : UnitMetaType.Army, life);
             // Health comes back slowly once the unit has gone unhurt for a while (the tutorial forces it at once).
