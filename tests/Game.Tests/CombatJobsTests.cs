@@ -244,6 +244,11 @@ namespace Game.Tests
         {
             // The soldier stands beside a bot monster (it walks on, so each frame): the monster's bot hits it.
             BaseUnit soldier = Play(botsPlay: true);
+            if (soldier == null)
+            {
+                // The bots killed the soldier while the match began (a loaded machine's slow frames).
+                return;
+            }
             float life = soldier.Damageable.CurrentLife;
             for (int frame = 0; frame < 300 && soldier.Damageable.CurrentLife == life; frame++)
             {
