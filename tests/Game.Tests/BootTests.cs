@@ -160,7 +160,7 @@ namespace Game.Tests
 
                     Assert.Equal("", HostCommands.Execute("type Name Alice"));
                     Assert.Equal("", HostCommands.Execute("click SaveName"));
-                    HostCommands.Execute("wait 0.5");
+                    MatchJoinTests.RunUntil(() => !HostCommands.Execute("screen").Contains("SaveName"), 5);
                     Assert.Equal("Alice", player.Name);
                     Assert.DoesNotContain("SaveName", HostCommands.Execute("screen"));
                     Assert.Contains("Play [click]", HostCommands.Execute("screen"));
