@@ -15,7 +15,7 @@ namespace Host
     {
         /// <summary>
         /// Each phase's objective points, numbered on across the segments so that ObjectivePointsManager (which lives
-        /// as long as scene 5 and counts the points reached) finds the next phase's first point next: who reaches the
+        /// as long as scene 5 and drops the points reached or gone) finds the next phase's first point next: who reaches the
         /// point (an army player passes it going to lower x, a monster going to higher x) and its x in the points'
         /// block, in world units from the block's centre.
         /// </summary>

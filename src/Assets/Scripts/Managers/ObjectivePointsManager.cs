@@ -11,7 +11,6 @@ namespace Assets.Scripts.Managers
     public class ObjectivePointsManager : MonoSingleton<ObjectivePointsManager>
     {
         private readonly List<ObjectivePoint> _points = new List<ObjectivePoint>();
-        private int _nextPointIndex;
 
         public void RegisterPoint(ObjectivePoint point)
         {
@@ -20,11 +19,12 @@ namespace Assets.Scripts.Managers
         }
 
         /// <summary>
-        /// Null once every point has been reached.
+        /// Null once every point has been reached or has gone with its segment (one a phase left unreached).
         /// </summary>
         public ObjectivePoint GetNextPoint()
         {
-            return _nextPointIndex < _points.Count ? _points[_nextPointIndex] : null;
+            _points.RemoveAll(point => !point);
+            return _points.Count > 0 ? _points[0] : null;
         }
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace Assets.Scripts.Managers
 
             point.ObjectivePointReached += reachedPoint =>
             {
-                _nextPointIndex++;
+                _points.Remove(reachedPoint);
                 promise.Resolve();
             };
             point.SetObjectivePoint(true, unit, showVisuals);
