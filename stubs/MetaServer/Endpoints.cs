@@ -28,6 +28,10 @@ namespace MetaServer
     {
         private const int LastTutorialPhase = 4;
         private const int TutorialCompleted = 5;
+        // The lobby tutorial's upgrade phase, its last (the monster chest's) and the phase that waits for the game phases.
+        private const int LobbyUpgradePhase = 2;
+        private const int LastLobbyPhase = 3;
+        private const int LobbyWaitingPhase = 4;
         private const int LeaderboardSize = 10;
         private const int RelativePlayers = 2;
 
@@ -294,12 +298,17 @@ namespace MetaServer
                     // The last game phase is a win as the monster (reported twice, as it and as completed): the
                     // lobby tutorial's monster-chest phase (chosen by the chest the login reports) finds its chest.
                     player.MonsterWins = Math.Max(1, player.MonsterWins);
+                    // A lobby tutorial that waited for the game phases goes on after its upgrade phase: to the monster chest.
+                    if (player.TutorialLobbyPhase == LobbyWaitingPhase)
+                    {
+                        player.TutorialLobbyPhase = LobbyUpgradePhase;
+                    }
                 }
                 player.TutorialGamePhase = gamePhase >= LastTutorialPhase ? TutorialCompleted : gamePhase.Value;
             }
             if (lobbyPhase != null)
             {
-                player.TutorialLobbyPhase = lobbyPhase >= LastTutorialPhase ? TutorialCompleted : lobbyPhase.Value;
+                player.TutorialLobbyPhase = lobbyPhase == LastLobbyPhase || lobbyPhase >= TutorialCompleted ? TutorialCompleted : lobbyPhase.Value;
             }
             return Ok();
         }
