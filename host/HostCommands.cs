@@ -64,7 +64,7 @@ namespace Host
 
     public static class HostCommands
     {
-        private const string Usage = "commands: click NAME, type NAME TEXT, press NAME, release NAME, stick NAME X Y, wait SECONDS, screen, quit";
+        private const string Usage = "commands: click NAME, type NAME TEXT, press NAME, release NAME, stick NAME X Y, key NAME, wait SECONDS, screen, quit";
 
         /// <summary>Runs one console command and returns what it prints (empty when it has nothing to say).</summary>
         public static string Execute(string line)
@@ -93,6 +93,13 @@ namespace Host
                 case "press": return Pointer(rest, true);
                 case "release": return Pointer(rest, false);
                 case "stick": return Stick(rest);
+                case "key":
+                    // A key down for one frame: the device's back key is Escape (the game asks to return to the lobby).
+                    if (!Enum.TryParse(rest, true, out KeyCode key)) return "key NAME: a key, e.g. Escape";
+                    Input.KeysDown.Add(key);
+                    Program.RunFor(0.01f);
+                    Input.KeysDown.Remove(key);
+                    return "";
                 case "wait":
                     if (!float.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds) || seconds < 0f)
                         return "wait SECONDS: a number of seconds";

@@ -102,6 +102,12 @@ namespace Game.Tests
                 HostCommands.Execute("wait 1");
 
                 Assert.Equal((int)GameTutorialPhase.Completed, player.TutorialGamePhase);
+
+                // The device's back key takes the player to the lobby, where the lobby tutorial goes on to the monster chest.
+                HostCommands.Execute("key Escape");
+                Assert.Equal("", HostCommands.Execute("click Yes"));
+                MatchJoinTests.RunUntil(() => TutorialFlowManager.CurrentTutorialLobbyPhase == LobbyTutorialPhase.UnlockMonsterChest, 20);
+                Assert.Equal(LobbyTutorialPhase.UnlockMonsterChest, TutorialFlowManager.CurrentTutorialLobbyPhase);
             }
         }
     }
