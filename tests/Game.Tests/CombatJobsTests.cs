@@ -59,6 +59,14 @@ namespace Game.Tests
             Assert.Equal("", Do("click Select"));
             MatchJoinTests.RunUntil(() => PlayerControllerClient.Me.Unit != null && CobraStateMachine.Instance.GameState == GameStateType.Running, 30);
             MatchJoinTests.RunUntil(() => UnitManager.MonsterUnits.Any(unit => unit.Type == UnitType.Crawler && unit.Damageable.IsAlive), 20);
+            if (!botsPlay)
+            {
+                // Nor do they fire: a helicopter bot's laser would kill the monsters and end the round.
+                foreach (var tree in UnityEngine.Object.FindObjectsOfType<BehaviorDesigner.Runtime.BehaviorTree>())
+                {
+                    tree.DisableBehavior(false);
+                }
+            }
             Run(3f);
             return PlayerControllerClient.Me.Unit;
         }
