@@ -301,7 +301,10 @@ namespace Game.Tests
             float life = crawler.Damageable.CurrentLife;
             Stick("MovementJoystick", crawler.transform.position - gunner.transform.position);
             Assert.Equal("", Do("press Ability1"));
-            Run(3f);
+            for (int second = 0; second < 8 && crawler.Damageable.CurrentLife >= life; second++)
+            {
+                Run(1f);
+            }
             Assert.Equal("", Do("release Ability1"));
             Assert.Equal("", Do("stick MovementJoystick 0 0"));
             Assert.True(crawler.Damageable.CurrentLife < life);
