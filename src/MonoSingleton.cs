@@ -1,14 +1,23 @@
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 /// <summary>
 /// A component of which the game keeps one instance: the one in the loaded scenes, or, when there is none,
-/// one made on a new game object the first time <see cref="instance"/> is asked for.
+/// one made on a new game object the first time <see cref="instance"/> is asked for. A copy that went with no other
+/// left (torn down with its scene) is not replaced by a blank one until the next scene loads: meanwhile
+/// <see cref="instance"/> is null, as it is for an abstract type that no loaded scene holds.
 /// </summary>
 /// <typeparam name="T">The deriving class itself</typeparam>
 public abstract class MonoSingleton<T> : MonoBehaviour where T : MonoSingleton<T>
 {
     private static T _instance;
+    private static bool _gone;
     private bool _initialized;
+
+    static MonoSingleton()
+    {
+        SceneManager.sceneLoaded += (scene, mode) => _gone = false;
+    }
 
     public static T instance
     {
@@ -17,11 +26,14 @@ public abstract class MonoSingleton<T> : MonoBehaviour where T : MonoSingleton<T
             if (_instance == null)
             {
                 _instance = FindObjectOfType<T>();
-                if (_instance == null)
+                if (_instance == null && !_gone && !typeof(T).IsAbstract)
                 {
                     _instance = new GameObject(typeof(T).Name).AddComponent<T>();
                 }
-                _instance.Init();
+                if (_instance != null)
+                {
+                    _instance.Init();
+                }
             }
             return _instance;
         }
@@ -53,7 +65,7 @@ public abstract class MonoSingleton<T> : MonoBehaviour where T : MonoSingleton<T
         {
             InternalOnDestroy();
         }
-        if (_instance != this)
+        if (_instance != this && _instance != null)
         {
             return;
         }
@@ -68,6 +80,7 @@ public abstract class MonoSingleton<T> : MonoBehaviour where T : MonoSingleton<T
                 break;
             }
         }
+        _gone = _instance == null;
     }
 
     /// <summary>

@@ -73,11 +73,18 @@ namespace Game.Tests
                     HostCommands.Execute("wait 3");
                 }
                 Assert.IsType<GamePhaseCompletedFirstPhasePopupStep>(TutorialStepBehaviour.Instance);
+                var exceptions = new System.Collections.Generic.List<string>();
+                Application.LogCallback onLog = (condition, stackTrace, type) => { if (type == LogType.Exception) exceptions.Add(condition + stackTrace); };
+                Application.logMessageReceived += onLog;
                 HostCommands.Execute("click Narrator");
                 HostCommands.Execute("wait 3");
+                Application.logMessageReceived -= onLog;
 
-                // The phase's completion is recorded on the meta server.
+                // The phase's completion is recorded on the meta server; the game's teardown made no blank singleton.
                 Assert.Equal((int)GameTutorialPhase.PlaySoldier, server.State.PlayersById.Values.Single(player => player.FixedStatus == null).TutorialGamePhase);
+                Assert.False(SceneManager.GetSceneByBuildIndex(Scenes.Game).isLoaded);
+                Assert.Empty(exceptions);
+                Assert.Empty(UnityEngine.Object.FindObjectsOfType<Assets.Scripts.UI.RoundEnd.RoundEndUiController>());
             }
         }
 
