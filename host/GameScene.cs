@@ -36,12 +36,7 @@ namespace Host
 
         internal static void Build()
         {
-            new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
-            GameObject network = Object("NetworkManager", typeof(WelrenexNetworkManager));
-            var manager = network.GetComponent<WelrenexNetworkManager>();
-            manager.playerPrefab = GamePrefabs.Get("Players/HumanPlayerProxy");
-            manager.spawnPrefabs.AddRange(GamePrefabs.NetworkPrefabs.Where(prefab => prefab != manager.playerPrefab));
-            manager.networkPort = 7777;
+            BuildNetworkManager();
 
             GameObject states = Object("GameStates", typeof(NetworkIdentity), typeof(GameStartingGameServerState), typeof(GameRestartRoundState),
                 typeof(GameRoundInitializationState), typeof(GameUnitSelectionState), typeof(GameRunningState), typeof(GameRoundOverState),
@@ -84,13 +79,31 @@ namespace Host
             GameObject offScreen = Object("OutOfScreenIndicators", typeof(RectTransform), typeof(Canvas), typeof(Assets.Scripts.UI.OutOfScreenIndicatorManager));
             Set(offScreen.GetComponent<Assets.Scripts.UI.OutOfScreenIndicatorManager>(), "_outOfScreenIndicatorPrefab", GamePrefabs.Get("UI/OutOfScreenIndicator").GetComponent<Assets.Scripts.UI.OutOfScreenIndicator>());
 
-            // The shared elements scene (top bar, armory, art tables) joins the game scene; where the game
-            // scene comes first (-t), its scripts wake once the shared elements are there, so they find its singletons.
+            LoadSharedElements(Scenes.Game);
+        }
+
+        /// <summary>The event system and the network manager, with the game's player and spawnable prefabs.</summary>
+        internal static void BuildNetworkManager()
+        {
+            new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+            GameObject network = Object("NetworkManager", typeof(WelrenexNetworkManager));
+            var manager = network.GetComponent<WelrenexNetworkManager>();
+            manager.playerPrefab = GamePrefabs.Get("Players/HumanPlayerProxy");
+            manager.spawnPrefabs.AddRange(GamePrefabs.NetworkPrefabs.Where(prefab => prefab != manager.playerPrefab));
+            manager.networkPort = 7777;
+        }
+
+        /// <summary>
+        /// The shared elements scene (top bar, armory, art tables) joins the scene being built; where that scene
+        /// comes first (-t), its scripts wake once the shared elements are there, so they find its singletons.
+        /// </summary>
+        internal static void LoadSharedElements(int scene)
+        {
             GameObject loader = Object("SharedElementsLoader");
             Set(loader.AddComponent<LoadSceneAdditiveIfNotLoaded>(), "_sceneToLoad", Scenes.SharedElements);
             if (!SceneManager.GetSceneByBuildIndex(Scenes.SharedElements).isLoaded)
             {
-                loader.AddComponent<WakeWithSharedElements>().Roots = SceneManager.GetSceneByBuildIndex(Scenes.Game).GetRootGameObjects().Where(root => root != loader).ToArray();
+                loader.AddComponent<WakeWithSharedElements>().Roots = SceneManager.GetSceneByBuildIndex(scene).GetRootGameObjects().Where(root => root != loader).ToArray();
                 foreach (GameObject root in loader.GetComponent<WakeWithSharedElements>().Roots)
                 {
                     root.SetActive(false);

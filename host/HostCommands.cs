@@ -64,7 +64,7 @@ namespace Host
 
     public static class HostCommands
     {
-        private const string Usage = "commands: click NAME, type NAME TEXT, press NAME, release NAME, stick NAME X Y, key NAME, wait SECONDS, screen, quit";
+        private const string Usage = "commands: click NAME, type NAME TEXT, choose NAME OPTION, press NAME, release NAME, stick NAME X Y, key NAME, wait SECONDS, screen, quit";
 
         /// <summary>Runs one console command and returns what it prints (empty when it has nothing to say).</summary>
         public static string Execute(string line)
@@ -90,6 +90,7 @@ namespace Host
             {
                 case "click": return Click(rest);
                 case "type": return Type(rest);
+                case "choose": return Choose(rest);
                 case "press": return Pointer(rest, true);
                 case "release": return Pointer(rest, false);
                 case "stick": return Stick(rest);
@@ -138,6 +139,20 @@ namespace Host
             if (Blocked(target) || !field.interactable || field.readOnly) return parts[0] + " is not interactable";
             field.text = parts.Length > 1 ? parts[1] : "";
             field.onEndEdit.Invoke(field.text);
+            return "";
+        }
+
+        private static string Choose(string rest)
+        {
+            string[] parts = rest.Split((char[])null, 2, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length < 2) return "choose NAME OPTION";
+            if (!Find(parts[0], out GameObject target, out string error)) return error;
+            var dropdown = target.GetComponent<Dropdown>();
+            if (dropdown == null) return parts[0] + " is no dropdown";
+            if (Blocked(target) || !dropdown.interactable) return parts[0] + " is not interactable";
+            int index = dropdown.options.FindIndex(option => option.text == parts[1]);
+            if (index < 0) return parts[0] + " has no option '" + parts[1] + "'";
+            dropdown.value = index;
             return "";
         }
 
@@ -229,6 +244,9 @@ namespace Host
             if (toggle != null && toggle.enabled) parts.Add(toggle.isOn ? "[toggle: on]" : "[toggle: off]");
             var field = go.GetComponent<InputField>();
             if (field != null && field.enabled) parts.Add("[type: \"" + field.text + "\"]");
+            var dropdown = go.GetComponent<Dropdown>();
+            if (dropdown != null && dropdown.enabled && dropdown.options.Count > 0)
+                parts.Add("\"" + dropdown.options[dropdown.value].text + "\" [choose: " + string.Join(", ", dropdown.options.Select(option => option.text)) + "]");
             var pointer = go.GetComponent<PointerEvents>();
             if (pointer != null && pointer.enabled) parts.Add("[press]");
             var stick = go.GetComponent<UltimateJoystick>();

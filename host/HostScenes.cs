@@ -11,11 +11,13 @@ namespace Host
             RegisterClientScenes();
             RegisterGameScene();
             RegisterTutorialScene();
+            RegisterSegmentSpawnerScene();
         }
 
         static partial void RegisterAssets();
         static partial void RegisterClientScenes();
         static partial void RegisterGameScene();
         static partial void RegisterTutorialScene();
+        static partial void RegisterSegmentSpawnerScene();
     }
 }

@@ -25,11 +25,14 @@ namespace Host
         /// <summary>One frame at the game's frame rate (Application.targetFrameRate, else the engine's default).</summary>
         public static float FrameSeconds => 1f / (Application.targetFrameRate > 0 ? Application.targetFrameRate : DefaultFrameRate);
 
-        /// <summary>Registers every scene loader and asset and loads scene 0 (the preloader); runs no frame.</summary>
+        /// <summary>
+        /// Registers every scene loader and asset and loads scene 0 (the preloader), or with --segment-spawner the
+        /// level-design tool's scene; runs no frame.
+        /// </summary>
         public static void Boot(string[] args)
         {
             HostScenes.RegisterAll();
-            SceneManager.LoadScene((int)SceneIndexEnum.PreloaderScene);
+            SceneManager.LoadScene(Array.IndexOf(args, "--segment-spawner") >= 0 ? HostScenes.SegmentSpawnerScene : (int)SceneIndexEnum.PreloaderScene);
             _lastFrameAt = Clock.Elapsed.TotalSeconds;
         }
 

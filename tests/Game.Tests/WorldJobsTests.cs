@@ -108,6 +108,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheLevelDesignToolListsTheSegmentsAndItsHostButtonStartsAServerThatSpawnsTheChosenOne()
+        {
+            // The tool's scene as --segment-spawner opens it; SegmentManager's state resets only when the game scene goes, so the test clears it.
+            Program.Boot(new[] { "--segment-spawner" });
+            try
+            {
+                MatchJoinTests.RunUntil(() => HostCommands.Execute("screen").Contains("Segments \"Segment_1\" [choose: Segment_1, Segment_2, Segment_3, "), 5);
+                Assert.Equal("", HostCommands.Execute("choose Segments Segment_2"));
+                Assert.Equal("", HostCommands.Execute("click Host"));
+                MatchJoinTests.RunUntil(() => UnityEngine.Object.FindObjectsOfType<Cell>().Length > 0, 5);
+
+                Assert.True(NetworkServer.active);
+                Assert.Equal("Segment_2", SegmentManager.CurrentSegmentName);
+                Assert.Contains("City Block 2", UnityEngine.Object.FindObjectsOfType<Cell>().Select(cell => cell.transform.parent.name));
+            }
+            finally
+            {
+                SegmentManager.DestroyAllSegments();
+            }
+        }
+
+        [Fact]
         public void InARunningRoundTheHudShowsTheRoundTimerTheSegmentsMiniMapAndAFallenMonstersAnnouncement()
         {
             MatchJoinTests.NewPlayer(_server);
