@@ -117,6 +117,8 @@ public class LobbyUiManager : MonoSingleton<LobbyUiManager>
         // Each call adds another subscription and bumps the lobby counter, so calling this twice
         // doubles both.
         MetaTopBarUIManager.instance.ChangeInMetaScreen += OnChangeInMetaScreen;
+        StoreManager.IapPackageRedeemed += OnIapPackageRedeemed;
+        StoreManager.InnerStorePackageRedeemed += OnInnerStorePackageRedeemed;
         ClientSessionManager.EnterLobbyCounter++;
         EnteredLobby.SafeInvoke();
     }

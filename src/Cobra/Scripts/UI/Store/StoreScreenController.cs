@@ -483,21 +483,12 @@ namespace Cobra.Scripts.UI.Store
 			
 			if (_purchasePackageRequest.ItemModel.ItemType == StoreItemType.Chest)
 			{
-				// Chests show the unlock UI rather than the flying currency animation.
+				// Chests play no flying currency animation: the lobby's purchase handler shows the unlock UI.
 				Model.RefreshAllStores();
-				ProccedChestPackage(response.ChestData);
 				return;
 			}
 			
 			PlaySuccessPurchaseAnimation(_purchasePackageRequest.ViewPosition, _purchasePackageRequest.ItemModel.ItemType);
-		}
-
-		private void ProccedChestPackage(ClaimChestData chestData)
-		{
-			if (chestData != null && chestData.ChestData != null)
-			{
-				MonoSingleton<LobbyUiManager>.instance.ChestUnlockUi.Show(chestData.ChestData);
-			}
 		}
 
 		private void OnInnerPackageRedeemError()
