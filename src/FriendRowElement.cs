@@ -266,9 +266,9 @@ public class FriendRowElement : PoolableMonoBehaviour<FriendRowElement>, IDynami
 
             if (response.ResponseData.StatusCode == StatusCodeType.FriendInLobby)
             {
-                // The id is captured now because the popup callback may run after this row has
-                // been recycled and _friendData cleared.
-                string friendId = _friendData.Id;
+                // The friend is captured now because the popup callback and the invite's reply may
+                // run after this row has been recycled and _friendData cleared.
+                BaseFriendData friend = _friendData;
                 var popupRequest = new BasicTextPopupRequest("Invite to squad?", $"{_friendData.Name} isn't playing right now.\nWould you like to invite him to play in a squad?", PopupButtonType.YesNo, "Join friend - in lobby")
                 {
                     YesNoClickedCallback = (request, didClickYes) =>
@@ -278,7 +278,7 @@ public class FriendRowElement : PoolableMonoBehaviour<FriendRowElement>, IDynami
                                                    return;
                                                }
 
-                                               InviteToSquad(friendId);
+                                               InviteToSquad(friend);
                                            }
                 };
                 MonoSingleton<PopupManager>.instance.ShowPopup(popupRequest);
@@ -313,12 +313,12 @@ public class FriendRowElement : PoolableMonoBehaviour<FriendRowElement>, IDynami
 
     public void SendSquadInvite()
     {
-        InviteToSquad(_friendData.Id);
+        InviteToSquad(_friendData);
     }
 
-    private void InviteToSquad(string friendId)
+    private void InviteToSquad(BaseFriendData friend)
     {
-        MetaServerWrapper.InviteFriendToSquad(friendId, InviteFriendToSquadCallback);
+        MetaServerWrapper.InviteFriendToSquad(friend.Id, response => InviteFriendToSquadCallback(response, friend));
     }
 
     public void OnClickRemove()
@@ -349,7 +349,7 @@ public class FriendRowElement : PoolableMonoBehaviour<FriendRowElement>, IDynami
         MonoSingleton<FriendsPanel>.instance.RefreshFriends();
     }
 
-    private void InviteFriendToSquadCallback(Response<InviteFriendToSquadResponse> response)
+    private void InviteFriendToSquadCallback(Response<InviteFriendToSquadResponse> response, BaseFriendData friend)
     {
         if (!response.IsOk || !response.ResponseData.IsOk)
         {
@@ -364,10 +364,10 @@ public class FriendRowElement : PoolableMonoBehaviour<FriendRowElement>, IDynami
             switch (response.ResponseData.StatusCode)
             {
                 case StatusCodeType.FriendIsOffline:
-                    responseMessage = _friendData.Name + " went offline.";
+                    responseMessage = friend.Name + " went offline.";
                     break;
                 case StatusCodeType.FriendInSquad:
-                    responseMessage = _friendData.Name + " is already in a squad.";
+                    responseMessage = friend.Name + " is already in a squad.";
                     break;
                 case StatusCodeType.GeneralError:
                     responseMessage = "Sorry, something went wrong..";
@@ -377,7 +377,7 @@ public class FriendRowElement : PoolableMonoBehaviour<FriendRowElement>, IDynami
                     throw new System.ArgumentOutOfRangeException();
             }
 
-            BasicTextPopupRequest popupRequest = new BasicTextPopupRequest("Failed to invite " + _friendData.Name, responseMessage, PopupButtonType.Confirm, "Failed to invite to squad");
+            BasicTextPopupRequest popupRequest = new BasicTextPopupRequest("Failed to invite " + friend.Name, responseMessage, PopupButtonType.Confirm, "Failed to invite to squad");
             MonoSingleton<PopupManager>.instance.ShowPopup(popupRequest);
             MonoSingleton<FriendsPanel>.instance.RefreshFriends();
         }
@@ -386,7 +386,7 @@ public class FriendRowElement : PoolableMonoBehaviour<FriendRowElement>, IDynami
             // On success the panel closes and the lobby's waiting canvas takes over, using the
             // server's timeout for the invite.
             MonoSingleton<FriendsPanel>.instance.gameObject.SetActive(false);
-            MonoSingleton<LobbyUI>.instance.WaitingCanvas.ShowWaitingForSquadInvite(_friendData.Id, response.ResponseData.Timeout);
+            MonoSingleton<LobbyUI>.instance.WaitingCanvas.ShowWaitingForSquadInvite(friend.Id, response.ResponseData.Timeout);
         }
     }
 

@@ -150,6 +150,33 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void JoinOnAFriendBackInTheLobbyInvitesThemToASquadAndTheirRejectReachesTheInviter()
+        {
+            MetaServer.Player player = BootIntoLobby("Tester");
+            HostCommands.Execute("click Friends");
+            HostCommands.Execute("wait 1");
+            Assert.Contains("Status \"In Squad\"", HostCommands.Execute("screen"));
+            // The friend shown in a game is back in the lobby when Join is clicked: the list reloads under the popup.
+            var bob = _server.State.PlayerByPublicId("B0002");
+            bob.FixedStatus = "Online";
+            Assert.Equal("", HostCommands.Execute("click Join"));
+            HostCommands.Execute("wait 1");
+            Assert.Contains("Content \"Bob isn't playing right now.", HostCommands.Execute("screen"));
+            Assert.Equal("", HostCommands.Execute("click Yes"));
+            HostCommands.Execute("wait 1");
+            Assert.Contains("WaitingText \"Waiting for friend to respond\"", HostCommands.Execute("screen"));
+
+            _server.State.PlayerIdBySessionToken["bob-token"] = bob.PlayerId;
+            using (var http = new HttpClient())
+            {
+                string body = "{\"FriendId\":\"" + player.PublicId + "\",\"Action\":3,\"SessionToken\":\"bob-token\"}";
+                http.PostAsync(_server.Url + "v1/squad_message", new StringContent(body, Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
+            }
+            HostCommands.Execute("wait 2");
+            Assert.Contains("Title \"Friend rejected squad\"", HostCommands.Execute("screen"));
+        }
+
+        [Fact]
         public void PlayFindsAMatchAndTheClientConnectsToTheDedicatedServerMatchmakingNamed()
         {
             StaticConfigurationManager.ClientConfiguration.ConnectLocal = false;
