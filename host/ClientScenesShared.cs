@@ -230,7 +230,27 @@ namespace Host
             Set(screen, "_progressBarText", TmpLabel(container, "ProgressText"));
             Set(screen, "_armoryAbilityAttributesPlaceHolder", Attributes(container, 4));
             Button(container, "UpgradedOk", "OK", screen.Hide);
+            node.GetComponent<Animator>().runtimeAnimatorController = UpgradedScreenController();
+            Set(node.AddComponent<TutorialController.PopupAnimation>(), "_content", container);
             return screen;
+        }
+
+        /// <summary>
+        /// The upgraded screen's animation: its show clip shows the container, then runs the progress bar down and
+        /// brings in the attributes (the screen's animation events); its hide hides the container.
+        /// </summary>
+        private static RuntimeAnimatorController UpgradedScreenController()
+        {
+            var controller = new RuntimeAnimatorController { name = "UpgradedScreen" };
+            controller.AddState("Hidden");
+            controller.AddState("Show");
+            controller.AddEvent("Hidden", 0f, nameof(TutorialController.PopupAnimation.HideContent));
+            controller.AddEvent("Show", 0f, nameof(TutorialController.PopupAnimation.ShowContent));
+            controller.AddEvent("Show", 0.5f, nameof(UpgradedScreen.RunProgressBarUpdatedNumber));
+            controller.AddEvent("Show", 1f, nameof(UpgradedScreen.ShowAttributes));
+            controller.AddTransition(null, "ShowUpgradedScreen", "Show");
+            controller.AddTransition(null, "HideUpgradedScreen", "Hidden");
+            return controller;
         }
 
         /// <summary>The rank-up popup of the lobby and of a match's end: active at load as a singleton must be; its animator shows the popup.</summary>

@@ -168,6 +168,12 @@ namespace Game.Tests
                 HostCommands.Execute("click ConfirmUpgrade");
                 HostCommands.Execute("wait 1");
                 Assert.IsType<LobbyPhaseReturnToLobbyScreen>(TutorialStepBehaviour.Instance);
+                // The upgraded screen shows the new level and the cards left toward the next; its OK closes it.
+                string upgraded = HostCommands.Execute("screen");
+                Assert.Contains("Level \"Level 2\"\n    ProgressText \"1/4\"", upgraded);
+                Assert.Equal("", HostCommands.Execute("click UpgradedOk"));
+                HostCommands.Execute("wait 0.1");
+                Assert.DoesNotContain("UpgradedOk", HostCommands.Execute("screen"));
                 HostCommands.Execute("click Lobby");
                 HostCommands.Execute("wait 0.2");
                 HostCommands.Execute("type Name Rookie");
