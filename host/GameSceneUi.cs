@@ -319,11 +319,20 @@ namespace Host
             Set(page, "_coinContainer", Ui(second, "Coins"));
             Set(page, "_rankRewardText", Ui<TextMeshProUGUI>(second, "RankReward"));
             Set(page, "_rankContainer", Ui(second, "Rank"));
-            Set(page, "_starConainters", new GameObject[0]);
-            Set(page, "_starStartPosition", new GameObject[0]);
-            Set(page, "_stars", new GameObject[0]);
+            // A star for each crown point a round can give (three at the most).
+            GameObject[] starContainers = new GameObject[3], starStarts = new GameObject[3], stars = new GameObject[3];
+            for (var i = 0; i < stars.Length; i++)
+            {
+                starContainers[i] = Ui(second, "StarContainer" + (i + 1));
+                starStarts[i] = Ui(starContainers[i], "StarStart");
+                stars[i] = Ui(starContainers[i], "Star");
+            }
+            Set(page, "_starConainters", starContainers);
+            Set(page, "_starStartPosition", starStarts);
+            Set(page, "_stars", stars);
             Set(page, "_uiElementTrajectoryAnimators", Ui<Cobra.Script.UI.Animation.UiElementTrajectoryAnimator>(second, "Trajectory"));
             Set(script, "_roundEndSecondPageController", page);
+            second.GetComponent<Animator>().runtimeAnimatorController = SecondPageController();
             root.SetActive(false);
         }
 
@@ -339,6 +348,26 @@ namespace Host
             controller.AddTransition(null, "ResetRoundEndScreen", "Hidden");
             animator.runtimeAnimatorController = controller;
             return animator;
+        }
+
+        /// <summary>
+        /// The results' second page: the chests come in; with stars earned (ShowStars) the stars' clip sends them to
+        /// the crown chest (its animation event); without stars, or after them, the rewards come in.
+        /// </summary>
+        private static RuntimeAnimatorController SecondPageController()
+        {
+            var controller = new RuntimeAnimatorController { name = "RoundEndSecondPage" };
+            controller.AddState("Idle");
+            controller.AddState("ShowChests");
+            controller.AddState("ShowStars");
+            controller.AddState("ShowRewards");
+            controller.AddEvent("ShowStars", 0f, nameof(RoundEndSecondPageController.TriggerStarsFlyingEffect));
+            controller.AddTransition(null, "Idle", "Idle");
+            controller.AddTransition(null, "ShowChests", "ShowChests");
+            controller.AddTransition("ShowChests", "ShowStars", "ShowStars");
+            controller.AddTransition(null, "ShowRewards", "ShowRewards");
+            controller.AddTransition(null, "ShowRewardsAfterStars", "ShowRewards");
+            return controller;
         }
 
         private static T ListItem<T>(GameObject parent, string name) where T : RoundEndListItem

@@ -129,6 +129,11 @@ namespace Game.Tests
                 Assert.NotNull(received);
                 Assert.Equal(player.PlayerId, received.Value.Id);
                 Assert.Equal(player.Rank, received.Value.TotalRankPoints);
+                // The results' second page: the round's stars carry its crown points to the crown chest's progress.
+                Assert.True(received.Value.CrownPoints > 0);
+                string progress = "CrownChestProgress \"" + received.Value.CrownPoints + "/10\"";
+                RunUntil(() => HostCommands.Execute("screen").Contains(progress), 20);
+                Assert.Contains(progress, HostCommands.Execute("screen"));
             }
         }
 

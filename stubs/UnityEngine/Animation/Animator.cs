@@ -123,7 +123,8 @@ namespace UnityEngine
 
         private bool IsDue(RuntimeAnimatorController.Transition t)
         {
-            return (!t.Trigger.HasValue || GetBool(t.Trigger.Value)) && (t.ExitTime < 0f || _stateTime >= t.ExitTime);
+            return (!t.Trigger.HasValue || _parameters.TryGetValue(t.Trigger.Value, out object v) && (v is int n ? n != 0 : (bool)v))
+                && (t.ExitTime < 0f || _stateTime >= t.ExitTime);
         }
 
         private void Enter(string state)

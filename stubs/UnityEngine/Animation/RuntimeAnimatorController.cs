@@ -41,7 +41,8 @@ namespace UnityEngine
         }
 
         /// <summary>Moves from state <paramref name="from"/> (null: from any state) to <paramref name="to"/> when the
-        /// trigger is set; the trigger stays set until a transition consumes it or it is reset. With an
+        /// trigger is set (or the integer parameter of that name is not 0); the trigger stays set until a transition
+        /// consumes it or it is reset (an integer is consumed the same way). With an
         /// <paramref name="exitTime"/>, not before that many seconds in the state (the state's clip played out); a
         /// transition with an exit time may have no trigger (null).</summary>
         public void AddTransition(string from, string trigger, string to, float exitTime = -1f)
