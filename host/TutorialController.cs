@@ -136,13 +136,15 @@ namespace Host
 
         /// <summary>
         /// The hand pointer's controller: each gesture trigger plays its (looping) gesture with the hand shown,
-        /// the stop trigger hides it.
+        /// the stop trigger hides it. The stop is taken first, so a step's stop and the next step's gesture, set in
+        /// the same frame, leave the hand shown.
         /// </summary>
         public static RuntimeAnimatorController BuildHandpointer()
         {
             var controller = new RuntimeAnimatorController { name = "Handpointer" };
             controller.AddState("hidden");
             controller.AddEvent("hidden", 0f, nameof(PopupAnimation.HideContent));
+            controller.AddTransition(null, AnimatorConsts.AnimatorParameterName.StopHandpointerClick.ToString(), "hidden");
             foreach (var gesture in new[]
                      {
                          AnimatorConsts.AnimatorParameterName.HandpointerClick, AnimatorConsts.AnimatorParameterName.HandpointerClickAndHold,
@@ -153,7 +155,6 @@ namespace Host
                 controller.AddEvent(gesture.ToString(), 0f, nameof(PopupAnimation.ShowContent));
                 controller.AddTransition(null, gesture.ToString(), gesture.ToString());
             }
-            controller.AddTransition(null, AnimatorConsts.AnimatorParameterName.StopHandpointerClick.ToString(), "hidden");
             return controller;
         }
 

@@ -61,6 +61,7 @@ namespace Game.Tests
 
                 Assert.IsType<GamePhaseIntroduceSecondaryAbilityAndKillMonsterStep>(TutorialStepBehaviour.Instance);
                 Assert.True(UnitManager.MonsterUnits[0].Damageable.LifeRatio <= 0.5f);
+                Assert.Contains("(hand pointer)", HostCommands.Execute("screen"));
 
                 // The main gun no longer hurts: the grenade, armed by its button, lands where the hand points at the monster.
                 for (int i = 0; i < 6 && TutorialStepBehaviour.Instance is GamePhaseIntroduceSecondaryAbilityAndKillMonsterStep; i++)
@@ -109,6 +110,7 @@ namespace Game.Tests
                 HostCommands.Execute("release Ability1");
                 Assert.IsType<GamePhaseHelicopterUseSecondaryAbilityAndHitMonster>(TutorialStepBehaviour.Instance);
                 HostCommands.Execute("wait 8");
+                Assert.Contains("(hand pointer)", HostCommands.Execute("screen"));
                 BaseUnit monster = UnitManager.MonsterUnits[0];
                 float life = monster.Damageable.LifeRatio;
                 HostCommands.Execute("press Ability2");
