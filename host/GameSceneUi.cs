@@ -153,8 +153,8 @@ namespace Host
                 Set(ability, "_abilityNumberMax", Label(number, "Max"));
                 Set(ability, "_fadeInOutImages", new Image[0]);
                 Set(ability, "_fillRangeMax", 1f);
-                // Held down while pressed, as the scene's event trigger called it.
-                var pointer = button.AddComponent<PointerEvents>();
+                // Held down while pressed, as the scene's event trigger called it, on the part the button hides.
+                var pointer = container.AddComponent<PointerEvents>();
                 pointer.Down = new PersistentCall(ability, nameof(AbilityCooldownButton.Clicked));
                 pointer.Up = new PersistentCall(ability, nameof(AbilityCooldownButton.Released));
                 buttons[i] = ability;

@@ -144,7 +144,8 @@ namespace Host
         private static string Pointer(string name, bool down)
         {
             if (!Find(name, out GameObject target, out string error)) return error;
-            var pointer = target.GetComponent<PointerEvents>();
+            // Its own, or its shown part's (an ability button's container).
+            var pointer = target.GetComponentInChildren<PointerEvents>();
             if (pointer == null) return name + " takes no press";
             if (down && Blocked(target)) return name + " is not interactable";
             (down ? pointer.Down : pointer.Up)?.Invoke();

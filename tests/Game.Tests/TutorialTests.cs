@@ -48,6 +48,8 @@ namespace Game.Tests
                 HostCommands.Execute("stick MovementJoystick 0 0");
                 HostCommands.Execute("wait 0.5");
                 Assert.IsType<GamePhaseIntroduceMainAbilityAndDamageMonsterStep>(TutorialStepBehaviour.Instance);
+                // The grenade's button is hidden until its step.
+                Assert.Equal("Ability2 takes no press", HostCommands.Execute("press Ability2"));
                 HostCommands.Execute("press Ability1");
                 HostCommands.Execute("wait 0.5");
                 HostCommands.Execute("stick MovementJoystick -1 0");
