@@ -48,6 +48,8 @@ namespace Game.Tests
                 HostCommands.Execute("stick MovementJoystick 0 0");
                 HostCommands.Execute("wait 0.5");
                 Assert.IsType<GamePhaseIntroduceMainAbilityAndDamageMonsterStep>(TutorialStepBehaviour.Instance);
+                // The grenade's button is hidden until its step.
+                Assert.Equal("Ability2 takes no press", HostCommands.Execute("press Ability2"));
                 HostCommands.Execute("press Ability1");
                 HostCommands.Execute("wait 0.5");
                 HostCommands.Execute("stick MovementJoystick -1 0");
@@ -61,6 +63,7 @@ namespace Game.Tests
 
                 Assert.IsType<GamePhaseIntroduceSecondaryAbilityAndKillMonsterStep>(TutorialStepBehaviour.Instance);
                 Assert.True(UnitManager.MonsterUnits[0].Damageable.LifeRatio <= 0.5f);
+                Assert.Contains("(hand pointer)", HostCommands.Execute("screen"));
 
                 // The main gun no longer hurts: the grenade, armed by its button, lands where the hand points at the monster.
                 for (int i = 0; i < 6 && TutorialStepBehaviour.Instance is GamePhaseIntroduceSecondaryAbilityAndKillMonsterStep; i++)
@@ -116,6 +119,7 @@ namespace Game.Tests
                 HostCommands.Execute("release Ability1");
                 Assert.IsType<GamePhaseHelicopterUseSecondaryAbilityAndHitMonster>(TutorialStepBehaviour.Instance);
                 HostCommands.Execute("wait 8");
+                Assert.Contains("(hand pointer)", HostCommands.Execute("screen"));
                 BaseUnit monster = UnitManager.MonsterUnits[0];
                 float life = monster.Damageable.LifeRatio;
                 HostCommands.Execute("press Ability2");
@@ -175,6 +179,12 @@ namespace Game.Tests
                 HostCommands.Execute("click ConfirmUpgrade");
                 HostCommands.Execute("wait 1");
                 Assert.IsType<LobbyPhaseReturnToLobbyScreen>(TutorialStepBehaviour.Instance);
+                // The upgraded screen shows the new level and the cards left toward the next; its OK closes it.
+                string upgraded = HostCommands.Execute("screen");
+                Assert.Contains("Level \"Level 2\"\n    ProgressText \"1/4\"", upgraded);
+                Assert.Equal("", HostCommands.Execute("click UpgradedOk"));
+                HostCommands.Execute("wait 0.1");
+                Assert.DoesNotContain("UpgradedOk", HostCommands.Execute("screen"));
                 HostCommands.Execute("click Lobby");
                 HostCommands.Execute("wait 0.2");
                 HostCommands.Execute("type Name Rookie");
