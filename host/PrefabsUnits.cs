@@ -290,10 +290,10 @@ namespace Host
             Set(damageable, "_dynamicLifeAmount", new DynamicDamageAmount(side, life));
         }
 
-        /// <summary>A unit prefab: its network identity, unit class, life, score, collider on the side's layer, model and bot tree.</summary>
+        /// <summary>A unit prefab: its network identity, unit class, life (sent to clients), score, collider on the side's layer, model and bot tree.</summary>
         private static GameObject Unit<T>(UnitType type, float life, int layer) where T : BaseUnit
         {
-            GameObject go = NetworkPrefab("Units/" + type, typeof(UnitScoreManager), typeof(CapsuleCollider), typeof(Animator), typeof(T));
+            GameObject go = NetworkPrefab("Units/" + type, typeof(UnitScoreManager), typeof(CapsuleCollider), typeof(Animator), typeof(T), typeof(NetworkedDamageable));
             go.layer = layer;
             // A kinematic body: the unit's triggers (the mount detector) meet the world's colliders.
             var body = go.AddComponent<Rigidbody>();
