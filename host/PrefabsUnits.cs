@@ -218,7 +218,8 @@ namespace Host
                 new UnitTemporalStatModifier { StatModifierType = TemporalStatModifierType.Speed, Modifier = 1.5f },
                 new UnitTemporalStatModifier { StatModifierType = TemporalStatModifierType.DamageDone, Modifier = 1.5f }
             });
-            Ability<JetpackAbility>(AbilityType.Jetpack, 6f);
+            // The jetpack runs nested under a composite that lasts its flight.
+            Composite<JetpackAbility>(AbilityType.Jetpack, 6f, 3f);
             Radius(Ability<PersonalShieldAreaAbility>(AbilityType.PersonalShieldArea, 12f), 6f);
             Damage(Ability<DashAbility>(AbilityType.Dash, 5f), army, 10f);
             Ability<BoostAbility>(AbilityType.Boost, 6f);
@@ -240,11 +241,18 @@ namespace Host
             Set(Radius(Ability<MonsterBlastWaveAbility>(AbilityType.MonsterBlastWave, 10f), 6f), "_affectedLayers", (LayerMask)Masks.AllArmy);
             Ability<MonsterBurrowAbility>(AbilityType.MonsterBurrow, 8f);
             // The crawl ball runs nested under a composite that lasts its duration.
-            CompositeDurationAbility crawlball = Ability<CompositeDurationAbility>(AbilityType.Crawlball, 10f);
-            GameObject ball = Child(crawlball.gameObject, "Crawlball", typeof(CrawlballAbility));
-            Set(ball.GetComponent<CrawlballAbility>(), "_type", AbilityType.Crawlball);
-            Set(crawlball, "_abilityDuration", 3f);
-            Set(crawlball, "_baseAbilities", new BaseAbility[] { ball.GetComponent<CrawlballAbility>() });
+            Composite<CrawlballAbility>(AbilityType.Crawlball, 10f, 3f);
+        }
+
+        /// <summary>An ability of the given class nested under a composite of its type that lasts the duration.</summary>
+        private static T Composite<T>(AbilityType type, float cooldown, float duration) where T : BaseAbility
+        {
+            CompositeDurationAbility composite = Ability<CompositeDurationAbility>(type, cooldown);
+            GameObject nested = Child(composite.gameObject, type.ToString(), typeof(T));
+            Set(nested.GetComponent<T>(), "_type", type);
+            Set(composite, "_abilityDuration", duration);
+            Set(composite, "_baseAbilities", new BaseAbility[] { nested.GetComponent<T>() });
+            return nested.GetComponent<T>();
         }
 
         private static void RegisterSpawnables()
@@ -395,7 +403,10 @@ namespace Host
             {
                 Humanoid(Unit<Soldier>(humanoid, 100f, Layers.Army));
             }
-            Humanoid(Unit<RpgSoldier>(UnitType.RpgSoldier, 100f, Layers.Army));
+            GameObject rpgSoldier = Unit<RpgSoldier>(UnitType.RpgSoldier, 100f, Layers.Army);
+            Humanoid(rpgSoldier);
+            // Its jetpack lifts it into the air.
+            rpgSoldier.AddComponent<AirborneHandler>();
             Humanoid(Unit<Medic>(UnitType.Medic, 100f, Layers.Army));
             Humanoid(Unit<Engineer>(UnitType.Engineer, 120f, Layers.Army));
             Unit<Helicopter>(UnitType.Helicopter, 120f, Layers.AirUnits);
