@@ -79,10 +79,12 @@ namespace Host
             {
                 return;
             }
-            // The project's layer collision matrix: a unit's mount detector meets only turrets and vehicles.
+            // The project's layer collision matrix: a unit's mount detector meets only turrets and vehicles, an army
+            // projectile only what stops the army's bullets (buildings and monsters).
             for (int layer = 0; layer < 32; layer++)
             {
                 Physics.IgnoreLayerCollision(Layers.MountableDetector, layer, layer != Layers.Buildings && layer != Layers.Vehicles);
+                Physics.IgnoreLayerCollision(Layers.ArmyProjectile, layer, (Masks.BulletCollisions & (1 << layer)) == 0);
             }
             // Units walk on the ground without meeting it, so the bots' path grids keep the ground walkable.
             foreach (int unitLayer in new[] { Layers.Monster, Layers.Army, Layers.AirUnits, Layers.Vehicles, Layers.Minions })

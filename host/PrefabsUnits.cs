@@ -156,8 +156,27 @@ namespace Host
         {
             GameObject go = NetworkPrefab("Projectiles/" + name, typeof(T), typeof(SphereCollider));
             go.GetComponent<SphereCollider>().radius = 0.3f;
+            // Triggers on a kinematic body: a projectile meets what it flies into (OnTriggerEnter) and moves only as its script moves it.
+            foreach (Collider collider in go.GetComponents<Collider>())
+            {
+                collider.isTrigger = true;
+            }
+            if (go.GetComponent<Rigidbody>() != null)
+            {
+                go.GetComponent<Rigidbody>().isKinematic = true;
+                go.GetComponent<Rigidbody>().useGravity = false;
+            }
             go.layer = Layers.ArmyProjectile;
             return go.GetComponent<T>();
+        }
+
+        /// <summary>A projectile weapon's shot: its speed, and the blast that hurts the monsters around where it explodes.</summary>
+        private static T Shot<T>(T weapon, float speed, float blastRadius) where T : BaseProjectileWeapon
+        {
+            Set(weapon, "_fireSpeed", speed);
+            Set(weapon, "_blastRadius", blastRadius);
+            Set(weapon, "_damageLayerMask", (LayerMask)(Masks.Monster | Masks.Minion | Masks.RollingMonster));
+            return weapon;
         }
 
         private static void RegisterAbilities()
@@ -178,13 +197,13 @@ namespace Host
                 Set(weapon, "_bulletTrailPrefab", trail.GetComponent<BulletTrail>());
                 Set(weapon, "_ricochetPrefab", ricochet.GetComponent<Assets.Scripts.FX.BaseEffect>());
             }
-            Set(Damage(Ability<RocketProjectileWeapon>(AbilityType.RocketLauncher, 1f), army, 30f), "_projectilePrefab", Projectile<TimedProjectile>("Rocket"));
-            Set(Damage(Ability<PlasmaBlasterWeapon>(AbilityType.PlasmaBlaster, 0.4f), army, 12f), "_projectilePrefab", Projectile<TimedProjectile>("PlasmaBolt"));
+            Set(Shot(Damage(Ability<RocketProjectileWeapon>(AbilityType.RocketLauncher, 1f), army, 30f), 20f, 3f), "_projectilePrefab", Projectile<TimedProjectile>("Rocket"));
+            Set(Shot(Damage(Ability<PlasmaBlasterWeapon>(AbilityType.PlasmaBlaster, 0.4f), army, 12f), 25f, 2f), "_projectilePrefab", Projectile<TimedProjectile>("PlasmaBolt"));
             AutoAim(Radius(Damage(Ability<FlamethrowerWeapon>(AbilityType.Flamethrower, 0.1f), army, 4f), 4f));
             Radius(Damage(Ability<FlakCannon>(AbilityType.FlakCannon, 0.5f), army, 15f), 5f);
-            Set(Damage(Ability<RocketBarrageProjectileWeapon>(AbilityType.RocketBarrage, 2f), army, 10f), "_projectilePrefab", Projectile<RocketBarrageProjectile>("BarrageRocket"));
-            Set(Damage(Ability<JetNukeAbility>(AbilityType.JetNuke, 12f), army, 80f), "_projectilePrefab", Projectile<JetRocketProjectile>("JetNukeRocket"));
-            ArtilleryProjectileWeapon cannon = Damage(Ability<ArtilleryProjectileWeapon>(AbilityType.ArtilleryCannon, 1.5f), army, 25f);
+            Set(Shot(Damage(Ability<RocketBarrageProjectileWeapon>(AbilityType.RocketBarrage, 2f), army, 10f), 20f, 2f), "_projectilePrefab", Projectile<RocketBarrageProjectile>("BarrageRocket"));
+            Set(Shot(Damage(Ability<JetNukeAbility>(AbilityType.JetNuke, 12f), army, 80f), 20f, 6f), "_projectilePrefab", Projectile<JetRocketProjectile>("JetNukeRocket"));
+            ArtilleryProjectileWeapon cannon = Shot(Damage(Ability<ArtilleryProjectileWeapon>(AbilityType.ArtilleryCannon, 1.5f), army, 25f), 15f, 3f);
             Set(cannon, "_projectilePrefab", Projectile<ArtilleryProjectile>("ArtilleryShell"));
             Set(cannon, "_maxDistance", 20f);
             GameObject crosshair = Child(cannon.gameObject, "Crosshair", typeof(ArtilleryCrosshair));

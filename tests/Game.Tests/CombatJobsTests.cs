@@ -195,6 +195,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheRpgSoldiersAttackStickLiftsItWithItsJetpackAndItsRocketHurtsAMonsterItFliesInto()
+        {
+            BaseUnit rpgSoldier = Play("UnitButton#8");
+            Assert.Equal(UnitType.RpgSoldier, rpgSoldier.Type);
+            // The attack stick fires every ability: the jetpack lifts the soldier for its flight.
+            Stick("AttackJoystick", Vector3.left);
+            Run(0.5f);
+            Assert.Equal("", Do("stick AttackJoystick 0 0"));
+            Assert.True(rpgSoldier.GetComponent<AirborneHandler>().IsAirborne);
+            Run(3.5f);
+            Assert.False(rpgSoldier.GetComponent<AirborneHandler>().IsAirborne);
+
+            // Landed, its jetpack still cooling down, it fires at a monster 8 m away.
+            BaseUnit crawler = Monster(UnitType.Crawler);
+            Hold(crawler, rpgSoldier.transform.position + new Vector3(-8f, 0f, 0f));
+            float life = crawler.Damageable.CurrentLife;
+            Stick("AttackJoystick", Vector3.left);
+            Run(1.5f);
+            Assert.Equal("", Do("stick AttackJoystick 0 0"));
+            Assert.True(crawler.Damageable.CurrentLife < life);
+        }
+
+        [Fact]
         public void TheStimpackBuffsOnceACooldownAndTheAutoTurretIsPlacedAndShootsAMonster()
         {
             BaseUnit soldier = Play();
