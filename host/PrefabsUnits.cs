@@ -198,9 +198,9 @@ namespace Host
                 Set(weapon, "_ricochetPrefab", ricochet.GetComponent<Assets.Scripts.FX.BaseEffect>());
             }
             Set(Shot(Damage(Ability<RocketProjectileWeapon>(AbilityType.RocketLauncher, 1f), army, 30f), 20f, 3f), "_projectilePrefab", Projectile<TimedProjectile>("Rocket"));
-            Set(Shot(Damage(Ability<PlasmaBlasterWeapon>(AbilityType.PlasmaBlaster, 0.4f), army, 12f), 25f, 2f), "_projectilePrefab", Projectile<TimedProjectile>("PlasmaBolt"));
-            AutoAim(Radius(Damage(Ability<FlamethrowerWeapon>(AbilityType.Flamethrower, 0.1f), army, 4f), 4f));
-            Radius(Damage(Ability<FlakCannon>(AbilityType.FlakCannon, 0.5f), army, 15f), 5f);
+            Set(Shot(Damage(Ability<PlasmaBlasterWeapon>(AbilityType.PlasmaBlaster, 1.5f), army, 12f), 25f, 2f), "_projectilePrefab", Projectile<TimedProjectile>("PlasmaBolt"));
+            Set(AutoAim(Radius(Damage(Ability<FlamethrowerWeapon>(AbilityType.Flamethrower, 0.1f), army, 4f), 4f)), "_attackLayer", (LayerMask)(Masks.Monster | Masks.Minion | Masks.RollingMonster));
+            Set(Radius(Damage(Ability<FlakCannon>(AbilityType.FlakCannon, 0.5f), army, 15f), 5f), "_attackLayer", (LayerMask)(Masks.Monster | Masks.Minion | Masks.RollingMonster));
             Set(Shot(Damage(Ability<RocketBarrageProjectileWeapon>(AbilityType.RocketBarrage, 2f), army, 10f), 20f, 2f), "_projectilePrefab", Projectile<RocketBarrageProjectile>("BarrageRocket"));
             Set(Shot(Damage(Ability<JetNukeAbility>(AbilityType.JetNuke, 12f), army, 80f), 20f, 6f), "_projectilePrefab", Projectile<JetRocketProjectile>("JetNukeRocket"));
             ArtilleryProjectileWeapon cannon = Shot(Damage(Ability<ArtilleryProjectileWeapon>(AbilityType.ArtilleryCannon, 1.5f), army, 25f), 15f, 3f);
@@ -239,12 +239,15 @@ namespace Host
             });
             // The jetpack runs nested under a composite that lasts its flight.
             Composite<JetpackAbility>(AbilityType.Jetpack, 6f, 3f);
-            Radius(Ability<PersonalShieldAreaAbility>(AbilityType.PersonalShieldArea, 12f), 6f);
-            Damage(Ability<DashAbility>(AbilityType.Dash, 5f), army, 10f);
+            // The medic's shield area shields the army around it for its duration.
+            PersonalShieldAreaAbility shieldArea = Radius(Ability<PersonalShieldAreaAbility>(AbilityType.PersonalShieldArea, 12f), 6f);
+            Set(shieldArea, "_affectedLayers", (LayerMask)Masks.AllArmy);
+            Set(shieldArea, "_shieldDuration", 4f);
+            Set(Damage(Ability<DashAbility>(AbilityType.Dash, 5f), army, 10f), "_damageLayerMask", (LayerMask)(Masks.Monster | Masks.Minion | Masks.RollingMonster));
             Ability<BoostAbility>(AbilityType.Boost, 6f);
             Ability<PersonalShieldAbility>(AbilityType.PersonalShield, 10f);
-            Radius(Damage(Ability<JumpAbility>(AbilityType.Jump, 6f), army, 20f), 4f);
-            Radius(Ability<AreaStunAbility>(AbilityType.AreaStun, 10f), 5f);
+            Set(Radius(Damage(Ability<JumpAbility>(AbilityType.Jump, 6f), army, 20f), 4f), "_damageMask", (LayerMask)(Masks.Monster | Masks.Minion | Masks.RollingMonster));
+            Set(Radius(Ability<AreaStunAbility>(AbilityType.AreaStun, 10f), 5f), "_affectedLayers", (LayerMask)(Masks.Monster | Masks.Minion | Masks.RollingMonster));
             // Army deployables.
             Set(Ability<SpawnAbility>(AbilityType.AutoTurret, 12f), "_spawnableType", SpawnableType.AutoTurret);
             Set(Ability<SpawnAbility>(AbilityType.EnergyPylon, 12f), "_spawnableType", SpawnableType.EnergyPylon);
@@ -279,6 +282,7 @@ namespace Host
             GameObject wall = NetworkPrefab("Spawnables/MonsterWall", typeof(MonsterWall), typeof(BoxCollider));
             Set(wall.GetComponent<MonsterWall>(), "_type", SpawnableType.MonsterWall);
             Set(wall.GetComponent<MonsterWall>(), "_model", Child(wall, "Model").transform);
+            Life(wall.GetComponent<Damageable>(), UnitMetaType.Monster, 200f);
             wall.layer = Layers.Walls;
 
             GameObject turret = NetworkPrefab("Spawnables/AutoTurret", typeof(AutoTurret), typeof(SphereCollider));
@@ -300,16 +304,26 @@ namespace Host
 
             GameObject pylon = NetworkPrefab("Spawnables/EnergyPylon", typeof(EnergyPylon), typeof(SphereCollider));
             Set(pylon.GetComponent<EnergyPylon>(), "_type", SpawnableType.EnergyPylon);
+            // Pylons in range of each other are joined by a connector from hook to hook; engineers see that range.
+            Set(pylon.GetComponent<EnergyPylon>(), "_connectorHookTransform", Child(pylon, "Connector Hook").transform);
+            Set(pylon.GetComponent<EnergyPylon>(), "_engineerRangeIndicator", Child(pylon, "Range Indicator").transform);
+            Set(pylon.GetComponent<EnergyPylon>(), "_pylonConnectorPrefab", Prefab("Spawnables/PylonConnector", typeof(PylonConnector)).GetComponent<PylonConnector>());
+            Set(pylon.GetComponent<EnergyPylon>(), "_range", 10f);
             Life(pylon.GetComponent<Damageable>(), UnitMetaType.Army, 80f);
             pylon.layer = Layers.ArmyTraps;
 
-            GameObject shield = NetworkPrefab("Spawnables/EnergyShield", typeof(EnergyShield));
+            GameObject shield = NetworkPrefab("Spawnables/EnergyShield", typeof(EnergyShield), typeof(Animator));
             Set(shield.GetComponent<EnergyShield>(), "_type", SpawnableType.EnergyShield);
+            // It protects the army inside it and shows its hits.
+            Set(shield.GetComponent<EnergyShield>(), "_protectionLayerMask", (LayerMask)Masks.AllArmy);
+            Set(shield.GetComponent<EnergyShield>(), "_shieldHitParticleSystem", Child(shield, "Hit", typeof(ParticleSystem)).GetComponent<ParticleSystem>());
+            Set(shield.GetComponent<EnergyShield>(), "_shockwaveParticleSystem", Child(shield, "Shockwave", typeof(ParticleSystem)).GetComponent<ParticleSystem>());
             shield.GetComponent<SphereCollider>().radius = 3f;
             Life(shield.GetComponent<Damageable>(), UnitMetaType.Army, 150f);
 
             GameObject smoke = NetworkPrefab("Spawnables/SmokeBomb", typeof(SphereCollider), typeof(SmokeBomb));
             Set(smoke.GetComponent<SmokeBomb>(), "_type", SpawnableType.SmokeBomb);
+            Set(smoke.GetComponent<SmokeBomb>(), "_smokeSpreadPoint", Child(smoke, "Smoke Spread Point").transform);
         }
 
         private static void Life(Damageable damageable, UnitMetaType side, float life)
@@ -431,7 +445,8 @@ namespace Host
             Unit<Helicopter>(UnitType.Helicopter, 120f, Layers.AirUnits);
             Unit<Helicopter>(UnitType.DummyHelicopter, 120f, Layers.AirUnits);
             Unit<JetFighter>(UnitType.JetFighter, 100f, Layers.AirUnits);
-            Unit<Mech>(UnitType.Mech, 250f, Layers.Army);
+            // The mech's jump reads its character controller's height and radius.
+            Unit<Mech>(UnitType.Mech, 250f, Layers.Army).AddComponent<CharacterController>();
             Unit<Artillery>(UnitType.Artillery, 120f, Layers.Army);
 
             GameObject humvee = Unit<Humvee>(UnitType.Humvee, 200f, Layers.Vehicles);

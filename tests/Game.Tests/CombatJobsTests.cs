@@ -246,6 +246,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheMedicsShieldAreaShieldsTheArmyAroundItAndItsTwoPylonsConnect()
+        {
+            BaseUnit medic = Play("UnitButton#6");
+            Assert.Equal(UnitType.Medic, medic.Type);
+            Run(3f);
+            Assert.Equal("", Do("press Ability2"));
+            Run(0.3f);
+            Assert.Equal("", Do("release Ability2"));
+            Assert.True(medic.TemporalStatModifiers.GetTemporalStatModifierCurrentValue(TemporalStatModifierType.DamageReceived) < 1f);
+
+            for (int pylon = 0; pylon < 2; pylon++)
+            {
+                Assert.Equal("", Do("press Ability3"));
+                Run(0.3f);
+                Assert.Equal("", Do("release Ability3"));
+                Run(12f);
+            }
+            Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<EnergyPylon>().Length);
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<PylonConnector>());
+        }
+
+        [Fact]
         public void TheMonsterPlayersAbilitiesEachActAndEnd()
         {
             PlayUntilMonsterSelection();
