@@ -194,7 +194,7 @@ namespace Host
             Set(indicator.GetComponent<OutOfScreenIndicator>(), "_monsterArrow", Ui(indicator, "MonsterArrow"));
             Set(indicator.GetComponent<OutOfScreenIndicator>(), "_defensePointArrow", Ui(indicator, "DefensePointArrow"));
             Set(indicator.GetComponent<OutOfScreenIndicator>(), "_defensePointIcon", Ui<Image>(indicator, "DefensePointIcon").gameObject);
-            Set(indicator.GetComponent<OutOfScreenIndicator>(), "_monsterIcons", new[] { UnitType.Bruiser, UnitType.Crawler }
+            Set(indicator.GetComponent<OutOfScreenIndicator>(), "_monsterIcons", System.Enum.GetValues(typeof(UnitType)).Cast<UnitType>().Where(type => type.IsUnitTypeMonster())
                 .Select(type => new OutOfScreenIndicator.MonsterTypeImage { MonsterType = type, MonsterImage = Ui<Image>(indicator, type + "Icon").gameObject }).ToArray());
             Set(Ui<OutOfScreenIndicatorManager>(hud, "OutOfScreenIndicators"), "_outOfScreenIndicatorPrefab", indicator.GetComponent<OutOfScreenIndicator>());
             GameObject profiles = Ui(hud, "Profiles", typeof(ProfileUIManager));
