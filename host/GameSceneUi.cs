@@ -120,6 +120,11 @@ namespace Host
             Set(ui, "_suicideButton", suicide.GetComponent<SuicideButton>());
             Set(ui, "_returnToLobbyButton", Button(canvas, "ReturnToLobby", ui.ReturnToLobby));
             Set(ui, "_inGameAnnouncement", BuildAnnouncement(canvas));
+            // The notice that the defense point fell, shown to the army through the intermission.
+            GameObject destroyed = Ui(canvas, "DefensePointDestroyed", typeof(UnityEngine.Networking.NetworkIdentity), typeof(DefensePointDestroyedUI));
+            Text destroyedText = Label(destroyed, "Text", "DEFENSE POINT DESTROYED");
+            destroyedText.enabled = false;
+            Set(destroyed.GetComponent<DefensePointDestroyedUI>(), "_defensePointDestroyedText", destroyedText);
             Set(ui, "_inGameSquadInvitePopup", BuildSquadInvite(screens));
             BuildDebugPanel(canvas);
         }
