@@ -175,6 +175,18 @@ namespace Game.Tests
                     HostCommands.Execute("wait 1");
                     var miniMap = UnityEngine.Object.FindObjectOfType<Assets.Scripts.UI.MiniMap.MiniMapUi>();
                     Assert.Equal("Segment_1", miniMap.transform.Find("SegmentMap").GetComponent<UnityEngine.UI.Image>().sprite?.name);
+
+                    // The player's unit, killed on the server (the RESPAWN button), dies on the client: its health reaches it.
+                    Func<bool> playing = () => PlayerControllerClient.Me != null && PlayerControllerClient.Me.Unit != null;
+                    for (int tries = 0; tries < 10 && !playing(); tries++)
+                    {
+                        HostCommands.Execute("click Select");
+                        MatchJoinTests.RunUntil(playing, 3);
+                    }
+                    BaseUnit unit = PlayerControllerClient.Me.Unit;
+                    Assert.Equal("", HostCommands.Execute("click Suicide"));
+                    MatchJoinTests.RunUntil(() => !unit.Damageable.IsAlive, 5);
+                    Assert.False(unit.Damageable.IsAlive);
                 }
                 finally
                 {
