@@ -120,6 +120,11 @@ namespace Host
             Set(ui, "_suicideButton", suicide.GetComponent<SuicideButton>());
             Set(ui, "_returnToLobbyButton", Button(canvas, "ReturnToLobby", ui.ReturnToLobby));
             Set(ui, "_inGameAnnouncement", BuildAnnouncement(canvas));
+            // The notice that the defense point fell, shown to the army through the intermission.
+            GameObject destroyed = Ui(canvas, "DefensePointDestroyed", typeof(UnityEngine.Networking.NetworkIdentity), typeof(DefensePointDestroyedUI));
+            Text destroyedText = Label(destroyed, "Text", "DEFENSE POINT DESTROYED");
+            destroyedText.enabled = false;
+            Set(destroyed.GetComponent<DefensePointDestroyedUI>(), "_defensePointDestroyedText", destroyedText);
             Set(ui, "_inGameSquadInvitePopup", BuildSquadInvite(screens));
             BuildDebugPanel(canvas);
         }
@@ -194,7 +199,7 @@ namespace Host
             Set(indicator.GetComponent<OutOfScreenIndicator>(), "_monsterArrow", Ui(indicator, "MonsterArrow"));
             Set(indicator.GetComponent<OutOfScreenIndicator>(), "_defensePointArrow", Ui(indicator, "DefensePointArrow"));
             Set(indicator.GetComponent<OutOfScreenIndicator>(), "_defensePointIcon", Ui<Image>(indicator, "DefensePointIcon").gameObject);
-            Set(indicator.GetComponent<OutOfScreenIndicator>(), "_monsterIcons", new[] { UnitType.Bruiser, UnitType.Crawler }
+            Set(indicator.GetComponent<OutOfScreenIndicator>(), "_monsterIcons", System.Enum.GetValues(typeof(UnitType)).Cast<UnitType>().Where(type => type.IsUnitTypeMonster())
                 .Select(type => new OutOfScreenIndicator.MonsterTypeImage { MonsterType = type, MonsterImage = Ui<Image>(indicator, type + "Icon").gameObject }).ToArray());
             Set(Ui<OutOfScreenIndicatorManager>(hud, "OutOfScreenIndicators"), "_outOfScreenIndicatorPrefab", indicator.GetComponent<OutOfScreenIndicator>());
             GameObject profiles = Ui(hud, "Profiles", typeof(ProfileUIManager));

@@ -156,8 +156,27 @@ namespace Host
         {
             GameObject go = NetworkPrefab("Projectiles/" + name, typeof(T), typeof(SphereCollider));
             go.GetComponent<SphereCollider>().radius = 0.3f;
+            // Triggers on a kinematic body: a projectile meets what it flies into (OnTriggerEnter) and moves only as its script moves it.
+            foreach (Collider collider in go.GetComponents<Collider>())
+            {
+                collider.isTrigger = true;
+            }
+            if (go.GetComponent<Rigidbody>() != null)
+            {
+                go.GetComponent<Rigidbody>().isKinematic = true;
+                go.GetComponent<Rigidbody>().useGravity = false;
+            }
             go.layer = Layers.ArmyProjectile;
             return go.GetComponent<T>();
+        }
+
+        /// <summary>A projectile weapon's shot: its speed, and the blast that hurts the monsters around where it explodes.</summary>
+        private static T Shot<T>(T weapon, float speed, float blastRadius) where T : BaseProjectileWeapon
+        {
+            Set(weapon, "_fireSpeed", speed);
+            Set(weapon, "_blastRadius", blastRadius);
+            Set(weapon, "_damageLayerMask", (LayerMask)(Masks.Monster | Masks.Minion | Masks.RollingMonster));
+            return weapon;
         }
 
         private static void RegisterAbilities()
@@ -178,13 +197,13 @@ namespace Host
                 Set(weapon, "_bulletTrailPrefab", trail.GetComponent<BulletTrail>());
                 Set(weapon, "_ricochetPrefab", ricochet.GetComponent<Assets.Scripts.FX.BaseEffect>());
             }
-            Set(Damage(Ability<RocketProjectileWeapon>(AbilityType.RocketLauncher, 1f), army, 30f), "_projectilePrefab", Projectile<TimedProjectile>("Rocket"));
-            Set(Damage(Ability<PlasmaBlasterWeapon>(AbilityType.PlasmaBlaster, 0.4f), army, 12f), "_projectilePrefab", Projectile<TimedProjectile>("PlasmaBolt"));
-            AutoAim(Radius(Damage(Ability<FlamethrowerWeapon>(AbilityType.Flamethrower, 0.1f), army, 4f), 4f));
-            Radius(Damage(Ability<FlakCannon>(AbilityType.FlakCannon, 0.5f), army, 15f), 5f);
-            Set(Damage(Ability<RocketBarrageProjectileWeapon>(AbilityType.RocketBarrage, 2f), army, 10f), "_projectilePrefab", Projectile<RocketBarrageProjectile>("BarrageRocket"));
-            Set(Damage(Ability<JetNukeAbility>(AbilityType.JetNuke, 12f), army, 80f), "_projectilePrefab", Projectile<JetRocketProjectile>("JetNukeRocket"));
-            ArtilleryProjectileWeapon cannon = Damage(Ability<ArtilleryProjectileWeapon>(AbilityType.ArtilleryCannon, 1.5f), army, 25f);
+            Set(Shot(Damage(Ability<RocketProjectileWeapon>(AbilityType.RocketLauncher, 1f), army, 30f), 20f, 3f), "_projectilePrefab", Projectile<TimedProjectile>("Rocket"));
+            Set(Shot(Damage(Ability<PlasmaBlasterWeapon>(AbilityType.PlasmaBlaster, 1.5f), army, 12f), 25f, 2f), "_projectilePrefab", Projectile<TimedProjectile>("PlasmaBolt"));
+            Set(AutoAim(Radius(Damage(Ability<FlamethrowerWeapon>(AbilityType.Flamethrower, 0.1f), army, 4f), 4f)), "_attackLayer", (LayerMask)(Masks.Monster | Masks.Minion | Masks.RollingMonster));
+            Set(Radius(Damage(Ability<FlakCannon>(AbilityType.FlakCannon, 0.5f), army, 15f), 5f), "_attackLayer", (LayerMask)(Masks.Monster | Masks.Minion | Masks.RollingMonster));
+            Set(Shot(Damage(Ability<RocketBarrageProjectileWeapon>(AbilityType.RocketBarrage, 2f), army, 10f), 20f, 2f), "_projectilePrefab", Projectile<RocketBarrageProjectile>("BarrageRocket"));
+            Set(Shot(Damage(Ability<JetNukeAbility>(AbilityType.JetNuke, 12f), army, 80f), 20f, 6f), "_projectilePrefab", Projectile<JetRocketProjectile>("JetNukeRocket"));
+            ArtilleryProjectileWeapon cannon = Shot(Damage(Ability<ArtilleryProjectileWeapon>(AbilityType.ArtilleryCannon, 1.5f), army, 25f), 15f, 3f);
             Set(cannon, "_projectilePrefab", Projectile<ArtilleryProjectile>("ArtilleryShell"));
             Set(cannon, "_maxDistance", 20f);
             GameObject crosshair = Child(cannon.gameObject, "Crosshair", typeof(ArtilleryCrosshair));
@@ -218,13 +237,17 @@ namespace Host
                 new UnitTemporalStatModifier { StatModifierType = TemporalStatModifierType.Speed, Modifier = 1.5f },
                 new UnitTemporalStatModifier { StatModifierType = TemporalStatModifierType.DamageDone, Modifier = 1.5f }
             });
-            Ability<JetpackAbility>(AbilityType.Jetpack, 6f);
-            Radius(Ability<PersonalShieldAreaAbility>(AbilityType.PersonalShieldArea, 12f), 6f);
-            Damage(Ability<DashAbility>(AbilityType.Dash, 5f), army, 10f);
+            // The jetpack runs nested under a composite that lasts its flight.
+            Composite<JetpackAbility>(AbilityType.Jetpack, 6f, 3f);
+            // The medic's shield area shields the army around it for its duration.
+            PersonalShieldAreaAbility shieldArea = Radius(Ability<PersonalShieldAreaAbility>(AbilityType.PersonalShieldArea, 12f), 6f);
+            Set(shieldArea, "_affectedLayers", (LayerMask)Masks.AllArmy);
+            Set(shieldArea, "_shieldDuration", 4f);
+            Set(Damage(Ability<DashAbility>(AbilityType.Dash, 5f), army, 10f), "_damageLayerMask", (LayerMask)(Masks.Monster | Masks.Minion | Masks.RollingMonster));
             Ability<BoostAbility>(AbilityType.Boost, 6f);
             Ability<PersonalShieldAbility>(AbilityType.PersonalShield, 10f);
-            Radius(Damage(Ability<JumpAbility>(AbilityType.Jump, 6f), army, 20f), 4f);
-            Radius(Ability<AreaStunAbility>(AbilityType.AreaStun, 10f), 5f);
+            Set(Radius(Damage(Ability<JumpAbility>(AbilityType.Jump, 6f), army, 20f), 4f), "_damageMask", (LayerMask)(Masks.Monster | Masks.Minion | Masks.RollingMonster));
+            Set(Radius(Ability<AreaStunAbility>(AbilityType.AreaStun, 10f), 5f), "_affectedLayers", (LayerMask)(Masks.Monster | Masks.Minion | Masks.RollingMonster));
             // Army deployables.
             Set(Ability<SpawnAbility>(AbilityType.AutoTurret, 12f), "_spawnableType", SpawnableType.AutoTurret);
             Set(Ability<SpawnAbility>(AbilityType.EnergyPylon, 12f), "_spawnableType", SpawnableType.EnergyPylon);
@@ -240,11 +263,18 @@ namespace Host
             Set(Radius(Ability<MonsterBlastWaveAbility>(AbilityType.MonsterBlastWave, 10f), 6f), "_affectedLayers", (LayerMask)Masks.AllArmy);
             Ability<MonsterBurrowAbility>(AbilityType.MonsterBurrow, 8f);
             // The crawl ball runs nested under a composite that lasts its duration.
-            CompositeDurationAbility crawlball = Ability<CompositeDurationAbility>(AbilityType.Crawlball, 10f);
-            GameObject ball = Child(crawlball.gameObject, "Crawlball", typeof(CrawlballAbility));
-            Set(ball.GetComponent<CrawlballAbility>(), "_type", AbilityType.Crawlball);
-            Set(crawlball, "_abilityDuration", 3f);
-            Set(crawlball, "_baseAbilities", new BaseAbility[] { ball.GetComponent<CrawlballAbility>() });
+            Composite<CrawlballAbility>(AbilityType.Crawlball, 10f, 3f);
+        }
+
+        /// <summary>An ability of the given class nested under a composite of its type that lasts the duration.</summary>
+        private static T Composite<T>(AbilityType type, float cooldown, float duration) where T : BaseAbility
+        {
+            CompositeDurationAbility composite = Ability<CompositeDurationAbility>(type, cooldown);
+            GameObject nested = Child(composite.gameObject, type.ToString(), typeof(T));
+            Set(nested.GetComponent<T>(), "_type", type);
+            Set(composite, "_abilityDuration", duration);
+            Set(composite, "_baseAbilities", new BaseAbility[] { nested.GetComponent<T>() });
+            return nested.GetComponent<T>();
         }
 
         private static void RegisterSpawnables()
@@ -252,6 +282,7 @@ namespace Host
             GameObject wall = NetworkPrefab("Spawnables/MonsterWall", typeof(MonsterWall), typeof(BoxCollider));
             Set(wall.GetComponent<MonsterWall>(), "_type", SpawnableType.MonsterWall);
             Set(wall.GetComponent<MonsterWall>(), "_model", Child(wall, "Model").transform);
+            Life(wall.GetComponent<Damageable>(), UnitMetaType.Monster, 200f);
             wall.layer = Layers.Walls;
 
             GameObject turret = NetworkPrefab("Spawnables/AutoTurret", typeof(AutoTurret), typeof(SphereCollider));
@@ -273,16 +304,26 @@ namespace Host
 
             GameObject pylon = NetworkPrefab("Spawnables/EnergyPylon", typeof(EnergyPylon), typeof(SphereCollider));
             Set(pylon.GetComponent<EnergyPylon>(), "_type", SpawnableType.EnergyPylon);
+            // Pylons in range of each other are joined by a connector from hook to hook; engineers see that range.
+            Set(pylon.GetComponent<EnergyPylon>(), "_connectorHookTransform", Child(pylon, "Connector Hook").transform);
+            Set(pylon.GetComponent<EnergyPylon>(), "_engineerRangeIndicator", Child(pylon, "Range Indicator").transform);
+            Set(pylon.GetComponent<EnergyPylon>(), "_pylonConnectorPrefab", Prefab("Spawnables/PylonConnector", typeof(PylonConnector)).GetComponent<PylonConnector>());
+            Set(pylon.GetComponent<EnergyPylon>(), "_range", 10f);
             Life(pylon.GetComponent<Damageable>(), UnitMetaType.Army, 80f);
             pylon.layer = Layers.ArmyTraps;
 
-            GameObject shield = NetworkPrefab("Spawnables/EnergyShield", typeof(EnergyShield));
+            GameObject shield = NetworkPrefab("Spawnables/EnergyShield", typeof(EnergyShield), typeof(Animator));
             Set(shield.GetComponent<EnergyShield>(), "_type", SpawnableType.EnergyShield);
+            // It protects the army inside it and shows its hits.
+            Set(shield.GetComponent<EnergyShield>(), "_protectionLayerMask", (LayerMask)Masks.AllArmy);
+            Set(shield.GetComponent<EnergyShield>(), "_shieldHitParticleSystem", Child(shield, "Hit", typeof(ParticleSystem)).GetComponent<ParticleSystem>());
+            Set(shield.GetComponent<EnergyShield>(), "_shockwaveParticleSystem", Child(shield, "Shockwave", typeof(ParticleSystem)).GetComponent<ParticleSystem>());
             shield.GetComponent<SphereCollider>().radius = 3f;
             Life(shield.GetComponent<Damageable>(), UnitMetaType.Army, 150f);
 
             GameObject smoke = NetworkPrefab("Spawnables/SmokeBomb", typeof(SphereCollider), typeof(SmokeBomb));
             Set(smoke.GetComponent<SmokeBomb>(), "_type", SpawnableType.SmokeBomb);
+            Set(smoke.GetComponent<SmokeBomb>(), "_smokeSpreadPoint", Child(smoke, "Smoke Spread Point").transform);
         }
 
         private static void Life(Damageable damageable, UnitMetaType side, float life)
@@ -290,10 +331,10 @@ namespace Host
             Set(damageable, "_dynamicLifeAmount", new DynamicDamageAmount(side, life));
         }
 
-        /// <summary>A unit prefab: its network identity, unit class, life, score, collider on the side's layer, model and bot tree.</summary>
+        /// <summary>A unit prefab: its network identity, unit class, life (sent to clients), score, collider on the side's layer, model and bot tree.</summary>
         private static GameObject Unit<T>(UnitType type, float life, int layer) where T : BaseUnit
         {
-            GameObject go = NetworkPrefab("Units/" + type, typeof(UnitScoreManager), typeof(CapsuleCollider), typeof(Animator), typeof(T));
+            GameObject go = NetworkPrefab("Units/" + type, typeof(UnitScoreManager), typeof(CapsuleCollider), typeof(Animator), typeof(T), typeof(NetworkedDamageable));
             go.layer = layer;
             // A kinematic body: the unit's triggers (the mount detector) meet the world's colliders.
             var body = go.AddComponent<Rigidbody>();
@@ -395,13 +436,17 @@ namespace Host
             {
                 Humanoid(Unit<Soldier>(humanoid, 100f, Layers.Army));
             }
-            Humanoid(Unit<RpgSoldier>(UnitType.RpgSoldier, 100f, Layers.Army));
+            GameObject rpgSoldier = Unit<RpgSoldier>(UnitType.RpgSoldier, 100f, Layers.Army);
+            Humanoid(rpgSoldier);
+            // Its jetpack lifts it into the air.
+            rpgSoldier.AddComponent<AirborneHandler>();
             Humanoid(Unit<Medic>(UnitType.Medic, 100f, Layers.Army));
             Humanoid(Unit<Engineer>(UnitType.Engineer, 120f, Layers.Army));
             Unit<Helicopter>(UnitType.Helicopter, 120f, Layers.AirUnits);
             Unit<Helicopter>(UnitType.DummyHelicopter, 120f, Layers.AirUnits);
             Unit<JetFighter>(UnitType.JetFighter, 100f, Layers.AirUnits);
-            Unit<Mech>(UnitType.Mech, 250f, Layers.Army);
+            // The mech's jump reads its character controller's height and radius.
+            Unit<Mech>(UnitType.Mech, 250f, Layers.Army).AddComponent<CharacterController>();
             Unit<Artillery>(UnitType.Artillery, 120f, Layers.Army);
 
             GameObject humvee = Unit<Humvee>(UnitType.Humvee, 200f, Layers.Vehicles);
