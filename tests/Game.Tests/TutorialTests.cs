@@ -114,6 +114,9 @@ namespace Game.Tests
                 HostCommands.Execute("wait 0.5");
                 HostCommands.Execute("stick MovementJoystick 0 0");
                 Assert.IsType<GamePhaseHelicopterMonsterMoveToWaypointAndUseMainAbility>(TutorialStepBehaviour.Instance);
+                // The laser's auto-aim keeps scanning, so once it finds the monster the hand points at the main gun's button.
+                HostCommands.Execute("wait 0.5");
+                Assert.Contains("Ability1:\n    Container [press]\n    Handpointer", HostCommands.Execute("screen"));
                 HostCommands.Execute("press Ability1");
                 HostCommands.Execute("wait 2");
                 HostCommands.Execute("release Ability1");

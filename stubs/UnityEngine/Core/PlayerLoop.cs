@@ -9,7 +9,8 @@
 //   3. as many fixed steps as fit the elapsed time: FixedUpdate, physics contacts, WaitForFixedUpdate;
 //   4. Update, then due Invoke/InvokeRepeating calls, then coroutines waiting for null, WaitForSeconds,
 //      other coroutines and AsyncOperations;
-//   5. animators with a controller step (state machine behaviours, animation events; see Animator);
+//   5. animators with a controller step (state machine behaviours, animation events; see Animator), then the
+//      network's messages are read and changed SyncVars sent (NetworkPump);
 //   6. LateUpdate, then coroutines waiting for WaitForEndOfFrame;
 //   7. Destroy calls that are due are applied (objects compare == null from then on).
 using System;
@@ -78,6 +79,7 @@ namespace UnityEngine
             ResumeCoroutines(Phase.Update);
             foreach (Animator a in Animator.Running.ToArray())
                 if (a.isActiveAndEnabled) a.Step(Time.deltaTime);
+            Networking.NetworkPump.Pump();
             CallAll("LateUpdate");
             ResumeCoroutines(Phase.EndOfFrame);
 

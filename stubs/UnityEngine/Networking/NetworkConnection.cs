@@ -111,7 +111,8 @@ namespace UnityEngine.Networking
         }
     }
 
-    /// <summary>Reads every connection's inbox and sends changed SyncVars once per frame, in Update.</summary>
+    /// <summary>Reads every connection's inbox and sends changed SyncVars once per frame, where the engine's network update runs:
+    /// after the animators, before LateUpdate (PlayerLoop.RunFrame calls it).</summary>
     internal class NetworkPump : MonoBehaviour
     {
         private static NetworkPump _instance;
@@ -124,10 +125,18 @@ namespace UnityEngine.Networking
             _instance = go.AddComponent<NetworkPump>();
         }
 
-        private void Update()
+        internal static void Pump()
         {
-            NetworkServer.Update();
-            NetworkClient.UpdateClients();
+            if (_instance == null) return;
+            try
+            {
+                NetworkServer.Update();
+                NetworkClient.UpdateClients();
+            }
+            catch (System.Exception e)
+            {
+                Debug.LogException(e);
+            }
         }
     }
 }
