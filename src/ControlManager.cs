@@ -75,6 +75,13 @@ public class ControlManager : MonoSingleton<ControlManager>
 	private void DamageableOnDied(Damageable damageable)
 	{
 		damageable.Died -= DamageableOnDied;
+		// A unit replaced by a mounted one can die after its successor spawned (a client's late
+		// destroy); only the death of the local unit itself hides the controls.
+		var me = PlayerControllerClient.Me;
+		if (me != null && me.Unit != null && damageable != me.Unit.Damageable)
+		{
+			return;
+		}
 		DisableMobileControls();
 	}
 	

@@ -320,24 +320,78 @@ namespace Game.Tests
             Assert.DoesNotContain("[SharedElements] Armory", Do("screen"));
         }
 
+        /// <summary>The soldier walks to the nearest free turret and mounts it (<paramref name="run"/> runs the game).</summary>
+        private static BaseNetworkedMountableUnit MountNearestTurret(BaseUnit soldier, Action<float> run)
+        {
+            var turret = UnityEngine.Object.FindObjectsOfType<BaseNetworkedMountableUnit>().Where(mountable => mountable.IsFree).OrderBy(mountable => Vector3.Distance(mountable.transform.position, soldier.transform.position)).First();
+            for (int step = 0; step < 60 && Vector3.Distance(soldier.transform.position, turret.transform.position) > 2.5f; step++)
+            {
+                Stick("MovementJoystick", turret.transform.position - soldier.transform.position);
+                run(0.2f);
+            }
+            Assert.Equal("", Do("stick MovementJoystick 0 0"));
+            run(0.5f);
+            Assert.Equal("", Do("click MountButton"));
+            run(2f);
+            Assert.Equal(UnitType.GatlingTurretGunner, PlayerControllerClient.Me.Unit.Type);
+            return turret;
+        }
+
+        [Fact]
+        public void OnADedicatedServerTheGunnerKeepsTheControlsAndItsTurretHitsAMonster()
+        {
+            // The server as its own program: there the replaced soldier dies on this client only after the gunner spawned.
+            using (System.Diagnostics.Process server = WorldJobsTests.StartServerProgram(AppContext.BaseDirectory))
+            {
+                try
+                {
+                    MatchJoinTests.NewPlayer(_server);
+                    Program.Boot(new string[0]);
+                    Do("wait 4");
+                    Assert.Equal("", Do("click Play"));
+                    Func<bool> playing = () => PlayerControllerClient.Me != null && PlayerControllerClient.Me.Unit != null && CobraStateMachine.Instance.GameState == GameStateType.Running;
+                    for (int tries = 0; tries < 10 && !playing(); tries++)
+                    {
+                        Do("click Select");
+                        MatchJoinTests.RunUntil(playing, 3);
+                    }
+                    Do("wait 3");
+                    BaseUnit gunner = PlayerControllerClient.Me.Unit;
+                    MountNearestTurret(gunner, seconds => Do(FormattableString.Invariant($"wait {seconds}")));
+                    gunner = PlayerControllerClient.Me.Unit;
+
+                    // The bots' monsters come near; the gun, turned to one with the stick, hurts it.
+                    Func<BaseUnit> near = () => UnitManager.MonsterUnits.FirstOrDefault(unit => unit.Damageable.IsAlive && Vector3.Distance(unit.transform.position, gunner.transform.position) < 16f);
+                    for (int step = 0; step < 250 && near() == null; step++)
+                    {
+                        Do("wait 0.2");
+                    }
+                    BaseUnit monster = near();
+                    float life = monster.Damageable.CurrentLife;
+                    Assert.Equal("", Do("press Ability1"));
+                    for (int step = 0; step < 25 && monster.Damageable.CurrentLife >= life; step++)
+                    {
+                        Stick("MovementJoystick", monster.transform.position - gunner.transform.position);
+                        Do("wait 0.2");
+                    }
+                    Assert.True(monster.Damageable.CurrentLife < life);
+                }
+                finally
+                {
+                    server.Kill(true);
+                    server.WaitForExit();
+                }
+            }
+        }
+
         [Fact]
         public void ASoldierMountsTheTurretOnlyWhenNearFiresItAndDismounts()
         {
             BaseUnit soldier = Play();
             Assert.Equal("no active object named 'MountButton'", Do("click MountButton"));
 
-            var turret = UnityEngine.Object.FindObjectsOfType<BaseNetworkedMountableUnit>().Where(mountable => mountable.IsFree).OrderBy(mountable => Vector3.Distance(mountable.transform.position, soldier.transform.position)).First();
-            for (int step = 0; step < 40 && Vector3.Distance(soldier.transform.position, turret.transform.position) > 2.5f; step++)
-            {
-                Stick("MovementJoystick", turret.transform.position - soldier.transform.position);
-                Run(0.2f);
-            }
-            Assert.Equal("", Do("stick MovementJoystick 0 0"));
-            Run(0.5f);
-            Assert.Equal("", Do("click MountButton"));
-            Run(2f);
+            BaseNetworkedMountableUnit turret = MountNearestTurret(soldier, Run);
             BaseUnit gunner = PlayerControllerClient.Me.Unit;
-            Assert.Equal(UnitType.GatlingTurretGunner, gunner.Type);
             Assert.False(turret.IsFree);
 
             // The turret turns with the stick and its gun hits a monster that way.
