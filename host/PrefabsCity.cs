@@ -98,6 +98,8 @@ namespace Host
                 Life(building.GetComponent<Damageable>(), UnitMetaType.Army, 500f);
                 Set(building.GetComponent<Building>(), "_type", buildingType);
                 Set(building.GetComponent<Building>(), "_shouldRegisterBuilding", true);
+                // The model a client's destruction removes (blank art).
+                Child(building, "Model", typeof(MeshRenderer));
             }
 
             GameObject rift = Prefab("Rifts/" + RiftType.Small, typeof(Rift));

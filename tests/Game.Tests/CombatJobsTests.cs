@@ -290,6 +290,21 @@ namespace Game.Tests
                 Assert.False(ability.IsCurrentlyActive);
             }
             Assert.True(bruiser.Damageable.IsAlive);
+
+            // Its swipe fells a building, and the player sees the building's model go.
+            Building building = UnityEngine.Object.FindObjectsOfType<Building>().First(candidate => candidate.name.StartsWith("Building1"));
+            Assert.NotNull(building.GetComponentInChildren<Renderer>());
+            Assert.Equal("", Do("press Ability1"));
+            for (int second = 0; second < 40 && building.Damageable.IsAlive; second++)
+            {
+                bruiser.transform.position = building.transform.position + new Vector3(3.5f, 0f, 0f);
+                Stick("MovementJoystick", Vector3.left * 0.1f);
+                Run(1f);
+            }
+            Assert.Equal("", Do("release Ability1"));
+            Assert.False(building.Damageable.IsAlive);
+            Run(0.1f);
+            Assert.True(building.GetComponentInChildren<Renderer>() == null);
         }
 
         [Fact]
