@@ -390,6 +390,13 @@ namespace Game.Tests
                         Do("wait 0.2");
                     }
                     Assert.True(monster.Damageable.CurrentLife < life);
+                    Assert.Equal("", Do("release Ability1"));
+
+                    // Dismounted, the soldier has its controls too.
+                    Assert.Equal("", Do("click MountButton"));
+                    Do("wait 3");
+                    Assert.Equal(UnitType.Soldier, PlayerControllerClient.Me.Unit.Type);
+                    Assert.Equal("", Do("press Ability1"));
                 }
                 finally
                 {
