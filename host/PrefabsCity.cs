@@ -52,7 +52,7 @@ namespace Host
             Set(defense.GetComponent<DefensePoint>(), "_hitParticleSystem", Child(defense, "Hit", typeof(ParticleSystem)).GetComponent<ParticleSystem>());
             Set(defense.GetComponent<DefensePoint>(), "_teleportInParticleSystem", Child(defense, "Teleport In", typeof(ParticleSystem)).GetComponent<ParticleSystem>());
 
-            GameObject portal = Cell(CellType.Portal, true, typeof(BoxCollider), typeof(Damageable), typeof(Portal));
+            GameObject portal = Cell(CellType.Portal, true, typeof(BoxCollider), typeof(Damageable), typeof(NetworkedDamageable), typeof(Portal));
             portal.layer = Layers.Portal;
             Life(portal.GetComponent<Damageable>(), UnitMetaType.Army, 300f);
 
@@ -79,7 +79,7 @@ namespace Host
                 Set(point, "_progressBarUiPrefab", progressBar.GetComponent<CapturePointProgressBar>());
             }
 
-            GameObject turret = Cell(CellType.GatlingTurret, true, typeof(BoxCollider), typeof(Damageable), typeof(BaseNetworkedMountableUnit), typeof(Building), typeof(GatlingTurret));
+            GameObject turret = Cell(CellType.GatlingTurret, true, typeof(BoxCollider), typeof(Damageable), typeof(NetworkedDamageable), typeof(BaseNetworkedMountableUnit), typeof(Building), typeof(GatlingTurret));
             turret.layer = Layers.Buildings;
             Life(turret.GetComponent<Damageable>(), UnitMetaType.Army, 400f);
             Set(turret.GetComponent<BaseNetworkedMountableUnit>(), "_type", MountableUnitType.GatlingTurret);

@@ -279,13 +279,13 @@ namespace Host
 
         private static void RegisterSpawnables()
         {
-            GameObject wall = NetworkPrefab("Spawnables/MonsterWall", typeof(MonsterWall), typeof(BoxCollider));
+            GameObject wall = NetworkPrefab("Spawnables/MonsterWall", typeof(MonsterWall), typeof(BoxCollider), typeof(NetworkedDamageable));
             Set(wall.GetComponent<MonsterWall>(), "_type", SpawnableType.MonsterWall);
             Set(wall.GetComponent<MonsterWall>(), "_model", Child(wall, "Model").transform);
             Life(wall.GetComponent<Damageable>(), UnitMetaType.Monster, 200f);
             wall.layer = Layers.Walls;
 
-            GameObject turret = NetworkPrefab("Spawnables/AutoTurret", typeof(AutoTurret), typeof(SphereCollider));
+            GameObject turret = NetworkPrefab("Spawnables/AutoTurret", typeof(AutoTurret), typeof(SphereCollider), typeof(NetworkedDamageable));
             Set(turret.GetComponent<AutoTurret>(), "_type", SpawnableType.AutoTurret);
             GameObject turretModel = Child(turret, "Model");
             Set(turret.GetComponent<AutoTurret>(), "_model", turretModel.transform);
@@ -302,7 +302,7 @@ namespace Host
             Life(turret.GetComponent<Damageable>(), UnitMetaType.Army, 100f);
             turret.layer = Layers.ArmyTraps;
 
-            GameObject pylon = NetworkPrefab("Spawnables/EnergyPylon", typeof(EnergyPylon), typeof(SphereCollider));
+            GameObject pylon = NetworkPrefab("Spawnables/EnergyPylon", typeof(EnergyPylon), typeof(SphereCollider), typeof(NetworkedDamageable));
             Set(pylon.GetComponent<EnergyPylon>(), "_type", SpawnableType.EnergyPylon);
             // Pylons in range of each other are joined by a connector from hook to hook; engineers see that range.
             Set(pylon.GetComponent<EnergyPylon>(), "_connectorHookTransform", Child(pylon, "Connector Hook").transform);
@@ -312,7 +312,7 @@ namespace Host
             Life(pylon.GetComponent<Damageable>(), UnitMetaType.Army, 80f);
             pylon.layer = Layers.ArmyTraps;
 
-            GameObject shield = NetworkPrefab("Spawnables/EnergyShield", typeof(EnergyShield), typeof(Animator));
+            GameObject shield = NetworkPrefab("Spawnables/EnergyShield", typeof(EnergyShield), typeof(Animator), typeof(NetworkedDamageable));
             Set(shield.GetComponent<EnergyShield>(), "_type", SpawnableType.EnergyShield);
             // It protects the army inside it and shows its hits.
             Set(shield.GetComponent<EnergyShield>(), "_protectionLayerMask", (LayerMask)Masks.AllArmy);

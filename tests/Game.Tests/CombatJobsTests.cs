@@ -371,9 +371,19 @@ namespace Game.Tests
                         MatchJoinTests.RunUntil(playing, 3);
                     }
                     Do("wait 3");
+                    Action<float> run = seconds => Do(FormattableString.Invariant($"wait {seconds}"));
+                    MountNearestTurret(PlayerControllerClient.Me.Unit, run);
+                    Assert.Equal("", Do("press Ability1"));
+                    Assert.Equal("", Do("release Ability1"));
+
+                    // Dismounted, the soldier has its controls too; it mounts again.
+                    Assert.Equal("", Do("click MountButton"));
+                    Do("wait 3");
+                    Assert.Equal(UnitType.Soldier, PlayerControllerClient.Me.Unit.Type);
+                    Assert.Equal("", Do("press Ability1"));
+                    Assert.Equal("", Do("release Ability1"));
+                    MountNearestTurret(PlayerControllerClient.Me.Unit, run);
                     BaseUnit gunner = PlayerControllerClient.Me.Unit;
-                    MountNearestTurret(gunner, seconds => Do(FormattableString.Invariant($"wait {seconds}")));
-                    gunner = PlayerControllerClient.Me.Unit;
 
                     // The bots' monsters come near; the gun, turned to one with the stick, hurts it.
                     Func<BaseUnit> near = () => UnitManager.MonsterUnits.FirstOrDefault(unit => unit.Damageable.IsAlive && Vector3.Distance(unit.transform.position, gunner.transform.position) < 16f);
@@ -390,13 +400,6 @@ namespace Game.Tests
                         Do("wait 0.2");
                     }
                     Assert.True(monster.Damageable.CurrentLife < life);
-                    Assert.Equal("", Do("release Ability1"));
-
-                    // Dismounted, the soldier has its controls too.
-                    Assert.Equal("", Do("click MountButton"));
-                    Do("wait 3");
-                    Assert.Equal(UnitType.Soldier, PlayerControllerClient.Me.Unit.Type);
-                    Assert.Equal("", Do("press Ability1"));
                 }
                 finally
                 {

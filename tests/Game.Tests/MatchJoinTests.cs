@@ -185,15 +185,7 @@ namespace Game.Tests
         public void APlayerWhoDropsOutOfTheDedicatedServerProgramGetsItsControllerBackAndFollowsTheRoundToItsEnd()
         {
             // The server program from a copy of this build whose settings turn DebugMode on (the in-game debug panel).
-            string directory = System.IO.Directory.CreateTempSubdirectory().FullName;
-            foreach (string file in System.IO.Directory.GetFiles(AppContext.BaseDirectory, "*", System.IO.SearchOption.AllDirectories))
-            {
-                string copy = System.IO.Path.Combine(directory, System.IO.Path.GetRelativePath(AppContext.BaseDirectory, file));
-                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(copy));
-                System.IO.File.Copy(file, copy);
-            }
-            string settings = System.IO.Path.Combine(directory, "settings.json");
-            System.IO.File.WriteAllText(settings, System.IO.File.ReadAllText(settings).Replace("\"DebugMode\": false", "\"DebugMode\": true"));
+            string directory = WorldJobsTests.DebugModeCopy();
             bool debugMode = StaticConfigurationManager.SharedConfiguration.DebugMode;
             var log = new List<string>();
             Application.LogCallback onLog = (condition, stackTrace, type) => log.Add(condition);

@@ -172,6 +172,81 @@ namespace Game.Tests
             return server;
         }
 
+        /// <summary>A copy of this build whose settings turn DebugMode on (the in-game debug panel), for a server program.</summary>
+        internal static string DebugModeCopy()
+        {
+            string directory = System.IO.Directory.CreateTempSubdirectory().FullName;
+            foreach (string file in System.IO.Directory.GetFiles(AppContext.BaseDirectory, "*", System.IO.SearchOption.AllDirectories))
+            {
+                string copy = System.IO.Path.Combine(directory, System.IO.Path.GetRelativePath(AppContext.BaseDirectory, file));
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(copy));
+                System.IO.File.Copy(file, copy);
+            }
+            string settings = System.IO.Path.Combine(directory, "settings.json");
+            System.IO.File.WriteAllText(settings, System.IO.File.ReadAllText(settings).Replace("\"DebugMode\": false", "\"DebugMode\": true"));
+            return directory;
+        }
+
+        [Fact]
+        public void OnADedicatedServerTheNextRoundsPortalAloneStandsAndAMonsterPlayersSwipeFellsItOnTheClientWithItsBanner()
+        {
+            StaticConfigurationManager.ClientConfiguration.MonsterOverride = true;
+            bool debugMode = StaticConfigurationManager.SharedConfiguration.DebugMode;
+            StaticConfigurationManager.SharedConfiguration.DebugMode = true;
+            _server.State.Data.ServerParams["UnitSelectionTime"] = 3;
+            _server.State.Data.ServerParams["RoundOverTime"] = 3;
+            using (System.Diagnostics.Process server = StartServerProgram(DebugModeCopy()))
+            {
+                try
+                {
+                    MatchJoinTests.NewPlayer(_server);
+                    Program.Boot(new string[0]);
+                    HostCommands.Execute("wait 4");
+                    Assert.Equal("", HostCommands.Execute("click Play"));
+                    MatchJoinTests.RunUntil(() => HostCommands.Execute("screen").Contains("MonsterOverride"), 30);
+                    Assert.Equal("", HostCommands.Execute("click MonsterOverride"));
+                    Func<bool> playing = () => PlayerControllerClient.Me != null && PlayerControllerClient.Me.Unit != null && CobraStateMachine.Instance.GameState == GameStateType.Running;
+                    for (int tries = 0; tries < 10 && !playing(); tries++)
+                    {
+                        HostCommands.Execute("click Select");
+                        MatchJoinTests.RunUntil(playing, 3);
+                    }
+                    HostCommands.Execute("click OpenDebugPanel");
+                    for (int tries = 0; tries < 10 && CobraStateMachine.Instance.GameState == GameStateType.Running; tries++)
+                    {
+                        HostCommands.Execute("click KillMonsters");
+                        MatchJoinTests.RunUntil(() => CobraStateMachine.Instance.GameState != GameStateType.Running, 2);
+                    }
+
+                    // The next round the player is a monster; the last round's portal went with its segment.
+                    MatchJoinTests.RunUntil(() => playing() && PlayerControllerClient.Me.Unit.IsMonster, 40);
+                    HostCommands.Execute("wait 1");
+                    BaseUnit monster = PlayerControllerClient.Me.Unit;
+                    Portal portal = UnityEngine.Object.FindObjectsOfType<Portal>().Single();
+                    for (int step = 0; step < 60 && Vector3.Distance(monster.transform.position, portal.transform.position) > 4.5f; step++)
+                    {
+                        Vector3 way = (portal.transform.position - monster.transform.position).normalized;
+                        HostCommands.Execute(FormattableString.Invariant($"stick MovementJoystick {way.x:0.00} {way.z:0.00}"));
+                        HostCommands.Execute("wait 0.2");
+                    }
+                    Assert.Equal("", HostCommands.Execute("stick MovementJoystick 0 0"));
+                    Assert.Equal("", HostCommands.Execute("press Ability1"));
+                    const string banner = "Announcement \"1st BARRICADE\\n<size=65>DESTROYED</size>\"";
+                    MatchJoinTests.RunUntil(() => HostCommands.Execute("screen").Contains(banner), 25);
+                    MatchJoinTests.RunUntil(() => !portal.Building.Damageable.IsAlive, 2);
+
+                    Assert.Contains(banner, HostCommands.Execute("screen"));
+                    Assert.False(portal.Building.Damageable.IsAlive);
+                }
+                finally
+                {
+                    StaticConfigurationManager.SharedConfiguration.DebugMode = debugMode;
+                    server.Kill(true);
+                    server.WaitForExit();
+                }
+            }
+        }
+
         [Fact]
         public void TheCitySegmentTheDedicatedServerProgramSpawnsIsBuiltOnAClientThatJoinsIt()
         {

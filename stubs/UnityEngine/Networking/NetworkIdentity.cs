@@ -143,6 +143,12 @@ namespace UnityEngine.Networking
             SendToObservers(writer, Channels.DefaultReliable);
         }
 
+        /// <summary>A spawned object the server destroys as a plain object goes on the clients too, as in the engine.</summary>
+        private void OnDestroy()
+        {
+            if (isServer) NetworkServer.Destroy(gameObject);
+        }
+
         internal void DestroyOnServer()
         {
             var writer = new NetworkWriter();
