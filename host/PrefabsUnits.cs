@@ -491,6 +491,9 @@ namespace Host
             detector.layer = Layers.MountableDetector;
             detector.GetComponent<SphereCollider>().isTrigger = true;
             detector.GetComponent<SphereCollider>().radius = 3f;
+            // Off until the unit is flagged as the local player's (BaseHumanoidUnit.FlagAsPlayerOwnedUnit): on a client
+            // another player's or a bot's detector would show and hide this player's mount button.
+            detector.SetActive(false);
             Set(unit.GetComponent<BaseHumanoidUnit>(), "_freeMountableUnitDetector", detector.GetComponent<FreeMountableUnitDetector>());
         }
 
