@@ -444,7 +444,8 @@ namespace Host
             Humanoid(Unit<Engineer>(UnitType.Engineer, 120f, Layers.Army));
             Unit<Helicopter>(UnitType.Helicopter, 120f, Layers.AirUnits);
             Unit<Helicopter>(UnitType.DummyHelicopter, 120f, Layers.AirUnits);
-            Unit<JetFighter>(UnitType.JetFighter, 100f, Layers.AirUnits);
+            // Its turn rate (degrees a second) keeps the turn radius well inside the map's 30 m depth.
+            Set(Unit<JetFighter>(UnitType.JetFighter, 100f, Layers.AirUnits).GetComponent<JetFighter>(), "_rotationSpeed", 90f);
             // The mech's jump reads its character controller's height and radius.
             Unit<Mech>(UnitType.Mech, 250f, Layers.Army).AddComponent<CharacterController>();
             Unit<Artillery>(UnitType.Artillery, 120f, Layers.Army);

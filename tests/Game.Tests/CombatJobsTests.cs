@@ -195,6 +195,37 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheJetFighterTurnsFlatWithTheStickStaysOverTheMapAndItsRocketsHurtAMonsterAhead()
+        {
+            BaseUnit jet = Play("UnitButton#3");
+            Assert.Equal(UnitType.JetFighter, jet.Type);
+            // From mid-map, heading left: each stick turns it right round, flat, and it stays over the map.
+            Bounds map = NetworkedSegmentManager.Instance.ActiveGameBounds;
+            jet.transform.position = map.center;
+            jet.transform.forward = Vector3.left;
+            foreach (Vector3 way in new[] { Vector3.right, Vector3.left })
+            {
+                Stick("MovementJoystick", way);
+                for (int frame = 0; frame < 90; frame++)
+                {
+                    Run(1f / 30f);
+                    Assert.Equal(0f, jet.transform.forward.y, 2);
+                    Assert.True(map.Contains(new Vector3(jet.transform.position.x, 0f, jet.transform.position.z)), "at " + jet.transform.position);
+                }
+                Assert.True(Vector3.Dot(jet.transform.forward, way) > 0.9f, "heading " + jet.transform.forward);
+            }
+            Assert.Equal("", Do("stick MovementJoystick 0 0"));
+
+            BaseUnit crawler = Monster(UnitType.Crawler);
+            Hold(crawler, jet.transform.position + jet.transform.forward * 10f);
+            float life = crawler.Damageable.CurrentLife;
+            Assert.Equal("", Do("press Ability1"));
+            Run(1f);
+            Assert.Equal("", Do("release Ability1"));
+            Assert.True(crawler.Damageable.CurrentLife < life);
+        }
+
+        [Fact]
         public void TheRpgSoldiersAttackStickLiftsItWithItsJetpackAndItsRocketHurtsAMonsterItFliesInto()
         {
             BaseUnit rpgSoldier = Play("UnitButton#8");
