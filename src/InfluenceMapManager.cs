@@ -87,12 +87,16 @@ public class InfluenceMapManager : MonoSingleton<InfluenceMapManager>
     }
 
     /// <summary>
-    /// Lays new graphs over new bounds; the old graphs and maps are dropped and FullReset asks their
-    /// owners for new ones.
+    /// Lays new graphs over new bounds; the old graphs leave the pathfinder, the maps are dropped and
+    /// FullReset asks their owners for new ones.
     /// </summary>
     public void RebuildAllGraphs(Bounds bounds)
     {
         SetupBounds(bounds);
+        foreach (GridGraph graph in _graphs.Values)
+        {
+            AstarPath.active.RemoveGraph(graph);
+        }
         _graphs.Clear();
         _maps.Clear();
         if (FullReset != null)

@@ -25,12 +25,26 @@ public class AstarPath : MonoBehaviour
     }
 
     /// <summary>
-    /// Gives the graph the next graph index; seekers search it from then on.
+    /// Gives the graph the first free graph index; seekers search it from then on.
     /// </summary>
     public void AddGraph(GridGraph graph)
     {
-        graph.graphIndex = (uint)data.Graphs.Count;
-        data.Graphs.Add(graph);
+        int index = data.Graphs.IndexOf(null);
+        if (index < 0)
+        {
+            index = data.Graphs.Count;
+            data.Graphs.Add(null);
+        }
+        data.Graphs[index] = graph;
+        graph.graphIndex = (uint)index;
+    }
+
+    /// <summary>
+    /// Takes the graph out: no seeker finds it, and its index goes to the next graph added.
+    /// </summary>
+    public void RemoveGraph(GridGraph graph)
+    {
+        data.Graphs[(int)graph.graphIndex] = null;
     }
 
     /// <summary>
@@ -38,7 +52,7 @@ public class AstarPath : MonoBehaviour
     /// </summary>
     public void UpdateGraphs(Bounds bounds)
     {
-        foreach (GridGraph graph in data.Graphs)
+        foreach (GridGraph graph in data.Graphs.Where(g => g != null))
         {
             graph.Scan(bounds);
         }

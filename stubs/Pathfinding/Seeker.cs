@@ -36,7 +36,7 @@ namespace Pathfinding
         public Path StartPath(Vector3 start, Vector3 end, OnPathDelegate callback, int graphMask)
         {
             GridGraph graph = AstarPath.active.data.Graphs
-                .Where(g => (graphMask & (1 << (int)g.graphIndex)) != 0 && g.GetNearestForce(start, NNConstraint.Default).node != null)
+                .Where(g => g != null && (graphMask & (1 << (int)g.graphIndex)) != 0 && g.GetNearestForce(start, NNConstraint.Default).node != null)
                 .OrderBy(g => (g.GetNearestForce(start, NNConstraint.Default).node.position - start).sqrMagnitude)
                 .FirstOrDefault();
             var path = new Path();

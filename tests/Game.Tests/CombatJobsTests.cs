@@ -140,6 +140,46 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void InALaterRoundTheMonsterBotsHeadForThatRoundsDefensePointOnNoMoreGraphsThanTheFirst()
+        {
+            // A server with its bots, its first round cut short: the next round's defense point is the only one
+            // the bots know, the monster bots walk to it, and the rebuilt graphs take the indices the old ones left.
+            MatchJoinTests.LoadGameScene();
+            GlobalConfigManager.instance.UpdateConfig(_server.State.Data.ServerParams.ToObject<Assets.Scripts.Networking.Meta.Objects.ServerParams>());
+            GlobalConfigManager.instance.InitialUnitSelectionTime = 1;
+            GlobalConfigManager.instance.RoundTime = 2;
+            Func<uint> highestGraph = () => UnityEngine.Object.FindObjectsOfType<InfluenceMapDirectives>().Where(directives => directives.InfluenceMap != null).Max(directives => directives.InfluenceMap.Graph.graphIndex);
+            var graphsByRound = new List<uint>();
+            Action<GameStateType> onState = state =>
+            {
+                if (state == GameStateType.RoundOver)
+                {
+                    graphsByRound.Add(highestGraph());
+                    GlobalConfigManager.instance.RoundTime = 60;
+                }
+            };
+            CobraStateMachine.GameStateChanged += onState;
+            try
+            {
+                WelrenexNetworkManager.Instance.SimpleServer();
+                MatchJoinTests.RunUntil(() => graphsByRound.Count == 1 && CobraStateMachine.Instance.GameState == GameStateType.Running
+                    && UnitManager.MonsterUnits.Count(unit => unit.Damageable.IsAlive) == 2, 30, 0.1f);
+                Building defensePoint = UnityEngine.Object.FindObjectOfType<DefensePoint>().GetComponent<Building>();
+                Assert.Equal(new[] { defensePoint }, BuildingManager.Instance.DefensePoints);
+                BaseUnit[] monsters = UnitManager.MonsterUnits.Where(unit => unit.Damageable.IsAlive).ToArray();
+                Func<BaseUnit, float> distance = monster => Vector3.Distance(monster.transform.position, defensePoint.transform.position);
+                float[] before = monsters.Select(distance).ToArray();
+                Run(20f);
+                Assert.All(monsters, monster => Assert.True(distance(monster) < before[Array.IndexOf(monsters, monster)] - 15f, monster.Type + " at " + monster.transform.position));
+                Assert.Equal(graphsByRound[0], highestGraph());
+            }
+            finally
+            {
+                CobraStateMachine.GameStateChanged -= onState;
+            }
+        }
+
+        [Fact]
         public void AChosenUnitSpawnsDiesShowsTheRespawnScreenAndComesBack()
         {
             BaseUnit mech = Play("UnitButton#4");

@@ -26,11 +26,26 @@ namespace UnityEngine
         /// <summary>Called when this component's game object stops being active in the hierarchy.</summary>
         internal virtual void OnDeactivated() { }
 
+        private bool _tornDown;
+
         internal override void DestroyNow()
         {
             if (IsDestroyed) return;
+            TearDown();
+            Detach();
+        }
+
+        /// <summary>Its OnDisable and OnDestroy, once; its siblings still find it until it is detached.</summary>
+        internal void TearDown()
+        {
+            if (_tornDown) return;
+            _tornDown = true;
             if (gameObject.activeInHierarchy) OnDeactivated();
             OnDestroyed();
+        }
+
+        internal void Detach()
+        {
             gameObject.Components.Remove(this);
             base.DestroyNow();
         }

@@ -152,7 +152,10 @@ namespace UnityEngine
             if (IsDestroyed) return;
             if (activeInHierarchy) PropagateActive(false);
             foreach (Transform child in transform.Children.ToArray()) child.gameObject.DestroyNow();
-            foreach (Component c in Components.ToArray()) c.DestroyNow();
+            // As in the engine, every component gets its OnDestroy while its siblings can still be found; then all go.
+            Component[] components = Components.ToArray();
+            foreach (Component c in components) if (!c.IsDestroyed) c.TearDown();
+            foreach (Component c in components) if (!c.IsDestroyed) c.Detach();
             transform.DetachFromParent();
             base.DestroyNow();
         }
