@@ -490,19 +490,20 @@ namespace Game.Tests
             BaseUnit gunner = PlayerControllerClient.Me.Unit;
             Assert.False(turret.IsFree);
 
-            // The turret turns with the stick and its gun hits a monster that way.
-            BaseUnit crawler = Monster(UnitType.Crawler);
-            Hold(crawler, gunner.transform.position + new Vector3(-6f, 0f, -6f));
-            float life = crawler.Damageable.CurrentLife;
-            Stick("MovementJoystick", crawler.transform.position - gunner.transform.position);
+            // The turret turns with the stick and its gun hits a monster that way (a bruiser: the bug minions that gather
+            // round a crawler would take the shots, and a dead one's body stops them for the seconds it stays).
+            BaseUnit bruiser = Monster(UnitType.Bruiser);
+            Hold(bruiser, gunner.transform.position + new Vector3(-6f, 0f, -6f));
+            float life = bruiser.Damageable.CurrentLife;
+            Stick("MovementJoystick", bruiser.transform.position - gunner.transform.position);
             Assert.Equal("", Do("press Ability1"));
-            for (int second = 0; second < 8 && crawler.Damageable.CurrentLife >= life; second++)
+            for (int second = 0; second < 8 && bruiser.Damageable.CurrentLife >= life; second++)
             {
                 Run(1f);
             }
             Assert.Equal("", Do("release Ability1"));
             Assert.Equal("", Do("stick MovementJoystick 0 0"));
-            Assert.True(crawler.Damageable.CurrentLife < life);
+            Assert.True(bruiser.Damageable.CurrentLife < life);
 
             Assert.Equal("", Do("click MountButton"));
             Run(3f);
