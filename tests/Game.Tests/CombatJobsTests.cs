@@ -456,8 +456,10 @@ namespace Game.Tests
                     MountNearestTurret(PlayerControllerClient.Me.Unit, run);
                     BaseUnit gunner = PlayerControllerClient.Me.Unit;
 
-                    // The bots' monsters come near; the gun, turned to one with the stick, hurts it.
-                    Func<BaseUnit> near = () => UnitManager.MonsterUnits.FirstOrDefault(unit => unit.Damageable.IsAlive && Vector3.Distance(unit.transform.position, gunner.transform.position) < 16f);
+                    // The bots' monsters come near, where they stop at about the gun's range; the gun, turned to one with the
+                    // stick, hurts it (a bruiser first: the bodies of a crawler's dead bug minions stop the gun's rays).
+                    Func<BaseUnit> near = () => UnitManager.MonsterUnits.Where(unit => unit.Damageable.IsAlive && Vector3.Distance(unit.transform.position, gunner.transform.position) < 16f)
+                        .OrderBy(unit => unit.Type != UnitType.Bruiser).FirstOrDefault();
                     for (int step = 0; step < 250 && near() == null; step++)
                     {
                         Do("wait 0.2");
@@ -465,7 +467,7 @@ namespace Game.Tests
                     BaseUnit monster = near();
                     float life = monster.Damageable.CurrentLife;
                     Assert.Equal("", Do("press Ability1"));
-                    for (int step = 0; step < 25 && monster.Damageable.CurrentLife >= life; step++)
+                    for (int step = 0; step < 60 && monster.Damageable.CurrentLife >= life; step++)
                     {
                         Stick("MovementJoystick", monster.transform.position - gunner.transform.position);
                         Do("wait 0.2");
