@@ -51,6 +51,13 @@ namespace Game.Tests
             MatchJoinTests.NewPlayer(_server);
             MatchJoinTests.HostWithMetaLogin();
             MatchJoinTests.RunUntil(() => Do("screen").Contains("[SharedElements] Armory"), 20);
+            if (Do("screen").Contains("Title \"Monsters\""))
+            {
+                // A slow start can make the player one of the first round's monsters: a short round, and the next
+                // round's monsters are others.
+                GlobalConfigManager.instance.RoundTime = 1;
+                MatchJoinTests.RunUntil(() => Do("screen").Contains("Title \"Army\""), 40);
+            }
             GlobalConfigManager.instance.RoundTime = 120;
             if (unitButton != null)
             {
