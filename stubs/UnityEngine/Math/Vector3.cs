@@ -104,7 +104,7 @@ namespace UnityEngine
             float angle = Angle(current, target) * Mathf.Deg2Rad;
             if (angle <= maxRadiansDelta) return target.normalized * length;
             Vector3 axis = Cross(current, target);
-            // Opposite vectors: a flat one turns about the vertical (up, less its part along current), a vertical one about x.
+            // Opposite vectors: a flat one turns about the vertical (up, less its part along current), a vertical one about z.
             if (axis.sqrMagnitude < 1E-10f) axis = Mathf.Abs(current.normalized.y) < 0.99f ? up - current.normalized * current.normalized.y : Cross(current, right);
             return Quaternion.AngleAxis(maxRadiansDelta * Mathf.Rad2Deg, axis) * current.normalized * length;
         }
