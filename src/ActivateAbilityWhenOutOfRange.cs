@@ -24,8 +24,8 @@ public class ActivateAbilityWhenOutOfRange : Action
 
     public override TaskStatus OnUpdate()
     {
-        // Readiness is read from ability 1, whatever AbilityIndex is set to.
-        if (!_unit.GetAbilityByIndex(1).Cooldown.IsReady)
+        // Readiness is read from the ability at AbilityIndex.
+        if (!_unit.GetAbilityByIndex(AbilityIndex.Value).Cooldown.IsReady)
         {
             return TaskStatus.Failure;
         }
