@@ -9,8 +9,8 @@ namespace Assets.Scripts.AI.Behaviors
 
         public override TaskStatus OnUpdate()
         {
-            // Checks the shared variable, not its value, so a null unit still throws.
-            if (Unit != null && PathSeeker.IsDone())
+            // Checks the shared variable and its value before seeking.
+            if (Unit != null && Unit.Value != null && PathSeeker.IsDone())
             {
                 SeekTarget(Unit.Value.transform.position);
             }
