@@ -68,6 +68,12 @@ namespace Assets.Scripts.AI.Behaviors
             }
 
             var targetPrediction = PredictionManager.instance.GetPredictionPack(target.Unit.BaseUnit);
+
+            if (targetPrediction == null)
+            {
+                return TaskStatus.Failure;
+            }
+
             // Speed times flight time gives the lead: 3 units per second over 2 seconds puts the
             // aim 6 units along the path.
             var speedPerSecond = targetPrediction.Speedometer.GetCurrentSpeed();
