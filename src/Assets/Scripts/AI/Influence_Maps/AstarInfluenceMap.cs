@@ -286,17 +286,19 @@ namespace Assets.Scripts.AI.Influence_Maps
         {
             for (int i = 0; i < mask.Mask.ValueIndexesLength; i++)
             {
-                if (!_finalMask.ContainsIndex(i))
+                int maskIndex = mask.Mask.ValueIndexes[i];
+
+                if (!_finalMask.ContainsIndex(maskIndex))
                 {
                     continue;
                 }
 
                 // The multiplier blends the mask toward 1. Multiplier 0 leaves the value
                 // unchanged, and mask 0.4 with multiplier 0.5 scales it by 0.7.
-                float value = mask.Multiplier * (mask.Mask[i] - 1) + 1;
-                value *= _finalMask.CheapGet(i);
+                float value = mask.Multiplier * (mask.Mask[maskIndex] - 1) + 1;
+                value *= _finalMask.CheapGet(maskIndex);
 
-                _finalMask[i] = value;
+                _finalMask[maskIndex] = value;
             }
         }
 
