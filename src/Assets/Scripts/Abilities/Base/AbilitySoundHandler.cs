@@ -149,6 +149,7 @@ namespace Assets.Scripts.Abilities.Base
 
             // Cancels a running fade-out so it cannot stop the source after the new loop starts.
             StopAllCoroutines();
+            _autoStopCoroutine = null;
 
             InternalPlayOneShot(_startClip);
             TryPlayLoopedSound();
@@ -164,9 +165,10 @@ namespace Assets.Scripts.Abilities.Base
 
             _isPlayingLoop = false;
 
-            // Stops any fade-in and the auto-stop coroutine; _autoStopCoroutine stays set, so
-            // later auto-stops are not started again.
+            // Stops any fade-in and the auto-stop coroutine, and clears _autoStopCoroutine so
+            // later auto-stops can start again.
             StopAllCoroutines();
+            _autoStopCoroutine = null;
 
             StartCoroutine(FadeLoopSound(false));
             InternalPlayOneShot(_endClip);
