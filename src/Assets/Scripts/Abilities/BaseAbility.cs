@@ -388,7 +388,9 @@ namespace Assets.Scripts.Abilities
 
         protected float GetActivationRemoteDelay()
         {
-            if (OwningBaseUnit == null || !isServer)
+            if (OwningBaseUnit == null || !isServer
+                || OwningBaseUnit.PlayerController == null
+                || OwningBaseUnit.PlayerController.ServerController == null)
             {
                 return 0;
             }
@@ -691,9 +693,9 @@ namespace Assets.Scripts.Abilities
 
         private bool TryHandleRampup()
         {
-            if (!IsHoldRelease)
+            if (!IsChargeReleaseWeapon)
             {
-                // For hold-release abilities this short-circuit is skipped, so rampup always
+                // For charge-release abilities this short-circuit is skipped, so rampup always
                 // accumulates and never reports ready here.
                 if (_rampupTime <= 0 || AccumelatedRampupTime >= _rampupTime)
                 {
