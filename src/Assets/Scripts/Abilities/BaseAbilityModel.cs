@@ -94,7 +94,7 @@ namespace Assets.Scripts.Abilities
 			{
 				_whileActiveParticleSystemLifetime -= Time.deltaTime;
 
-				yield return new WaitForSeconds(Time.deltaTime);
+				yield return null;
 			}
 
 			// The countdown can end below zero, so it is reset to exactly zero for the next run.
