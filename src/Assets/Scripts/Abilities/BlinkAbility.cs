@@ -30,7 +30,8 @@ namespace Assets.Scripts.Abilities
 		[SerializeField]
 		private int _maxIterationsToFindSuitableLandingLocation = 6;
 		/// <summary>
-		/// Client-only visual delay before the unit reappears; it is not serialized to Json.
+		/// Client-only visual delay after the teleport (at _blinkDelay) before the unit reappears;
+		/// it is not serialized to Json.
 		/// </summary>
 		[Tooltip("Show teleported unit in new position after delay")]
 		[Range(0.1f, 0.5f)]
@@ -122,7 +123,7 @@ namespace Assets.Scripts.Abilities
 		protected override void ActivateClientEffects(PlayerInputCommandInput input)
 		{
 			BlinkFx();
-			StartCoroutine(EndBlink(_showUpDelay));
+			StartCoroutine(EndBlink(_blinkDelay + _showUpDelay));
 		}
 	}
 }
