@@ -15,8 +15,8 @@ namespace Assets.Scripts.Abilities.Simple_Attributes
     public class SimpleAbilityAttribute
     {
         /// <summary>
-        /// Shared across all instances, keyed by component name, attribute type and field name, so
-        /// two components with the same name and field share one FieldInfo.
+        /// Shared across all instances, keyed by component type, attribute type and field name, so
+        /// two components of the same type and field share one FieldInfo.
         /// </summary>
         private static readonly Dictionary<string, FieldInfo> CachedFields = new Dictionary<string, FieldInfo>();
 
@@ -149,7 +149,7 @@ namespace Assets.Scripts.Abilities.Simple_Attributes
 
         private string GetHash()
         {
-            return $"{Component.name}{Type}{FieldName}";
+            return $"{Component.GetType().FullName}{Type}{FieldName}";
         }
 
         /// <summary>
