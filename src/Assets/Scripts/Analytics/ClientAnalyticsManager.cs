@@ -1191,6 +1191,11 @@ namespace Assets.Scripts.Analytics
                 PopulateCobraBasePlayerEventData(cobraAbstractPlayerEvent);
             }
 
+            if (_analyticsManager == null)
+            {
+                return;
+            }
+
             if (immediate)
             {
                 _analyticsManager.LogImmediateEvent(analyticsEvent);
