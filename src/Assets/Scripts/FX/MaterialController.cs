@@ -95,17 +95,17 @@ namespace Assets.Scripts.FX
         #region Methods
 
         /// <summary>
-        /// Assigning a material replaces the copy but leaves the renderer list as it is, unless the
-        /// list has never been built.
+        /// Assigning a material replaces the copy with a copy of it, so the asset stays untouched,
+        /// but leaves the renderer list as it is, unless the list has never been built.
         /// </summary>
         public void SetMaterial(Material material)
         {
-            _sharedMaterial = material;
-
             if (_renderers == null)
             {
                 TryGetRenderers();
             }
+
+            _sharedMaterial = material ? new Material(material) : null;
 
             UpdateMaterials();
         }
@@ -271,7 +271,7 @@ namespace Assets.Scripts.FX
         public IEnumerator TweenAdditive(Color additiveColor, float startMagnitude, float endMagnitude, float tweenDuration, EaseType easeType = EaseType.linear)
         {
             SetAdditiveColor(additiveColor);
-            yield return TweenMaterialProperty(MaterialProperty.AdditiveColor, startMagnitude, endMagnitude, tweenDuration, easeType); 
+            yield return TweenMaterialProperty(MaterialProperty.AdditiveMagnitude, startMagnitude, endMagnitude, tweenDuration, easeType); 
             ResetAdditiveColor();
         }
 
