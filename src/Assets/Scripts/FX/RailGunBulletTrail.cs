@@ -16,6 +16,7 @@ namespace Assets.Scripts.FX
         #region Members
 
         private LineRenderer _lineRenderer;
+        private Vector3 _originalScale;
 
         [SerializeField] private float _fadeDelayTime = 1f;   //The amount of time to wait before the trail starts to fade.
         [SerializeField] private float _fadeOutTime = 0.5f;    //The time is will take the trail to fade.
@@ -27,6 +28,7 @@ namespace Assets.Scripts.FX
         private void Awake()
         {
             _lineRenderer = GetComponent<LineRenderer>();
+            _originalScale = transform.localScale;
         }
 
         #endregion
@@ -55,13 +57,14 @@ namespace Assets.Scripts.FX
         {
             if (isRemoteProjectile)
             {
-                // The scale is multiplied, not set, and ResetObject does nothing, so a pooled
-                // trail reused for remote shots grows again on each use.
-                transform.localScale *= EffectManager.Instance.RemoteEffectScaleMultiplier;
+                // The scale is set from the original scale, so a pooled trail keeps the
+                // same size on each use.
+                transform.localScale = _originalScale * EffectManager.Instance.RemoteEffectScaleMultiplier;
                 _lineRenderer.sharedMaterial = EffectManager.Instance.RemoteBulletMaterial;
             }
             else
             {
+                transform.localScale = _originalScale;
                 _lineRenderer.sharedMaterial = EffectManager.Instance.LocalBulletMaterial;
             }
 
