@@ -92,12 +92,12 @@ namespace Assets.Scripts.LevelDesign
 
             if (boxCollider)
             {
-                var isZeroRotation = selectedZoneElement.Rotation == 0;
+                var isQuarterTurn = Mathf.Abs(selectedZoneElement.Rotation) % 180 == 90;
 
-                // A rotated element swaps its footprint axes. With a scale of 20 by 40 and
+                // A quarter-turned element swaps its footprint axes. With a scale of 20 by 40 and
                 // Rotation 90, the collider becomes 40 by 20.
-                var x = !isZeroRotation ? scale.z : scale.x;
-                var z = !isZeroRotation ? scale.x : scale.z;
+                var x = isQuarterTurn ? scale.z : scale.x;
+                var z = isQuarterTurn ? scale.x : scale.z;
 
                 boxCollider.size = new Vector3(
                     x,

@@ -20,7 +20,8 @@ namespace Assets.Scripts.LevelDesign
         public Vector2 Size;
         public GameObject Prefab;
         /// <summary>
-        /// Yaw in degrees. Any value other than 0 makes ZoneCell swap the collider's x and z size.
+        /// Yaw in degrees. A quarter turn (90 or 270) makes ZoneCell swap the collider's x and z
+        /// size; 0 and 180 keep it.
         /// </summary>
         public int Rotation;
 
