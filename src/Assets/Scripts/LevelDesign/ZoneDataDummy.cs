@@ -313,8 +313,8 @@ namespace Assets.Scripts.LevelDesign
             // cell is not covered twice.
             _currentStartPosition = new Vector3(_lastCellBufferZ, 0, 0);
 
-            // Ends only when CreateZoneCell reports the strip full; if no element fits, the
-            // returned size is zero, the position does not advance and this never exits.
+            // Ends when CreateZoneCell reports the strip full, or when no element fits the
+            // remaining space.
             while (true)
             {
                 var stripFinished = CreateZoneCell(_currentStartPosition, holder, stripLength, outlineDepth, outlineWidth);
@@ -330,6 +330,9 @@ namespace Assets.Scripts.LevelDesign
         private bool CreateZoneCell(Vector3 startPosition, GameObject holder, float stripLength, float outlineDepth, float outlineWidth)
         {
             var randomSlice = GetCellSize(startPosition, stripLength, outlineDepth, outlineWidth);
+
+            // Nothing fits the remaining space, so the strip ends here.
+            if (randomSlice == Vector3.zero) return true;
 
             // The cell at the origin is the first of the first strip; its depth is kept for the
             // corner fix and the shortened last strip.
