@@ -172,9 +172,10 @@ namespace Assets.Scripts.Lobby.Armory
 
         public void RunAttributeValueFromZero()
         {
-            // Animates from zero to the stored value without the Cooldown division used in
+            // Animates from zero to the stored value, with the same Cooldown division used in
             // RefreshData.
-            StartCoroutine(FastTween.Tween(0, _currentValue, RUNNING_NUMBER_TIME, SetAttribteText, TweenEases.EaseType.linear));
+            var targetValue = AttributeType == SimpleAttributeType.Cooldown ? _currentValue / 100 : _currentValue;
+            StartCoroutine(FastTween.Tween(0, targetValue, RUNNING_NUMBER_TIME, SetAttribteText, TweenEases.EaseType.linear));
         }
 
         private void SetAttribteText(float value)
