@@ -53,7 +53,8 @@ namespace Assets.Scripts.Lobby.Armory
         private void TryGetSpawnableAttributes()
         {
             // Only spawn abilities have a second attribute source; others leave
-            // _secondaryAttributes as it was.
+            // _secondaryAttributes empty.
+            _secondaryAttributes = null;
             var spawnableAbilityPrefab = _displyedAbilityPrefab as SpawnAbility;
 
             if (spawnableAbilityPrefab == null)
