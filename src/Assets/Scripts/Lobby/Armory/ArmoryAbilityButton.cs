@@ -461,6 +461,7 @@ namespace Assets.Scripts.Lobby.Armory
 
             _armoryItemData = armoryItemData;
             DisplayAbility();
+            RefreshProgressbar();
         }
 
         private void SetAttributes(AbilityType abilityType)
