@@ -158,6 +158,12 @@ namespace Assets.Scripts.Lobby.Chest_Buttons
                 return;
             }
             
+            if (Timer != null)
+            {
+                Timer.Dispose();
+                Timer = null;
+            }
+
             BaseChestData = baseChestData;
             TimeUntilNextChest = baseChestData.NextChest;
             // Must run before IsAvailableForClaim is read, because subclasses derive availability
@@ -231,8 +237,8 @@ namespace Assets.Scripts.Lobby.Chest_Buttons
         {
             Button.interactable = false;
             TimeUntilNextChest = timeUntilNextDailyChest;
-            // A new Timer is created on each call without disposing the previous one here;
-            // OnTimerTick ignores ticks unless the state is still TimerRefresh.
+            // Setup disposes any earlier Timer before this runs; OnTimerTick ignores ticks
+            // unless the state is still TimerRefresh.
             Timer = new Timer(TimeUntilNextChest, OnTimerTick, true, OnTimerCompleted);
             SetTextsVisibility(true);
         }
