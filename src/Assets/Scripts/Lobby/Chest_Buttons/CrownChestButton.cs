@@ -119,11 +119,12 @@ namespace Assets.Scripts.Lobby.Chest_Buttons
         {
             if (DailyChestStateType == DailyChestStateType.TimerRefresh)
             {
-                // The container is hidden here but never reactivated in this class.
+                // The container is hidden here and shown again in every other state.
                 _progressBarContainer.SetActive(false);
                 return;
             }
 
+            _progressBarContainer.SetActive(true);
             for (int i = 0; i < ProgressionBars.Length; i++)
             {
                 // Bar i shows once points exceed i; with 3 points bars 0, 1 and 2 are shown.
