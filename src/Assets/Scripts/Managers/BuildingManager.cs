@@ -123,8 +123,8 @@ namespace Assets.Scripts.Managers
                 return;
             }
 
-            var building = GetBuilding(buildingIndex);
-            if (building == null)
+            Building building;
+            if (!_buildingToIndexDictionary.TryGetValue(buildingIndex, out building) || building == null)
             {
                 Debug.LogErrorFormat("Tried to kill building with index: {0}, but building is null", buildingIndex);
                 return;
