@@ -176,7 +176,7 @@ namespace Assets.Scripts.Managers
         /// entry exists, the lookup is repeated on every access and returns null.
         /// </summary>
         public CameraData DefaultCameraData { get { return _defaultCameraData == null ? _defaultCameraData = _unitDatas.Find(unitData => unitData.UnitType == UnitType.Soldier) : _defaultCameraData; } }
-        public float CameraRotationY { get { return _rotationPivot.rotation.y; } }
+        public float CameraRotationY { get { return _rotationPivot.eulerAngles.y; } }
         public Transform CurrentFollowTarget { get { return _followTarget; } }
         public bool IsAnyMonsterInRange { get { return MonstersInRange(); } }
         public bool IsMonsterInRange(BaseMonster baseMonster) => _currentMonstersInRange.Contains(baseMonster);
@@ -559,13 +559,13 @@ namespace Assets.Scripts.Managers
             // Looks up by the followed unit's type. Callers must assign _followTargetBaseUnit
             // before calling this, because the parameter itself is not used in the lookup.
             _currentCameraData = _unitDatas.Find(x => x.UnitType == _followTargetBaseUnit.Type);
-            // Movement lerping is only used for the local player's own unit and never for
-            // HumveeGunner.
-            _lerpCameraMovement = _followTargetBaseUnit.IsMine && _currentCameraData.UnitType != UnitType.HumveeGunner;
             if (_currentCameraData == null)
             {
                 _currentCameraData = DefaultCameraData;
             }
+            // Movement lerping is only used for the local player's own unit and never for
+            // HumveeGunner.
+            _lerpCameraMovement = _followTargetBaseUnit.IsMine && _currentCameraData.UnitType != UnitType.HumveeGunner;
         }
 
         private void UpdateCameraData(CinematicLabel cinematicLabel)
