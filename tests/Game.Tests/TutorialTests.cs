@@ -66,7 +66,7 @@ namespace Game.Tests
                 Assert.Contains("(hand pointer)", HostCommands.Execute("screen"));
 
                 // The main gun no longer hurts: the grenade, armed by its button, lands where the hand points at the monster.
-                for (int i = 0; i < 6 && TutorialStepBehaviour.Instance is GamePhaseIntroduceSecondaryAbilityAndKillMonsterStep; i++)
+                for (int i = 0; i < 10 && TutorialStepBehaviour.Instance is GamePhaseIntroduceSecondaryAbilityAndKillMonsterStep; i++)
                 {
                     HostCommands.Execute("press Ability2");
                     HostCommands.Execute("wait 0.1");

@@ -56,10 +56,10 @@ namespace Assets.Scripts.Managers
                     // give 1 - 0.6 = 0.4.
                     var radiusPercent = 1f - Mathf.Clamp01((blastRadius - Vector3.Distance(closestPointAtCenter, blastCenterPosition)) / blastRadius);
                     var evaluatedCurve = Mathf.Clamp01(damageFalloffCurve.Evaluate(radiusPercent));
-                    // With a curve the damage is doubled by the critical multiplier, so a curve
-                    // value of 1 deals twice explosionDamage. Without a curve, the base damage is
-                    // dealt at any distance.
-                    targetDamage = explosionDamage * CRITICAL_HIT_DAMAGE_MULTIPLIER * evaluatedCurve;
+                    // With a curve the damage is scaled by the curve value, so a curve value of 1
+                    // deals explosionDamage. Without a curve, the base damage is dealt at any
+                    // distance.
+                    targetDamage = explosionDamage * evaluatedCurve;
 
                     if (targetDamage <= 0)
                         continue;
