@@ -68,8 +68,9 @@ namespace Assets.Scripts.Managers
       _destroyedObjectives = 0;
       
       foreach (var portal in PortalsManager.Instance.AvailablePortals) {
-        // These handlers are never removed here, so running this more than once adds duplicate
-        // subscriptions and counts one destroyed portal more than once.
+        // The handler is removed before it is added, so running this more than once keeps a
+        // single subscription per portal.
+        portal.Building.Damageable.Died -= OnPortalDestroyed;
         portal.Building.Damageable.Died += OnPortalDestroyed;
       }
 
