@@ -588,11 +588,14 @@ namespace Assets.Scripts.Managers
 		{
 			// The events are static and outlive this instance, so subscribers are dropped here so
 			// that none are held into the next scene.
-			PostSegmentSpawnServer = null;
-			PostSegmentSpawnClient = null;
-			ClientJoinedActiveRound = null;
-            ClientReconnectedDuringSameRound = null;
-            GameBoundsChanged = null;
+			if (Instance == this)
+			{
+				PostSegmentSpawnServer = null;
+				PostSegmentSpawnClient = null;
+				ClientJoinedActiveRound = null;
+				ClientReconnectedDuringSameRound = null;
+				GameBoundsChanged = null;
+			}
 			// This unsubscribes from the events subscribed to in OnStartServer.
 			ScorchedEarthManager.Instance.BlockDestroyed -= OnBlockDestroyed;
 			PlayerControllerServer.PlayerLoggedIn -= OnPlayerLoggedIn;
