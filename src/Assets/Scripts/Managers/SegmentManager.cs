@@ -491,23 +491,23 @@ namespace Assets.Scripts.Managers
             // Asset Switch for City Props
             if (cell.Type == CellType.CityProp)
             {
-                prefabToSpawn = GameResourceManager.CityPropsResourceManager.GetPrefab(cell.CityPropType).gameObject;
+                prefabToSpawn = GameResourceManager.CityPropsResourceManager.GetPrefab(cell.CityPropType)?.gameObject;
             }
             else if (Equals(cell.Type, CellType.Building))
             {
-                prefabToSpawn = GameResourceManager.BuildingResourceManager.GetPrefab(cell.BuildingType).gameObject;
+                prefabToSpawn = GameResourceManager.BuildingResourceManager.GetPrefab(cell.BuildingType)?.gameObject;
             }
             else if (cell.Type == CellType.BoundsProp)
             {
-                prefabToSpawn = GameResourceManager.BoundsPropModelsResourceManager.GetPrefab(cell.BoundsPropType).gameObject;
+                prefabToSpawn = GameResourceManager.BoundsPropModelsResourceManager.GetPrefab(cell.BoundsPropType)?.gameObject;
             }
             else if (cell.Type == CellType.Rift)
             {
-                prefabToSpawn = GameResourceManager.RiftResourceManager.GetPrefab(cell.RiftType).gameObject;
+                prefabToSpawn = GameResourceManager.RiftResourceManager.GetPrefab(cell.RiftType)?.gameObject;
             }
             else
             {
-                prefabToSpawn = GameResourceManager.CellsResourceManager.GetPrefab(cell.Type).gameObject;
+                prefabToSpawn = GameResourceManager.CellsResourceManager.GetPrefab(cell.Type)?.gameObject;
             }
 
             if (prefabToSpawn == null)
