@@ -48,12 +48,18 @@ namespace Assets.Scripts.Networking
                 return;
             }
 
+            PlayerControllerServer oldPlayerController;
+            if (PlayerControllers.TryGetValue(sessionToken, out oldPlayerController))
+            {
+                HumanPlayers.Remove(oldPlayerController);
+            }
+
             // The indexer replaces any controller already held under this token instead of
             // throwing.
             PlayerControllers[sessionToken] = newPlayerController;
 
-            // Registering a human twice adds the same controller to the list twice, while the
-            // dictionary keeps one entry.
+            // Any controller previously held under this token has left the list, so the list
+            // keeps one entry per token like the dictionary.
             if (!newPlayerController.IsBot)
             {
                 HumanPlayers.Add(newPlayerController);
