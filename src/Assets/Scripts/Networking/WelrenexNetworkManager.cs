@@ -892,9 +892,9 @@ namespace Assets.Scripts.Networking
             var promise = new Promise<PlayerLeftResponse>();
 
             Action<Response<PlayerLeftResponse>> action = null;
-            // The handler unsubscribes itself on the first PlayerLeft response of any kind. A
-            // response for a different player rejects this promise instead of waiting for the
-            // matching one. Every pending call settles on that same first response.
+            // The handler unsubscribes itself on the first PlayerLeft response. A response for a
+            // different player subscribes it again, so this promise waits for the matching one.
+            // A bad response settles every pending call.
             action = playerLeftResponse =>
             {
                 InternalPlayerLeft -= action;
@@ -911,7 +911,8 @@ namespace Assets.Scripts.Networking
                     var message = string.Format("Received PlayerId: {0}, Expected: {1}",
                         playerLeftResponse.ResponseData.PlayerId,
                         playerId);
-                    promise.Reject(new Exception(message));
+                    Debug.Log(message);
+                    InternalPlayerLeft += action;
                 }
                 else
                 {
