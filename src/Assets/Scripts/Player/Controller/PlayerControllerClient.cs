@@ -369,7 +369,10 @@ namespace Assets.Scripts.Player.Controller
         {
             // Clearing Me lets WhenLocalUnitSpawned and WhenLocalControllerAssigned wait again for
             // the next local controller.
-            Me = null;
+            if (Me == this)
+            {
+                Me = null;
+            }
             ReceivedRoundOverResults = null;
             ReceivedReward = null;
             ReceivedReward = null;
