@@ -119,9 +119,29 @@ namespace Assets.Scripts.Serialization
             // never downloaded again.
             yield return TryLoadData(fileName, version, timeout);
 
-            // ReadDataZip throws if the download failed and no file exists; reject is never called
-            // on any path here.
-            var data = ReadDataZip(fileName);
+            // ReadDataZip throws if the download failed and no file exists, or if the zip is
+            // unreadable; reject is called in that case.
+            Dictionary<string, string> data = null;
+            Exception readError = null;
+            try
+            {
+                data = ReadDataZip(fileName);
+            }
+            catch (Exception e)
+            {
+                readError = e;
+            }
+
+            if (readError != null)
+            {
+                Debug.LogErrorFormat("EnsureGameResourcesVersion caught an exception: {0}", readError);
+                if (reject != null)
+                {
+                    reject(readError);
+                }
+                yield break;
+            }
+
             if (data == null)
             {
                 // On null data the promise is left neither resolved nor rejected.
