@@ -84,8 +84,12 @@ namespace Assets.Scripts.StateMachine
         }
         private void OnDestroy()
         {
-            // Clears every subscriber of the static event, not only this instance's.
-            CobraStateMachine.GameStateChanged = null;
+            // Only the live instance clears the static event; a duplicate removed in Awake leaves
+            // the live instance's subscribers alone.
+            if (Instance == this)
+            {
+                CobraStateMachine.GameStateChanged = null;
+            }
         }
         /// <summary>
         /// Returns no states once the list is already filled (a reconnecting client starts again),
