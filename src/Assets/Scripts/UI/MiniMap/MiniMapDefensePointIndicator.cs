@@ -113,6 +113,7 @@ namespace Assets.Scripts.UI.MiniMap
             // Stopping everything also kills a running flicker, so _flickerCoroutine must be
             // cleared whenever this happens or later damage will never flicker.
             StopAllCoroutines();
+            _flickerCoroutine = null;
             StartCoroutine(FadeIn());
         }
 
