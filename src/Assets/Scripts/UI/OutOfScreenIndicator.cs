@@ -97,7 +97,7 @@ namespace Assets.Scripts.UI {
         public void BindToTarget(Transform targetTransform)
         {
             _targetTransform = targetTransform;
-            _defensePointIcon.SetActive(true);
+            _defensePointIcon.SetActive(false);
             _currentIcon = _defensePointIcon;
             _currentArrow = _defensePointArrow;
             SetVisible(true);
