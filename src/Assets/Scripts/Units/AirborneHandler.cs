@@ -117,9 +117,9 @@ namespace Assets.Scripts.Units
             {
                 // Only the server schedules the automatic landing; CancelInvoke drops any earlier
                 // pending shutdown so the latest time wins.
+                CancelInvoke();
                 if (isAirborne && autoShutdownTime > 0)
                 {                
-                    CancelInvoke();
                     Invoke("AutoShutdown", autoShutdownTime);
                 }
             }
