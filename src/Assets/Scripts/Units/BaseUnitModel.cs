@@ -181,9 +181,9 @@ namespace Assets.Scripts.Units
                 var deltaMovement = Vector3.Distance(transform.position, _previousPosition);
                 // Normalised against 30% of the distance the unit could cover this frame, so
                 // anything at or above that fraction clamps to 1. Example: speed 10, deltaTime
-                // 0.02 gives 0.06; a 0.03 step gives 0.5. Zero speed or zero deltaTime divides by
-                // zero.
-                movementSpeed = Mathf.Clamp01(deltaMovement / (_unit.CalculatedMovementSpeed * Time.deltaTime * 0.3f));
+                // 0.02 gives 0.06; a 0.03 step gives 0.5. With zero speed or zero deltaTime, any
+                // movement clamps to 1 and standing still gives 0.
+                movementSpeed = deltaMovement > 0f ? Mathf.Clamp01(deltaMovement / (_unit.CalculatedMovementSpeed * Time.deltaTime * 0.3f)) : 0f;
             }
            
             Animator.TrySetFloat(AnimatorConsts.AnimatorParameterName.Movement, movementSpeed);
