@@ -224,6 +224,12 @@ namespace Assets.Scripts.Utils
                 return;
             }
 
+            if (_cooldown != null)
+            {
+                _cooldown.Activated -= Activated;
+                _cooldown.Ready -= CooldownOnReady;
+            }
+
             _ability = ability;
             _cooldown = ability.Cooldown;
 
