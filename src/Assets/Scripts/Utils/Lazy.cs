@@ -44,8 +44,8 @@ namespace Assets.Scripts.Utils
         {
             get
             {
-                // A null value means not yet created.
-                if (_value == null)
+                // A null value while the factory is still held means not yet created.
+                if (_value == null && _lazyFactoryMethod != null)
                 {
                     _value = _lazyFactoryMethod();
                     // The factory is dropped after its one call, so whatever it captured can be
