@@ -41,6 +41,7 @@ namespace Assets.Scripts.Utils.ObjectPool
             {
                 _container = new GameObject(prefab.name + " object pool").transform,
                 _adamPrefab = prefab,
+                _maxCount = maxCount,
                 _isUiElement = isUiElement
             };
 
