@@ -270,7 +270,7 @@ namespace Assets.Scripts.Weapons
             RaycastHit firePointHit;
             // Anything else on the mask hit first blocks the target; a target whose own collider
             // is not on this mask is blocked by whatever lies behind it.
-            if (Physics.Raycast(new Ray(firePoint, fireDirection), out firePointHit, _autoAimfiringRange, 587858176)
+            if (Physics.Raycast(new Ray(firePoint, fireDirection), out firePointHit, _autoAimfiringRange, _collisionLayerMask)
                 && firePointHit.transform != hit.transform)
             {
                 return false;
