@@ -26,7 +26,8 @@ namespace Assets.Scripts.Weapons
         /// </summary>
         protected override void FireWeapon(bool isFirstExecution, PlayerInputCommandInput input)
         {
-            StartCoroutine(FireDamageInterval(input, _startDelay));
+            if (isFirstExecution)
+                StartCoroutine(FireDamageInterval(input, _startDelay));
         }
 
         /// <summary>
