@@ -290,9 +290,9 @@ namespace Assets.Scripts.Weapons
             // drawn at full range instead.
             Vector3 hitPosition = position != Vector3.zero ? position : FirePosition + FireForwardDirection * _firingRange;
 
-            // The pool is created in Start only when a trail prefab is set; without one this Get
-            // throws.
-            var bulletFx = _bulletObjectPool.Get();
+            // The pool is created in Start only when a trail prefab is set; without one no trail
+            // is drawn.
+            var bulletFx = _bulletObjectPool != null ? _bulletObjectPool.Get() : null;
 
             Vector3 offset;
 
@@ -309,7 +309,10 @@ namespace Assets.Scripts.Weapons
 
             bool shouldReflectBullet = !isMine && OwningBaseUnit && OwningBaseUnit.Type.IsArmyUnitType();
 
-            bulletFx.Fire(offset, hitPosition, shouldReflectBullet);
+            if (bulletFx != null)
+            {
+                bulletFx.Fire(offset, hitPosition, shouldReflectBullet);
+            }
             
             // Ricochets are shown only for the local owner and only on hits that are Damageable
             // but not units.
