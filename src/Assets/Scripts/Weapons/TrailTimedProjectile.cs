@@ -21,11 +21,15 @@ namespace Assets.Scripts.Weapons
 
         protected float _lastTimeFactor;
 
-        protected float _fireTime;
+        protected float _fireTime = -1f;
 
         protected override void MoveProjectile()
         {
             // Reaches 1 when the warmup time has passed since _fireTime.
+            if (_fireTime < 0f)
+            {
+                _fireTime = Time.time;
+            }
             _timeFactor = (Time.time - _fireTime) / _warmupTime;
             ShowProjectileTrail(_timeFactor, _lastTimeFactor);
             base.MoveProjectile();
