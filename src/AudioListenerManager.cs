@@ -13,6 +13,7 @@ public class AudioListenerManager : MonoSingleton<AudioListenerManager>
     private AudioListener _crosshairAudioListener;
     private AudioListener _managerAudioListener;
     private AudioListener _unitAudioListener;
+    private bool _isSpectating;
 
     protected override void InternalInit()
     {}
@@ -21,12 +22,19 @@ public class AudioListenerManager : MonoSingleton<AudioListenerManager>
     {
         _managerAudioListener = GetComponent<AudioListener>();
         SpectatingManager.StartSpectating += OnStartSpectating;
+        SpectatingManager.StopSpectating += OnStopSpectating;
         PlayerControllerClient.LocalUnitSpawned += OnLocalUnitSpawned;
     }
 
     private void OnStartSpectating(GameObject spectatedGameObject)
     {
+        _isSpectating = true;
         SetUnitAudioListener(spectatedGameObject);
+    }
+
+    private void OnStopSpectating()
+    {
+        _isSpectating = false;
     }
 
     /// <summary>
@@ -77,6 +85,7 @@ public class AudioListenerManager : MonoSingleton<AudioListenerManager>
     /// </summary>
     private void OnLocalUnitSpawned()
     {
+        _isSpectating = false;
         var unit = PlayerControllerClient.Me.Unit;
         unit.AbilityRegisteredHandler(LocalUnitAbilityRegistered);
         unit.Damageable.Died += OnLocalUnitDied;
@@ -128,10 +137,16 @@ public class AudioListenerManager : MonoSingleton<AudioListenerManager>
     }
 
     /// <summary>
-    /// Clearing the target destroys the unit and crosshair listeners and re-enables the manager's.
+    /// While spectating, the listener belongs to the spectated target and is left alone; otherwise
+    /// clearing the target destroys the unit and crosshair listeners and re-enables the manager's.
     /// </summary>
     private void OnLocalUnitDestroyed(float timePlayed)
     {
+        if (_isSpectating)
+        {
+            return;
+        }
+
         SetUnitAudioListener(null);
     }
 
@@ -144,6 +159,7 @@ public class AudioListenerManager : MonoSingleton<AudioListenerManager>
     protected override void InternalOnDestroy()
     {
         SpectatingManager.StartSpectating -= OnStartSpectating;
+        SpectatingManager.StopSpectating -= OnStopSpectating;
         PlayerControllerClient.LocalUnitSpawned -= OnLocalUnitSpawned;
     }
 }
