@@ -826,7 +826,7 @@ public abstract class BaseUnit : CobraNetworkBehaviour, IResource<UnitType>, IBo
 
 	public bool IsAlliedWith(BaseUnit toCheck)
 	{
-		return (IsMonster && (toCheck.IsMonster || toCheck.IsMinion)) ||
+		return ((IsMonster || IsMinion) && (toCheck.IsMonster || toCheck.IsMinion)) ||
 		       (IsArmy && toCheck.IsArmy);
 	}
 
