@@ -161,9 +161,8 @@ public class BezierController : MonoBehaviour
 
         for (int i = 0; i < _numberOfNodes; i++)
         {
-            // t never reaches 1: with 5 nodes it takes 0, 0.2, … 0.8, so the last node stops short
-            // of the control point.
-            t = (float)i / (float)_numberOfNodes;
+            // t runs from 0 to 1, so the last node lands on the control point.
+            t = (float)i / (float)Mathf.Max(1, _numberOfNodes - 1);
 
             B.x = Degree2Bezier(startPos.x, weightedDirection.x, controlPoint.x, t);
             B.y = Degree2Bezier(startPos.y, weightedDirection.y, controlPoint.y, t);
@@ -186,10 +185,9 @@ public class BezierController : MonoBehaviour
     // Bezier curve two control point calc.
     private float Degree2Bezier(float p0, float p1, float p2, float t)
     {
-        // The (1-t)² term is multiplied by 1, not by p0, so the curve does not start exactly at
-        // p0.
+        // Evaluated relative to p0, so the curve starts exactly at p0.
         return p0 + (
-            Mathf.Pow(1 - t, 2f) * 1 + 2 * (1 - t) * t * p1 + Mathf.Pow(t, 2f) * (p2 - p0));
+            2 * (1 - t) * t * p1 + Mathf.Pow(t, 2f) * (p2 - p0));
     }
 
     /// <summary>
