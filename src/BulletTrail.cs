@@ -25,6 +25,8 @@ public class BulletTrail : BaseBulletTrail
 
 	#endregion
 
+	private Vector3 _baseScale;
+
 	#region Unity Methods
 
 	/// <summary>
@@ -32,6 +34,7 @@ public class BulletTrail : BaseBulletTrail
 	/// </summary>
 	private void Awake()
 	{
+		_baseScale = transform.localScale;
 		_bulletRenderer = GetComponentInChildren<MeshRenderer>();
 		// Without a renderer the trail cannot be shown, so the object is destroyed instead.
 		if (!_bulletRenderer)
@@ -79,13 +82,14 @@ public class BulletTrail : BaseBulletTrail
 
 		if (isRemoteProjectile)
 		{
-			// Scaling is cumulative on each remote fire, because ResetObject does not restore the
-			// scale.
-			transform.localScale *= EffectManager.Instance.RemoteEffectScaleMultiplier;
+			// Scaling is applied to the original scale on each remote fire, so it does not
+			// accumulate.
+			transform.localScale = _baseScale * EffectManager.Instance.RemoteEffectScaleMultiplier;
 			material = EffectManager.Instance.RemoteBulletMaterial;
 		}
 		else
 		{
+			transform.localScale = _baseScale;
 			material = EffectManager.Instance.LocalBulletMaterial;
 		}
 
