@@ -484,14 +484,14 @@ public class CapturePoint : NetworkBehaviour
     {
         base.OnStartClient();
 
+        // The progress bar is created before the hook calls below, so their bar updates apply to
+        // it; it starts hidden.
+        InitializeVisuals();
         // Hooks do not fire for the initial spawn state, so they are called by hand to apply it.
         OnIsContestedSyncVarChanged(_isContestedSyncVar);
         OnIsMonsterOnPointSyncVarChanged(_isMonsterOnPointSyncVar);
-        // The progress bar is created after the hook calls above, so their bar updates are skipped
-        // by the null checks and the bar starts hidden.
-        InitializeVisuals();
 
-        if (_capturePointState == CapturePointState.MonsterOccupying)
+        if (isServer)
         {
             return;
         }
@@ -514,9 +514,12 @@ public class CapturePoint : NetworkBehaviour
     [ClientRpc(channel = 4)]
     private void RpcPointCaptured()
     {
-        Destroy(_monsterCollider.gameObject);
-        enabled = false;
-        Captured.SafeInvoke(this, true);
+        if (!isServer)
+        {
+            Destroy(_monsterCollider.gameObject);
+            enabled = false;
+            Captured.SafeInvoke(this, true);
+        }
         SetBarrierDestroyed();
         SetIdleVisuals();
         SetProgressBarVisiblity(false);
