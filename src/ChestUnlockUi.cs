@@ -235,6 +235,10 @@ public class ChestUnlockUi : MonoBehaviour
                     .GetDynamicAbilityMetadataById(keyPairValue.Key).Rarity).ToDictionary(x => x.Key,
                 x => x.Value);
         }
+        else
+        {
+            _currentChestData.Items = new Dictionary<AbilityType, int>();
+        }
 
         _currentItemIndex = 0;
         _chestUnlockContainer.SetActive(true);
@@ -387,8 +391,8 @@ public class ChestUnlockUi : MonoBehaviour
     /// <summary>
     /// This is the reveal state machine: Item → Coins → Gems → summary. In the Item phase it stays
     /// on Item while unshown items remain. Once items run out, coins are shown only if the chest
-    /// has some, and otherwise the summary follows straight away. The Coins phase moves to Gems
-    /// only when gems are above zero.
+    /// has some, otherwise gems if it has some, and otherwise the summary follows straight away.
+    /// The Coins phase moves to Gems only when gems are above zero.
     /// </summary>
     private void TryShowNextFocusCard()
     {
@@ -400,6 +404,10 @@ public class ChestUnlockUi : MonoBehaviour
                     if (_currentChestData.Coins > 0)
                     {
                         _currentFocusCardType = CardType.Coins;
+                    }
+                    else if (_currentChestData.Gems > 0)
+                    {
+                        _currentFocusCardType = CardType.Gems;
                     }
                     else
                     {
