@@ -138,9 +138,9 @@ namespace Cobra.Script.UI.Animation
 
         public float GetFlyingAnimationDurationForAmount(int amount, float delayBetweenInstances)
         {
-            // The amount argument is ignored. For example, a duration of 2 with a delay of 0.5
-            // gives 2 + 2*0.5 = 3.
-            return _animationDuration + _animationDuration * delayBetweenInstances;
+            // The last copy starts (amount - 1) delays after the first. For example, a duration of 2
+            // with 3 copies and a delay of 0.5 gives 2 + 2*0.5 = 3.
+            return _animationDuration + (amount - 1) * delayBetweenInstances;
         }
     }
 }
