@@ -59,6 +59,8 @@ namespace Cobra.Scripts.UI.Store
 		
 		private StoreChestItemModel _chestModel;
 		
+		private int _detailsRequestId;
+		
 		public void Show(StoreChestItemModel chestModel, Action confirmCallback, Action closeCallback = null)
 		{
 			_chestModel = chestModel;
@@ -74,7 +76,14 @@ namespace Cobra.Scripts.UI.Store
 			// Input stays off until the details arrive, so the player cannot confirm before the
 			// contents are shown.
 			IsInputEnabled = false;
-			MetaServerWrapper.GetChestDetails((int) chestModel.ChestType, OnChestDetailsReceived);
+			int requestId = ++_detailsRequestId;
+			MetaServerWrapper.GetChestDetails((int) chestModel.ChestType, response =>
+			{
+				if (requestId == _detailsRequestId)
+				{
+					OnChestDetailsReceived(response);
+				}
+			});
 		}
 
 		/// <summary>
