@@ -96,14 +96,35 @@ namespace Cobra.Scripts.UI.Store
             // showing an empty card.
             var abilityModel = (StoreAbilityItemModel) Model;
 
-            // The default view is applied first and the sold-out look is layered on top; nothing
-            // here switches the sold-out elements back, so a card that leaves sold-out state keeps
-            // the grey material and toggled objects.
+            // The default view is applied first and the sold-out look is layered on top; when the
+            // item is available the sold-out elements are switched back.
             SetCardDefaultView(abilityModel);
 
             if (abilityModel.IsSoldOut)
             {
                 SetCardSoldOutInSoldOut();
+            }
+            else
+            {
+                SetCardAvailableView();
+            }
+        }
+
+        private void SetCardAvailableView()
+        {
+            foreach (var elementToRepaint in _imagesAffectedBySoldOutState)
+            {
+                elementToRepaint.material = null;
+            }
+
+            foreach (var elementToShow in _turnOffElementsInSoldOut)
+            {
+                elementToShow.SetActive(true);
+            }
+
+            foreach (var elementToHide in _turnOnElementsInSoldOut)
+            {
+                elementToHide.SetActive(false);
             }
         }
 
