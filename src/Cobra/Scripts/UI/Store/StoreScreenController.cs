@@ -82,9 +82,10 @@ namespace Cobra.Scripts.UI.Store
 
             View.FlyingCoinsAnimator.ElementReachedTarget += OnFlyingCoinReachedTarget;
             View.FlyingGemsAnimator.ElementReachedTarget += OnFlyingGemReachedTarget;
-            // Only the coins animator raises the first-arrival event, so the running balance
-            // starts from that event for coins and gems alike.
+            // Both animators raise the first-arrival event, which starts the running balance for
+            // coins and gems alike.
             View.FlyingCoinsAnimator.FirstTimeReachedTarget += OnFirstFlyingCurrencyParticleReachedTarget;
+            View.FlyingGemsAnimator.FirstTimeReachedTarget += OnFirstFlyingCurrencyParticleReachedTarget;
 		}
 
         /// <summary>
