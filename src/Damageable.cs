@@ -30,6 +30,7 @@ public sealed class Damageable : MonoBehaviour
     private BaseHealthBar _healthBar;
     private float _currentLife;
     private BaseUnit _baseUnit;
+    private bool _ignoreShield;
 
     public delegate void KilledByUnit(AbilityType abilityType, BaseUnit killerUnit);
 
@@ -264,7 +265,7 @@ public sealed class Damageable : MonoBehaviour
             return false;
         }
 
-        var shield = GetComponent<Shield>();
+        var shield = _ignoreShield ? null : GetComponent<Shield>();
         if (shield != null)
         {
             // The shield absorbs first and returns only the overflow; fully absorbed damage still
@@ -318,9 +319,17 @@ public sealed class Damageable : MonoBehaviour
             Suicided.SafeInvoke();
         }
         
-        // Invulnerability is lifted so a kill always goes through.
+        // Invulnerability is lifted and the shield bypassed so a kill always goes through.
         SetInvulnerability(false);
-        return DamageRelative(1);
+        _ignoreShield = true;
+        try
+        {
+            return DamageRelative(1);
+        }
+        finally
+        {
+            _ignoreShield = false;
+        }
     }
 
     public void SetVisibility(bool isVisible)
