@@ -58,8 +58,8 @@ public class DebrisEffect : BaseEffect {
         foreach (Rigidbody rigidbody in rigidbodies) {
             Collider col = rigidbody.GetComponent<Collider>();
             if (col == null) continue;
-            // Colliders stay off until reset, so restoring poses cannot trigger collisions.
-            col.enabled = false;
+            // Colliders come back on so the pieces collide with the ground again on the next play.
+            col.enabled = true;
         }
         for (int i = 0; i < _debris.Length; i++) {
             DebrisCollisionHandler debris = _debris[i];
@@ -73,11 +73,12 @@ public class DebrisEffect : BaseEffect {
 
     public override void Play() {
         // On the first play the poses are captured again and Play re-enters; that inner call sees
-        // the flag set and runs the explosion, then this call continues and runs it too.
+        // the flag set and runs the explosion, then this call returns.
         if (!_isInit) {
             _isInit = true;
             Init();
             Play();
+            return;
         }
 
         base.Play();
