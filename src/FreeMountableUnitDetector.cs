@@ -47,10 +47,15 @@ public class FreeMountableUnitDetector : MonoBehaviour
     private void OnTriggerStay(Collider other)
     {
         var mountableUnit = FindMountableUnit(other);
-        // Any non-qualifying overlap clears the current candidate, so with several overlaps the
-        // last one processed in the frame wins.
+        // A non-qualifying overlap clears the candidate only when it is the current one; other
+        // overlaps are ignored.
         if (mountableUnit == null || !mountableUnit.Damageable.IsAlive || !mountableUnit.IsFree)
         {
+            if (mountableUnit == null || mountableUnit != _currentMountableUnit)
+            {
+                return;
+            }
+
             _currentMountableUnit = null;
 
             // Bots have no on-screen button to drive.
