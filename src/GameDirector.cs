@@ -468,7 +468,7 @@ public class GameDirector : NetworkBehaviour
         PlayerProxy proxyInstance = Instantiate(_botPlayerPrefab);
         NetworkServer.Spawn(proxyInstance.gameObject);
 
-        humanController.OverrideForBot(new Guid().ToString());
+        humanController.OverrideForBot(Guid.NewGuid().ToString());
         StartBot(false, _botType, proxyInstance, false, humanController);
 
         // unit may not be spawned yet at the time the override happens
