@@ -121,6 +121,11 @@ public class GatlingTurret : NetworkBehaviour
             Destroy(_currentFiringPoint.gameObject);
         }
 
+        if (_attachedGunner != null)
+        {
+            _attachedGunner.Damageable.Died -= OnGunnerDied;
+        }
+
         _attachedGunner = null;
         enabled = false;
     }
