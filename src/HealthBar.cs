@@ -77,6 +77,7 @@ public class HealthBar : BaseHealthBar
         // A null target hides the bar and keeps no target.
         if (target == null)
         {
+            _target = null;
             gameObject.SetActive(false);
             return;
         }
