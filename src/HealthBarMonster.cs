@@ -82,6 +82,7 @@ public class HealthBarMonster : BaseHealthBar
 
         if (target == null)
         {
+            _target = null;
             gameObject.SetActive(false);
             return;
         }
