@@ -23,6 +23,12 @@ public class HitIndicationController : MonoBehaviour {
     IEnumerator _animationCoroutine;
     public bool DidPredictDeath { get; private set; }
 
+    void OnDisable() {
+        // Deactivating the object stops running coroutines, so the single-shot flash can no longer
+        // clear its guard.
+        _animationCoroutine = null;
+    }
+
     public void PlayIndication(float delay, bool didDie) {
         // Death is reported even when a flash is already running and this hit starts no new one.
         if (didDie) {
