@@ -266,7 +266,7 @@ public class Humvee : BaseUnit
         var targetRotation = Quaternion.Euler(new Vector3(0, targetAngle, 0));
         // Covers only a fraction of the turn each frame, so the chassis eases toward the target
         // over several frames.
-        var newRotation = Quaternion.Slerp(originalRotation, targetRotation, _rotationLerpTime * Time.deltaTime);
+        var newRotation = Quaternion.Slerp(originalRotation, targetRotation, Time.deltaTime / _rotationLerpTime);
 
         transform.rotation = newRotation;
         _humveeModel.WheelsRotatorController.SetRotators(true);
