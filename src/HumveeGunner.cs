@@ -68,13 +68,16 @@ public class HumveeGunner : BaseGunnerUnit
 
         if (isServer)
         {
-            // Only on the server: the gunner is killed when its Humvee dies.
-            _attachedHumvee.Damageable.Died += damageable =>
-            {
-                Damageable.Kill(false);
-            };
+            // Only on the server: the gunner is killed when its Humvee dies; ClearUnit removes the
+            // handler.
+            _attachedHumvee.Damageable.Died += OnAttachedHumveeDied;
 
         }
+    }
+
+    private void OnAttachedHumveeDied(Damageable damageable)
+    {
+        Damageable.Kill(false);
     }
 
     public override void FlagAsPlayerOwnedUnit()
@@ -131,6 +134,11 @@ public class HumveeGunner : BaseGunnerUnit
 
     private void ClearUnit()
     {
+        if (_attachedHumvee)
+        {
+            _attachedHumvee.Damageable.Died -= OnAttachedHumveeDied;
+        }
+
         // The firing points were moved under the Humvee, so they would outlive the gunner unless
         // destroyed here.
         if (_laserBeamFiringPoint)
