@@ -73,11 +73,12 @@ public class InGameAnnouncement : NetworkBehaviour
 	private void OnGameStateChanged(GameStateType gameStateType)
 	{
 		// Any state change also cuts the banner currently showing on clients, but messages already
-		// queued stay queued and _isPlaying is not cleared here.
+		// queued stay queued; _isPlaying is cleared so later messages can play.
 		_portalDestroyedCounter = 0;
 		if (isClient)
 		{
 			StopAllCoroutines();
+			_isPlaying = false;
 			_canvasGroup.alpha = 0;
 		}
 	}
