@@ -54,6 +54,13 @@ public class MonsterGoForwardIndicator : MonoBehaviour
         PlayerControllerClient.LocalUnitSpawned -= Activate;
     }
 
+    private void OnDisable()
+    {
+        // Deactivation stops the flash coroutine, so its state is reset here.
+        _isTweening = false;
+        _image.enabled = false;
+    }
+
     private void Activate()
     {
         // The indicator is only for monster players; army players and missing units get the object
