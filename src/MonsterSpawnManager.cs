@@ -738,7 +738,7 @@ public class MonsterSpawnManager : NetworkBehaviour
         if (UnitManager.MonsterUnits.Count == 0)
             return null;
 
-        var buffer = UnitManager.MonsterUnits.OrderBy(x => (x.transform.position - position.normalized).sqrMagnitude).ToList();
+        var buffer = UnitManager.MonsterUnits.OrderBy(x => (x.transform.position - position).sqrMagnitude).ToList();
         return buffer.Last();
     }
 
