@@ -114,6 +114,10 @@ public class PersonalShieldEffect : Assets.Scripts.FX.BaseEffect
     private void StartDurationParticleSystems(float duration)
     {
         SetParticleSystemsDuration(_durationParticleSystems, duration);
+        for (int i = 0; i < _durationParticleSystems.Length; i++)
+        {
+            _durationParticleSystems[i].Play();
+        }
     }
 
     private void SetParticleSystemsDuration(ParticleSystem[] particleSystems, float duration)
