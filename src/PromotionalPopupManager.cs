@@ -389,6 +389,7 @@ public class PromotionalPopupManager : MonoSingleton<PromotionalPopupManager>
 
     public void CloseClicked()
     {
+        if (_displayedPopupData == null) return;
         StartCoroutine(Close(true));
     }
 
