@@ -47,6 +47,9 @@ public class RequestLoadingBlocker : MonoSingleton<RequestLoadingBlocker>
 
     protected override void InternalOnDestroy()
     {
+        MetaServerCommunicator.SendRequest -= OnSendRequest;
+        MetaServerCommunicator.Error -= OnError;
+        MetaServerCommunicator.ReceivedResponse -= OnReceivedResponse;
     }
 
     private void OnReceivedResponse(ServerResponse serverResponse)
