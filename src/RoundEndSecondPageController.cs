@@ -208,8 +208,8 @@ public class RoundEndSecondPageController : MonoBehaviour
         }
 
         // Scales the animator so the sequence, authored for 10 seconds, fits the given time; for
-        // example 5 seconds gives speed 0.5.
-        _animator.speed = _timeForSecondScreen / EXPECTED_SEQUENCE_LENGTH;
+        // example 5 seconds gives speed 2.
+        _animator.speed = EXPECTED_SEQUENCE_LENGTH / _timeForSecondScreen;
 
         _animator.SetTrigger(AnimatorConsts.AnimatorParameterHashes[AnimatorConsts.AnimatorParameterName.Idle]);
         _animator.SetTrigger(AnimatorConsts.AnimatorParameterHashes[AnimatorConsts.AnimatorParameterName.ShowChests]);
