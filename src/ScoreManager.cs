@@ -284,7 +284,8 @@ public class ScoreManager : NetworkBehaviour
 
     private void OnArmyUnitScoreIncreased(PlayerControllerServer controllerServer, UnitScoreManager unitScoreManager, float scoreIncrease)
     {
-        _armyUnitScores[controllerServer] += scoreIncrease;
+        _armyUnitScores.TryGetValue(controllerServer, out var currentArmyScore);
+        _armyUnitScores[controllerServer] = currentArmyScore + scoreIncrease;
     }
 
     private void OnDamageInflicted([NotNull] BaseAbility baseAbility, float damage, Damageable target)
