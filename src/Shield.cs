@@ -33,6 +33,7 @@ public class Shield : MonoBehaviour
         {
             float remaining = damageAmount - Amount;
             Amount = 0;
+            UpdateShieldMaterial();
 
             return remaining;
         }
