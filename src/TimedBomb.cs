@@ -160,7 +160,7 @@ public class TimedBomb : PlayerOwnedServerObject
     {
         if (EffectManager.Instance != null)
         {
-            EffectManager.Instance.PlayEffectOnClients(_explosionEffectType, base.transform.position, _physicsCastData.ActualRange, 0f, Owner.netId);
+            EffectManager.Instance.PlayEffectOnClients(_explosionEffectType, base.transform.position, _physicsCastData.ActualRange, 0f, (null != Owner) ? Owner.netId : new NetworkInstanceId());
         }
         DamageManager.ApplyExplosiveDamage(_activatedTapArtilleryProjectileWeapon, base.transform.position, _physicsCastData.ActualRange, _dynamicDamageAmount.CalculatedDamage, _damageMask, Owner);
         if (null != Owner)
