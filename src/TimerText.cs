@@ -78,7 +78,7 @@ public class TimerText : MonoBehaviour
 
 	private void Pulsate()
 	{
-		StartCoroutine(FastTween.Tween(_originalScale.x * _pulsateAmount, _originalScale.x, _pulsateTime,
+		StartCoroutine(FastTween.Tween(_pulsateAmount, 1f, _pulsateTime,
 							f => { _text.rectTransform.localScale = _originalScale*f; },
 							TweenEases.EaseType.easeInOutCubic, null, true));
 	}
