@@ -53,7 +53,10 @@ namespace Tutorial.Phases.Lobby_Phase_1
             // seconds for it before reporting success.
             PromiseUtils.WaitForCondition(() => _abilityUpdated, 5f).Done(() =>
             {
-                _promise.Resolve(StepResult.Success);
+                if (_promise.CurState != PromiseState.Resolved)
+                {
+                    _promise.Resolve(StepResult.Success);
+                }
             });
         }
 
