@@ -103,6 +103,11 @@ public class UnitVisualsManager : MonoSingleton<UnitVisualsManager>
 			// The dark swatch for every non-local unit is the army dark colour, including squad
 			// mates.
 			TrySetArmyHealthBarColors(unit, color, _armyColorDark);
+
+			if (unit.BaseUnitModel && unit.BaseUnitModel.MaterialController && unit.Type.IsArmyUnitType())
+			{
+				unit.BaseUnitModel.MaterialController.SetMaterial(_remotePlayerMaterial);
+			}
 		}
 
 		if (unit.NameLabel != null)
