@@ -160,7 +160,7 @@ public class UpgradedScreen : MonoSingleton<UpgradedScreen>
 
     /// <summary>
     /// Reads the next level's requirement from the current player state. For example, 2 left over
-    /// against a new requirement of 20 is 0.1, which on a slider with max 1 gives (int)0.1, or 0.
+    /// against a new requirement of 20 is 0.1, which on a slider with max 1 gives 0.1.
     /// </summary>
     public void RunProgressBarUpdatedNumber()
     {
@@ -174,11 +174,11 @@ public class UpgradedScreen : MonoSingleton<UpgradedScreen>
             _animator.SetTrigger("ChangeProgressBarColorToBlue");
         }
 
-        int sliderValueAfterUpgrading = (int) (upgradeAmountPercentage * _progressSlider.maxValue);
+        float sliderValueAfterUpgrading = upgradeAmountPercentage * _progressSlider.maxValue;
         // Both tweens run at once for RUNNING_NUMBER_SPEED. The text counts from the old current
         // value down to the leftover amount over the new max.
         StartCoroutine(FastTween.Tween(_upgradeProgressCurrent, _upgradeProgressBarAfterUpgrade, RUNNING_NUMBER_SPEED, new Action<int>(SetProgressBarText), TweenEases.EaseType.linear, null));
-        StartCoroutine(FastTween.Tween((int) _progressSlider.maxValue, sliderValueAfterUpgrading, RUNNING_NUMBER_SPEED, new Action<int>(SetSliderValue), TweenEases.EaseType.linear, null));
+        StartCoroutine(FastTween.Tween(_progressSlider.maxValue, sliderValueAfterUpgrading, RUNNING_NUMBER_SPEED, new Action<float>(SetSliderValue), TweenEases.EaseType.linear, null));
     }
 
     private void SetProgressBarText(int upgradeProgressCurrent)
@@ -186,7 +186,7 @@ public class UpgradedScreen : MonoSingleton<UpgradedScreen>
         _progressBarText.text = string.Format("{0}/{1}", upgradeProgressCurrent, _upgradeProgressMax);
     }
 
-    private void SetSliderValue(int value)
+    private void SetSliderValue(float value)
     {
         _progressSlider.value = value;
     }
