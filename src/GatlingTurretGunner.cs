@@ -107,9 +107,24 @@ public class GatlingTurretGunner : BaseGunnerUnit
             if (isServer)
             {
                 // Server-only so the gunner is killed once, authoritatively, when the turret dies.
-                _attachedGatlingTurret.Damageable.Died += damageable => Damageable.Kill(false);
+                _attachedGatlingTurret.Damageable.Died += OnAttachedGatlingTurretDied;
             }
         });
+    }
+
+    private void OnAttachedGatlingTurretDied(Damageable damageable)
+    {
+        Damageable.Kill(false);
+    }
+
+    public override void OnNetworkDestroy()
+    {
+        base.OnNetworkDestroy();
+
+        if (_attachedGatlingTurret)
+        {
+            _attachedGatlingTurret.Damageable.Died -= OnAttachedGatlingTurretDied;
+        }
     }
 
     public override void FlagAsPlayerOwnedUnit()
