@@ -47,7 +47,7 @@ namespace Assets.Scripts.Weapons
 
             if (EffectManager.Instance != null)
             {
-                EffectManager.Instance.PlayEffectOnClients(EffectType.Explosion, transform.position, _blastRadius, 0f, Owner.netId);
+                EffectManager.Instance.PlayEffectOnClients(EffectType.Explosion, transform.position, _blastRadius, 0f, Owner != null ? Owner.netId : new NetworkInstanceId());
             }
 
             // Hides the mine on the server right away; NetworkServer.Destroy then removes it on

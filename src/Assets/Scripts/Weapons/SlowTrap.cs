@@ -43,7 +43,7 @@ namespace Assets.Scripts.Weapons
             ApplySlowEffect();
             if (EffectManager.Instance != null)
             {
-                EffectManager.Instance.PlayEffectOnClients(EffectType.SlowArea, base.transform.position, 1f, _effectDuration, Owner.netId);
+                EffectManager.Instance.PlayEffectOnClients(EffectType.SlowArea, base.transform.position, 1f, _effectDuration, (null != Owner) ? Owner.netId : new NetworkInstanceId());
             }
             // Deactivated first so no further trigger or update acts on the trap before the
             // network destroy.
