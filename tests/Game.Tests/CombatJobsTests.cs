@@ -293,6 +293,11 @@ namespace Game.Tests
             Run(1.5f);
             Assert.Equal("", Do("stick AttackJoystick 0 0"));
             Assert.True(crawler.Damageable.CurrentLife < life);
+
+            // A blast's falloff curve at its full value deals the blast's damage, not twice it.
+            life = crawler.Damageable.CurrentLife;
+            Assert.True(DamageManager.ApplyExplosiveDamage(null, crawler.transform.position, 3f, 30f, null, null, AnimationCurve.Linear(0f, 1f, 1f, 0f)));
+            Assert.Equal(life - 30f, crawler.Damageable.CurrentLife, 3);
         }
 
         [Fact]

@@ -185,6 +185,9 @@ namespace Game.Tests
                 // The upgraded screen shows the new level and the cards left toward the next; its OK closes it.
                 string upgraded = HostCommands.Execute("screen");
                 Assert.Contains("Level \"Level 2\"\n    ProgressText \"1/4\"", upgraded);
+                // Its bar runs down to the cards left over the next level's need.
+                HostCommands.Execute("wait 0.5");
+                Assert.Equal(0.25f, UnityEngine.Object.FindObjectOfType<UpgradedScreen>().GetComponentInChildren<UnityEngine.UI.Slider>().value, 3);
                 Assert.Equal("", HostCommands.Execute("click UpgradedOk"));
                 HostCommands.Execute("wait 0.1");
                 Assert.DoesNotContain("UpgradedOk", HostCommands.Execute("screen"));

@@ -152,6 +152,15 @@ namespace Game.Tests
             monsters[0].Damageable.Kill();
             HostCommands.Execute("wait 1.5");
             Assert.Contains("Announcement \"" + monsters[0].Type.ToString().ToUpper() + " MONSTER\\n<size=65>DEFEATED</size>\"", HostCommands.Execute("screen"));
+            Assert.Single(CapturePointManager.CapturePoints);
+
+            // The defense point falls while the banner shows; back in the round, the next fallen monster's banner shows.
+            DefensePoint.Instance.GetComponent<Damageable>().Kill();
+            MatchJoinTests.RunUntil(() => CobraStateMachine.Instance.GameState == GameStateType.Running
+                && (monsters = UnitManager.MonsterUnits.Where(unit => unit.Damageable.IsAlive).ToArray()).Length == 2, 30);
+            monsters[0].Damageable.Kill();
+            HostCommands.Execute("wait 1.5");
+            Assert.True(UnityEngine.Object.FindObjectOfType<InGameAnnouncement>().GetComponent<CanvasGroup>().alpha > 0.5f);
         }
 
         /// <summary>The dedicated server as its own program (Host.dll -t server in <paramref name="directory"/>), once it has built its segment.</summary>
