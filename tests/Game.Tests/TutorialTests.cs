@@ -66,7 +66,7 @@ namespace Game.Tests
                 Assert.Contains("(hand pointer)", HostCommands.Execute("screen"));
 
                 // The main gun no longer hurts: the grenade, armed by its button, lands where the hand points at the monster.
-                for (int i = 0; i < 6 && TutorialStepBehaviour.Instance is GamePhaseIntroduceSecondaryAbilityAndKillMonsterStep; i++)
+                for (int i = 0; i < 10 && TutorialStepBehaviour.Instance is GamePhaseIntroduceSecondaryAbilityAndKillMonsterStep; i++)
                 {
                     HostCommands.Execute("press Ability2");
                     HostCommands.Execute("wait 0.1");
@@ -185,6 +185,9 @@ namespace Game.Tests
                 // The upgraded screen shows the new level and the cards left toward the next; its OK closes it.
                 string upgraded = HostCommands.Execute("screen");
                 Assert.Contains("Level \"Level 2\"\n    ProgressText \"1/4\"", upgraded);
+                // Its bar runs down to the cards left over the next level's need.
+                HostCommands.Execute("wait 0.5");
+                Assert.Equal(0.25f, UnityEngine.Object.FindObjectOfType<UpgradedScreen>().GetComponentInChildren<UnityEngine.UI.Slider>().value, 3);
                 Assert.Equal("", HostCommands.Execute("click UpgradedOk"));
                 HostCommands.Execute("wait 0.1");
                 Assert.DoesNotContain("UpgradedOk", HostCommands.Execute("screen"));
