@@ -109,7 +109,7 @@ public class Building : MonoBehaviour, IResource<BuildingType>, IHasUiElements
         physCastPosition = new Vector3(physCastPosition.x, height, transform.position.z);
 
         Collider[] colliders = PhysicsCastingUtil.SphereCast(physCastPosition, _propsDetectionRadius,
-            1 << 27); //level design props layermask - 27
+            Masks.CityProp);
 
         foreach (Collider nearbyCollider in colliders)
         {

@@ -219,7 +219,7 @@ public class CapturePoint : NetworkBehaviour
         _armyOnPoint.Clear();
         _monsterCountOnPoint = _armyCountOnPoint = 0;
 
-        Collider[] hitColliders = PhysicsCastingUtil.BoxCast(transform.position + _captureCollider.center, transform.rotation, _captureCollider.size.ToVector2(), 768);
+        Collider[] hitColliders = PhysicsCastingUtil.BoxCast(transform.position + _captureCollider.center, transform.rotation, _captureCollider.size.ToVector2(), Masks.CapturePointObjects);
 
         if (null == hitColliders)
         {

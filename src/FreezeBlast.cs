@@ -14,7 +14,7 @@ public class FreezeBlast:MonoBehaviour
     [JsonProperty][SerializeField][Tooltip("How long does the freeze effect")][Range(0.1f, 5)]
     private float _freezeDuration=0.4f;
     [JsonProperty][SerializeField]
-    private LayerMask _freezeLayerMask=256;
+    private LayerMask _freezeLayerMask=Masks.Monster;
     
 
     /// <summary>

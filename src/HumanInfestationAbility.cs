@@ -132,7 +132,7 @@ public class HumanInfestationAbility : BaseMonsterAbility
         // own height.
         castPositionFromBottom.y = 0;
         validHitDamageables = AOEWeaponUtil.GetValidHitDamageables(castPositionFromBottom,
-            transform.rotation, _physicsCastData, 74240);
+            transform.rotation, _physicsCastData, Masks.AllArmy);
         foreach (var validHitDamageable in validHitDamageables) 
         {
              // Each target gets its own coroutine, so the cocoon durations run independently.

@@ -78,7 +78,7 @@ public class Humvee : BaseUnit
     /// The unit's collision bitmask with bit 8 cleared. It is passed as the layer mask when the
     /// grid graph is fetched.
     /// </summary>
-    public int LayerMask => CollisionUtil.GetCollisionBitmask(gameObject) & ~(1 << 8);
+    public int LayerMask => CollisionUtil.GetCollisionBitmask(gameObject) & ~Masks.Monster;
 
     protected override void Awake()
     {

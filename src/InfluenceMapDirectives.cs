@@ -132,8 +132,8 @@ public class InfluenceMapDirectives : MonoBehaviour {
 
         LayerMask = CollisionUtil.GetCollisionBitmask(gameObject);
         // Removes layer bits from the collision mask before the graphs are built.
-        LayerMask &= ~0x48000300;
-        LayerMask &= ~(1 << 14); //ignore Obstacle
+        LayerMask &= ~Masks.NonBlockingObjects;
+        LayerMask &= ~Masks.GroundTriggers;
 
         InitMaps();
         enabled = true;
@@ -152,7 +152,7 @@ public class InfluenceMapDirectives : MonoBehaviour {
         InfluenceMapManager.instance.FullReset += OnFullReset;
         var layerMask = LayerMask;
         if (_unit.IsMonster && _isAiPlayer)
-            layerMask &= ~0x265B2700;
+            layerMask &= ~Masks.MonsterPassable;
         InfluenceMap = InfluenceMapManager.instance.GetNewInfluenceMap(NodeSize,
             ErodeIterations, layerMask, "InfMap-" + NodeSize + "-" + name
         );
@@ -312,7 +312,7 @@ public class InfluenceMapDirectives : MonoBehaviour {
                     // its range is counted in nodes: range 7 and node size 2 give 4.
                     _influenceMasks[i] = new InfluenceMapApplication(InfluenceMaskManager.instance.GetLineOfFireMask(
                         InfluenceMapManager.instance.GetGraph(NodeSize, ErodeIterations,
-                        ((1 << 29) | (1 << 25) | (1 << 19)), NumNeighbours.Four),
+                        Masks.AllBuildings, NumNeighbours.Four),
                         _influenceMaskDirectives[i].OptimalInfluence,
                         Mathf.CeilToInt(BotUtil.GetBotAbilityRange(_baseWeapon) / NodeSize)), _influenceMaskDirectives[i].ApplicationType,
                         _influenceMaskDirectives[i].Multiplier);

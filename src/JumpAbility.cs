@@ -59,7 +59,7 @@ public class JumpAbility : BaseDamageAbility
             OwningBaseUnit.CharacterController.height, 
             OwningBaseUnit.CharacterController.radius, 
             _maxIterationsToFindSuitableLandingLocation,
-            573050880);
+            Masks.MovementBlockers);
         
         Vector3 deltaDistance = parentModelFinalPosition - OwningBaseUnit.transform.position;
         // Faces the landing spot; the forward booster below moves the unit along this direction.

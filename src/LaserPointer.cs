@@ -39,7 +39,7 @@ public class LaserPointer : MonoBehaviour
         float finalRange = _range ?? DEFAULT_LASER_MAX_RANGE;
 
         // The last argument is a layer mask, so only those layers stop the beam.
-        bool hitTrace = Physics.Raycast(transform.position, transform.forward, out raycastHit, finalRange, 587858176);
+        bool hitTrace = Physics.Raycast(transform.position, transform.forward, out raycastHit, finalRange, Masks.BulletCollisions);
 
         if (hitTrace)
         {

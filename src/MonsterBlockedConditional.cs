@@ -21,7 +21,7 @@ public class MonsterBlockedConditional : ReactionConditional
     /// <summary>
     /// Selects which physics layers count as blockers.
     /// </summary>
-    private const int BLOCKER_LAYER_MASK = 570953728;
+    private const int BLOCKER_LAYER_MASK = Masks.DamageableMovementBlockers;
 
     public override void OnAwake()
     {

@@ -117,7 +117,7 @@ namespace Assets.Scripts.Abilities
 			// before clamping.
 			var endPosition = OwningBaseUnit.Transform.position + (_blinkDistance * movementDirection);
 			endPosition = gameBounds.ClosestPoint(endPosition);
-			return PhysicsCastingUtil.FindNearestCollisionFreeCapsuleCast(endPosition, OwningBaseUnit.CharacterController.height, OwningBaseUnit.CharacterController.radius, _maxIterationsToFindSuitableLandingLocation, 573050880);
+			return PhysicsCastingUtil.FindNearestCollisionFreeCapsuleCast(endPosition, OwningBaseUnit.CharacterController.height, OwningBaseUnit.CharacterController.radius, _maxIterationsToFindSuitableLandingLocation, Masks.MovementBlockers);
 		}
 
 		protected override void ActivateClientEffects(PlayerInputCommandInput input)

@@ -57,7 +57,7 @@ namespace Assets.Scripts.Abilities
             List<Damageable> damageables = null;
             LagCompensateAction(input, a => {
                 damageables = AOEWeaponUtil.GetValidHitDamageables(transform.position,
-                Quaternion.identity, _physicsCastData, 66048);
+                Quaternion.identity, _physicsCastData, Masks.GroundArmyUnits);
             });
            
             // Units are stunned for _stunDuration; hits without a BaseUnit are skipped.

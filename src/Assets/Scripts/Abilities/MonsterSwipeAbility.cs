@@ -158,7 +158,7 @@ namespace Assets.Scripts.Abilities
                 transform.position + transform.forward * _physicsCastData.CastDistanceFromOrigin,
                 transform.rotation,
                 _physicsCastData,
-                643375616));
+                Masks.MonsterAttacks));
 
             foreach (var damageable in validHitDamageables)
             {

@@ -109,7 +109,7 @@ namespace Assets.Scripts.Abilities
         {
             DamageManager.ApplyExplosiveDamage(_orbitalLaserWeapon, transform.position, 
                 _orbitalLaserWeapon.LaserRadius, _orbitalLaserWeapon.Damage, 
-                16777472, _orbitalLaserWeapon.OwningBaseUnit);
+                Masks.ArmyEnemies, _orbitalLaserWeapon.OwningBaseUnit);
         }
 
         [Server]

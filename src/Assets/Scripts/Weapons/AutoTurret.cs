@@ -232,7 +232,7 @@ namespace Assets.Scripts.Weapons
 
                 // Only the first five overlapping colliders are considered; the first visible one
                 // wins, not the nearest.
-                int numFound = Physics.OverlapSphereNonAlloc(transform.position, _detectionRadius, _foundMonsters, 16777472);
+                int numFound = Physics.OverlapSphereNonAlloc(transform.position, _detectionRadius, _foundMonsters, Masks.ArmyEnemies);
                 if (numFound == 0)
                 {
                     continue;
@@ -262,7 +262,7 @@ namespace Assets.Scripts.Weapons
             // Aims one unit above the target's pivot; the ray must hit the target's own transform,
             // so a child collider counts as blocked.
             return Physics.Raycast(transform.position, (target.position + Vector3.up - transform.position).normalized,
-                       out hit, _detectionRadius, 587858176) && hit.transform == target;
+                       out hit, _detectionRadius, Masks.BulletCollisions) && hit.transform == target;
         }
 
         #region "UNET RAW"

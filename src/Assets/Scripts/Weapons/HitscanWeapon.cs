@@ -101,7 +101,7 @@ namespace Assets.Scripts.Weapons
         [JsonProperty]
         [Tooltip("The layer mask to raycast for collisions when firing")]
         [SerializeField]
-        private LayerMask _collisionLayerMask = 587858176;
+        private LayerMask _collisionLayerMask = Masks.BulletCollisions;
         #endregion
 
         #region Protected Methods

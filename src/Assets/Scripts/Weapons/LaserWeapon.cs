@@ -93,7 +93,7 @@ namespace Assets.Scripts.Weapons
             float laserLength = FiringRange;
             // This cast uses transform.forward and a fixed mask, not the scattered fire direction
             // or _collisionLayerMask, so the beam can differ from the hit line.
-            if (Physics.Raycast(FiringPoint.position, transform.forward, out hit, FiringRange, 587858176))
+            if (Physics.Raycast(FiringPoint.position, transform.forward, out hit, FiringRange, Masks.BulletCollisions))
             {
                 laserLength = Vector3.Distance(FiringPoint.position, hit.point);
             }

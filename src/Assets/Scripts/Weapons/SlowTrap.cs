@@ -61,7 +61,7 @@ namespace Assets.Scripts.Weapons
             }
             // Casts at ground height, so the trap's own height does not move the sphere.
             Vector3 effectPosition = new Vector3(base.transform.position.x, 0f, base.transform.position.z);
-            Collider[] array = PhysicsCastingUtil.SphereCast(effectPosition, base.GetComponent<SphereCollider>().radius, 16777472);
+            Collider[] array = PhysicsCastingUtil.SphereCast(effectPosition, base.GetComponent<SphereCollider>().radius, Masks.ArmyEnemies);
             if (array == null || array.Length == 0)
             {
                 return;

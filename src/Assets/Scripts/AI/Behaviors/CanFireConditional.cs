@@ -81,7 +81,7 @@ namespace Assets.Scripts.AI.Behaviors
                     return Reaction(false);
                 }
 
-                var validTargets = AOEWeaponUtil.GetValidHitDamageables(transform.position, transform.rotation, _physicsCastData, (LayerMask) (_unit.IsMonster ? 642851328 : 16777472));
+                var validTargets = AOEWeaponUtil.GetValidHitDamageables(transform.position, transform.rotation, _physicsCastData, (LayerMask) (_unit.IsMonster ? 642851328 : Masks.ArmyEnemies));
                 if (validTargets.Count == 0)
                 {
                     return Reaction(false);

@@ -69,7 +69,7 @@ namespace Assets.Scripts.AI.Behaviors
                     // turn speed, the unit moves toward the enemy to aim.
                     if (_physicsCastData != null)
                     {
-                        var validTargets = AOEWeaponUtil.GetValidHitDamageables(transform.position, transform.rotation, _physicsCastData, (LayerMask) (_unit.IsMonster ? 642851328 : 16777472));
+                        var validTargets = AOEWeaponUtil.GetValidHitDamageables(transform.position, transform.rotation, _physicsCastData, (LayerMask) (_unit.IsMonster ? 642851328 : Masks.ArmyEnemies));
                         
                         if (validTargets.Count == 0)
                         {

@@ -392,7 +392,7 @@ namespace Assets.Scripts.Networking.V2
     {
       return PredictedCharacterController == null
         || !PredictedCharacterController.enabled
-        || !Physics.CheckSphere(position + (Vector3.up * PredictedCharacterController.radius), PredictedCharacterController.radius, 573050880);
+        || !Physics.CheckSphere(position + (Vector3.up * PredictedCharacterController.radius), PredictedCharacterController.radius, Masks.MovementBlockers);
     }
 
     private void TickUnitForAllSnapshots()
