@@ -51,7 +51,7 @@ public class JumpAbility : BaseDamageAbility
 
     protected override void ActivateLogic(bool isFirstExecution, PlayerInputCommandInput input) {
         //move unit outside of terrain and projectile collision borders so they can pass through walls
-        OwningBaseUnit.gameObject.layer = 13;
+        OwningBaseUnit.gameObject.layer = Layers.AirUnits;
         // Searches near the point CastDistanceFromOrigin ahead, trying up to
         // _maxIterationsToFindSuitableLandingLocation times.
         Vector3 parentModelFinalPosition = PhysicsCastingUtil.FindNearestCollisionFreeCapsuleCast(

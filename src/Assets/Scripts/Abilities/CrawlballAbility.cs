@@ -79,7 +79,7 @@ namespace Assets.Scripts.Abilities
             OwnerMonster.TemporalStatModifiers.AddTemporalStatModifier(TemporalStatModifierType.ForwardBoosters, _parent.AbilityDuration, _ballSpeedMultiplier);
             // The layer is switched while rolling and restored in StopLogic. Both places must
             // change together.
-            OwnerMonster.gameObject.SetLayerRecursively(17);
+            OwnerMonster.gameObject.SetLayerRecursively(Layers.RollingMonster);
         }
 
         public override void StopLogic(bool isFirstExecution)
@@ -96,7 +96,7 @@ namespace Assets.Scripts.Abilities
                 _crawlBallAbilityModel.StopSpinningParticleSystems();
             }
 
-            OwnerMonster.gameObject.SetLayerRecursively(8);
+            OwnerMonster.gameObject.SetLayerRecursively(Layers.Monster);
         }
 
         protected override void ActivateClientEffects(Networking.V2.Player.PlayerInputCommandInput input)

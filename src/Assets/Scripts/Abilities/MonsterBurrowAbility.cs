@@ -75,7 +75,7 @@ namespace Assets.Scripts.Abilities
         public void FirstExecutionSharedActivationLogic()
         {
             EnterBurrow.SafeInvoke(true);
-            OwningBaseUnit.gameObject.SetLayerRecursively(23);
+            OwningBaseUnit.gameObject.SetLayerRecursively(Layers.BurrowedMonster);
         }
 
         protected override void ActivateLogic(bool isFirstExecution, PlayerInputCommandInput input)
@@ -184,7 +184,7 @@ namespace Assets.Scripts.Abilities
             OwningBaseUnit.TemporalStatModifiers.AddTemporalStatModifier(TemporalStatModifierType.Speed, _burrowExitTime, 0f);
 
             // Layer 8 for monsters, 24 for minions, undoing the layer 23 set on entry.
-            OwningBaseUnit.gameObject.SetLayerRecursively(OwningBaseUnit.IsMonster ? 8 : 24);
+            OwningBaseUnit.gameObject.SetLayerRecursively(OwningBaseUnit.IsMonster ? Layers.Monster : Layers.Minions);
         }
 
         private void TryForceMinionsToExitBurrow(bool isFirstExecution)

@@ -27,8 +27,8 @@ namespace Assets.Scripts.LevelDesign
         /// <summary>
         /// Layers 27 and 31 are fixed and must match the project's physics layer setup.
         /// </summary>
-        private const int PRE_COLLISION_LAYER = 27;
-        private const int POST_COLLISION_LAYER = 31;
+        private const int PRE_COLLISION_LAYER = Layers.CityProp;
+        private const int POST_COLLISION_LAYER = Layers.Ground;
         /// <summary>
         /// Makes the knock-over happen once. A second trigger or Animate call does nothing.
         /// </summary>
