@@ -203,10 +203,10 @@ public abstract class BaseMonster : BaseUnit
 	{
 		base.OnStartServer();
 		base.transform.rotation = Quaternion.Euler(new Vector3(0f, 90f, 0f));
-		UnitCollisionHandler component = base.GetComponent<UnitCollisionHandler>();
-		if (component)
+		UnitCollisionHandler collisionHandler = base.GetComponent<UnitCollisionHandler>();
+		if (collisionHandler)
 		{
-			component.Collided += this.MonsterColliderOnCollided;
+			collisionHandler.Collided += this.MonsterColliderOnCollided;
 		}
 		else
 		{
@@ -221,18 +221,18 @@ public abstract class BaseMonster : BaseUnit
 		{
 			return;
 		}
-		float num;
+		float cooldownReduction;
 		// Destroying a unit takes 1 from the ultimate's remaining cooldown, other destructibles
 		// 0.2; for example five props equal one unit.
 		if (damageable.BaseUnit != null)
 		{
-			num = 1f;
+			cooldownReduction = 1f;
 		}
 		else
 		{
-			num = 0.2f;
+			cooldownReduction = 0.2f;
 		}
-		this._ultimateAbility.Cooldown.CurrentCooldown -= num;
+		this._ultimateAbility.Cooldown.CurrentCooldown -= cooldownReduction;
 	}
 
 	private void BurrowAbilityOnStartExitBurrow()
@@ -244,26 +244,26 @@ public abstract class BaseMonster : BaseUnit
 	{
 		// Handles a monster stepping on a ground unit: damage first, then a shove if the unit
 		// survived.
-		Damageable componentInChildren = other.transform.GetComponentInChildren<Damageable>();
-		if (componentInChildren == null)
+		Damageable steppedOn = other.transform.GetComponentInChildren<Damageable>();
+		if (steppedOn == null)
 		{
 			return;
 		}
-		BaseUnit baseUnit = componentInChildren.BaseUnit;
+		BaseUnit baseUnit = steppedOn.BaseUnit;
 		if (baseUnit == null || baseUnit.IsInvulnerable || !baseUnit.CanBeSteppedOnByMonster)
 		{
 			return;
 		}
-		Assets.Scripts.Managers.DamageManager.ApplyDamage(null, this, componentInChildren, this._groundUnitStepDamage.CalculatedDamage);
+		Assets.Scripts.Managers.DamageManager.ApplyDamage(null, this, steppedOn, this._groundUnitStepDamage.CalculatedDamage);
 		// A dead unit, or a zero or negative force, gets no shove.
-		if (this._stepGroundUnitShoveForce <= 0f || !componentInChildren.IsAlive)
+		if (this._stepGroundUnitShoveForce <= 0f || !steppedOn.IsAlive)
 		{
 			return;
 		}
 		// The shove points away from the monster's centre and is flattened to 2D, with the
 		// serialized force as its magnitude.
-		Vector3 vector = componentInChildren.transform.position - base.transform.position;
-		componentInChildren.BaseUnit.SetForcedVelocity(vector.normalized.ToVector2() * this._stepGroundUnitShoveForce);
+		Vector3 awayFromMonster = steppedOn.transform.position - base.transform.position;
+		steppedOn.BaseUnit.SetForcedVelocity(awayFromMonster.normalized.ToVector2() * this._stepGroundUnitShoveForce);
 	}
 
 	protected override Vector3 GetViewArea(Assets.Scripts.Networking.V2.Player.PlayerInputCommandInput input)

@@ -102,17 +102,17 @@ public class MonsterDynamicLife : UnityEngine.Networking.NetworkBehaviour
             UnityEngine.Debug.LogWarning("[Server] function 'System.Void MonsterDynamicLife::ChangeMonsterHealth()' called on client");
             return;
         }
-        float num = this.CalculateMonsterBaseLifeByAveragePlayerArena();
+        float baseLife = this.CalculateMonsterBaseLifeByAveragePlayerArena();
         // Army units are counted as players minus monsters minus one, floored at 0. For example 6
         // players and 2 monsters give 3 units, so with 0.1 per unit the multiplier is 1.3.
         int value = this._currentPlayerAmount - this._currentMonsterAmount - 1;
-        int num2 = UnityEngine.Mathf.Clamp(value, 0, 2147483647);
-        float num3 = 1f + this._lifePercentAdditionPerArmyUnit * (float)num2;
+        int armyUnitCount = UnityEngine.Mathf.Clamp(value, 0, int.MaxValue);
+        float lifeMultiplier = 1f + this._lifePercentAdditionPerArmyUnit * (float)armyUnitCount;
         // The current life ratio is kept, so a monster at 50% stays at 50% of its new maximum.
         float lifeRatio = this._monster.Damageable.LifeRatio;
-        float num4 = num3 * num;
-        float amount = num4 * lifeRatio;
-        this._monster.Damageable.SetHealth(amount, num4);
+        float maxLife = lifeMultiplier * baseLife;
+        float amount = maxLife * lifeRatio;
+        this._monster.Damageable.SetHealth(amount, maxLife);
     }
 
     private float CalculateMonsterBaseLifeByAveragePlayerArena()
@@ -123,8 +123,8 @@ public class MonsterDynamicLife : UnityEngine.Networking.NetworkBehaviour
             return this._originalStartingLife;
         }
         // The average arena is clamped to 1..10 before it goes into the formula.
-        float num = UnityEngine.Mathf.Clamp((float)ServerPlayerManager.AllHumanPlayers.Average((Assets.Scripts.Player.Controller.PlayerControllerServer player) => player.PlayerArena), 1f, 10f);
-        return this.CalculateBaseMonsterLife(this._originalStartingLife, num);
+        float averageArena = UnityEngine.Mathf.Clamp((float)ServerPlayerManager.AllHumanPlayers.Average((Assets.Scripts.Player.Controller.PlayerControllerServer player) => player.PlayerArena), 1f, 10f);
+        return this.CalculateBaseMonsterLife(this._originalStartingLife, averageArena);
     }
 
     private float CalculateBaseMonsterLife(float baseValue, float averageArena)
@@ -145,7 +145,7 @@ public class MonsterDynamicLife : UnityEngine.Networking.NetworkBehaviour
         catch (System.Exception ex)
         {
             UnityEngine.Debug.LogError("Got exception while trying to calculate monster base life, fallbacking to default formula: " + ex);
-            result = MonsterDynamicLife.CalculateFormula("{BASE}* (({ARENA} - 1) / 10 + 1)", baseValue, averageArena, result);
+            result = MonsterDynamicLife.CalculateFormula(FallbackLifeFormula, baseValue, averageArena, result);
         }
         return result;
     }
@@ -154,9 +154,9 @@ public class MonsterDynamicLife : UnityEngine.Networking.NetworkBehaviour
     {
         // Invariant culture keeps the decimal point as '.', so the parser reads the numbers
         // correctly in every locale; base is rounded to 2 decimals.
-        formula = formula.Replace("{ARENA}", averageArena.ToString(CultureInfo.InvariantCulture));
-        formula = formula.Replace("{BASE}", System.Math.Round((double)baseValue, 2).ToString(CultureInfo.InvariantCulture));
-        result = (float)MonsterDynamicLife.Parser.Evaluate(formula);
+        formula = formula.Replace(AverageArenaParameter, averageArena.ToString(CultureInfo.InvariantCulture));
+        formula = formula.Replace(BaseMonsterHealthParameter, System.Math.Round(baseValue, 2).ToString(CultureInfo.InvariantCulture));
+        result = MonsterDynamicLife.Parser.Evaluate(formula);
         return result;
     }
 

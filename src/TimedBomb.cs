@@ -76,7 +76,7 @@ public class TimedBomb : PlayerOwnedServerObject
         }
         // Reads the whole second before the decrement, so a tick sound plays each time the ceiling
         // drops, e.g. from 3 to 2.
-        int num = Mathf.CeilToInt(_adjustedDuration);
+        int secondsLeftBefore = Mathf.CeilToInt(_adjustedDuration);
         _adjustedDuration -= Time.deltaTime;
         // Clamped to zero and disabled so the countdown stops and no tick plays on the final
         // crossing.
@@ -85,7 +85,7 @@ public class TimedBomb : PlayerOwnedServerObject
             base.enabled = false;
             _adjustedDuration = 0f;
         }
-        else if (null != _soundHandler && num != Mathf.CeilToInt(_adjustedDuration))
+        else if (null != _soundHandler && secondsLeftBefore != Mathf.CeilToInt(_adjustedDuration))
         {
             _soundHandler.PlayOneShotClip();
         }
@@ -119,10 +119,10 @@ public class TimedBomb : PlayerOwnedServerObject
     {
         // Starts the frame curve so the sprite shows the bomb's duration. With max digit 5 and
         // duration 3, it starts at 0.4 and rises to 0.99.
-        float num = ((float)_timerSpritesheetMaxDigit - _duration) / (float)_timerSpritesheetMaxDigit;
-        float num2 = 1f - num;
-        Keyframe curveKeyframe = new Keyframe(0f, num, 0f, Mathf.PI * num2);
-        Keyframe keyframe = new Keyframe(1f, 0.99f, Mathf.PI * (1f - num2), 0f);
+        float startFrame = ((float)_timerSpritesheetMaxDigit - _duration) / (float)_timerSpritesheetMaxDigit;
+        float startSlope = 1f - startFrame;
+        Keyframe curveKeyframe = new Keyframe(0f, startFrame, 0f, Mathf.PI * startSlope);
+        Keyframe keyframe = new Keyframe(1f, 0.99f, Mathf.PI * (1f - startSlope), 0f);
         AnimationCurve animationCurve = new AnimationCurve(curveKeyframe, keyframe);
         ParticleSystem[] timerParticleSystems = _timerParticleSystems;
         foreach (ParticleSystem particleSystem in timerParticleSystems)

@@ -48,13 +48,13 @@ public class TimedProjectile : BaseProjectile
             Explode(null);
             return;
         }
-        float num = 0f;
+        float speedUpThisFrame = 0f;
         if (base.SpeedUpTime > 0f)
         {
             // Spends the speed-up at most 0.05 per frame, so a large bonus is spread over several
             // frames.
-            num = Mathf.Clamp(base.SpeedUpTime, 0f, _maxSpeedUpConsumePerFrame);
-            base.SpeedUpTime -= num;
+            speedUpThisFrame = Mathf.Clamp(base.SpeedUpTime, 0f, _maxSpeedUpConsumePerFrame);
+            base.SpeedUpTime -= speedUpThisFrame;
         }
         if (FloatUtil.IsInifintyOrNaN(_velocity.x) || FloatUtil.IsInifintyOrNaN(_velocity.y) || FloatUtil.IsInifintyOrNaN(_velocity.z))
         {
@@ -62,14 +62,14 @@ public class TimedProjectile : BaseProjectile
             // A bad velocity is zeroed instead of moving the projectile to an invalid position.
             _velocity = Vector3.zero;
         }
-        Vector3 vector = _velocity * (WelrenexNetworkManager.NetworkDeltaTime + num);
-        base.transform.position += vector;
+        Vector3 step = _velocity * (WelrenexNetworkManager.NetworkDeltaTime + speedUpThisFrame);
+        base.transform.position += step;
         // A zero distance means no range limit, so the limit check is skipped.
         if (_distanceRemaining <= 0f)
         {
             return;
         }
-        _distanceRemaining -= vector.magnitude;
+        _distanceRemaining -= step.magnitude;
         if (_distanceRemaining <= 0f)
         {
             Explode(null);

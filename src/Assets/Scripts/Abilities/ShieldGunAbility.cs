@@ -142,10 +142,10 @@ namespace Assets.Scripts.Abilities
             }
 
             _nextDistanceCheckTime = Time.fixedTime + _checkDistanceInterval;
-            Vector3 vector3 = _targettedUnit.transform.position - transform.position;
+            Vector3 toTarget = _targettedUnit.transform.position - transform.position;
             // A target farther away than MaxRange loses the shield; 3D distance is used, including
             // height.
-            if (vector3.magnitude > MaxRange)
+            if (toTarget.magnitude > MaxRange)
             {
                 TryRemoveShield();
             }

@@ -31,10 +31,10 @@ namespace Assets.Scripts.Serialization
         {
             _typeJsons.Clear();
 
-            var ttype = typeof(TType);
+            var enumType = typeof(TType);
             // Every enum member is checked, and only those with a matching "<prefix><name>" entry
             // are kept.
-            var enumNames = Enum.GetNames(ttype);
+            var enumNames = Enum.GetNames(enumType);
 
             foreach (var enumName in enumNames)
             {
@@ -48,7 +48,7 @@ namespace Assets.Scripts.Serialization
 
                 // Members with duplicate underlying values parse to the same key, and Add would
                 // then throw.
-                _typeJsons.Add((TType)Enum.Parse(ttype, enumName), abilityJson);
+                _typeJsons.Add((TType)Enum.Parse(enumType, enumName), abilityJson);
             }
 
             // Applying changes the shared prefabs in place, so every later instance picks up the

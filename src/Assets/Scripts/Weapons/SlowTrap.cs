@@ -61,24 +61,24 @@ namespace Assets.Scripts.Weapons
             }
             // Casts at ground height, so the trap's own height does not move the sphere.
             Vector3 effectPosition = new Vector3(base.transform.position.x, 0f, base.transform.position.z);
-            Collider[] array = PhysicsCastingUtil.SphereCast(effectPosition, base.GetComponent<SphereCollider>().radius, Masks.ArmyEnemies);
-            if (array == null || array.Length == 0)
+            Collider[] hits = PhysicsCastingUtil.SphereCast(effectPosition, base.GetComponent<SphereCollider>().radius, Masks.ArmyEnemies);
+            if (hits == null || hits.Length == 0)
             {
                 return;
             }
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < hits.Length; i++)
             {
-                Collider collider = array[i];
-                BaseUnit component = collider.GetComponent<BaseUnit>();
-                if (!(null == component))
+                Collider collider = hits[i];
+                BaseUnit unit = collider.GetComponent<BaseUnit>();
+                if (!(null == unit))
                 {
                     // Every BaseUnit found gets the freeze; any filtering of allies is left to
                     // AbilityUtil.
-                    AbilityUtil.ApplyAbilityFreezeEffectOnEnemy(Owner, component, BaseAbility, 1f, _effectDuration);
+                    AbilityUtil.ApplyAbilityFreezeEffectOnEnemy(Owner, unit, BaseAbility, 1f, _effectDuration);
                     // Monsters and minions get differently sized icicles; both scales lie in 0 to
                     // 5.
-                    float scale = component.IsMonster ? _monsterIcicleScale : _minionIcicleScale;
-                    EffectManager.Instance.PlayEffectOnClients(EffectType.Icicles, component.transform.position, scale, _effectDuration, base.netId);
+                    float scale = unit.IsMonster ? _monsterIcicleScale : _minionIcicleScale;
+                    EffectManager.Instance.PlayEffectOnClients(EffectType.Icicles, unit.transform.position, scale, _effectDuration, base.netId);
                 }
             }
         }

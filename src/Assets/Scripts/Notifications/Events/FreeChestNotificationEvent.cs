@@ -31,16 +31,16 @@ namespace Assets.Scripts.Notifications.Events
 
             if (_nextFreeChestIn > 0)
             {
-                var c = 0;
+                var notificationOffset = 0;
                 var availableChestTimestamp = CreationTime.AddSeconds(_nextFreeChestIn);
                 // With 0 chests and 600 seconds left, notifications land at +600 s and +4 h 600 s,
                 // numbered 2 and 3; with 2 chests none.
                 for (var i = _currentFreeChests; i < 2; i++)
                 {
                     result.Add(new NotificationData(availableChestTimestamp, "Free chest!", "You received a free chest!",
-                        EventType, 2 + c));
+                        EventType, 2 + notificationOffset));
                     availableChestTimestamp = availableChestTimestamp.AddHours(4);
-                    c++;
+                    notificationOffset++;
                 }
             }
 

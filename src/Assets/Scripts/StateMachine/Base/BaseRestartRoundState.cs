@@ -62,8 +62,8 @@ namespace Assets.Scripts.StateMachine.Base
             }
             // FindObjectsOfType returns only active objects, so inactive spawnables are left
             // alone.
-            BaseSpawnable[] array = UnityEngine.Object.FindObjectsOfType<BaseSpawnable>();
-            foreach (BaseSpawnable baseSpawnable in array)
+            BaseSpawnable[] spawnables = UnityEngine.Object.FindObjectsOfType<BaseSpawnable>();
+            foreach (BaseSpawnable baseSpawnable in spawnables)
             {
                 // NetworkServer.Destroy also removes the object on every client, unlike a local
                 // Destroy.
@@ -79,8 +79,8 @@ namespace Assets.Scripts.StateMachine.Base
                 Debug.LogWarning("[Server] function 'System.Void Assets.Scripts.StateMachine.Base.BaseRestartRoundState::DestroyAllProjectiles()' called on client");
                 return;
             }
-            BaseProjectile[] array = UnityEngine.Object.FindObjectsOfType<BaseProjectile>();
-            foreach (BaseProjectile baseProjectile in array)
+            BaseProjectile[] projectiles = UnityEngine.Object.FindObjectsOfType<BaseProjectile>();
+            foreach (BaseProjectile baseProjectile in projectiles)
             {
                 NetworkServer.Destroy(baseProjectile.gameObject);
             }
