@@ -242,7 +242,7 @@ public class Building : MonoBehaviour, IResource<BuildingType>, IHasUiElements
         }
     }
 
-    private static void SceneManagerOnActiveSceneChanged(Scene arg0, Scene scene)
+    private static void SceneManagerOnActiveSceneChanged(Scene previousScene, Scene scene)
     {
         // Unsubscribes on the first scene change and clears both static events, so handlers from
         // the old scene don't survive into the next one. The flag is cleared so the next

@@ -4,9 +4,8 @@ using Assets.Scripts.Units.Network;
 using Assets.Scripts.Weapons;
 using Newtonsoft.Json;
 using UnityEngine;
-using Obfuscation = Beebyte.Obfuscator.SkipAttribute;
 
-[JsonObject(MemberSerialization.OptIn), Obfuscation]
+[JsonObject(MemberSerialization.OptIn), Beebyte.Obfuscator.Skip]
 public class GatlingTurretGunner : BaseGunnerUnit
 {
     private Transform _firingPoint;

@@ -5,13 +5,12 @@ using Assets.Scripts.Units;
 using Assets.Scripts.Utils;
 using Newtonsoft.Json;
 using UnityEngine;
-using Obfuscation = Beebyte.Obfuscator.SkipAttribute;
 
 /// <summary>
 /// OptIn serialization means only fields marked JsonProperty, such as the camera forwarding
 /// strength, are serialized.
 /// </summary>
-[Obfuscation, JsonObject(MemberSerialization.OptIn)]
+[Beebyte.Obfuscator.Skip, JsonObject(MemberSerialization.OptIn)]
 public class Helicopter : AirUnit
 {
     protected override bool ShouldFaceAutoAimDirection { get { return true; } }

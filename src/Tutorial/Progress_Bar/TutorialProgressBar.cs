@@ -78,7 +78,7 @@ namespace Tutorial.Progress_Bar
             _progressBarAnimationCoroutine = JBMonoHelper.HelperGameObject.StartCoroutine(InternalAnimateProgressBar(_targetProgressPercentage));
         }
         
-        private void OnActiveSceneChanged(Scene arg0, Scene scene)
+        private void OnActiveSceneChanged(Scene previousScene, Scene scene)
         {
             if (scene.buildIndex != 1)
             {

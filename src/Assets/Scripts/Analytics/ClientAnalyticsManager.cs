@@ -1046,7 +1046,7 @@ namespace Assets.Scripts.Analytics
             LogEvent(sessionStartEvent, true);
         }
 
-        private static void OnActiveSceneChanged(Scene arg0, Scene scene)
+        private static void OnActiveSceneChanged(Scene previousScene, Scene scene)
         {
             // Build index 2 is the scene in which round events are tracked. Any other scene
             // removes those listeners, and every change flushes the queue.

@@ -158,8 +158,7 @@ namespace Assets.Scripts.LevelDesign
 
             // With fillZone or an invalid custom list, the element set of the type's data object
             // is used instead.
-            var inValidatedZoneElements = !isValid ? zoneElementsDataObject.ZoneElements : zoneElements;
-            return inValidatedZoneElements;
+            return !isValid ? zoneElementsDataObject.ZoneElements : zoneElements;
         }
 
         private void DrawZoneCells(int numberOfStrips, int numberOfEmptyCells)

@@ -18,11 +18,11 @@ namespace Assets.Scripts.Managers
             SceneManager.activeSceneChanged += OnActiveSceneChanged;
         }
 
-        private static void OnActiveSceneChanged(Scene arg0, Scene scene)
+        private static void OnActiveSceneChanged(Scene previousScene, Scene scene)
         {
-            // arg0 is the scene being left, so the list is cleared on leaving build index 2, not
+            // previousScene is the scene being left, so the list is cleared on leaving build index 2, not
             // on entering it.
-            if (arg0.buildIndex == 2)
+            if (previousScene.buildIndex == 2)
                 CapturePoints.Clear();
         }
 

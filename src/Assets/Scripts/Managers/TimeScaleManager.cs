@@ -30,7 +30,7 @@ namespace Assets.Scripts.Managers
 			SetCanManipulateTimeScale(false, true);
 		}
 
-		static void SceneManagerOnActiveSceneChanged(Scene arg0, Scene scene)
+		static void SceneManagerOnActiveSceneChanged(Scene previousScene, Scene scene)
 		{
 			SetCanManipulateTimeScale(false, true);
 		}

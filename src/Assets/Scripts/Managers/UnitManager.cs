@@ -44,9 +44,9 @@ namespace Assets.Scripts.Managers
 		/// Lists are cleared only when the scene being left has build index 2; any other scene
 		/// change keeps them.
 		/// </summary>
-		static void OnActiveSceneChanged(Scene arg0, Scene scene)
+		static void OnActiveSceneChanged(Scene previousScene, Scene scene)
 		{
-			if (arg0.buildIndex == 2)
+			if (previousScene.buildIndex == 2)
 			{
 				// Dropping the subscribers here keeps handlers from the old scene from being
 				// called on units in the next one.

@@ -161,7 +161,7 @@ namespace Assets.Scripts.Player {
         /// Static events and the static state subscription outlive this object, so they are cleared
         /// on the first scene change.
         /// </summary>
-        private void SceneManagerOnActiveSceneChanged(Scene arg0, Scene scene) {
+        private void SceneManagerOnActiveSceneChanged(Scene previousScene, Scene scene) {
             SceneManager.activeSceneChanged -= SceneManagerOnActiveSceneChanged;
             CobraStateMachine.GameStateChanged -= GameFlowManagerOnGameStateChanged;
             DamageInflictedClient = null;

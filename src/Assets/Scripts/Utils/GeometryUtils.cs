@@ -10,9 +10,9 @@ namespace Assets.Scripts.Utils
         /// <param name="point1Start">The start of the first line</param>
         /// <param name="point1End">The end of the first line</param>
         /// <param name="point2Start">The start of the second line</param>
-        /// <param name="point3End">The end of the second line</param>
+        /// <param name="point2End">The end of the second line</param>
         /// <returns>The intersection point</returns>
-        public static Vector2? GetLineIntersectionPoint(Vector2 point1Start, Vector2 point1End, Vector2 point2Start, Vector2 point3End)
+        public static Vector2? GetLineIntersectionPoint(Vector2 point1Start, Vector2 point1End, Vector2 point2Start, Vector2 point2End)
         {
             // Each line is written as a*x + b*y = c and solved by Cramer's rule. The lines are
             // infinite, so the point may lie outside both segments.
@@ -20,8 +20,8 @@ namespace Assets.Scripts.Utils
             var b1 = point1Start.x - point1End.x;
             var c1 = a1 * point1Start.x + b1 * point1Start.y;
 
-            var a2 = point3End.y - point2Start.y;
-            var b2 = point2Start.x - point3End.x;
+            var a2 = point2End.y - point2Start.y;
+            var b2 = point2Start.x - point2End.x;
             var c2 = a2 * point2Start.x + b2 * point2Start.y;
 
             var det = a1 * b2 - a2 * b1;

@@ -54,7 +54,7 @@ namespace Assets.Scripts.World
         /// On a scene change, clears all subscribers of the static portal events so handlers from
         /// the previous scene are not called.
         /// </summary>
-        private static void SceneManagerOnActiveSceneChanged(Scene arg0, Scene scene)
+        private static void SceneManagerOnActiveSceneChanged(Scene previousScene, Scene scene)
         {
             if (_deActiveSceneChangedCallback == null)
             {

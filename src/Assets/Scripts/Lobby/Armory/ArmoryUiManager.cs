@@ -249,7 +249,7 @@ namespace Assets.Scripts.Lobby.Armory
         /// Leaving that scene unsubscribes from them, and an unsubscribe without a matching
         /// subscribe has no effect.
         /// </summary>
-        private void SceneManagerOnActiveSceneChanged(Scene arg0, Scene scene)
+        private void SceneManagerOnActiveSceneChanged(Scene previousScene, Scene scene)
         {
             if (scene.buildIndex == (int) SceneIndex.Gameplay)
             {

@@ -133,8 +133,7 @@ namespace Assets.Scripts.Tutorial.Popups
             var pos = _targetTransform.position;
             // Converts the target's world position to screen coordinates, assigned as the
             // container position.
-            var screenToWorld = Camera.main.WorldToScreenPoint(pos);
-            return screenToWorld;
+            return Camera.main.WorldToScreenPoint(pos);
         }
 
         protected override void InternalInit()
