@@ -449,7 +449,7 @@ public class InfluenceMapDirectives : MonoBehaviour {
             influence *= 200;
             cubeSize.y = 4 * influence;
             position.y += cubeSize.y / 2;
-            Gizmos.color = new Color(0, 1, 1, (float)(influence / 2 + 50));
+            Gizmos.color = new Color(0, 1, 1, influence / 2 + 50);
             Gizmos.DrawWireCube(position, cubeSize);
         }
         // The best node is drawn on top in yellow, 6 units tall.

@@ -94,13 +94,9 @@ namespace Assets.Scripts.Managers
 
 		static IEnumerator TweenTimeScale(float duration, float startTimeScale, float endTimeScale)
 		{
-			var b = startTimeScale;
-			var c = endTimeScale;
-			var d = duration;
-
 			// Each tween step goes through SetTimeScale, so a tween that runs after the gate
 			// closes leaves the scale unchanged.
-			yield return FastTween.Tween(b, c, d, SetTimeScale, TweenEases.EaseType.easeInOutCubic);
+			yield return FastTween.Tween(startTimeScale, endTimeScale, duration, SetTimeScale, TweenEases.EaseType.easeInOutCubic);
 		}
 	}
 }

@@ -14,16 +14,15 @@ namespace Assets.Scripts.Lobby.Store
         {
             base.Setup(baseStorePackageData);
 
-            var internalStorePackageData = baseStorePackageData;
             // base.Setup has already dereferenced the data, so this check is reached only with
             // non-null data.
-            if (internalStorePackageData == null)
+            if (baseStorePackageData == null)
             {
                 Debug.LogError("Tried to Setup InternalStorePackageData but package data is null");
                 return;
             }
 
-            string storeTabText = string.Format("{0} {1}", internalStorePackageData.Price, internalStorePackageData.PriceType);
+            string storeTabText = string.Format("{0} {1}", baseStorePackageData.Price, baseStorePackageData.PriceType);
             SetPrice(storeTabText);
         }
 

@@ -16,16 +16,15 @@ namespace Assets.Scripts.Lobby.Store
         {
             base.Setup(baseStorePackageData);
 
-            var internalStorePackageData = baseStorePackageData;
             // By this point base.Setup has already used the data, so this check never catches
             // null.
-            if (internalStorePackageData == null)
+            if (baseStorePackageData == null)
             {
                 Debug.LogError("Tried to Setup InternalStorePackageData but package data is null");
                 return;
             }
 
-            string storeTabText = string.Format("{0} {1}", internalStorePackageData.Price, internalStorePackageData.PriceType);
+            string storeTabText = string.Format("{0} {1}", baseStorePackageData.Price, baseStorePackageData.PriceType);
             SetPrice(storeTabText);
         }
 
