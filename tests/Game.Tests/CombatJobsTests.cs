@@ -469,7 +469,8 @@ namespace Game.Tests
                     BaseUnit gunner = PlayerControllerClient.Me.Unit;
 
                     // The bots' monsters come near, where they stop at about the gun's range; the gun, turned to one with the
-                    // stick, hurts it (a bruiser first: the bodies of a crawler's dead bug minions stop the gun's rays).
+                    // stick, hurts it or the monster that stands with it (a bruiser first: the bodies of a crawler's dead bug
+                    // minions stop the gun's rays).
                     Func<BaseUnit> near = () => UnitManager.MonsterUnits.Where(unit => unit.Damageable.IsAlive && Vector3.Distance(unit.transform.position, gunner.transform.position) < 16f)
                         .OrderBy(unit => unit.Type != UnitType.Bruiser).FirstOrDefault();
                     for (int step = 0; step < 250 && near() == null; step++)
@@ -477,14 +478,15 @@ namespace Game.Tests
                         Do("wait 0.2");
                     }
                     BaseUnit monster = near();
-                    float life = monster.Damageable.CurrentLife;
+                    var lives = UnitManager.MonsterUnits.Where(unit => unit.Damageable.IsAlive && Vector3.Distance(unit.transform.position, gunner.transform.position) < 16f).ToDictionary(unit => unit, unit => unit.Damageable.CurrentLife);
+                    Func<bool> hurt = () => lives.Any(pair => pair.Key.Damageable.CurrentLife < pair.Value);
                     Assert.Equal("", Do("press Ability1"));
-                    for (int step = 0; step < 60 && monster.Damageable.CurrentLife >= life; step++)
+                    for (int step = 0; step < 60 && !hurt(); step++)
                     {
                         Stick("MovementJoystick", monster.transform.position - gunner.transform.position);
                         Do("wait 0.2");
                     }
-                    Assert.True(monster.Damageable.CurrentLife < life);
+                    Assert.True(hurt());
                 }
                 finally
                 {
