@@ -48,16 +48,16 @@ public class CarpetBombProjectileWeapon : RocketBarrageProjectileWeapon
 
   protected override void FireWeapon(bool isFirstExecution, Assets.Scripts.Networking.V2.Player.PlayerInputCommandInput input)
   {
-    // This runs on every call, including those that return early below. Only the guarded path
-    // schedules the collider to come back on.
+    // This runs on every call, including those that return early below, and each call brings the
+    // collider back on once the ability is over.
     StartCoroutine(HandleColliderDelayed(false, 0));
+    StartCoroutine(HandleColliderDelayed(true, TotalAbilityDuration));
     if (!isFirstExecution || OwningBaseUnit==null || (!isServer && OwningBaseUnit != null && !OwningBaseUnit.IsMine))
       return;
     _remainingProjectilesToFire = RocketAmountToFire;
     _timer = _ascensionDuration;
     enabled = true;
     OwningBaseUnit.TemporalStatModifiers.AddTemporalStatModifier(Assets.Scripts.Types.TemporalStatModifierType.AbilityInputLock, TotalAbilityDuration, 1f);
-    StartCoroutine(HandleColliderDelayed(true, TotalAbilityDuration));
   }
 
   private IEnumerator HandleSoaring()

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Data;
+using Assets.Scripts.Lobby.Armory;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking;
 using Assets.Scripts.Player.Controller;
@@ -69,10 +70,7 @@ namespace Game.Tests
             if (!botsPlay)
             {
                 // Nor do they fire: a helicopter bot's laser would kill the monsters and end the round.
-                foreach (var tree in UnityEngine.Object.FindObjectsOfType<BehaviorDesigner.Runtime.BehaviorTree>())
-                {
-                    tree.DisableBehavior(false);
-                }
+                StopBots();
             }
             Run(3f);
             return PlayerControllerClient.Me.Unit;
@@ -85,11 +83,29 @@ namespace Game.Tests
             MatchJoinTests.HostWithMetaLogin();
             MatchJoinTests.RunUntil(() => Do("screen").Contains("[SharedElements] Armory"), 20);
             GlobalConfigManager.instance.RoundTime = 3;
-            PlayerControllerClient.Me.UnitSelectionControllerClient.SetMonsterOverride();
+            var selection = PlayerControllerClient.Me.UnitSelectionControllerClient;
+            selection.UnitSelectionScreenShown += () => _monsterSelectionShown = selection.IsMonsterSelection && selection.IsShowingUnitSelection && ArmoryUiManager.instance.IsMonsterSelection;
+            selection.SetMonsterOverride();
             Assert.Equal("", Do("click Select"));
             MatchJoinTests.RunUntil(() => ServerPlayerManager.AllHumanPlayers.Single().UnitSelectionControllerServer.IsSelectingMonster, 30);
             GlobalConfigManager.instance.RoundTime = 120;
             MatchJoinTests.RunUntil(() => Do("screen").Contains("Title \"Monsters\""), 30);
+        }
+
+        /// <summary>Whether the selection controller and the armory's screen both said "monsters" when the selection screen was last shown.</summary>
+        private bool _monsterSelectionShown;
+
+        /// <summary>The player becomes a monster and plays the one of that selection button.</summary>
+        private BaseUnit PlayMonster(string unitButton)
+        {
+            PlayUntilMonsterSelection();
+            Assert.Equal("", Do("click " + unitButton));
+            Assert.Equal("", Do("click Select"));
+            MatchJoinTests.RunUntil(() => PlayerControllerClient.Me.Unit != null && PlayerControllerClient.Me.Unit.IsMonster && CobraStateMachine.Instance.GameState == GameStateType.Running, 30);
+            // The round counts the full round time from here, whatever time it took on when it began.
+            RoundTimeManager.Instance.StartTimer();
+            Run(3f);
+            return PlayerControllerClient.Me.Unit;
         }
 
         private static BaseUnit Monster(UnitType type) => UnitManager.MonsterUnits.First(unit => unit.Type == type && unit.Damageable.IsAlive);
@@ -353,12 +369,7 @@ namespace Game.Tests
         [Fact]
         public void TheMonsterPlayersAbilitiesEachActAndEnd()
         {
-            PlayUntilMonsterSelection();
-            Assert.Equal("", Do("click UnitButton"));
-            Assert.Equal("", Do("click Select"));
-            MatchJoinTests.RunUntil(() => PlayerControllerClient.Me.Unit != null && PlayerControllerClient.Me.Unit.IsMonster && CobraStateMachine.Instance.GameState == GameStateType.Running, 30);
-            Run(3f);
-            BaseUnit bruiser = PlayerControllerClient.Me.Unit;
+            BaseUnit bruiser = PlayMonster("UnitButton");
             Assert.Equal(UnitType.Bruiser, bruiser.Type);
 
             for (int slot = 0; slot < 3; slot++)
@@ -391,6 +402,94 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheBruisersSmashHurtsWhereItsRocksShowThoughItTurnsAwayDuringItsDelay()
+        {
+            BaseUnit bruiser = PlayMonster("UnitButton");
+            BaseUnit army = ArmyPastItsSpawnLock();
+            StopBots();
+            Vector3 forward = bruiser.transform.forward;
+            var smash = bruiser.GetAbility<Assets.Scripts.Abilities.MonsterSmashAbility>();
+            Hold(army, bruiser.transform.position + forward * smash.TotalSmashLength);
+            float life = army.Damageable.CurrentLife;
+
+            Assert.Equal("", Do("press Ability2"));
+            Run(0.1f);
+            Assert.Equal("", Do("release Ability2"));
+            Stick("MovementJoystick", -forward);
+            Run(0.8f);
+            Assert.Equal("", Do("stick MovementJoystick 0 0"));
+            Assert.True(Vector3.Dot(bruiser.transform.forward, forward) < 0f);
+            Run(2f);
+            Assert.True(army.Damageable.CurrentLife < life);
+        }
+
+        [Fact]
+        public void OnAHostTheCrawlersBurrowHurtsTheArmyAroundItOnceAsItComesOut()
+        {
+            BaseUnit crawler = PlayMonster("UnitButton#2");
+            Assert.Equal(UnitType.Crawler, crawler.Type);
+            BaseUnit army = ArmyPastItsSpawnLock();
+            StopBots();
+            Hold(army, crawler.transform.position + new Vector3(2f, 0f, 0f));
+            int hits = 0;
+            army.Damageable.Damaged += _ => hits++;
+
+            Assert.Equal("", Do("press Ability2"));
+            Run(0.1f);
+            Assert.Equal("", Do("release Ability2"));
+            Run(7f);
+            Assert.Equal(1, hits);
+        }
+
+        [Fact]
+        public void TheEngineersFlamethrowerHeldAndReleasedLeavesNoHandlerOnItsDeath()
+        {
+            BaseUnit engineer = Play("UnitButton#5");
+            Assert.Equal(UnitType.Engineer, engineer.Type);
+            var flamethrower = engineer.GetAbility<FlamethrowerWeapon>();
+            Assert.Equal("", Do("press Ability1"));
+            Run(1f);
+            Assert.Equal("", Do("release Ability1"));
+            Run(0.5f);
+            var died = (Delegate)typeof(Damageable).GetField("_died", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(engineer.Damageable);
+            Assert.DoesNotContain(died.GetInvocationList(), handler => handler.Target == flamethrower && handler.Method.Name == "OnOwnerDied");
+        }
+
+        [Fact]
+        public void TheCameraKeepsToTheLevelsBoundsWhileTheSoldierStandsPastThem()
+        {
+            BaseUnit soldier = Play();
+            Bounds bounds = CameraManager.instance.Bounds;
+            Assert.True(bounds.size.x > 0f);
+            var past = new Vector3(bounds.max.x + 20f, soldier.transform.position.y, bounds.max.z + 20f);
+            for (int frame = 0; frame < 300; frame++)
+            {
+                soldier.transform.position = past;
+                PlayerLoop.RunFrame(1f / 30f);
+            }
+            Vector3 pivot = UnityEngine.Object.FindObjectsOfType<Transform>().First(node => node.name == "PositionPivot").position;
+            Assert.InRange(pivot.x, bounds.min.x, bounds.max.x);
+            Assert.InRange(pivot.z, bounds.min.z, bounds.max.z);
+        }
+
+        /// <summary>A bot's army unit, once its first spawn's lock (which runs down while its bot plays) no longer keeps damage off it.</summary>
+        private BaseUnit ArmyPastItsSpawnLock()
+        {
+            BaseUnit army = UnitManager.ArmyUnits.First(unit => unit.Damageable.IsAlive);
+            MatchJoinTests.RunUntil(() => army.TemporalStatModifiers.GetTemporalStatModifierCurrentValue(TemporalStatModifierType.DamageReceived) > 0f, 30);
+            return army;
+        }
+
+        /// <summary>The bots stand and hold their fire, as <see cref="Play"/> has them.</summary>
+        private static void StopBots()
+        {
+            foreach (var tree in UnityEngine.Object.FindObjectsOfType<BehaviorDesigner.Runtime.BehaviorTree>())
+            {
+                tree.DisableBehavior(false);
+            }
+        }
+
+        [Fact]
         public void TheBotMonstersAttackTheArmy()
         {
             // The soldier stands beside a bot monster (it walks on, so each frame): the monster's bot hits it.
@@ -416,6 +515,7 @@ namespace Game.Tests
             MatchJoinTests.RunUntil(() => PlayerControllerClient.Me.Unit != null && PlayerControllerClient.Me.Unit.IsMonster, 30);
             Run(1f);
             Assert.DoesNotContain("[SharedElements] Armory", Do("screen"));
+            Assert.True(_monsterSelectionShown);
         }
 
         /// <summary>The soldier walks to the nearest free turret and mounts it (<paramref name="run"/> runs the game).</summary>

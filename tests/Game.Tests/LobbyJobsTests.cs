@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using Analytics.Events.Objects;
+using Assets.Scripts.Lobby.Popups;
+using Assets.Scripts.Lobby.Popups.Requests;
 using Assets.Scripts.Managers;
 using Assets.Scripts.Networking.Meta;
 using Assets.Scripts.Networking.Meta.Data;
@@ -73,6 +75,11 @@ namespace Game.Tests
             Assert.Contains("Coins \"" + Me.Cash + "\"", HostCommands.Execute("screen"));
             Assert.Equal(250, Me.Cash);
             Assert.Contains("ArmyChest(Clone) [click: disabled]", Line(HostCommands.Execute("screen"), "ArmyChest(Clone)"));
+
+            // An unlock request without a chest closes its popup at once, and whoever waits on it goes on.
+            bool closed = false;
+            PopupManager.instance.ShowPopup(new BeginChestUnlockPopupRequest("Begin unlocking chest?", PopupButtonType.Confirm, null)).Then(() => closed = true);
+            Assert.True(closed);
         }
 
         [Fact]

@@ -280,14 +280,13 @@ namespace Assets.Scripts.Abilities
                 return;
             }
 
-            // A dedicated server has no client path to fire ExitBurrow, so it fires the event
-            // here. A host fires it in ExitBurrowClient instead.
+            // A dedicated server has no client path to fire ExitBurrow and apply the exit damage,
+            // so it does both here. A host does them in ExitBurrowClient instead.
             if (!isClient)
             {
                 ExitBurrow.SafeInvoke(true);
+                ApplyDamage();
             }
-
-            ApplyDamage();
             
             if (OwningBaseUnit.IsMonster)
             {

@@ -76,14 +76,14 @@ namespace Assets.Scripts.Abilities
 
         private IEnumerator SmashDamage()
         {
+            // Direction and origin are captured before the initial delay, as the effects do, so
+            // the hits land where the rocks and crack show.
+            var forward = OwningBaseUnit.transform.forward;
+            var from = OwningBaseUnit.transform.position;
+
             // Activation delay is subtracted so remote copies hit at the same moment as the
             // initiator.
             yield return new WaitForSeconds(_initialDelay - GetActivationRemoteDelay());
-
-            // Direction and origin are captured after the initial delay, so the monster's position
-            // at that moment decides where the hits land.
-            var forward = OwningBaseUnit.transform.forward;
-            var from = OwningBaseUnit.transform.position;
 
             for (var smashIndex = 0; smashIndex < _smashAmount; smashIndex++)
             {
@@ -98,7 +98,7 @@ namespace Assets.Scripts.Abilities
         
         private IEnumerator SmashFx()
         {
-            // The effects, unlike damage, use the position and direction from before the delay.
+            // The effects, like damage, use the position and direction from before the delay.
             var forward = OwningBaseUnit.transform.forward;
             var from = OwningBaseUnit.transform.position;
 

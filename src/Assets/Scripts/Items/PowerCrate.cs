@@ -111,13 +111,12 @@ namespace Assets.Scripts.Items
 
             _timesUsed++;
 
+            // The destroy is scheduled once, after the last use.
             if (_timesUsed >= _uses)
             {
                 _wasApplied = true;
+                StartCoroutine(DelayedNetworkServerDestroy(_pickedUpAnimationDuration));
             }
-
-            // The destroy is scheduled after every pickup, even when uses remain.
-            StartCoroutine(DelayedNetworkServerDestroy(_pickedUpAnimationDuration));
         }
 
         #endregion MB

@@ -473,8 +473,8 @@ namespace Assets.Scripts.Managers
         private void ClampPositionToBounds()
         {
             var position = _positionPivot.position;
-            // position.Set changes a local copy only and nothing is written back to the pivot.
             position.Set(Mathf.Clamp(_positionPivot.position.x, Bounds.min.x, Bounds.max.x), _positionPivot.position.y, Mathf.Clamp(_positionPivot.position.z, Bounds.min.z, Bounds.max.z));
+            _positionPivot.position = position;
         }
 
         private void OnPostInput(PlayerInputCommandInput input, bool isFirstExecution)

@@ -46,10 +46,6 @@ namespace Assets.Scripts.Player
         /// </summary>
         private void ShowUnitSelection(ShowUnitSelectionScreenMessage showUnitSelectionScreenMessage)
         {
-            // Raised before any state is set, so handlers still see the values left by the
-            // previous screen.
-            UnitSelectionScreenShown.SafeInvoke();
-
             // Stays true until SelectUnit runs, so a screen that times out with no pick reads as
             // an auto-selection.
             IsAutoSelect = true;
@@ -68,8 +64,8 @@ namespace Assets.Scripts.Player
 
             MonoSingleton<MetaTopBarUIManager>.instance.SavePreGameTime(showUnitSelectionScreenMessage.ScreenDuration);
 
-            // Only the UI display is deferred, while the state flags above are already set on this
-            // frame.
+            // The UI display and UnitSelectionScreenShown are deferred, while the state flags above
+            // are already set on this frame.
             StartCoroutine(DelayedShowUnitSelection(showUnitSelectionScreenMessage));
         }
 
@@ -78,6 +74,7 @@ namespace Assets.Scripts.Player
             // Need to wait a frame due to `OnShowHUD` and `OnDisableHUD` all being called on the same frame
             yield return null;
             MonoSingleton<ArmoryUiManager>.instance.ShowUnitSelection(showUnitSelectionScreenMessage);
+            UnitSelectionScreenShown.SafeInvoke();
         }
 
         /// <summary>

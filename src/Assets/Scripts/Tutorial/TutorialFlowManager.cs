@@ -130,11 +130,11 @@ namespace Assets.Scripts.Tutorial {
 		}
 
 		protected override void InternalInit() {
-			Initialized.SafeInvoke(true);
-
 			_controllerAnimator = GetComponent<Animator>();
 			// The animator stays off until StartGameFlow or StartLobbyFlow rebinds and enables it.
 			_controllerAnimator.enabled = false;
+
+			Initialized.SafeInvoke(true);
 		}
 
 		/// <summary>

@@ -58,8 +58,9 @@ namespace Assets.Scripts.Weapons
         {
             base.ActivateClientEffects(input);
 
-            // Subscribing here means a dead owner stops the effects. Each activation adds another
-            // subscription, and each deactivation removes one.
+            // Subscribing here means a dead owner stops the effects. The handler is removed first,
+            // so repeated activations keep one subscription, which deactivation removes.
+            OwningBaseUnit.Damageable.Died -= OnOwnerDied;
             OwningBaseUnit.Damageable.Died += OnOwnerDied;
             OwningBaseUnit.ModelAnimator.TrySetBool(AnimatorConsts.AnimatorParameterHashes[AnimatorConsts.AnimatorParameterName.IsShooting], true);
 

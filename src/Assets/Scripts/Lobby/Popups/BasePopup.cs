@@ -31,10 +31,8 @@ namespace Assets.Scripts.Lobby.Popups
                 promise = null;
                 return false;
             }
-            gameObject.SetActive(true);
-            ShowInternal(_reqeust);
-            // The promise resolves on the next close; the handler clears itself so a popup reused
-            // later does not resolve an old promise.
+            // The promise resolves on the next close, which may come from ShowInternal itself; the
+            // handler clears itself so a popup reused later does not resolve an old promise.
             promise = new Promise(
                 (action, action1) =>
                     {
@@ -44,6 +42,8 @@ namespace Assets.Scripts.Lobby.Popups
                                 action.Invoke();
                             };
                     });
+            gameObject.SetActive(true);
+            ShowInternal(_reqeust);
             return true;
         }
 

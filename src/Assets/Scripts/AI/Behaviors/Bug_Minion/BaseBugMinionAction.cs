@@ -45,17 +45,17 @@ namespace Assets.Scripts.AI.Behaviors.Bug_Minion
                 return;
             }
             
-            Target = target;
-            // A new path is requested only when the seeker is idle; otherwise Target changes while
-            // _path still leads to the old target until a later call.
+            // A new path is requested only when the seeker is idle; otherwise Target and _path keep
+            // the old target until a later call finds it idle.
             if (Minion.Seeker.IsDone())
             {
+                Target = target;
                 Minion.Seeker.StartPath(transform.position, target, path =>
                 {
                     _path = path;
                 });
+                DidReachTarget = false;
             }
-            DidReachTarget = false;
         }
 
         protected void HandleMovement()
