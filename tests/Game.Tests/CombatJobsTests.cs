@@ -431,14 +431,18 @@ namespace Game.Tests
             BaseUnit army = ArmyPastItsSpawnLock();
             StopBots();
             Hold(army, crawler.transform.position + new Vector3(2f, 0f, 0f));
-            int hits = 0;
-            army.Damageable.Damaged += _ => hits++;
+            // The frames the unit is hurt in, and the one the crawler comes out in.
+            var hitFrames = new List<int>();
+            army.Damageable.Damaged += _ => hitFrames.Add(Time.frameCount);
+            int exitFrame = -1;
+            crawler.GetAbility<Assets.Scripts.Abilities.MonsterBurrowAbility>().ExitBurrow += () => exitFrame = Time.frameCount;
 
             Assert.Equal("", Do("press Ability2"));
             Run(0.1f);
             Assert.Equal("", Do("release Ability2"));
             Run(7f);
-            Assert.Equal(1, hits);
+            // A blast hurts a unit once for each of its colliders it reaches (a mech has two).
+            Assert.Equal(army.GetComponents<Collider>().Length, hitFrames.Count(frame => frame == exitFrame));
         }
 
         [Fact]
