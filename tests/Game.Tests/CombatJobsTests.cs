@@ -132,7 +132,7 @@ namespace Game.Tests
         {
             // A server with its bots: each round's two monsters are chosen by mutation points (the meta server
             // resets a monster's and raises the others'), then by who logged in first.
-            var rounds = new List<string[]>();
+            var rounds = new List<PlayerControllerServer[]>();
             MatchJoinTests.LoadGameScene();
             GlobalConfigManager.instance.InitialUnitSelectionTime = 1;
             GlobalConfigManager.instance.RoundTime = 2;
@@ -140,7 +140,7 @@ namespace Game.Tests
             {
                 if (state == GameStateType.UnitSelection)
                 {
-                    rounds.Add(MonsterSpawnManager.Instance.AllMonsterPlayerControllersServer.Select(player => player.PlayerName).ToArray());
+                    rounds.Add(MonsterSpawnManager.Instance.AllMonsterPlayerControllersServer.ToArray());
                 }
             };
             CobraStateMachine.GameStateChanged += onState;
@@ -154,10 +154,11 @@ namespace Game.Tests
                 CobraStateMachine.GameStateChanged -= onState;
             }
 
-            string[] byLogin = ServerPlayerManager.AllBotPlayers.OrderBy(bot => bot.LoginTime).Select(bot => bot.PlayerName).ToArray();
+            // By the controllers: two bots may draw the same name.
+            PlayerControllerServer[] byLogin = ServerPlayerManager.AllBotPlayers.OrderBy(bot => bot.LoginTime).ToArray();
             Assert.Equal(byLogin.Take(2), rounds[0]);
             Assert.Equal(byLogin.Skip(2), rounds[1]);
-            Func<PlayerControllerServer, bool> told = bot => rounds[1].Contains(bot.PlayerName) == bot.UnitSelectionControllerServer.IsSelectingMonster;
+            Func<PlayerControllerServer, bool> told = bot => rounds[1].Contains(bot) == bot.UnitSelectionControllerServer.IsSelectingMonster;
             MatchJoinTests.RunUntil(() => ServerPlayerManager.AllBotPlayers.All(told), 2, 0.1f);
             Assert.All(ServerPlayerManager.AllBotPlayers, bot => Assert.True(told(bot)));
         }
