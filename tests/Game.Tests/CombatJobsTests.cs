@@ -235,6 +235,8 @@ namespace Game.Tests
             // A monster 8 m behind: the minigun turns the soldier to it and hits it while the button is held.
             BaseUnit crawler = Monster(UnitType.Crawler);
             Hold(crawler, soldier.transform.position + new Vector3(8f, 0f, 0f));
+            // It spawns no bug minion meanwhile: one would walk up closer to the soldier and take the minigun's aim.
+            crawler.GetComponent<MonsterPassiveSpawnBugMinionAbility>().CancelInvoke();
             float life = crawler.Damageable.CurrentLife;
             Assert.Equal("", Do("press Ability1"));
             Run(3f);
