@@ -46,7 +46,8 @@ namespace Game.Tests
 
         /// <summary>
         /// -t host's start: the game scene hosts at once and the preloader's meta login comes in before the
-        /// player's proxy logs in to the game server (with the given session token in place of the login's).
+        /// player's proxy logs in to the game server (with the given session token in place of the login's), and
+        /// with the login's token, until the server has let the player in.
         /// </summary>
         internal static void HostWithMetaLogin(string sessionToken = null)
         {
@@ -55,6 +56,11 @@ namespace Game.Tests
             RunUntil(() => MetaServerWrapper.LoginResponse != null, 5);
             MetaServerWrapper.LoginResponse.SessionToken = sessionToken ?? MetaServerWrapper.LoginResponse.SessionToken;
             WelrenexNetworkManager.Instance.Host();
+            if (sessionToken == null)
+            {
+                // The player's login waits on the meta server: short frames keep the first round's selection open for it.
+                RunUntil(() => ServerPlayerManager.AllHumanPlayers.Any(), 20, 0.001f);
+            }
         }
 
         [Fact]

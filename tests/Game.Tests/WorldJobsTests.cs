@@ -316,8 +316,6 @@ namespace Game.Tests
             {
                 MetaServer.Player player = MatchJoinTests.NewPlayer(_server);
                 MatchJoinTests.HostWithMetaLogin();
-                // The player's login waits on the meta server: short frames keep the first round's selection open for it.
-                MatchJoinTests.RunUntil(() => ServerPlayerManager.AllHumanPlayers.Any(), 20, 0.001f);
                 MatchJoinTests.RunUntil(() => HostCommands.Execute("screen").Contains("[SharedElements] Armory"), 20);
                 GlobalConfigManager.instance.InitialUnitSelectionTime = 2;
                 GlobalConfigManager.instance.RoundTime = 3;
