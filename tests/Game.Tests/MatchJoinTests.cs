@@ -56,6 +56,9 @@ namespace Game.Tests
             RunUntil(() => MetaServerWrapper.LoginResponse != null, 5);
             MetaServerWrapper.LoginResponse.SessionToken = sessionToken ?? MetaServerWrapper.LoginResponse.SessionToken;
             WelrenexNetworkManager.Instance.Host();
+            // The meta server's answer to the server's start is in before the first frame, so the server has spawned
+            // its bots and chosen the first round's monsters before the player's login (sent a frame later) comes in.
+            System.Threading.Thread.Sleep(1000);
             if (sessionToken == null)
             {
                 // The player's login waits on the meta server: short frames keep the first round's selection open for it.
