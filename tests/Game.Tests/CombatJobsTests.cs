@@ -50,7 +50,7 @@ namespace Game.Tests
             // Unless the test is about them, the bots get no parameters from the meta server: their units stand still.
             _server.State.Data.ServerParams = botsPlay ? _server.State.Data.ServerParams : null;
             MatchJoinTests.NewPlayer(_server);
-            MatchJoinTests.HostWithMetaLogin();
+            MatchJoinTests.HostWithMetaLogin(_server);
             MatchJoinTests.RunUntil(() => Do("screen").Contains("[SharedElements] Armory"), 20);
             if (Do("screen").Contains("Title \"Monsters\""))
             {
@@ -80,7 +80,7 @@ namespace Game.Tests
         private void PlayUntilMonsterSelection()
         {
             MatchJoinTests.NewPlayer(_server);
-            MatchJoinTests.HostWithMetaLogin();
+            MatchJoinTests.HostWithMetaLogin(_server);
             MatchJoinTests.RunUntil(() => Do("screen").Contains("[SharedElements] Armory"), 20);
             GlobalConfigManager.instance.RoundTime = 3;
             var selection = PlayerControllerClient.Me.UnitSelectionControllerClient;

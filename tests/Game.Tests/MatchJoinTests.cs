@@ -49,16 +49,20 @@ namespace Game.Tests
         /// player's proxy logs in to the game server (with the given session token in place of the login's), and
         /// with the login's token, until the server has let the player in.
         /// </summary>
-        internal static void HostWithMetaLogin(string sessionToken = null)
+        internal static void HostWithMetaLogin(MetaServer.MetaServerApp server, string sessionToken = null)
         {
             LoadGameScene();
             MetaServerWrapper.Login(null, response => { });
             RunUntil(() => MetaServerWrapper.LoginResponse != null, 5);
             MetaServerWrapper.LoginResponse.SessionToken = sessionToken ?? MetaServerWrapper.LoginResponse.SessionToken;
             WelrenexNetworkManager.Instance.Host();
-            // The meta server's answer to the server's start is in before the first frame, so the server has spawned
-            // its bots and chosen the first round's monsters before the player's login (sent a frame later) comes in.
-            System.Threading.Thread.Sleep(1000);
+            // The meta server answers the server's start, then holds the player's login (sent a frame later) until
+            // the server has spawned its bots and chosen the first round's monsters.
+            System.Threading.SpinWait.SpinUntil(() => { lock (server.State) { return server.State.GameSessions.Count > 0; } }, 5000);
+            lock (server.State)
+            {
+                RunUntil(() => CobraStateMachine.Instance.GameState == GameStateType.RoundInitialization, 10);
+            }
             if (sessionToken == null)
             {
                 // The player's login waits on the meta server: short frames keep the first round's selection open for it.
@@ -105,7 +109,7 @@ namespace Game.Tests
             {
                 NewPlayer(server);
 
-                HostWithMetaLogin();
+                HostWithMetaLogin(server);
                 RunUntil(() => HostCommands.Execute("screen").Contains("[SharedElements] Armory"), 20);
 
                 PlayerControllerServer human = ServerPlayerManager.AllHumanPlayers.Single();
@@ -126,7 +130,7 @@ namespace Game.Tests
                 MetaServer.Player player = NewPlayer(server);
                 RoundOverPlayerResult? received = null;
 
-                HostWithMetaLogin();
+                HostWithMetaLogin(server);
                 RunUntil(() => CobraStateMachine.Instance.GameState != GameStateType.StartingGameServer, 10);
                 GlobalConfigManager.instance.InitialUnitSelectionTime = 2;
                 GlobalConfigManager.instance.RoundTime = 3;
@@ -155,7 +159,7 @@ namespace Game.Tests
                 var spawned = false;
                 Action onSpawned = () => spawned = true;
 
-                HostWithMetaLogin();
+                HostWithMetaLogin(server);
                 RunUntil(() => HostCommands.Execute("screen").Contains("[SharedElements] Armory"), 20);
                 PlayerControllerClient.LocalUnitSpawned += onSpawned;
                 for (int tries = 0; tries < 10 && !spawned; tries++)
@@ -182,7 +186,7 @@ namespace Game.Tests
             using (var server = MetaServer.MetaServerApp.Start())
             {
                 NewPlayer(server);
-                HostWithMetaLogin("not-a-session");
+                HostWithMetaLogin(server, "not-a-session");
                 RunUntil(() => !WelrenexNetworkManager.Instance.client.isConnected, 20);
 
                 Assert.False(WelrenexNetworkManager.Instance.client.isConnected);

@@ -35,7 +35,7 @@ namespace Game.Tests
             // The player asks to play a monster next round (the armory's toggle with monster override on).
             StaticConfigurationManager.ClientConfiguration.MonsterOverride = true;
             MatchJoinTests.NewPlayer(_server);
-            MatchJoinTests.HostWithMetaLogin();
+            MatchJoinTests.HostWithMetaLogin(_server);
             MatchJoinTests.RunUntil(() => HostCommands.Execute("screen").Contains("[SharedElements] Armory"), 20);
             GlobalConfigManager.instance.InitialUnitSelectionTime = 2;
             GlobalConfigManager.instance.RoundTime = 3;
@@ -133,7 +133,7 @@ namespace Game.Tests
         public void InARunningRoundTheHudShowsTheRoundTimerTheSegmentsMiniMapAndAFallenMonstersAnnouncement()
         {
             MatchJoinTests.NewPlayer(_server);
-            MatchJoinTests.HostWithMetaLogin();
+            MatchJoinTests.HostWithMetaLogin(_server);
             MatchJoinTests.RunUntil(() => HostCommands.Execute("screen").Contains("[SharedElements] Armory"), 20);
             GlobalConfigManager.instance.InitialUnitSelectionTime = 2;
             Assert.Equal("", HostCommands.Execute("click Select"));
@@ -315,7 +315,7 @@ namespace Game.Tests
             try
             {
                 MetaServer.Player player = MatchJoinTests.NewPlayer(_server);
-                MatchJoinTests.HostWithMetaLogin();
+                MatchJoinTests.HostWithMetaLogin(_server);
                 MatchJoinTests.RunUntil(() => HostCommands.Execute("screen").Contains("[SharedElements] Armory"), 20);
                 GlobalConfigManager.instance.InitialUnitSelectionTime = 2;
                 GlobalConfigManager.instance.RoundTime = 3;
