@@ -56,8 +56,8 @@ namespace Game.Tests
             RunUntil(() => MetaServerWrapper.LoginResponse != null, 5);
             MetaServerWrapper.LoginResponse.SessionToken = sessionToken ?? MetaServerWrapper.LoginResponse.SessionToken;
             WelrenexNetworkManager.Instance.Host();
-            // The meta server answers the server's start, then holds the player's login (sent a frame later) until
-            // the server has spawned its bots and chosen the first round's monsters.
+            // Once the meta server has answered the server's start, its lock is held, so the player's login (sent a
+            // frame later) waits until the server has spawned its bots and chosen the first round's monsters.
             System.Threading.SpinWait.SpinUntil(() => { lock (server.State) { return server.State.GameSessions.Count > 0; } }, 5000);
             lock (server.State)
             {
